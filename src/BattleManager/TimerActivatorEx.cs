@@ -1,0 +1,31 @@
+using UnityEngine;
+using System.Collections;
+using Core;
+
+namespace BattleManager
+{
+    [AddComponentMenu("[ PeltaVex ]/BattleManager/TimerActivatorEx")]
+    [DisallowMultipleComponent]
+    public class TimerActivatorEx : MonoBehaviour
+    {
+        [Header("Lista de objetos")]
+        public GameObject linkObject;
+        public float delayStart;
+
+        void Start()
+        {
+            if (linkObject)
+            {
+                linkObject.gameObject.SetActive(false);
+                StartCoroutine(iSpawn(linkObject));
+            }
+        }
+
+        IEnumerator iSpawn(GameObject instance)
+        {
+            yield return new WaitForSeconds(delayStart);
+            linkObject.SetActive(true);
+            yield break;
+        }
+    }
+}
