@@ -8,7 +8,7 @@ using Core.Class;
 using Core.Class.Chapters;
 using Core.Class.SaveGame;
 using Core.Network;
-using Core.Class.ArenaPlayer;
+using static Core.Class.ArenaPlayer;
 
 public class ArenaManager : Runner
 {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Core;
 using Core.Class.Heroes;
-using MQuests;
 using Core.Class.SaveGame;
 using UnityEngine.UI;
 using System.Collections.Generic;

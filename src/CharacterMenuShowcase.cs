@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using Core;
-using MQuests;
 
 /// <summary>
 /// Drag to spin the hero model; a tap without drag plays a hit reaction.

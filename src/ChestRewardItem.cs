@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Core;
-using Core.Class.GameConfig;
+using static Core.Class.GameConfig;
 using Core.Class.Heroes;
 using UnityEngine.Events;
 

@@ -1,13 +1,6 @@
-using BattleEngine.API;
 using Core;
-using Core.Class.Gems;
 using Core.Class.Heroes;
-using Core.Class.Invasion;
-using Core.Class.Props;
-using Core.Class.Items;
-using Core.Class.Cards;
 using Core.Class.Shop;
-using Core.Class.Skins;
 using System;
 using System.Collections;
 using System.Collections.Generic;

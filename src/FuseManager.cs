@@ -7,7 +7,7 @@ using Core;
 using Core.Class.Heroes;
 using Core.Network;
 using Core.Class.SaveGame;
-using Core.Class.GameConfig;
+using static Core.Class.GameConfig;
 using Core.Class;
 
 public class FuseManager : Runner

@@ -4,15 +4,10 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Core.Class.Chapters;
-using Core.Class.Localization;
 using Core.Class.Level;
-using Core.Class.Level.Enemy;
-using Core.Class.Missions;
 using Core.Class.Quests;
 using Core.Class.SaveGame;
-using Core.Class.Missions.LevelTypes;
 using Core.Class.Heroes;
-using Core.Class.Currencies;
 using Assets.Core.Class.Tower;
 
 /// <summary>

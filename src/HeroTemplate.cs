@@ -1,4 +1,4 @@
-using Core.Class.GameConfig;
+using static Core.Class.GameConfig;
 using Core.GFX;
 using Core;
 using UnityEngine;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using Core;
-using Core.Configuration;
 
 /// <summary>
 /// Local notification object.

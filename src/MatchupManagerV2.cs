@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Core;
-using Core.Class.ArenaPlayer;
+using static Core.Class.ArenaPlayer;
 using System.Collections;
 using System.Collections.Generic;
 

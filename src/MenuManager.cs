@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 using Core;
 using Core.Network;
-using Core.Class.GameConfig;
+using static Core.Class.GameConfig;
 using Core.Class.SaveGame;
 
 using Facebook.Unity;

@@ -1,6 +1,6 @@
 using System.Collections;
 using Core;
-using Core.Class.ArenaPlayer;
+using static Core.Class.ArenaPlayer;
 using UnityEngine;
 using UnityEngine.UI;
 

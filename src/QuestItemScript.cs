@@ -1,4 +1,3 @@
-using Game;
 using Core.Class.Quests;
 using Core;
 using UnityEngine;

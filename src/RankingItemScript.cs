@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Core;
-using Core.Class.ArenaPlayer;
+using static Core.Class.ArenaPlayer;
 
 /// <summary>
 /// One ranking row. It highlights the player's own entry or their clan's entry.

@@ -4,8 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Core;
 using Core.Class;
-using Core.Class.ArenaPlayer;
-using Core.Display;
+using static Core.Class.ArenaPlayer;
 using UnityEngine;
 using UnityEngine.UI;
 

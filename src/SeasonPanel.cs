@@ -4,7 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System;
 using Core;
-using Core.Class.ArenaPlayer;
+using static Core.Class.ArenaPlayer;
 
 /// <summary>
 /// Shows the player's league state: division badge, score bar with demote, promote and win marks,

@@ -8,8 +8,7 @@ using Core;
 using Core.Class.Heroes;
 using Core.Class.Shop;
 
-using Core.Class.ArenaLadder;
-using Core.Class.ArenaPlayer;
+using static Core.Class.ArenaPlayer;
 
 /// <summary>
 /// One shop tile; Init fills it from a shop item according to the tab it appears in.

@@ -1,11 +1,8 @@
 using Core.Class.Market;
 using Core.Class.Quests;
-using Core.Class.Rune;
 using Core.Class.SaveGame;
 using Core.Class.Shop;
-using Core.Migration;
 using Core.Network;
-using Core.Network.Request.System;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -13,7 +10,6 @@ using UI;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using UserInterface;
 using Assets.Core.Class.Tower;
 
 public class ShopManager : MonoBehaviour

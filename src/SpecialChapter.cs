@@ -7,7 +7,6 @@ using Core;
 using Core.Class;
 using System;
 using System.Linq;
-using Core.Class.Sessions;
 using Core.Class.Chapters;
 using Core.Class.SaveGame;
 

@@ -3,7 +3,7 @@ using UnityEngine.UI;
 using Core;
 using UnityEngine.SceneManagement;
 using UI;
-using Core.Class.GameConfig;
+using static Core.Class.GameConfig;
 
 public class SpeedButton : MonoBehaviour
 {

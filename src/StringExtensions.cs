@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using Core.PlayerData;
 
 public static class StringExtensions
 {

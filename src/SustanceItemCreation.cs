@@ -4,8 +4,7 @@ using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
 using Core;
-using Core.Class.GameConfig;
-using Core.Class.Store;
+using static Core.Class.GameConfig;
 using Core.Class.Heroes;
 
 /// <summary>

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
 using Core;
-using Core.Class.GameConfig;
+using static Core.Class.GameConfig;
 /// <summary>
 /// HUD over a training hero: follows the actor's HUD node and shows level and XP progress until a
 /// level-up is reached.

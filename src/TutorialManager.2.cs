@@ -3,7 +3,6 @@ using MovementEffects;
 using SmartLocalization;
 using Spine;
 using Spine.Unity;
-using Stores;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 

@@ -4,21 +4,9 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using Core.Class.Mission;
-using Core.Class.Character;
 using Core;
-using Core.Class.Custom;
-using Core.Class.Dialog;
-using Core.Class.Equip;
-using Core.Class.Hero;
 using Core.Class.Heroes;
 using Core.Class.Inbox;
-using Core.Class.Info;
-using Core.Class.Item;
-using Core.Class.Map;
-using Core.Class.Quest;
-using Core.Class.Reward;
-using Core.Class.Skill;
 
 public partial class TutorialManager : MonoBehaviour 
 {

@@ -1,37 +1,13 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Core;
-using Core.Class.Analytics;
-using Core.Class.Hero;
-using Core.Class.Heroes.Stats;
-using Core.Class.HotEvents;
-using Core.Class.Stats;
-using Core.Class.Tutorial;
 using DarkTonic.MasterAudio;
-using Service;
 using Spine.Unity;
 using UI;
-using UI.DefaultContainer;
-using UI.Gauntet.BattleTowers;
-using Core.Class.Video;
 using Array = System.Array;
 using Object = UnityEngine.Object;
 using Random = UnityEngine.Random;
-using Core.Class.Networking;
-using Core.Class.Arena;
 using System;
-using Core.Class.Users;
-using Core.Utils;
-using Core.States;
-using UI.Popup;
-using Service.Client;
-using Core.Class.Analytics.MobileAttribution;
-using Core.Popups;
-using UI.Popup.Generic;
-using Core.Popup;
-using Core.Class.GeocodeClientIP;
-using Core.Class.NetConfig;
-using Core.Class.Missions;
 
 public partial class TutorialManager : MonoBehaviour
 {    

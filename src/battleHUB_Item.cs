@@ -1,5 +1,5 @@
 using Core;
-using Core.Class.ArenaPlayer;
+using static Core.Class.ArenaPlayer;
 using Core.Class.SaveGame;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using SmartLocalization;
 using UnityEngine;
 
-using Core.Logic.Event;
 
 /// <summary>
 /// Test buttons that open the event and boss canvases at runtime.

@@ -1,5 +1,4 @@
 using UnityEngine;
-using PeltaVex;
 using Core;
 using BattleManager.UI;
 

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using PeltaVex;
 using Core;
 using Core.Simulation;
 using BattleManager.UI;

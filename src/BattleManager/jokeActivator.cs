@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using PeltaVex;
 using Core;
 using Core.Simulation;
 

@@ -1,6 +1,5 @@
 using Core.Class.Heroes;
 using UnityEngine;
-using Core.Class.Gear;
 using System.Collections;
 using System.Collections.Generic;
 

@@ -20,8 +20,6 @@ using Core.Class.Quests;
 using Core.Class.Chapters;
 using Core.Class.Inbox;
 using Core.Network;
-using Core.Manager;
-using Core.Misc;
 using Core.Music;
 
 using AssetBundles;

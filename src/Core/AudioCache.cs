@@ -1,4 +1,3 @@
-using Core.Configuration;
 using System.Collections.Generic;
 using UnityEngine;
 

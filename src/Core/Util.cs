@@ -6,8 +6,7 @@ namespace Core
   using System.IO;
   using System.Security.Cryptography;
   using Core;
-  using Core.Class.ArenaPlayer;
-  using Core.Class.Context;
+  using static Core.Class.ArenaPlayer;
   using Core.Class.Heroes;
   using AssetBundles;
   using FullSerializer;

@@ -1,6 +1,5 @@
 using System;
 using Core;
-using Core.Class.Effects;
 using Core.Class.Heroes;
 using UI;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using Core.Class.Archievement;
 using Core.Class.Heroes;
 
 using System;
@@ -6,8 +5,6 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using Core.Configuration;
-using Core.Class.Runes;
 
 using Core.Class.SaveGame;
 

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System;
 using Core.Class.Level;
 using Core.Class.SaveGame;
-using Assets.Core.Heroes;
-using Core.Heroes.RuneSets;
 
 namespace Core.Class.Chapters
 {

@@ -1,12 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Core.Configuration;
-using Core.Class.Units;
-using Core.Class.Battle;
-using Core.Class.Creatures;
 using Core.Class.SaveGame;
-using DailyBoss;
 using Core.Class.Heroes;
 using static Core.Class.Heroes.HeroDefinition;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Assets.Core.Class.SaveGame;
-using Assets.Scripts;
 using UnityEngine;
 
 namespace Core.Class.SaveGame
