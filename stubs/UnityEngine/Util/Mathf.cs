@@ -1,0 +1,112 @@
+// Stand-in for the Unity engine's Mathf (UnityEngine): the float helpers the game calls, with Unity's rounding
+// (Round and RoundToInt round halves to even, as System.Math does by default).
+using System;
+
+namespace UnityEngine
+{
+	public static class Mathf
+	{
+		public static float Abs (float f)
+		{
+			return Math.Abs (f);
+		}
+
+		public static int Abs (int value)
+		{
+			return Math.Abs (value);
+		}
+
+		public static bool Approximately (float a, float b)
+		{
+			return Math.Abs (b - a) < Math.Max (1E-06f * Math.Max (Math.Abs (a), Math.Abs (b)), float.Epsilon * 8f);
+		}
+
+		public static float Ceil (float f)
+		{
+			return (float)Math.Ceiling (f);
+		}
+
+		public static int CeilToInt (float f)
+		{
+			return (int)Math.Ceiling (f);
+		}
+
+		public static float Floor (float f)
+		{
+			return (float)Math.Floor (f);
+		}
+
+		public static int FloorToInt (float f)
+		{
+			return (int)Math.Floor (f);
+		}
+
+		public static float Round (float f)
+		{
+			return (float)Math.Round (f);
+		}
+
+		public static float Clamp (float value, float min, float max)
+		{
+			if (value < min)
+				value = min;
+			else if (value > max)
+				value = max;
+			return value;
+		}
+
+		public static int Clamp (int value, int min, int max)
+		{
+			if (value < min)
+				value = min;
+			else if (value > max)
+				value = max;
+			return value;
+		}
+
+		public static float Clamp01 (float value)
+		{
+			return Clamp (value, 0f, 1f);
+		}
+
+		public static float Lerp (float a, float b, float t)
+		{
+			return a + (b - a) * Clamp01 (t);
+		}
+
+		public static float LerpUnclamped (float a, float b, float t)
+		{
+			return a + (b - a) * t;
+		}
+
+		public static float Min (float a, float b)
+		{
+			return a < b ? a : b;
+		}
+
+		public static int Min (int a, int b)
+		{
+			return a < b ? a : b;
+		}
+
+		public static float Max (float a, float b)
+		{
+			return a > b ? a : b;
+		}
+
+		public static int Max (int a, int b)
+		{
+			return a > b ? a : b;
+		}
+
+		public static float Pow (float f, float p)
+		{
+			return (float)Math.Pow (f, p);
+		}
+
+		public static float Sin (float f)
+		{
+			return (float)Math.Sin (f);
+		}
+	}
+}
