@@ -25,7 +25,7 @@ namespace UnityEngine.AI
 		public bool autoTraverseOffMeshLink { get; set; } = true;
 		public bool updateRotation { get; set; } = true;
 		public bool isStopped { get; set; }
-		public ObstacleAvoidanceType obstacleAvoidanceType { get; set; };
+		public ObstacleAvoidanceType obstacleAvoidanceType { get; set; }
 		public Vector3 velocity { get; set; }
 
 		public bool pathPending {
