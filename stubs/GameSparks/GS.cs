@@ -1,0 +1,230 @@
+// Stand-in for the GameSparks Unity SDK's GS (GameSparks.Core), the game server that is not rebuilt here.
+// Registration and authentication succeed locally (the user id comes from the user name). A LogEventRequest is
+// answered with the reply file "<eventKey>-<command>.json" (when the request has a "command" attribute and that
+// file exists) or "<eventKey>.json" from the folder named by GAME_SERVER_REPLIES (default: GameSparks/replies
+// beside the program); the file holds the response's scriptData. Without a file the reply is an empty success.
+// Every answer, and the service becoming available, comes one frame later.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Security.Cryptography;
+using System.Text;
+using UnityEngine;
+
+namespace GameSparks.Core
+{
+	public static class GS
+	{
+		/// <summary>A request the game sent. (The stand-in's own, for tests.)</summary>
+		public class SentRequest
+		{
+			public string RequestType;
+			public string EventKey;
+			public Dictionary<string, object> Attributes;
+		}
+
+		/// <summary>Every request sent, oldest first. (The stand-in's own, for tests.)</summary>
+		public static readonly List<SentRequest> SentRequests = new List<SentRequest>();
+
+		public static event Action<bool> GameSparksAvailable;
+		public static event Action<string> GameSparksAuthenticated;
+
+		public static bool Available { get; private set; }
+		public static bool Authenticated { get; private set; }
+
+		private static bool initialised;
+		private static string userId;
+		private static readonly Dictionary<string, string> displayNames = new Dictionary<string, string>();
+
+		/// <summary>Called by GameSparksUnity when it starts: the service becomes available one frame later.</summary>
+		internal static void Initialise()
+		{
+			// A new start of the engine: what the earlier run left is gone.
+			initialised = true;
+			Available = false;
+			Authenticated = false;
+			userId = null;
+			GSFrames.Clear();
+			Reconnect();
+		}
+
+		public static void Reconnect()
+		{
+			if (!initialised || Available) return;
+			GSFrames.Later(() => {
+				if (Available) return;
+				Available = true;
+				GameSparksAvailable?.Invoke(true);
+				if (Authenticated) GameSparksAuthenticated?.Invoke(userId);
+			});
+		}
+
+		public static void Disconnect()
+		{
+			if (!Available) return;
+			Available = false;
+			GameSparksAvailable?.Invoke(false);
+		}
+
+		/// <summary>Forgets the signed-in player and connects again.</summary>
+		public static void Reset()
+		{
+			Authenticated = false;
+			userId = null;
+			Disconnect();
+			Reconnect();
+		}
+
+		internal static void Send(string requestType, string eventKey, Dictionary<string, object> attributes, Action<GSData> answer)
+		{
+			var copy = new Dictionary<string, object>(attributes);
+			SentRequests.Add(new SentRequest { RequestType = requestType, EventKey = eventKey, Attributes = copy });
+			GSFrames.Later(() => answer(new GSData(Answer(requestType, eventKey, copy))));
+		}
+
+		private static Dictionary<string, object> Answer(string requestType, string eventKey, Dictionary<string, object> attributes)
+		{
+			var response = new Dictionary<string, object>();
+			response["@class"] = "." + requestType.Replace("Request", "Response");
+			switch (requestType)
+			{
+				case "RegistrationRequest":
+				case "AuthenticationRequest":
+					SignIn(response, Text(attributes, "userName"), Text(attributes, "displayName"), requestType == "RegistrationRequest");
+					break;
+				case "FacebookConnectRequest":
+				case "GooglePlayConnectRequest":
+					// No social account is ever signed in here.
+					response["@class"] = ".AuthenticationResponse";
+					response["error"] = new Dictionary<string, object> { { requestType == "FacebookConnectRequest" ? "accessToken" : "code", "NOTAUTHENTICATED" } };
+					break;
+				case "ChangeUserDetailsRequest":
+					string name = Text(attributes, "displayName");
+					if (Authenticated && name != null) displayNames[userId] = name;
+					response["scriptData"] = new Dictionary<string, object> { { "displayName", name } };
+					break;
+				case "PushRegistrationRequest":
+					response["registrationId"] = Id("push:" + Text(attributes, "pushId"));
+					break;
+				case "LogEventRequest":
+					ReadReply(response, eventKey, Text(attributes, "command"));
+					break;
+			}
+			return response;
+		}
+
+		private static void SignIn(Dictionary<string, object> response, string userName, string displayName, bool register)
+		{
+			if (string.IsNullOrEmpty(userName))
+			{
+				response["error"] = new Dictionary<string, object> { { "USERNAME", "REQUIRED" } };
+				return;
+			}
+			userId = Id(userName);
+			if (register || !displayNames.ContainsKey(userId)) displayNames[userId] = displayName;
+			Authenticated = true;
+			response["authToken"] = Id("token:" + userName);
+			if (displayNames[userId] != null) response["displayName"] = displayNames[userId];
+			response["newPlayer"] = register;
+			response["userId"] = userId;
+			GameSparksAuthenticated?.Invoke(userId);
+		}
+
+		private static void ReadReply(Dictionary<string, object> response, string eventKey, string command)
+		{
+			string folder = Environment.GetEnvironmentVariable("GAME_SERVER_REPLIES");
+			if (string.IsNullOrEmpty(folder)) folder = Path.Combine(AppContext.BaseDirectory, "GameSparks", "replies");
+			string file = null;
+			if (!string.IsNullOrEmpty(command) && File.Exists(Path.Combine(folder, eventKey + "-" + command + ".json")))
+				file = Path.Combine(folder, eventKey + "-" + command + ".json");
+			else if (File.Exists(Path.Combine(folder, eventKey + ".json")))
+				file = Path.Combine(folder, eventKey + ".json");
+			if (file == null) return;
+			try
+			{
+				IDictionary<string, object> scriptData = GSJson.ReadObject(File.ReadAllText(file));
+				if (scriptData != null) response["scriptData"] = scriptData;
+			}
+			catch (Exception e)
+			{
+				response["error"] = new Dictionary<string, object> { { "DETAILS", "Bad reply file " + file + ": " + e.Message } };
+			}
+		}
+
+		private static string Text(Dictionary<string, object> attributes, string key)
+		{
+			object value;
+			return attributes.TryGetValue(key, out value) && value != null ? value.ToString() : null;
+		}
+
+		// A GameSparks-like id (24 hex digits) that always comes out the same for the same text.
+		private static string Id(string text)
+		{
+			using (MD5 md5 = MD5.Create())
+			{
+				byte[] hash = md5.ComputeHash(Encoding.UTF8.GetBytes(text ?? string.Empty));
+				var sb = new StringBuilder();
+				for (int i = 0; i < 12; i++) sb.Append(hash[i].ToString("x2"));
+				return sb.ToString();
+			}
+		}
+	}
+
+	/// <summary>
+	/// Runs the stand-in's answers one frame after they were queued, from a hidden object's Update. (The
+	/// stand-in's own.)
+	/// </summary>
+	internal class GSFrames : MonoBehaviour
+	{
+		private static GSFrames runner;
+		private static readonly List<KeyValuePair<int, Action>> pending = new List<KeyValuePair<int, Action>>();
+
+		internal static void Later(Action action)
+		{
+			if (runner == null)
+			{
+				var go = new GameObject("GameSparks (stand-in)");
+				UnityEngine.Object.DontDestroyOnLoad(go);
+				runner = go.AddComponent<GSFrames>();
+			}
+			pending.Add(new KeyValuePair<int, Action>(Time.frameCount, action));
+		}
+
+		internal static void Clear()
+		{
+			pending.Clear();
+		}
+
+		private void Update()
+		{
+			var due = pending.FindAll(p => p.Key < Time.frameCount);
+			pending.RemoveAll(p => p.Key < Time.frameCount);
+			foreach (var p in due)
+			{
+				try
+				{
+					p.Value();
+				}
+				catch (Exception e)
+				{
+					Debug.LogException(e);
+				}
+			}
+		}
+	}
+}
+
+/// <summary>Stand-in for the GameSparks Unity SDK's GameSparksUnity component: starting it starts GS.</summary>
+public class GameSparksUnity : MonoBehaviour
+{
+	private void Start()
+	{
+		GameSparks.Core.GS.Initialise();
+	}
+}
+
+/// <summary>Stand-in for the GameSparks Unity SDK's GameSparksSettings: the settings the game sets.</summary>
+public class GameSparksSettings
+{
+	public static bool PreviewBuild { get; set; }
+}
