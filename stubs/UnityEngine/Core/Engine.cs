@@ -1,0 +1,736 @@
+// Stand-in for the Unity engine's player loop (UnityEngine, internal): the world's objects and scenes, the frame
+// (scene loads, Start, FixedUpdate, Update, coroutines, Invoke, LateUpdate, end-of-frame coroutines, destroys),
+// the MonoBehaviour messages found by reflection, Instantiate's deep copy, and the scene/prefab data stand-in that
+// fills a component's serialized fields (DESIGN.md). Not Unity's API: the host drives it through EngineHost.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using UnityEngine.SceneManagement;
+
+namespace UnityEngine
+{
+	internal static class Engine
+	{
+		internal static readonly List<SceneData> scenes = new List<SceneData>();
+		internal static SceneData activeScene;
+		internal static SceneData ddol = new SceneData { name = "DontDestroyOnLoad", isLoaded = true };
+		static readonly List<GameObject> objects = new List<GameObject>();
+		static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
+		static readonly List<Coroutine> coroutines = new List<Coroutine>();
+		static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
+		static readonly List<KeyValuePair<Object, float>> destroyQueue = new List<KeyValuePair<Object, float>>();
+		static readonly List<AsyncOperation> operations = new List<AsyncOperation>();
+		static readonly List<PendingLoad> pendingLoads = new List<PendingLoad>();
+		static int building;                 // > 0 while a scene, prefab or copy is built: no messages yet
+		static bool makingTemplate;          // objects made now are prefab templates (in no scene)
+		static SceneData targetScene;        // the scene new objects go into while one is built
+		const float Eps = 1e-4f;
+		static readonly Assembly stubs = typeof(Engine).Assembly;
+
+		class InvokeEntry { public MonoBehaviour target; public string method; public float at, rate; }
+		class PendingLoad { public string name; public LoadSceneMode mode; public AsyncOperation op; }
+
+		// ---- world ----
+
+		internal static void Reset()
+		{
+			foreach (GameObject go in objects) MarkDestroyed(go);
+			objects.Clear(); behaviours.Clear(); coroutines.Clear(); invokes.Clear();
+			destroyQueue.Clear(); operations.Clear(); pendingLoads.Clear();
+			foreach (SceneData s in scenes) s.isLoaded = false;
+			scenes.Clear();
+			activeScene = null;
+			ddol = new SceneData { name = "DontDestroyOnLoad", isLoaded = true };
+			building = 0; makingTemplate = false; targetScene = null;
+			SceneManager.ClearEvents();
+			Resources.ClearCache();
+			Time.Reset();
+		}
+
+		static SceneData ActiveSceneOrNew()
+		{
+			if (activeScene == null)
+			{
+				activeScene = new SceneData { name = "Untitled", isLoaded = true };
+				scenes.Add(activeScene);
+			}
+			return activeScene;
+		}
+
+		internal static void Register(GameObject go)
+		{
+			if (makingTemplate) return;
+			go.m_Scene = targetScene ?? ActiveSceneOrNew();
+			go.m_Scene.roots.Add(go);
+			objects.Add(go);
+		}
+
+		internal static IEnumerable<GameObject> LiveObjects() =>
+			objects.Where(g => !g.destroyed && g.m_Scene != null && g.m_Scene.isLoaded).ToArray();
+
+		internal static IEnumerable<Transform> Hierarchy(Transform t)
+		{
+			var list = new List<Transform>();
+			void Walk(Transform x) { list.Add(x); foreach (Transform c in x.m_Children) Walk(c); }
+			Walk(t);
+			return list;
+		}
+
+		internal static void ParentChanged(Transform t, Transform old)
+		{
+			GameObject go = t.gameObject;
+			if (go.m_Scene == null) return;
+			if (old == null) go.m_Scene.roots.Remove(go);
+			if (t.m_Parent == null) go.m_Scene.roots.Add(go);
+			else if (t.m_Parent.gameObject.m_Scene != null && t.m_Parent.gameObject.m_Scene != go.m_Scene)
+				foreach (Transform x in Hierarchy(t)) x.gameObject.m_Scene = t.m_Parent.gameObject.m_Scene;
+		}
+
+		internal static int RootIndex(Transform t) => t.gameObject.m_Scene?.roots.IndexOf(t.gameObject) ?? 0;
+		internal static void SetRootIndex(Transform t, int index)
+		{
+			List<GameObject> roots = t.gameObject.m_Scene?.roots;
+			if (roots == null) return;
+			roots.Remove(t.gameObject);
+			roots.Insert(Math.Max(0, Math.Min(index, roots.Count)), t.gameObject);
+		}
+
+		internal static IEnumerable<Object> FindObjects(Type type, bool includeInactive)
+		{
+			foreach (GameObject go in LiveObjects())
+			{
+				if (!includeInactive && !go.activeInHierarchy) continue;
+				if (type.IsInstanceOfType(go)) yield return go;
+				foreach (Component c in go.components.ToArray())
+					if (!c.destroyed && type.IsInstanceOfType(c)) yield return c;
+			}
+		}
+
+		internal static void DontDestroyOnLoad(Object target)
+		{
+			GameObject go = target as GameObject ?? (target as Component)?.gameObject;
+			if (Object.IsNull(go) || go.m_Scene == null || go.m_Scene == ddol) return;
+			if (go.transform.m_Parent != null) { Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects or components on root GameObjects."); return; }
+			go.m_Scene.roots.Remove(go);
+			ddol.roots.Add(go);
+			foreach (Transform t in Hierarchy(go.transform)) t.gameObject.m_Scene = ddol;
+		}
+
+		// ---- messages and life cycle ----
+
+		static readonly Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
+
+		// A method of any access declared on the type or a base type below MonoBehaviour, with that many parameters.
+		static MethodInfo FindMethod(Type type, string name, int args)
+		{
+			string key = type.FullName + ":" + name + ":" + args;
+			if (methods.TryGetValue(key, out MethodInfo m)) return m;
+			for (Type t = type; m == null && t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+				m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+					.FirstOrDefault(x => x.Name == name && x.GetParameters().Length == args && !x.IsGenericMethodDefinition);
+			return methods[key] = m;
+		}
+
+		static object Call(MonoBehaviour mb, MethodInfo m, object[] args)
+		{
+			try
+			{
+				object r = m.Invoke(mb, args);
+				if (r is IEnumerator e && mb.isActiveAndEnabled) StartCoroutine(mb, e, null);
+				return r;
+			}
+			catch (TargetInvocationException ex) { Debug.LogException(ex.InnerException ?? ex); }
+			catch (Exception ex) { Debug.LogException(ex); }
+			return null;
+		}
+
+		static void Message(MonoBehaviour mb, string name)
+		{
+			MethodInfo m = FindMethod(mb.GetType(), name, 0);
+			if (m != null) Call(mb, m, null);
+		}
+
+		static void Awake(MonoBehaviour mb)
+		{
+			if (mb.awoken || mb.IsDestroyed || !mb.gameObject.activeInHierarchy) return;
+			mb.awoken = true;
+			Message(mb, "Awake");
+		}
+
+		static void Enable(MonoBehaviour mb)
+		{
+			if (mb.onEnableCalled || !mb.awoken || mb.IsDestroyed || !mb.isActiveAndEnabled) return;
+			mb.onEnableCalled = true;
+			Message(mb, "OnEnable");
+		}
+
+		static void Disable(MonoBehaviour mb)
+		{
+			if (!mb.onEnableCalled) return;
+			mb.onEnableCalled = false;
+			Message(mb, "OnDisable");
+		}
+
+		static void Track(GameObject go, Component c)
+		{
+			if (c is MonoBehaviour mb && go.m_Scene != null) behaviours.Add(mb);
+		}
+
+		internal static void ComponentAdded(Component c)
+		{
+			Track(c.gameObject, c);
+			if (building > 0 || !(c is MonoBehaviour mb) || !c.gameObject.activeInHierarchy) return;
+			Awake(mb);
+			Enable(mb);
+		}
+
+		internal static void EnabledChanged(Behaviour b)
+		{
+			if (building > 0 || !(b is MonoBehaviour mb) || b.gameObject == null || !b.gameObject.activeInHierarchy) return;
+			if (b.m_Enabled) { Awake(mb); Enable(mb); }
+			else Disable(mb);
+		}
+
+		internal static void ActiveChanged(GameObject go, bool nowActive)
+		{
+			if (building > 0) return;
+			foreach (Transform t in Hierarchy(go.transform))
+				foreach (MonoBehaviour mb in t.gameObject.components.OfType<MonoBehaviour>().ToArray())
+				{
+					if (nowActive) { Awake(mb); Enable(mb); }
+					else if (!t.gameObject.activeInHierarchy)
+					{
+						Disable(mb);
+						StopCoroutines(mb, c => true);
+					}
+				}
+		}
+
+		// ---- the frame ----
+
+		internal static void RunFrame()
+		{
+			Time.Advance();
+			ProcessLoads();
+			RunStarts();
+			Broadcast("FixedUpdate");
+			StepCoroutines(c => c.waitFor is WaitForFixedUpdate && c.yieldFrame < Time.frameCount);
+			Broadcast("Update");
+			StepCoroutines(ReadyInUpdate);
+			RunInvokes();
+			Broadcast("LateUpdate");
+			StepCoroutines(c => c.waitFor is WaitForEndOfFrame);
+			ProcessDestroys();
+		}
+
+		static void RunStarts()
+		{
+			for (int pass = 0; pass < 20; pass++)
+			{
+				MonoBehaviour[] due = behaviours.Where(b => !b.started && b.awoken && !b.IsDestroyed && b.isActiveAndEnabled).ToArray();
+				if (due.Length == 0) return;
+				foreach (MonoBehaviour mb in due)
+				{
+					if (mb.started || mb.IsDestroyed || !mb.isActiveAndEnabled) continue;
+					mb.started = true;
+					Message(mb, "Start");
+				}
+			}
+		}
+
+		static void Broadcast(string name)
+		{
+			foreach (MonoBehaviour mb in behaviours.ToArray())
+			{
+				if (!mb.started || mb.IsDestroyed || !mb.isActiveAndEnabled) continue;
+				MethodInfo m = FindMethod(mb.GetType(), name, 0);
+				if (m != null) Call(mb, m, null);
+			}
+		}
+
+		// OnApplicationPause(bool) / OnApplicationQuit to every live script that has them.
+		internal static void SendApplicationMessage(string name, object arg)
+		{
+			foreach (MonoBehaviour mb in behaviours.ToArray())
+			{
+				if (mb.IsDestroyed || !mb.awoken) continue;
+				MethodInfo m = FindMethod(mb.GetType(), name, arg == null ? 0 : 1);
+				if (m != null) Call(mb, m, arg == null ? null : new[] { arg });
+			}
+		}
+
+		static void ProcessLoads()
+		{
+			foreach (PendingLoad p in pendingLoads.ToArray())
+			{
+				if (!p.op.allowSceneActivation) break;
+				pendingLoads.Remove(p);
+				p.op.onFinish = () => LoadSceneNow(p.name, p.mode);
+				p.op.Finish();
+			}
+			foreach (AsyncOperation op in operations.ToArray())
+				if (op.readyFrame <= Time.frameCount) { operations.Remove(op); op.Finish(); }
+		}
+
+		internal static AsyncOperation QueueSceneLoad(string name, LoadSceneMode mode)
+		{
+			var op = new AsyncOperation();
+			pendingLoads.Add(new PendingLoad { name = name, mode = mode, op = op });
+			return op;
+		}
+
+		internal static void QueueOperation(AsyncOperation op)
+		{
+			op.readyFrame = Time.frameCount + 1;
+			operations.Add(op);
+		}
+
+		static void LoadSceneNow(string name, LoadSceneMode mode)
+		{
+			Type[] types = EngineHost.SceneTable?.Invoke(name);
+			if (types == null)
+			{
+				Debug.LogWarning("Scene '" + name + "' is not in the host's scene table: loaded empty.");
+				types = new Type[0];
+			}
+			if (mode == LoadSceneMode.Single)
+				foreach (SceneData s in scenes.ToArray()) UnloadScene(s);
+			var data = new SceneData { name = name, isLoaded = true };
+			scenes.Add(data);
+			if (mode == LoadSceneMode.Single || activeScene == null) { activeScene = data; Time.levelLoadTime = Time.time; }
+			SceneData saved = targetScene;
+			building++;
+			targetScene = data;
+			try
+			{
+				foreach (Type t in types) new GameObject(t.Name).AddComponent(t);
+				FillFields(data.roots.ToArray());
+			}
+			finally { building--; targetScene = saved; }
+			foreach (GameObject root in data.roots.ToArray())
+				if (root.activeInHierarchy) ActiveChanged(root, true);
+			SceneManager.RaiseLoaded(data, mode);
+		}
+
+		internal static void UnloadScene(SceneData s)
+		{
+			foreach (GameObject root in s.roots.ToArray()) DestroyNow(root);
+			s.isLoaded = false;
+			scenes.Remove(s);
+			if (activeScene == s) activeScene = scenes.FirstOrDefault();
+			SceneManager.RaiseUnloaded(s);
+		}
+
+		internal static string[] SceneNames() => new string[0];
+
+		// ---- coroutines ----
+
+		internal static Coroutine StartCoroutine(MonoBehaviour mb, IEnumerator routine, string methodName)
+		{
+			if (routine == null) throw new NullReferenceException("routine is null");
+			if (mb.IsDestroyed || !mb.gameObject.activeInHierarchy)
+			{
+				Debug.LogError("Coroutine couldn't be started because the the game object '" + mb.name + "' is inactive!");
+				return null;
+			}
+			var c = new Coroutine { owner = mb, routine = routine, methodName = methodName };
+			c.stack.Push(routine);
+			coroutines.Add(c);
+			Step(c);
+			return c;
+		}
+
+		internal static IEnumerator CallCoroutineMethod(MonoBehaviour mb, string name, object arg)
+		{
+			MethodInfo m = (arg != null ? FindMethod(mb.GetType(), name, 1) : null) ?? FindMethod(mb.GetType(), name, 0);
+			if (m == null || !typeof(IEnumerator).IsAssignableFrom(m.ReturnType))
+			{
+				Debug.LogError("Coroutine '" + name + "' couldn't be started!");
+				return null;
+			}
+			try { return (IEnumerator)m.Invoke(mb, m.GetParameters().Length == 1 ? new[] { arg } : null); }
+			catch (TargetInvocationException ex) { Debug.LogException(ex.InnerException ?? ex); return null; }
+		}
+
+		internal static void StopCoroutines(MonoBehaviour mb, Func<Coroutine, bool> which)
+		{
+			foreach (Coroutine c in coroutines.ToArray())
+				if (c.owner == (object)mb && which(c)) { c.done = true; coroutines.Remove(c); }
+		}
+
+		static bool ReadyInUpdate(Coroutine c)
+		{
+			switch (c.waitFor)
+			{
+				case WaitForEndOfFrame _: case WaitForFixedUpdate _: return false;
+				case WaitForSeconds _: return c.yieldFrame < Time.frameCount && Time.time + Eps >= c.resumeAt;
+				case Coroutine other: return other.done;
+				case AsyncOperation op: return op.isDone;
+				default: return c.yieldFrame < Time.frameCount;
+			}
+		}
+
+		static void StepCoroutines(Func<Coroutine, bool> ready)
+		{
+			foreach (Coroutine c in coroutines.ToArray())
+				if (!c.done && ready(c)) Step(c);
+		}
+
+		// Runs the coroutine to its next yield; a yielded enumerator runs nested, on top of it.
+		static void Step(Coroutine c)
+		{
+			while (!c.done)
+			{
+				IEnumerator top = c.stack.Peek();
+				bool more;
+				try { more = top.MoveNext(); }
+				catch (Exception ex)
+				{
+					Debug.LogException(ex);
+					c.done = true; coroutines.Remove(c);
+					return;
+				}
+				if (c.done) return;
+				if (!more)
+				{
+					c.stack.Pop();
+					if (c.stack.Count == 0) { c.done = true; coroutines.Remove(c); return; }
+					continue;
+				}
+				object y = top.Current;
+				if (y is IEnumerator nested) { c.stack.Push(nested); continue; }
+				c.waitFor = y;
+				c.yieldFrame = Time.frameCount;
+				if (y is WaitForSeconds w) c.resumeAt = Time.time + w.seconds;
+				return;
+			}
+		}
+
+		// ---- Invoke ----
+
+		internal static void AddInvoke(MonoBehaviour mb, string method, float time, float rate) =>
+			invokes.Add(new InvokeEntry { target = mb, method = method, at = Time.time + time, rate = rate });
+
+		internal static void CancelInvoke(MonoBehaviour mb, string method) =>
+			invokes.RemoveAll(i => i.target == (object)mb && (method == null || i.method == method));
+
+		internal static bool IsInvoking(MonoBehaviour mb, string method) =>
+			invokes.Any(i => i.target == (object)mb && (method == null || i.method == method));
+
+		static void RunInvokes()
+		{
+			foreach (InvokeEntry i in invokes.OrderBy(x => x.at).ToArray())
+			{
+				if (!invokes.Contains(i) || Time.time + Eps < i.at) continue;
+				if (i.target.IsDestroyed) { invokes.Remove(i); continue; }
+				if (i.rate < 0) invokes.Remove(i);
+				else i.at += Math.Max(i.rate, Time.Step);
+				MethodInfo m = FindMethod(i.target.GetType(), i.method, 0);
+				if (m == null) { Debug.LogError("Trying to Invoke method: " + i.target.GetType().Name + "." + i.method + " couldn't be called."); invokes.Remove(i); continue; }
+				Call(i.target, m, null);
+			}
+		}
+
+		// ---- Destroy ----
+
+		internal static void Destroy(Object obj, float t)
+		{
+			if (Object.IsNull(obj)) return;
+			destroyQueue.Add(new KeyValuePair<Object, float>(obj, Time.time + t));
+		}
+
+		static void ProcessDestroys()
+		{
+			foreach (var d in destroyQueue.ToArray())
+				if (d.Value <= Time.time + Eps) { destroyQueue.Remove(d); DestroyNow(d.Key); }
+			objects.RemoveAll(g => g.destroyed);
+			behaviours.RemoveAll(b => b.IsDestroyed);
+		}
+
+		internal static void DestroyNow(Object obj)
+		{
+			if (Object.IsNull(obj)) return;
+			if (obj is GameObject go)
+			{
+				Transform[] all = Hierarchy(go.transform).ToArray();
+				MonoBehaviour[] mbs = all.SelectMany(t => t.gameObject.components.OfType<MonoBehaviour>()).ToArray();
+				foreach (MonoBehaviour mb in mbs) Disable(mb);
+				foreach (MonoBehaviour mb in mbs) if (mb.awoken && !mb.destroyCalled) { mb.destroyCalled = true; Message(mb, "OnDestroy"); }
+				go.transform.m_Parent?.m_Children.Remove(go.transform);
+				go.m_Scene?.roots.Remove(go);
+				foreach (Transform t in all) MarkDestroyed(t.gameObject);
+			}
+			else if (obj is Transform) Debug.LogError("Destroying the transform component is not permitted. Destroy the GameObject instead.");
+			else if (obj is Component c)
+			{
+				if (c is MonoBehaviour mb)
+				{
+					Disable(mb);
+					if (mb.awoken && !mb.destroyCalled) { mb.destroyCalled = true; Message(mb, "OnDestroy"); }
+				}
+				MarkDestroyed(c);
+				c.gameObject.components.Remove(c);
+			}
+			else obj.destroyed = true;
+		}
+
+		static void MarkDestroyed(GameObject go)
+		{
+			go.destroyed = true;
+			foreach (Component c in go.components) MarkDestroyed(c);
+		}
+
+		static void MarkDestroyed(Component c)
+		{
+			c.destroyed = true;
+			if (c is MonoBehaviour mb)
+			{
+				StopCoroutines(mb, x => true);
+				CancelInvoke(mb, null);
+			}
+		}
+
+		// ---- Instantiate: a deep copy, references inside the copied hierarchy remapped to the copies ----
+
+		internal static Object Instantiate(Object original, Transform parent, bool worldStays, Vector3? pos, Quaternion? rot)
+		{
+			if (Object.IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
+			GameObject src = original as GameObject ?? (original as Component)?.gameObject;
+			var map = new Dictionary<object, object>(RefComparer.Instance);
+			if (src == null)
+			{
+				Object copy = (Object)Activator.CreateInstance(original.GetType(), true);
+				map[original] = copy;
+				CopyFields(original, copy, original.GetType(), map, true);
+				copy.name = original.name + "(Clone)";
+				return copy;
+			}
+			GameObject root;
+			SceneData saved = targetScene;
+			bool savedTemplate = makingTemplate;
+			building++;
+			try
+			{
+				makingTemplate = false;
+				targetScene = parent != null && parent.gameObject.m_Scene != null ? parent.gameObject.m_Scene : saved ?? ActiveSceneOrNew();
+				var pairs = new List<KeyValuePair<Component, Component>>();
+				root = CloneTree(src, map, pairs);
+				foreach (var p in pairs) CopyFields(p.Key, p.Value, p.Key.GetType(), map, IsStubs(p.Key.GetType()));
+				root.name = src.name + "(Clone)";
+				Transform rt = root.transform, st = src.transform;
+				bool world = parent == null || worldStays || pos.HasValue;
+				if (world) { rt.m_LocalPosition = st.position; rt.m_LocalRotation = st.rotation; rt.m_LocalScale = st.lossyScale; }
+				if (parent != null) rt.SetParent(parent, world);
+				if (pos.HasValue) rt.position = pos.Value;
+				if (rot.HasValue) rt.rotation = rot.Value;
+			}
+			finally { building--; targetScene = saved; makingTemplate = savedTemplate; }
+			if (root.activeInHierarchy) ActiveChanged(root, true);
+			return original is GameObject ? root : (Object)map[original];
+		}
+
+		static GameObject CloneTree(GameObject src, Dictionary<object, object> map, List<KeyValuePair<Component, Component>> pairs)
+		{
+			var go = new GameObject(src.name) { m_Active = src.m_Active, tag = src.tag, layer = src.layer };
+			map[src] = go;
+			RectTransform s = src.m_Transform, d = go.m_Transform;
+			map[s] = d;
+			d.m_LocalPosition = s.m_LocalPosition; d.m_LocalRotation = s.m_LocalRotation; d.m_LocalScale = s.m_LocalScale;
+			d.m_AnchorMin = s.m_AnchorMin; d.m_AnchorMax = s.m_AnchorMax; d.m_Pivot = s.m_Pivot; d.m_SizeDelta = s.m_SizeDelta;
+			foreach (Component c in src.components.ToArray())
+			{
+				if (c is Transform || c.destroyed) continue;
+				var copy = (Component)Activator.CreateInstance(c.GetType(), true);
+				copy.m_GameObject = go;
+				if (c is Behaviour b) ((Behaviour)copy).m_Enabled = b.m_Enabled;
+				go.components.Add(copy);
+				Track(go, copy);
+				map[c] = copy;
+				pairs.Add(new KeyValuePair<Component, Component>(c, copy));
+			}
+			foreach (Transform child in src.m_Transform.m_Children.ToArray())
+			{
+				GameObject cc = CloneTree(child.gameObject, map, pairs);
+				cc.m_Scene?.roots.Remove(cc);
+				cc.m_Transform.m_Parent = d;
+				d.m_Children.Add(cc.m_Transform);
+			}
+			return go;
+		}
+
+		static bool IsStubs(Type t) => t.Assembly == stubs;
+		static bool IsCoreBase(Type t) => t == typeof(object) || t == typeof(Object) || t == typeof(Component) || t == typeof(Behaviour) || t == typeof(MonoBehaviour) || t == typeof(Transform) || t == typeof(RectTransform);
+
+		static IEnumerable<FieldInfo> Fields(Type type)
+		{
+			for (Type t = type; t != null && !IsCoreBase(t); t = t.BaseType)
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					yield return f;
+		}
+
+		static bool HasAttr(MemberInfo m, string name) => m.GetCustomAttributes(true).Any(a => a.GetType().Name == name);
+
+		// A field Unity serializes: public or [SerializeField], not static, readonly, const or [NonSerialized].
+		static bool IsSerialized(FieldInfo f) =>
+			!f.IsStatic && !f.IsInitOnly && !f.IsLiteral && !f.IsNotSerialized && (f.IsPublic || HasAttr(f, "SerializeField"))
+			&& !typeof(Delegate).IsAssignableFrom(f.FieldType);
+
+		// Engine types copy all their state; the game's types their serialized fields, as Unity does.
+		static void CopyFields(object src, object dst, Type type, Dictionary<object, object> map, bool all)
+		{
+			foreach (FieldInfo f in Fields(type))
+			{
+				if (f.IsStatic || f.IsLiteral || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
+				if (!all && !IsSerialized(f)) continue;
+				f.SetValue(dst, CopyValue(f.GetValue(src), map));
+			}
+		}
+
+		static object CopyValue(object v, Dictionary<object, object> map)
+		{
+			if (v == null || v is Delegate) return null;
+			if (v is Object o) return map.TryGetValue(o, out object m) ? m : o;
+			Type t = v.GetType();
+			if (t.IsValueType || v is string || v is Type) return v;
+			if (map.TryGetValue(v, out object done)) return done;
+			if (v is Array a)
+			{
+				Array na = Array.CreateInstance(t.GetElementType(), a.Length);
+				map[v] = na;
+				for (int i = 0; i < a.Length; i++) na.SetValue(CopyValue(a.GetValue(i), map), i);
+				return na;
+			}
+			if (v is IDictionary dict)
+			{
+				var nd = (IDictionary)Activator.CreateInstance(t, true);
+				map[v] = nd;
+				foreach (DictionaryEntry e in dict) nd[CopyValue(e.Key, map)] = CopyValue(e.Value, map);
+				return nd;
+			}
+			if (v is IList list && t.IsGenericType)
+			{
+				var nl = (IList)Activator.CreateInstance(t, true);
+				map[v] = nl;
+				foreach (object e in list) if (!(e is Delegate)) nl.Add(CopyValue(e, map));
+				return nl;
+			}
+			if (!IsStubs(t) && !t.IsDefined(typeof(SerializableAttribute), false)) return v;
+			object n;
+			try { n = Activator.CreateInstance(t, true); }
+			catch (MissingMethodException) { n = System.Runtime.Serialization.FormatterServices.GetUninitializedObject(t); }
+			map[v] = n;
+			for (Type bt = t; bt != null && bt != typeof(object); bt = bt.BaseType)
+				foreach (FieldInfo f in bt.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					if (IsStubs(t) ? !typeof(Delegate).IsAssignableFrom(f.FieldType) : IsSerialized(f))
+						f.SetValue(n, CopyValue(f.GetValue(v), map));
+			return n;
+		}
+
+		sealed class RefComparer : IEqualityComparer<object>
+		{
+			public static readonly RefComparer Instance = new RefComparer();
+			public new bool Equals(object a, object b) => ReferenceEquals(a, b);
+			public int GetHashCode(object o) => RuntimeHelpers.GetHashCode(o);
+		}
+
+		// ---- prefab templates (Resources) ----
+
+		internal static GameObject BuildTemplate(string name, IEnumerable<Type> componentTypes)
+		{
+			bool saved = makingTemplate;
+			makingTemplate = true;
+			building++;
+			try
+			{
+				var go = new GameObject(name);
+				foreach (Type t in componentTypes) go.AddComponent(t);
+				FillFields(new[] { go });
+				return go;
+			}
+			finally { building--; makingTemplate = saved; }
+		}
+
+		// ---- the scene and prefab data stand-in ----
+
+		// Fills the null serialized fields of the game's components under these roots (one scene or one prefab).
+		static void FillFields(GameObject[] roots)
+		{
+			var context = new List<Component>();
+			foreach (GameObject r in roots)
+				foreach (Transform t in Hierarchy(r.transform)) context.AddRange(t.gameObject.components);
+			var queue = new Queue<Component>(context.Where(c => !IsStubs(c.GetType())));
+			var filled = new HashSet<Component>();
+			while (queue.Count > 0)
+			{
+				Component c = queue.Dequeue();
+				if (filled.Add(c)) FillObject(c, c.GetType(), c, context, queue, new HashSet<Type>());
+			}
+		}
+
+		static void FillObject(object target, Type type, Component owner, List<Component> context, Queue<Component> queue, HashSet<Type> path)
+		{
+			foreach (FieldInfo f in Fields(type))
+			{
+				if (!IsSerialized(f) || HasAttr(f, "HideInInspector") || f.FieldType.IsValueType || f.GetValue(target) != null) continue;
+				object v = FillValue(f.FieldType, f.Name, owner, context, queue, path);
+				if (v != null) f.SetValue(target, v);
+			}
+		}
+
+		static object FillValue(Type ft, string name, Component owner, List<Component> context, Queue<Component> queue, HashSet<Type> path)
+		{
+			if (ft == typeof(string)) return "";
+			if (ft.IsArray) return Array.CreateInstance(ft.GetElementType(), 0);
+			if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(ft);
+			if (ft.IsAbstract || ft.IsInterface) return null;
+			if (ft == typeof(GameObject)) return NewChild(owner, name, context).gameObject;
+			if (typeof(Component).IsAssignableFrom(ft))
+			{
+				if (IsCoreBase(ft) && !typeof(Transform).IsAssignableFrom(ft)) return null;
+				if (IsStubs(ft))
+				{
+					GameObject child = NewChild(owner, name, context);
+					if (typeof(Transform).IsAssignableFrom(ft)) return child.transform;
+					Component ec = child.AddComponent(ft);
+					context.Add(ec);
+					return ec;
+				}
+				Component found = context.FirstOrDefault(c => c != owner && !c.destroyed && ft.IsInstanceOfType(c));
+				if (found != null) return found;
+				GameObject holder = NewChild(owner, name, context);
+				holder.m_Active = false;
+				Component gc = holder.AddComponent(ft);
+				context.Add(gc);
+				queue.Enqueue(gc);
+				return gc;
+			}
+			if (typeof(Object).IsAssignableFrom(ft)) return Resources.Placeholder(ft, name);
+			if (ft.IsClass && ft.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(ft) && !path.Contains(ft))
+			{
+				object inst;
+				try { inst = Activator.CreateInstance(ft, true); }
+				catch (MissingMethodException) { return null; }
+				if (IsStubs(ft)) return inst;
+				path.Add(ft);
+				FillObject(inst, ft, owner, context, queue, path);
+				path.Remove(ft);
+				return inst;
+			}
+			return null;
+		}
+
+		static GameObject NewChild(Component owner, string name, List<Component> context)
+		{
+			var go = new GameObject(name);
+			go.m_Scene?.roots.Remove(go);
+			go.m_Scene = owner.gameObject.m_Scene;
+			go.m_Transform.m_Parent = owner.transform;
+			owner.transform.m_Children.Add(go.m_Transform);
+			context.Add(go.m_Transform);
+			return go;
+		}
+	}
+}

@@ -1,0 +1,57 @@
+// The engine stand-in's own API (not Unity's): how the host (host/) and the tests drive the stand-in. It starts a
+// fresh world, loads scenes from the host's table and runs frames. Never called from src/.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public static class EngineHost
+	{
+		// Scene name -> the root component types of that scene (one root GameObject per type, named after the type).
+		// An unknown name (null answer) loads an empty scene with a warning.
+		public static Func<string, Type[]> SceneTable;
+
+		// A fresh world: every object destroyed, scenes and DontDestroyOnLoad cleared, time and frame count 0,
+		// Debug's error count 0, PlayerPrefs reloaded; then firstScene is loaded (Single) and one frame runs.
+		public static void Start(string firstScene)
+		{
+			Engine.Reset();
+			Debug.errorCount = 0;
+			PlayerPrefs.Reset();
+			SceneManagement.SceneManager.LoadScene(firstScene);
+			RunFrame();
+		}
+
+		public static void RunFrame() => Engine.RunFrame();
+
+		public static void RunFrames(int n)
+		{
+			for (int i = 0; i < n; i++) Engine.RunFrame();
+		}
+
+		// Frames for that much time at the fixed step (1/30 s of unscaled time each).
+		public static void RunSeconds(float seconds) => RunFrames((int)Math.Ceiling(seconds / Time.Step - 1e-3));
+
+		// Runs frames until the condition holds (checked before each frame); false when maxSeconds pass first.
+		public static bool RunUntil(Func<bool> condition, float maxSeconds)
+		{
+			float end = Time.unscaledTime + maxSeconds;
+			while (!condition())
+			{
+				if (Time.unscaledTime >= end - 1e-4f) return false;
+				Engine.RunFrame();
+			}
+			return true;
+		}
+
+		// Debug errors and exceptions since Start.
+		public static int ErrorCount => Debug.errorCount;
+
+		// Every live object (active or not) of every loaded scene and of DontDestroyOnLoad.
+		public static IEnumerable<GameObject> AllObjects() => Engine.LiveObjects();
+
+		// Sends OnApplicationPause(paused) / OnApplicationQuit to the scripts that have them (the app leaving or ending).
+		public static void Pause(bool paused) => Engine.SendApplicationMessage("OnApplicationPause", paused);
+		public static void Quit() => Engine.SendApplicationMessage("OnApplicationQuit", null);
+	}
+}
