@@ -397,7 +397,12 @@ namespace UnityEngine
 				if (!more)
 				{
 					c.stack.Pop();
-					if (c.stack.Count == 0) { c.done = true; coroutines.Remove(c); return; }
+					if (c.stack.Count == 0)
+					{
+						c.done = true; coroutines.Remove(c);
+						foreach (Coroutine parent in coroutines.ToArray()) if (parent.waitFor == c && !parent.done) Step(parent);
+						return;
+					}
 					continue;
 				}
 				object y = top.Current;
