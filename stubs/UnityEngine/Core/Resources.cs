@@ -22,6 +22,9 @@ namespace UnityEngine
 		public static Object Load(string path, Type systemTypeInstance)
 		{
 			if (path == null) return null;
+			// Untyped: a data file is a TextAsset; else a GameObject (what the untyped callers load: prefabs).
+			if (systemTypeInstance == typeof(Object))
+				systemTypeInstance = DataFile(path) != null && !File.Exists(Path.Combine(Root, path + ".prefab")) ? typeof(TextAsset) : typeof(GameObject);
 			string key = systemTypeInstance.FullName + "|" + path;
 			if (cache.TryGetValue(key, out Object o) && o) return o;
 			return cache[key] = LoadNew(path, systemTypeInstance);
@@ -30,12 +33,6 @@ namespace UnityEngine
 		static Object LoadNew(string path, Type type)
 		{
 			string name = path.Split('/').Last();
-			if (type == typeof(Object))
-			{
-				if (File.Exists(Path.Combine(Root, path + ".prefab"))) type = typeof(GameObject);
-				else if (DataFile(path) != null) type = typeof(TextAsset);
-				else return null;
-			}
 			if (type == typeof(TextAsset))
 			{
 				string file = DataFile(path);
