@@ -72,6 +72,41 @@ namespace UnityEngine
 			Write (LogType.Error, Format (format, args));
 		}
 
+		public static void Log (object message, Object context)
+		{
+			Write (LogType.Log, message);
+		}
+
+		public static void LogWarning (object message, Object context)
+		{
+			Write (LogType.Warning, message);
+		}
+
+		public static void LogError (object message, Object context)
+		{
+			Write (LogType.Error, message);
+		}
+
+		public static void LogException (Exception exception, Object context)
+		{
+			Write (LogType.Exception, exception);
+		}
+
+		public static void LogFormat (Object context, string format, params object[] args)
+		{
+			Write (LogType.Log, Format (format, args));
+		}
+
+		public static void LogWarningFormat (Object context, string format, params object[] args)
+		{
+			Write (LogType.Warning, Format (format, args));
+		}
+
+		public static void LogErrorFormat (Object context, string format, params object[] args)
+		{
+			Write (LogType.Error, Format (format, args));
+		}
+
 		static string Format (string format, object[] args)
 		{
 			if (format == null)
