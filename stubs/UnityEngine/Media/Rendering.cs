@@ -9,8 +9,6 @@ namespace UnityEngine
 	public class Renderer : Component
 	{
 		Material[] m_Materials = { new Material ("Default-Material") };
-		// Like Unity, the first read of material/materials gives this renderer its own copies.
-		bool m_Instanced;
 
 		public bool enabled { get; set; } = true;
 		public int sortingOrder { get; set; }
@@ -18,10 +16,7 @@ namespace UnityEngine
 
 		public Material sharedMaterial {
 			get { return m_Materials.Length > 0 ? m_Materials[0] : null; }
-			set {
-				m_Materials = new Material[] { value };
-				m_Instanced = false;
-			}
+			set { m_Materials = new Material[] { value }; }
 		}
 
 		public Material material {
@@ -37,21 +32,18 @@ namespace UnityEngine
 				Instance ();
 				return (Material[])m_Materials.Clone ();
 			}
-			set {
-				m_Materials = value != null ? (Material[])value.Clone () : new Material[0];
-				m_Instanced = true;
-			}
+			set { m_Materials = value != null ? (Material[])value.Clone () : new Material[0]; }
 		}
 
+		// Like Unity, reading material/materials gives this renderer its own copies of the materials it
+		// shares with others (a copy made of a renderer shares them again until it reads them).
 		void Instance ()
 		{
-			if (m_Instanced)
-				return;
 			for (int i = 0; i < m_Materials.Length; i++) {
-				if (m_Materials[i] != null)
-					m_Materials[i] = new Material (m_Materials[i]);
+				Material m = m_Materials[i];
+				if (m != null && !ReferenceEquals (m.instanceOwner, this))
+					m_Materials[i] = new Material (m) { name = m.name + " (Instance)", instanceOwner = this };
 			}
-			m_Instanced = true;
 		}
 	}
 
@@ -93,6 +85,8 @@ namespace UnityEngine
 	{
 		readonly Dictionary<string, Color> colors = new Dictionary<string, Color> ();
 		readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture> ();
+		// The renderer this material is the own copy of (see Renderer.material).
+		internal Renderer instanceOwner;
 
 		public Shader shader { get; set; }
 
