@@ -109,6 +109,15 @@ namespace UnityEngine
 			}
 		}
 
+		// An array of the asked type (as Unity returns), so that callers may cast it to T[].
+		internal static Object[] ToArray(this IEnumerable<Object> found, Type type)
+		{
+			Object[] list = found.ToArray();
+			var arr = (Object[])Array.CreateInstance(type.IsSubclassOf(typeof(Object)) || type == typeof(Object) ? type : typeof(Object), list.Length);
+			Array.Copy(list, arr, list.Length);
+			return arr;
+		}
+
 		internal static void DontDestroyOnLoad(Object target)
 		{
 			GameObject go = target as GameObject ?? (target as Component)?.gameObject;
@@ -300,7 +309,7 @@ namespace UnityEngine
 				foreach (SceneData s in scenes.ToArray()) UnloadScene(s);
 			var data = new SceneData { name = name, isLoaded = true };
 			scenes.Add(data);
-			if (mode == LoadSceneMode.Single || activeScene == null) { activeScene = data; Time.levelLoadTime = Time.time; }
+			if (mode == LoadSceneMode.Single || activeScene == null) activeScene = data;
 			SceneData saved = targetScene;
 			building++;
 			targetScene = data;
@@ -321,10 +330,7 @@ namespace UnityEngine
 			s.isLoaded = false;
 			scenes.Remove(s);
 			if (activeScene == s) activeScene = scenes.FirstOrDefault();
-			SceneManager.RaiseUnloaded(s);
 		}
-
-		internal static string[] SceneNames() => new string[0];
 
 		// ---- coroutines ----
 
@@ -421,9 +427,6 @@ namespace UnityEngine
 
 		internal static void CancelInvoke(MonoBehaviour mb, string method) =>
 			invokes.RemoveAll(i => i.target == (object)mb && (method == null || i.method == method));
-
-		internal static bool IsInvoking(MonoBehaviour mb, string method) =>
-			invokes.Any(i => i.target == (object)mb && (method == null || i.method == method));
 
 		static void RunInvokes()
 		{

@@ -28,10 +28,7 @@ namespace UnityEngine
 		public void InvokeRepeating(string methodName, float time, float repeatRate) => Engine.AddInvoke(this, methodName, time, repeatRate);
 		public void CancelInvoke() => Engine.CancelInvoke(this, null);
 		public void CancelInvoke(string methodName) => Engine.CancelInvoke(this, methodName);
-		public bool IsInvoking() => Engine.IsInvoking(this, null);
-		public bool IsInvoking(string methodName) => Engine.IsInvoking(this, methodName);
 
-		public static void print(object message) => Debug.Log(message);
 	}
 
 	public class YieldInstruction { }
@@ -105,19 +102,11 @@ namespace UnityEngine
 		public bool isDone => m_Done;
 		public float progress => m_Done ? 1f : 0.9f;
 		public bool allowSceneActivation { get; set; } = true;
-		public int priority { get; set; }
-		public event Action<AsyncOperation> completed
-		{
-			add { if (m_Done) value(this); else m_Completed += value; }
-			remove { m_Completed -= value; }
-		}
-		Action<AsyncOperation> m_Completed;
 		internal void Finish()
 		{
 			if (m_Done) return;
 			onFinish?.Invoke();
 			m_Done = true;
-			m_Completed?.Invoke(this);
 		}
 	}
 

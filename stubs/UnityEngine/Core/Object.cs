@@ -45,13 +45,12 @@ namespace UnityEngine
 
 		public static void Destroy(Object obj) => Engine.Destroy(obj, 0f);
 		public static void Destroy(Object obj, float t) => Engine.Destroy(obj, t);
-		public static void DestroyImmediate(Object obj) => Engine.DestroyNow(obj);
 		public static void DontDestroyOnLoad(Object target) => Engine.DontDestroyOnLoad(target);
 
 		public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
 		public static Object FindObjectOfType(Type type) => Engine.FindObjects(type, false).FirstOrDefault();
 		public static T[] FindObjectsOfType<T>() where T : Object => Engine.FindObjects(typeof(T), false).Cast<T>().ToArray();
-		public static Object[] FindObjectsOfType(Type type) => Engine.FindObjects(type, false).ToArray();
+		public static Object[] FindObjectsOfType(Type type) => Engine.FindObjects(type, false).ToArray(type);
 	}
 
 	// A text or binary file under Resources (see Resources.Load).

@@ -80,8 +80,7 @@ namespace UnityEngine
 			return types[fullName] = t;
 		}
 
-		public static ResourceRequest LoadAsync(string path) => LoadAsync(path, typeof(Object));
-		public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
+				public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
 		public static ResourceRequest LoadAsync(string path, Type type)
 		{
 			var r = new ResourceRequest { m_Asset = Load(path, type) };
@@ -91,8 +90,7 @@ namespace UnityEngine
 
 		// Every asset of that type in the folder Resources/<path> (text files and prefab manifests; other assets: none).
 		public static T[] LoadAll<T>(string path) where T : Object => LoadAll(path, typeof(T)).Cast<T>().ToArray();
-		public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
-		public static Object[] LoadAll(string path, Type type)
+		static Object[] LoadAll(string path, Type type)
 		{
 			string dir = Path.Combine(Root, path);
 			if (!Directory.Exists(dir)) return new Object[0];
@@ -109,11 +107,9 @@ namespace UnityEngine
 			Engine.QueueOperation(op);
 			return op;
 		}
-		public static void UnloadAsset(Object assetToUnload) { }
 
 		// Every object of that type, inactive ones and loaded assets too.
 		public static Object[] FindObjectsOfTypeAll(Type type) =>
-			Engine.FindObjects(type, true).Concat(cache.Values.Where(o => o && type.IsInstanceOfType(o))).ToArray();
-		public static T[] FindObjectsOfTypeAll<T>() where T : Object => FindObjectsOfTypeAll(typeof(T)).Cast<T>().ToArray();
+			Engine.FindObjects(type, true).Concat(cache.Values.Where(o => o && type.IsInstanceOfType(o))).ToArray(type);
 	}
 }

@@ -23,33 +23,21 @@ namespace UnityEngine.SceneManagement
 {
 	public enum LoadSceneMode { Single = 0, Additive = 1 }
 
-	public struct Scene : IEquatable<Scene>
+	public struct Scene
 	{
 		internal readonly SceneData data;
 		internal Scene(SceneData data) { this.data = data; }
 
 		public string name => data?.name;
 		public bool isLoaded => data != null && data.isLoaded;
-		public int handle => data?.handle ?? 0;
-		public int rootCount => data == null ? 0 : data.roots.Count(g => !g.destroyed);
 		public bool IsValid() => data != null;
 		public GameObject[] GetRootGameObjects() => data == null ? new GameObject[0] : data.roots.Where(g => !g.destroyed).ToArray();
-
-		public static bool operator ==(Scene a, Scene b) => a.data == b.data;
-		public static bool operator !=(Scene a, Scene b) => a.data != b.data;
-		public bool Equals(Scene other) => data == other.data;
-		public override bool Equals(object o) => o is Scene s && Equals(s);
-		public override int GetHashCode() => handle;
 	}
 
 	public static class SceneManager
 	{
 		public static event Action<Scene, LoadSceneMode> sceneLoaded;
-		public static event Action<Scene> sceneUnloaded;
-		public static event Action<Scene, Scene> activeSceneChanged;
 
-		public static int sceneCount => Engine.scenes.Count;
-		public static Scene GetSceneAt(int index) => new Scene(Engine.scenes[index]);
 		public static Scene GetActiveScene() => new Scene(Engine.activeScene);
 		public static Scene GetSceneByName(string name) => new Scene(Engine.scenes.FirstOrDefault(s => s.name == name));
 
@@ -58,7 +46,6 @@ namespace UnityEngine.SceneManagement
 			if (scene.data == null || !scene.data.isLoaded) return false;
 			Scene old = GetActiveScene();
 			Engine.activeScene = scene.data;
-			if (old.data != scene.data) activeSceneChanged?.Invoke(old, scene);
 			return true;
 		}
 
@@ -85,8 +72,7 @@ namespace UnityEngine.SceneManagement
 			return op;
 		}
 
+		internal static void ClearEvents() => sceneLoaded = null;
 		internal static void RaiseLoaded(SceneData s, LoadSceneMode mode) => sceneLoaded?.Invoke(new Scene(s), mode);
-		internal static void RaiseUnloaded(SceneData s) => sceneUnloaded?.Invoke(new Scene(s));
-		internal static void ClearEvents() { sceneLoaded = null; sceneUnloaded = null; activeSceneChanged = null; }
 	}
 }

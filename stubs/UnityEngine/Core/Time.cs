@@ -12,11 +12,7 @@ namespace UnityEngine
 		public static float unscaledTime { get; internal set; }
 		public static float unscaledDeltaTime { get; internal set; }
 		public static float realtimeSinceStartup => unscaledTime;
-		public static float timeSinceLevelLoad => time - levelLoadTime;
-		internal static float levelLoadTime;
-		public static float fixedTime => time;
 		public static float fixedDeltaTime { get; set; } = 0.02f;
-		public static float smoothDeltaTime => deltaTime;
 		public static int frameCount { get; internal set; }
 		public static float timeScale
 		{
@@ -26,7 +22,7 @@ namespace UnityEngine
 
 		internal static void Reset()
 		{
-			time = deltaTime = unscaledTime = unscaledDeltaTime = levelLoadTime = 0;
+			time = deltaTime = unscaledTime = unscaledDeltaTime = 0;
 			frameCount = 0;
 			m_TimeScale = 1f;
 			fixedDeltaTime = 0.02f;

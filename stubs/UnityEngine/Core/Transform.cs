@@ -45,8 +45,6 @@ namespace UnityEngine
 		public int childCount => m_Children.Count;
 		public Transform GetChild(int index) => m_Children[index];
 		public IEnumerator GetEnumerator() => m_Children.ToArray().GetEnumerator();
-		public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t.m_Parent) if (t == p) return true; return false; }
-		public void DetachChildren() { foreach (Transform c in m_Children.ToArray()) c.SetParent(null, true); }
 
 		// A direct child by name, or a path of names ("a/b"); inactive children too.
 		public Transform Find(string n)
@@ -62,7 +60,6 @@ namespace UnityEngine
 			}
 			return t;
 		}
-		public Transform FindChild(string n) => Find(n);
 
 		public int GetSiblingIndex() => m_Parent == null ? Engine.RootIndex(this) : m_Parent.m_Children.IndexOf(this);
 		public void SetSiblingIndex(int index)
@@ -92,8 +89,6 @@ namespace UnityEngine
 		public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
 		public Vector3 lossyScale => m_Parent == null ? m_LocalScale : Vector3.Scale(m_Parent.lossyScale, m_LocalScale);
 		public Vector3 up => rotation * Vector3.up;
-		public Vector3 right => rotation * Vector3.right;
-		public Vector3 forward => rotation * Vector3.forward;
 
 		static Quaternion Inverse(Quaternion q) => new Quaternion(-q.x, -q.y, -q.z, q.w);
 		public Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(lossyScale, p);
@@ -103,7 +98,6 @@ namespace UnityEngine
 			return new Vector3(Div(v.x, s.x), Div(v.y, s.y), Div(v.z, s.z));
 		}
 		public Vector3 TransformDirection(Vector3 d) => rotation * d;
-		public Vector3 InverseTransformDirection(Vector3 d) => Inverse(rotation) * d;
 
 		public void Translate(Vector3 translation) => Translate(translation, Space.Self);
 		public void Translate(Vector3 translation, Space relativeTo) => position += relativeTo == Space.World ? translation : TransformDirection(translation);
@@ -118,18 +112,13 @@ namespace UnityEngine
 		}
 		public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z), Space.Self);
 		public void Rotate(float x, float y, float z, Space relativeTo) => Rotate(new Vector3(x, y, z), relativeTo);
-		public void Rotate(Vector3 axis, float angle) => Rotate(axis, angle, Space.Self);
-		public void Rotate(Vector3 axis, float angle, Space relativeTo) => Rotate(axis.normalized * angle, relativeTo);
 		public void LookAt(Transform target) => LookAt(target.position);
 		public void LookAt(Vector3 worldPosition) => rotation = Quaternion.LookRotation(worldPosition - position);
-		public void LookAt(Transform target, Vector3 worldUp) => LookAt(target.position);
-		public void LookAt(Vector3 worldPosition, Vector3 worldUp) => LookAt(worldPosition);
 	}
 
 	public sealed class RectTransform : Transform
 	{
 		public enum Axis { Horizontal = 0, Vertical = 1 }
-		public enum Edge { Left = 0, Right = 1, Top = 2, Bottom = 3 }
 
 		internal Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f), m_AnchorMax = new Vector2(0.5f, 0.5f);
 		internal Vector2 m_Pivot = new Vector2(0.5f, 0.5f), m_SizeDelta = new Vector2(100, 100);
@@ -146,28 +135,10 @@ namespace UnityEngine
 			set => m_LocalPosition = new Vector3(value.x, value.y, m_LocalPosition.z);
 		}
 		public Vector3 anchoredPosition3D { get => m_LocalPosition; set => m_LocalPosition = value; }
-		public Vector2 offsetMin
-		{
-			get => anchoredPosition - Vector2.Scale(m_SizeDelta, m_Pivot);
-			set { Vector2 d = value - offsetMin; m_SizeDelta -= d; anchoredPosition += Vector2.Scale(d, Vector2.one - m_Pivot); }
-		}
-		public Vector2 offsetMax
-		{
-			get => anchoredPosition + Vector2.Scale(m_SizeDelta, Vector2.one - m_Pivot);
-			set { Vector2 d = value - offsetMax; m_SizeDelta += d; anchoredPosition += Vector2.Scale(d, m_Pivot); }
-		}
 		public Rect rect => new Rect(-m_Pivot.x * m_SizeDelta.x, -m_Pivot.y * m_SizeDelta.y, m_SizeDelta.x, m_SizeDelta.y);
 		public void SetSizeWithCurrentAnchors(Axis axis, float size)
 		{
 			if (axis == Axis.Horizontal) m_SizeDelta.x = size; else m_SizeDelta.y = size;
-		}
-		public void GetWorldCorners(Vector3[] fourCornersArray)
-		{
-			Rect r = rect;
-			fourCornersArray[0] = TransformPoint(new Vector3(r.xMin, r.yMin));
-			fourCornersArray[1] = TransformPoint(new Vector3(r.xMin, r.yMax));
-			fourCornersArray[2] = TransformPoint(new Vector3(r.xMax, r.yMax));
-			fourCornersArray[3] = TransformPoint(new Vector3(r.xMax, r.yMin));
 		}
 	}
 }
