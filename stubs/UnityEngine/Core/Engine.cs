@@ -265,7 +265,7 @@ namespace UnityEngine
 		{
 			foreach (MonoBehaviour mb in behaviours.ToArray())
 			{
-				if (mb.IsDestroyed || !mb.awoken) continue;
+				if (mb.IsDestroyed || !mb.awoken || !mb.gameObject.activeInHierarchy) continue;
 				MethodInfo m = FindMethod(mb.GetType(), name, arg == null ? 0 : 1);
 				if (m != null) Call(mb, m, arg == null ? null : new[] { arg });
 			}
@@ -278,7 +278,8 @@ namespace UnityEngine
 				if (!p.op.allowSceneActivation) break;
 				pendingLoads.Remove(p);
 				p.op.onFinish = () => LoadSceneNow(p.name, p.mode);
-				p.op.Finish();
+				try { p.op.Finish(); }
+				catch (Exception ex) { Debug.LogException(ex.InnerException ?? ex); }
 			}
 			foreach (AsyncOperation op in operations.ToArray())
 				if (op.readyFrame <= Time.frameCount) { operations.Remove(op); op.Finish(); }
