@@ -1,0 +1,10 @@
+/// <summary>
+/// What the boot dialog's button does.
+/// </summary>
+public enum DialogAction
+{
+    EXIT,
+    HELP,
+    PERMISSION,
+    WIFI
+}
