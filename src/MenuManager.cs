@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using Core;
 using Core.Network;
 using static Core.Class.GameConfig;
+using GameConfigData = Core.Class.GameConfig.Data;
 using Core.Class.SaveGame;
 
 using Facebook.Unity;

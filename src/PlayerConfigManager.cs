@@ -8,6 +8,7 @@ using GooglePlayGames.BasicApi;
 using Core;
 using Core.Class;
 using Core.Class.Heroes;
+using SaveGame = Core.Class.SaveGame;
 using Core.Network;
 using Facebook.Unity;
 

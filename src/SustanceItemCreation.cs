@@ -30,7 +30,7 @@ public class SustanceItemCreation : MonoBehaviour {
 	public Button button;
 	public GameObject highlighted;
 	public Image background;
-	public enum CreationType {Cube, Gems, Token};
+	public enum CreationType {Cube, Gems, Token, X};
 	public CreationType type;
 
 	[HideInInspector]

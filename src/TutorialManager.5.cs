@@ -11,6 +11,7 @@ using SmartLocalization;
 using Core;
 using Core.Network;
 using Core.Class;
+using SaveGame = Core.Class.SaveGame;
 
 public partial class TutorialManager : MonoBehaviour {
 	public IEnumerator iSelectJohnDoe()

@@ -25,6 +25,7 @@ public partial class TutorialManager : MonoBehaviour
     /// </summary>
     public enum MainSteps
     {
+        None = -1,     // nothing started yet
         Welcome,
         WelcomeNew,
         WelcomeBack,
@@ -533,6 +534,16 @@ public partial class TutorialManager : MonoBehaviour
     [System.Serializable]
     public class TutorialProgress
     {
+        /// <summary>
+        /// Values of Definition.StepConfig.status.
+        /// </summary>
+        public enum Status
+        {
+            Locked = 0,
+            Available = 1,
+            Completed = 2
+        }
+
         public string playerID = null;
         public Dictionary<MainSteps, TutorialManager.Definition.StepConfig> progress = null;
 

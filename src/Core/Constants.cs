@@ -246,5 +246,40 @@ namespace Core
 		public static int ANALYTICS_MAX_ENEMIES = 5;
 
 		public static string EVENT_MULTICOSMUS = "multicosmus";
+
+		// Reward keys (RewardItem.key) and subs, as the server sends them
+		public const string ITEM_HERO				= "hero";
+		public const string ITEM_TOKEN				= "token";
+		public const string ITEM_CRYSTAL			= "ingame";		// hero crystal: the hero's ingame icon
+		public const string ITEM_STACK				= "stack";
+		public const string ITEM_CLAN				= "clan";
+		public const string ITEM_RUNE				= "rune";
+		public const string ITEM_RUNE2				= "runeSet";
+		public const string ITEM_XP					= "xp";
+		public const string ITEM_PACK				= "pack";
+		public const string ITEM_CURRENCY_GEMS		= "currency";
+		public const string ITEM_CURRENCY_CUBE		= "cube";
+		public const string ITEM_CURRENCY_CRYSTAL	= "crystal";
+
+		// Analytics keys (same strings as the reward keys and currency subs)
+		public const string HERO_KEY				= "hero";
+		public const string RUNE_KEY				= "rune";
+		public const string IAP_KEY					= "IAP";
+		public const string ARTEFACT_KEY			= "artefact";
+		public const string STORE_CURRENCY_TYPE		= "currency";
+		public const string STORE_TOKEN_TYPE		= "token";
+		public const string STORE_CRYSTAL_TYPE		= "crystal";
+		public const string STORE_CUBE_TYPE			= "cube";
+		public const string STORE_CUBE_BASIC		= "XBasic";
+		public const string STORE_CUBE_PREMIUM		= "XPremium";
+		public const string STORE_HONOR_TYPE		= "honor";
+		public const string GAME_EVENT_REWARD_CURRENCY		= "currency";
+		public const string GAME_EVENT_REWARD_GOLD			= "gold";
+		public const string GAME_EVENT_REWARD_RESOURCE_GEMS	= "gems";
+		public const string GAME_EVENT_REWARD_ENERGY		= "energy";
+		public const string GAME_EVENT_REWARD_ENERGYCAP		= "energyCap";
+		public const string GAME_EVENT_REWARD_AT			= "arenaTickets";
+		public const string GAME_EVENT_REWARD_TC			= "towerCoins";
+		public const string SPECIALS_KC						= "quickKey";
 	}
 }

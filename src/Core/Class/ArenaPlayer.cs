@@ -14,6 +14,16 @@ namespace Core.Class
 	public class ArenaPlayer
 	{
 		public Data data;
+
+		/// <summary>
+		/// Season divisions, as indexes of ArenaPlayerInfo.badges (division 0 is the top one).
+		/// </summary>
+		public enum season_division_keys
+		{
+			GOLD = 0,
+			SILVER = 1,
+			BRONZE = 2
+		}
 		
 		#region Methods
 
