@@ -1,0 +1,38 @@
+// Stand-in for Unity Ads (UnityEngine.Advertisements): no ad is ever ready, and showing one ends failed.
+using System;
+
+namespace UnityEngine.Advertisements
+{
+	public enum ShowResult
+	{
+		Failed,
+		Skipped,
+		Finished,
+	}
+
+	public class ShowOptions
+	{
+		public Action<ShowResult> resultCallback { get; set; }
+		public string gamerSid { get; set; }
+	}
+
+	public static class Advertisement
+	{
+		public static bool isInitialized { get; private set; }
+
+		public static void Initialize(string gameId, bool testMode)
+		{
+			isInitialized = true;
+		}
+
+		public static bool IsReady()
+		{
+			return false;
+		}
+
+		public static void Show(string placementId, ShowOptions showOptions)
+		{
+			if (showOptions != null && showOptions.resultCallback != null) showOptions.resultCallback(ShowResult.Failed);
+		}
+	}
+}
