@@ -13,16 +13,12 @@ namespace UnityEngine.Advertisements
 	public class ShowOptions
 	{
 		public Action<ShowResult> resultCallback { get; set; }
-		public string gamerSid { get; set; }
 	}
 
 	public static class Advertisement
 	{
-		public static bool isInitialized { get; private set; }
-
 		public static void Initialize(string gameId, bool testMode)
 		{
-			isInitialized = true;
 		}
 
 		public static bool IsReady()

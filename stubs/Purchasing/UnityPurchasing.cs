@@ -2,7 +2,6 @@
 // later with the products the ConfigurationBuilder names; every purchase ends, one frame later, with
 // OnPurchaseFailed (unpaid). Only a test's own call (StandInStore.NextPurchaseSucceeds) makes one succeed.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -112,11 +111,6 @@ namespace UnityEngine.Purchasing
 		{
 			return products.FirstOrDefault(p => p.definition.id == id);
 		}
-
-		public Product WithStoreSpecificID(string id)
-		{
-			return products.FirstOrDefault(p => p.definition.storeSpecificId == id);
-		}
 	}
 
 	public class PurchaseEventArgs
@@ -168,37 +162,6 @@ namespace UnityEngine.Purchasing
 		}
 	}
 
-	/// <summary>A product's ids in the stores.</summary>
-	public class IDs : IEnumerable<KeyValuePair<string, string>>
-	{
-		private readonly Dictionary<string, string> ids = new Dictionary<string, string>();
-
-		public void Add(string id, params string[] stores)
-		{
-			foreach (string store in stores) ids[store] = id;
-		}
-
-		public IEnumerator<KeyValuePair<string, string>> GetEnumerator()
-		{
-			return ids.GetEnumerator();
-		}
-
-		IEnumerator IEnumerable.GetEnumerator()
-		{
-			return GetEnumerator();
-		}
-	}
-
-	public static class GooglePlay
-	{
-		public const string Name = "GooglePlay";
-	}
-
-	public static class AppleAppStore
-	{
-		public const string Name = "AppleAppStore";
-	}
-
 	public class ConfigurationBuilder
 	{
 		private readonly List<ProductDefinition> definitions = new List<ProductDefinition>();
@@ -217,21 +180,8 @@ namespace UnityEngine.Purchasing
 
 		public ConfigurationBuilder AddProduct(string id, ProductType type)
 		{
-			return AddProduct(id, type, null);
-		}
-
-		public ConfigurationBuilder AddProduct(string id, ProductType type, IDs storeIDs)
-		{
 			definitions.RemoveAll(d => d.id == id);
-			string storeId = id;
-			if (storeIDs != null)
-			{
-				foreach (var pair in storeIDs)
-				{
-					if (pair.Key == GooglePlay.Name) storeId = pair.Value;
-				}
-			}
-			definitions.Add(new ProductDefinition(id, storeId, type));
+			definitions.Add(new ProductDefinition(id, type));
 			return this;
 		}
 
