@@ -5,12 +5,10 @@ using System;
 public class AndroidPermissionCallback
 {
 	private readonly Action<string> onGranted;
-	private readonly Action<string> onDenied;
 
 	public AndroidPermissionCallback(Action<string> onGrantedCallback, Action<string> onDeniedCallback)
 	{
 		onGranted = onGrantedCallback;
-		onDenied = onDeniedCallback;
 	}
 
 	internal void Granted(string permission)

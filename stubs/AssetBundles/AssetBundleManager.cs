@@ -7,9 +7,9 @@ using UnityEngine;
 
 namespace AssetBundles
 {
+	/// <summary>A bundle in memory: never one here.</summary>
 	public class LoadedAssetBundle
 	{
-		public AssetBundle m_AssetBundle;
 	}
 
 	public abstract class AssetBundleLoadOperation : IEnumerator

@@ -9,7 +9,6 @@ public interface IGooglePlayObbDownloader
 
 	string GetExpansionFilePath();
 	string GetMainOBBPath();
-	string GetPatchOBBPath();
 	void FetchOBB();
 }
 
@@ -33,11 +32,6 @@ public class GooglePlayObbDownloadManager
 		}
 
 		public string GetMainOBBPath()
-		{
-			return null;
-		}
-
-		public string GetPatchOBBPath()
 		{
 			return null;
 		}
