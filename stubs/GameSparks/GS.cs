@@ -183,6 +183,8 @@ namespace GameSparks.Core
 		{
 			if (runner == null)
 			{
+				// None yet, or the engine started again and destroyed it with what was pending.
+				pending.Clear();
 				var go = new GameObject("GameSparks (stand-in)");
 				UnityEngine.Object.DontDestroyOnLoad(go);
 				runner = go.AddComponent<GSFrames>();
