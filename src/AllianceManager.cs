@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using Core;
-using Core.ChatLog;
+using static Core.ChatLog;
 using Core.Network;
 using UnityEngine;
 using UnityEngine.UI;

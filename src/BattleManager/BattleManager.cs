@@ -11,7 +11,7 @@ using Core.Class.Level;
 using BattleManager.UI;
 using Core.Class.Chapters;
 using Assets.Core.Class.Tower;
-using Assets.Core.Class.Tower.Tower;
+using static Assets.Core.Class.Tower.Tower;
 
 using UnityEngine;
 using UnityEngine.UI;
