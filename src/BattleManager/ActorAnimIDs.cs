@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 
 namespace BattleManager
@@ -19,25 +18,26 @@ namespace BattleManager
 
 		public ActorAnimIDs(Animator animator)
 		{
-			HashSet<string> triggers = new HashSet<string>();
-			if(animator != null && animator.parameters != null)
-			{
-				foreach (AnimatorControllerParameter p in animator.parameters)
-				{
-					if(p.type == AnimatorControllerParameterType.Trigger)
-					{
-						triggers.Add(p.name);
-					}
-				}
-			}
-
-			damaged0 = triggers.Contains("damaged0") ? "damaged0" : null;
-			damaged1 = triggers.Contains("damaged1") ? "damaged1" : null;
+			damaged0 = find(animator, "damaged0");
+			damaged1 = find(animator, "damaged1");
 			dead0 = "dead0";
-			dead1 = triggers.Contains("dead1") ? "dead1" : dead0;
-			fatalityBoss = triggers.Contains("fatalityBoss") ? "fatalityBoss" : null;
-			fatalityBurn = triggers.Contains("fatalityBurn") ? "fatalityBurn" : null;
-			fatalityXRay = triggers.Contains("fatalityXRay") ? "fatalityXRay" : null;
+			dead1 = find(animator, "dead1") ?? dead0;
+			fatalityBoss = find(animator, "fatalityBoss");
+			fatalityBurn = find(animator, "fatalityBurn");
+			fatalityXRay = find(animator, "fatalityXRay");
+		}
+
+		/// <summary>
+		/// The name when the animator has that animation (layer 0, as ActorScript.PlayAnimationSafe
+		/// checks), else null.
+		/// </summary>
+		static string find(Animator animator, string name)
+		{
+			if(animator != null && animator.HasState(0, Animator.StringToHash(name)))
+			{
+				return name;
+			}
+			return null;
 		}
 	}
 }
