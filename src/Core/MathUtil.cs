@@ -23,7 +23,7 @@ namespace Core
 			return success;
 		}
 
-		public static Vector3 NewVector3(Vector3 v)
+		public static Vector3 NewVector3(this Vector3 v)
 		{
 			return new Vector3(v.x, v.y, v.z);
 		}

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 using Assets.Core.Class.SaveGame;
 using Core.Class.Heroes;
@@ -20,6 +21,7 @@ namespace Core.Class.SaveGame
 		public int training;                // Training start time (s), 0 when not training
 		public int[] skills;
 		public SavedRuneInfo[] runes;
+		public Dictionary<string, int> artefacts;   // Arena defenders: artefact levels
 
 		public Sprite getIcon()
 		{
