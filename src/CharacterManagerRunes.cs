@@ -42,11 +42,6 @@ public class CharacterManagerRunes : MonoBehaviour
             return;
         }
         App.PlayUI(AudioCommon.ui_generic_click);
-        if (!App.getTutorialManager().expectedEvent(TutorialManager.Events.RuneSelected))
-        {
-            return;
-        }
-
         characterManager.CharacterUI.SetActive(false);
         characterManager.ScenarioUI.SetActive(false);
         runeManager.InitSetup();

@@ -9,16 +9,16 @@ public class ScrollRectEnsureVisible : MonoBehaviour
     public ScrollRect scrollRect;
 
     /// <summary>
-    /// The row's place among the content's children sets the scroll position: the first row is
-    /// the top (1), the last the bottom (0).
+    /// The row's place among the rows of the list sets the scroll position: the first row is the
+    /// top (1), the last the bottom (0).
     /// </summary>
     public void CenterOnItem(RectTransform target)
     {
-        if (target == null || scrollRect == null || scrollRect.content == null)
+        if (target == null || scrollRect == null || target.parent == null)
         {
             return;
         }
-        int count = scrollRect.content.childCount;
+        int count = target.parent.childCount;
         if (count < 2)
         {
             return;
