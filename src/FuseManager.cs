@@ -9,6 +9,7 @@ using Core.Network;
 using Core.Class.SaveGame;
 using static Core.Class.GameConfig;
 using Core.Class;
+using UI;
 
 public class FuseManager : Runner
 {

@@ -5,13 +5,10 @@ using System.Collections.Generic;
 using System;
 using UnityEngine.SceneManagement;
 
-using DBManager = Core.Manager.Database.DBManager;
 
 using Constants = Core.Constants;
 using Core.Class;
 using Core.Class.Heroes;
-using Core.Class.Items.Sellables;
-using Core.Class.Exceptions;
 
 #pragma warning disable CS0414
 #pragma warning disable 0414, 0109
@@ -793,7 +790,7 @@ public class UI_BuilderItem : MonoBehaviour
 
 			case "minimap":
 				//Only event mission type can use this function
-				if (myEvent.type != EventMissionType.DEF)
+				if (myEvent.type != EventList.EventClass.minimap)
 				{
 					Debug.Log("UI Builder Error!\nInvalid action 'minimap' for event type:" + myEvent.type.ToString());
 					break;
