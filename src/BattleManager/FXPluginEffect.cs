@@ -1,7 +1,6 @@
 using UnityEngine;
 using Core;
 using Core.Class.Heroes;
-using PanelNodeType = BattleManager.UI.PanelNodeType;
 
 namespace BattleManager {
     [AddComponentMenu("[ PeltaVex ]/FX Node/FX-Plugin-Effect")]

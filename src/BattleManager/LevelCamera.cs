@@ -4,10 +4,8 @@ using System.Collections;
 using BattleManager.UI;
 using Core;
 using Core.Helpers;
-using Core.Events;
 using Core.Simulation;
 using Core.Class;
-using Core.Class.Status;
 using Core.Class.Heroes;
 
 namespace BattleManager

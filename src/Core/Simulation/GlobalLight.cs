@@ -1,7 +1,7 @@
 using System.Collections;
 using UnityEngine;
 
-namespace BattleManager
+namespace Core.Simulation
 {
 	/// <summary>
 	/// Scene ambient light of a level: sceneLight is the light set in the inspector, baseLight the
