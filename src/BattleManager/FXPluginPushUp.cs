@@ -1,3 +1,4 @@
+using UnityEngine;
 using Core;
 using Core.Class.Heroes;
 using UI;
