@@ -260,17 +260,6 @@ namespace UnityEngine
 			}
 		}
 
-		// OnApplicationPause(bool) / OnApplicationQuit to every live script that has them.
-		internal static void SendApplicationMessage(string name, object arg)
-		{
-			foreach (MonoBehaviour mb in behaviours.ToArray())
-			{
-				if (mb.IsDestroyed || !mb.awoken || !mb.gameObject.activeInHierarchy) continue;
-				MethodInfo m = FindMethod(mb.GetType(), name, arg == null ? 0 : 1);
-				if (m != null) Call(mb, m, arg == null ? null : new[] { arg });
-			}
-		}
-
 		static void ProcessLoads()
 		{
 			foreach (PendingLoad p in pendingLoads.ToArray())

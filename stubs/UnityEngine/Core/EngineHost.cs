@@ -50,8 +50,5 @@ namespace UnityEngine
 		// Every live object (active or not) of every loaded scene and of DontDestroyOnLoad.
 		public static IEnumerable<GameObject> AllObjects() => Engine.LiveObjects();
 
-		// Sends OnApplicationPause(paused) / OnApplicationQuit to the scripts that have them (the app leaving or ending).
-		public static void Pause(bool paused) => Engine.SendApplicationMessage("OnApplicationPause", paused);
-		public static void Quit() => Engine.SendApplicationMessage("OnApplicationQuit", null);
 	}
 }
