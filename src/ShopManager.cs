@@ -924,7 +924,7 @@ public class ShopManager : MonoBehaviour
     /// <summary>
     /// For market and tower queries, serverRewards is read without a null check.
     /// </summary>
-    public void OnNetworkResponse (string query, Core.Network.NetworkManager.NetworkResponse response, string uid, Core.ServerRewards serverRewards)
+    public void OnNetworkResponse (string query, Core.Network.NetworkManager.NetworkResponse response, string uid, Core.ServerRewards serverRewards = null)
     {
         // Any error releases the pending UID and resyncs the counters, so the item can be tapped
         // again.
@@ -1195,7 +1195,7 @@ public class ShopManager : MonoBehaviour
     /// Each counter gets the difference between the saved value and the value it shows, so a
     /// repeated sync adds nothing.
     /// </summary>
-    public void SyncUI(Core.ServerRewards serverRewards, bool showFX)
+    public void SyncUI(Core.ServerRewards serverRewards, bool showFX = true)
     {
         SaveGame saveGame = Core.App.getSaveGame();
         goldCounter.onCoinReceived(Core.App.getNID(), saveGame.getGold() - goldCounter.value, showFX);

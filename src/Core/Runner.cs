@@ -171,7 +171,7 @@ namespace Core
 			return true;
 		}
 
-		public virtual bool OnNetworkResponse(string query, NetworkManager.NetworkResponse response, string uid, ServerRewards serverReward)
+		public virtual bool OnNetworkResponse(string query, NetworkManager.NetworkResponse response, string uid, ServerRewards serverReward = null)
 		{
 			return false;
 		}
@@ -180,7 +180,7 @@ namespace Core
 			return false;
 		}
 
-		public virtual bool OnAction(string key, GameObject sender){
+		public virtual bool OnAction(string key, GameObject sender = null){
 			Debug.LogFormat ("<b>Runner - {0} Event Received\n</b>Action: {1} from {2}", name, key, sender == null ? "?" : sender.name);
 			return true;
 		}
