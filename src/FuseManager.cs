@@ -1604,11 +1604,11 @@ public class FuseManager : Runner
                 // The tutorial steps move to their confirm state with silent sync, so no extra
                 // network round trip happens mid-animation.
                 if (App.getTutorialManager().TutorialStepInProgress(TutorialManager.MainSteps.Fusion)){
-                    App.getTutorialManager().SetStatus(TutorialManager.MainSteps.FusionConfirm, silentSync: true, silentRollback: true, silentCommit: true);
+                    App.getTutorialManager().SetStatus(TutorialManager.MainSteps.FusionConfirm);
                 }
 
                 if (App.getTutorialManager().TutorialStepInProgress(TutorialManager.MainSteps.FusionSkillIntro)){
-                    App.getTutorialManager().SetStatus(TutorialManager.MainSteps.FusionSkillConfirm, silentSync: true, silentRollback: true, silentCommit: true);
+                    App.getTutorialManager().SetStatus(TutorialManager.MainSteps.FusionSkillConfirm);
                 }
 
                 ServerRewards sRewards = Util.JSON_Deserialize<ServerRewards>(response.Data);
@@ -2136,7 +2136,7 @@ public class FuseManager : Runner
     public override void SyncUI(ServerRewards serverRewards, bool showFX)
     {
         var saveGame = Core.App.getSaveGame();
-        goldCounter.onCoinReceived(Core.App.getNID(), saveGame.getGold()-goldCounter.value, animation: true);
+        goldCounter.onCoinReceived(Core.App.getNID(), saveGame.getGold()-goldCounter.value, showParticles: true);
     }
 
     /// <summary>

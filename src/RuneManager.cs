@@ -589,7 +589,7 @@ public class RuneManager : MonoBehaviour
 
                         if (Core.App.getTutorialManager().TutorialStepInProgress(TutorialManager.MainSteps.NanoChipEquip))
                         {
-                            Core.App.getTutorialManager().SetStatus(TutorialManager.MainSteps.NanoChipImprove, nextStep: true, showMsg: true);
+                            Core.App.getTutorialManager().SetStatus(TutorialManager.MainSteps.NanoChipImprove, completeStep: true);
                             Core.App.getTutorialManager().showMsg();
                         }
                     }
