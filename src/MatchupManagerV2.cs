@@ -128,7 +128,7 @@ public class MatchupManagerV2 : MonoBehaviour {
 		}
 	}
 
-	public void Init(bool refreshIfNeeded) {
+	public void Init(bool refreshIfNeeded = true) {
 		// CanvasGroup alpha is clamped to 0..1, so 100 shows the dialog fully opaque.
 		myCanvasGroup.alpha = 100;
 
@@ -242,7 +242,7 @@ public class MatchupManagerV2 : MonoBehaviour {
 	public long UpdateTimer() {
 		string tmp = string.Empty;
 		int timer = App.getArenaPlayer ().GetNextMatchsUpdate ();
-		long seconds = App.getTime ().SecondsTo ((long) timer, out tmp, true);
+		long seconds = App.getTime ().SecondsTo ((long) timer, ref tmp, true);
 		if (seconds < 1) {
 			this.timerText.transform.parent.gameObject.SetActive (false);
 			this.refreshCost.transform.parent.gameObject.SetActive(false);

@@ -194,7 +194,7 @@ public class MenuManager : Runner
     /// Stores the deep-link params in a static field before loading. The new scene's Start reads
     /// them in iProcessOpenParams.
     /// </summary>
-    public static void Open(string[] paramList)
+    public static void Open(params string[] paramList)
     {
         NetworkManager networkManager = App.getNetworkManager();
         networkManager.GetRunner().disableFading = false;
@@ -778,9 +778,9 @@ public class MenuManager : Runner
         // While an overlay is open, the counters are left alone. Closing the overlay applies the
         // accumulated diff in OnOverlayEvent.
         if (!this.overlayOpen) {
-            float goldDiff = save.getGold() - this.goldCounter.value;
-            float gemDiff = save.getGems() - this.gemCounter.value;
-            float energyDiff = save.getEnergy() - this.energyPanel.value;
+            int goldDiff = save.getGold() - this.goldCounter.value;
+            int gemDiff = save.getGems() - this.gemCounter.value;
+            int energyDiff = save.getEnergy() - this.energyPanel.value;
             this.goldCounter.onCoinReceived(App.getNID(), goldDiff, showFX);
             this.gemCounter.onCoinReceived(App.getNID(), gemDiff, showFX);
             this.energyPanel.onReceived(energyDiff, showFX);
@@ -1797,8 +1797,8 @@ public class MenuManager : Runner
             //Update Overlays
             SaveGame save = App.getSaveGame();
 
-            float goldDiff = save.getGold() - this.goldCounter.value;
-            float gemDiff = save.getGems() - this.gemCounter.value;
+            int goldDiff = save.getGold() - this.goldCounter.value;
+            int gemDiff = save.getGems() - this.gemCounter.value;
             this.goldCounter.onCoinReceived(App.getNID(), goldDiff);
             this.gemCounter.onCoinReceived(App.getNID(), gemDiff);
             this.energyPanel.SyncData();

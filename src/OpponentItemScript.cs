@@ -206,7 +206,7 @@ public class OpponentItemScript : MonoBehaviour
 	{
 		string str = string.Empty;
 		int timer = App.getSaveGame().getTimer(rivalKey);
-		long seconds = App.getTime().SecondsTo(timer, out str);
+		long seconds = App.getTime().SecondsTo(timer, ref str);
 
 		// A remaining time of 1 second or less counts as open.
 		Open = seconds <= 1;
@@ -230,7 +230,7 @@ public class OpponentItemScript : MonoBehaviour
 		while (!open)
 		{
 			int time = App.getSaveGame().getTimer(rivalInfo.key);
-			long seconds = App.getTime().SecondsTo(time, out tmp);
+			long seconds = App.getTime().SecondsTo(time, ref tmp);
 
 			if (seconds < 1)
 			{

@@ -235,7 +235,7 @@ public class UI_BuilderItem : MonoBehaviour
         string dummyStr = null;
         // A positive value means the event has not started. The label only counts down after the
         // start.
-        long secondsToStart = App.getSaveGame().getEventLeftToStart(myEventName, out dummyStr, true);
+        long secondsToStart = App.getSaveGame().getEventLeftToStart(myEventName, ref dummyStr, true);
         if (secondsToStart > 0)
         {
             this.gameObject.SetActive(false);
@@ -315,7 +315,7 @@ public class UI_BuilderItem : MonoBehaviour
         string difStr = "";
         while (true)
         {
-            long secondsToStart = App.getSaveGame().getEventLeftToStart(myEventName, out difStr, true);
+            long secondsToStart = App.getSaveGame().getEventLeftToStart(myEventName, ref difStr, true);
             
             // Redraw the tab
             if (isWaitingStart && secondsToStart <= 0)
@@ -360,7 +360,7 @@ public class UI_BuilderItem : MonoBehaviour
     IEnumerator iButton()
     {
         string dummyStr = null;
-        long secondsToStart = App.getSaveGame().getEventLeftToStart(myEventName, out dummyStr, true);
+        long secondsToStart = App.getSaveGame().getEventLeftToStart(myEventName, ref dummyStr, true);
         if (secondsToStart > 0)
         {
             this.gameObject.SetActive(false);
@@ -391,7 +391,7 @@ public class UI_BuilderItem : MonoBehaviour
     public bool isWaitingToStart()
     {
         string difStr = "";
-        long secondsToStart = App.getSaveGame().getEventLeftToStart(myEventName, out difStr, true);
+        long secondsToStart = App.getSaveGame().getEventLeftToStart(myEventName, ref difStr, true);
         // Wait to start?
         if (secondsToStart > 0)
         {
