@@ -217,7 +217,7 @@ public class EventList
     }
 
 
-    public bool Load(string json, string _md5)
+    public bool Load(string json, string _md5 = null)
     {
         // Empty input leaves an empty list, so the lookups keep working, but the md5 is not
         // updated.

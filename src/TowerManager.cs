@@ -304,7 +304,7 @@ public class TowerManager : MonoBehaviour
                     () =>
                     {
                         CompleteRun(false);
-                    }, Core.App.T("no"));
+                    }, Core.App.T("no"), null);
 			 }
         }
         else

@@ -268,7 +268,7 @@ namespace Core
       }
     }
 
-    public static void DeleteChilds(Transform go, GameObject keepTemplate)
+    public static void DeleteChilds(Transform go, GameObject keepTemplate = null)
     {
       if (go == null)
         return;

@@ -124,7 +124,7 @@ namespace Core.Network {
             googlePlay_AuthCode = code;
         }
 
-        public void PlatformSocial_Authentication(String query, bool skipLinkProfile) {
+        public void PlatformSocial_Authentication(String query, bool skipLinkProfile = false) {
             if (query == "googleGetInfo") {
                 Debug.Log("Send Google Play Get Info...");
                 Dictionary<string, System.Object> p = new Dictionary<string, System.Object>();
@@ -531,7 +531,7 @@ namespace Core.Network {
             timeOutSeconds = v;
         }
 
-        public void FacebookAuthentication(string query, bool skipLinkProfile) {
+        public void FacebookAuthentication(string query, bool skipLinkProfile = false) {
             if (App.verbose) {
                 Debug.Log("FacebookAuthentication(" + query + "," + skipLinkProfile + ")\n");
             }
