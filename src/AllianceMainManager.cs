@@ -63,10 +63,10 @@ public class AllianceMainManager : MonoBehaviour
             // days, e.g. 7 + 2 days adds 777600 seconds.
             if (!Started && App.getTime().SecondsTo(ClanManager.clan.seasonInfo.seasonID) < 1)
             {
-                long value = ClanManager.clan.seasonInfo.seasonID +
+                long newSeasonID = ClanManager.clan.seasonInfo.seasonID +
                              (long) ((ClanManager.clan.seasonInfo.days + ClanManager.clan.seasonInfo.wait) * 24 * 3600);
                 // The sum is cast back to int, so the season id must stay within int range.
-                ClanManager.clan.seasonInfo.seasonID = (int) value;
+                ClanManager.clan.seasonInfo.seasonID = (int) newSeasonID;
             }
         }
     }
@@ -160,7 +160,7 @@ public class AllianceMainManager : MonoBehaviour
         string tmp = string.Empty;
         while (true)
         {
-            var seconds = ClanManager.clan.seasonInfo.seasonID;
+            long seconds = ClanManager.clan.seasonInfo.seasonID;
             // While the season is open the countdown targets its end, the start plus the season's
             // days.
             if (Started)

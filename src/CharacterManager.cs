@@ -702,7 +702,7 @@ public class CharacterManager : Runner
 				StartCoroutine(iLoadModel(item));
 
 				InfoPanel.UpdatePanel(item.uid);
-				SkillsPanel.UpdatePanel(item.uid, heroDefinition.getSkillSprites());
+				SkillsPanel.UpdatePanel(item.uid, heroDefinition.getSkillSprites(heroInfo.evolve));
 				EvolvePanel.UpdatePanel(item.uid);
 				RunePanel.UpdatePanel (item.uid);
 			}

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using Core;
+using Core.Class.Heroes;
 using UnityEngine.UI;
 
 public class ChatIcon : MonoBehaviour

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Core;
 using Core.Class.Heroes;
+using static Core.Class.GameConfig;
 using UnityEngine.Events;
 
 public class ChestRewardManager : MonoBehaviour {

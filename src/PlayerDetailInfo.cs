@@ -312,7 +312,7 @@ public class PlayerDetailInfo : MonoBehaviour {
             return;
         }
 
-        PlayerInfoSmart pInfoSmart = playerInfo.info;
+        ArenaPlayer.ArenaPlayerInfo pInfoSmart = playerInfo.info;
         if (pInfoSmart == null) {
             this.emptyText.text = App.T("playerNoInfo");
             return;

@@ -3,6 +3,8 @@ using UnityEngine.UI;
 using Core.Class.SaveGame;
 using Core.Class.Chapters;
 using Core.Class.Heroes;
+using Core;
+using Core.Class;
 
 /// <summary>
 /// One mission entry in a special chapter; its lock state and stars come from the saved progress of

@@ -71,7 +71,7 @@ public class TooltipReward : MonoBehaviour
     /// Returns null without opening a second pop-up while one is already shown, or when the prefab
     /// or its TooltipReward component is missing.
     /// </summary>
-    public static GameObject Open(RewardItem myReward, bool backgroundDim, float scale)
+    public static GameObject Open(RewardItem myReward, bool backgroundDim = true, float scale = 1f)
     {
         if ( isOpen() )
             return null;

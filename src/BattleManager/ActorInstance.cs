@@ -547,7 +547,7 @@ namespace BattleManager
         /// <summary>
         /// Aplica la animación de muerte y devuelve TRUE si es finishing (no se pueden aplicar FXs).  
         /// </summary>
-        public bool DeadAnim(FatalityFX fx, int id) {
+        public bool DeadAnim(FatalityFX fx, int id = 0) {
             Setup(null);
             this.PlayAnimationIdle();
             switch(fx) {
@@ -583,7 +583,7 @@ namespace BattleManager
             actor.mFlatScale.DoBounceX(t,doSound);
         }
 
-        public void DoBounceY(float t, bool doSound) {
+        public void DoBounceY(float t = 0, bool doSound = false) {
             if(actor == null || actor.mFlatScale == null) { return; }
             actor.mFlatScale.DoBounceY(t,doSound);
         }
@@ -607,7 +607,7 @@ namespace BattleManager
             cnvs.ShowBattleUI(null);
         }
 
-        public void ShowPanoramic(int mode, string hexColor) {
+        public void ShowPanoramic(int mode = 1, string hexColor = null) {
             UI.LevelCanvas cnvs = battleManager.nodeCanvas;
             LevelCamera cam = battleManager.nodeCamera;
 
@@ -624,7 +624,7 @@ namespace BattleManager
             FocusCameraUnsafe(time, targetID, speed);
 		}
 
-        public void FocusCameraUnsafe(float time, int targetID, float _speedScale=1) {
+        public void FocusCameraUnsafe(float time, int targetID = 0, float _speedScale=1) {
 			LevelCamera cam = battleManager.nodeCamera;
 			// Target 1 focuses the current target, and falls through to self when there is none.
 			// Target 2 passes the time in the other SetFocus slot.
@@ -654,7 +654,7 @@ namespace BattleManager
             }
         }
 
-		public void CreateHUD(Transform canvas, bool isBoss) {
+		public void CreateHUD(Transform canvas, bool isBoss = false) {
             if(HUD) { return; }
             string path = "UI/HUD/ActorHUD";
             if(isBoss) {
@@ -785,7 +785,7 @@ namespace BattleManager
             attackBar = -(stats.speed * 0.1f);
         }
 
-        public List<ActorInstance> GetTeamList(bool includeSelf) {
+        public List<ActorInstance> GetTeamList(bool includeSelf = true) {
 			List<ActorInstance> pool = new List<ActorInstance>();
             if(includeSelf) { pool.Add(this); }
 			List<ActorInstance> instances = battleManager.getActiveInstances(false);
@@ -1285,7 +1285,7 @@ namespace BattleManager
             return hit;
         }
         
-        public HeroHit onDoAttack(FXNode bullet, ActorInstance customTarget, int damageID, int damageLine, FatalityFX fatalityFX) {
+        public HeroHit onDoAttack(FXNode bullet, ActorInstance customTarget, int damageID, int damageLine = 0, FatalityFX fatalityFX = FatalityFX.none) {
             if(IsDead()) { return null; }
             
             if(bullet) {
@@ -1325,7 +1325,7 @@ namespace BattleManager
             return hit;
         }
 		
-		public Transform SpawnGFX(string key, Texture overrideTexture) {
+		public Transform SpawnGFX(string key, Texture overrideTexture = null) {
             GameObject prefab = battleManager.nodeCacheManager.GetResource(key);
             if(prefab == null) {
                 Debug.LogWarningFormat("ActorInstance SpawnGFX Error!\nHero {0}, no se ha encontrado el GFX {1}", name, key);
@@ -1366,7 +1366,7 @@ namespace BattleManager
             return n.transform;
 		}
 
-        public bool onReceiveDamage(HeroHit hit, int damageID, int damageLine) {
+        public bool onReceiveDamage(HeroHit hit, int damageID = 0, int damageLine = 0) {
             float deltaY_CRI = -18;
             float deltaY_ATK = -22;
             float deltaY_FIX = -10;

@@ -71,7 +71,7 @@ namespace BattleManager {
                     if (overrideDefaultPower)
                     {
                         float origin = e.power;
-                        e.power = hit.skill.values.power;
+                        e.power = (float)hit.skill.values.power;
                         if (App.verbose)
                         {
                             Debug.LogFormat("<b>FXPluginEffect > Override Effect power</b>\n{0}: {1} >> {2}", id, origin, e.power);

@@ -258,7 +258,7 @@ namespace BattleManager
                 }
 
                 // If is blocked try to overload the next target
-                if (selfBlocked && i != this)
+                if (selfBlocked && i != current)
                     enable_pick = false;
 
                 if (enable_pick)

@@ -747,7 +747,7 @@ namespace Core
             StartCoroutine(activeMoveCR);
         }
 
-        public void MoveToOrigin(float time)
+        public void MoveToOrigin(float time = 0)
         {
             // Caso doble ataque obliga a comprobar TODOS los movimientos.
             // A la segunda, si ya se estaba moviendo, OJO CON EL MOVIMIENTO ANTERIOR

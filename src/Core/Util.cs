@@ -409,7 +409,7 @@ namespace Core
       {
         return null;
       }
-      return LZString.LZString.decompressFromBase64(pak);
+      return LZString.decompressFromBase64(pak);
     }
 
     /// <summary>
@@ -640,7 +640,7 @@ namespace Core
       }
     }
 
-    public static void setLayerRecursive(Transform t, int layerMask)
+    public static void setLayerRecursive(this Transform t, int layerMask)
     {
       t.gameObject.layer = layerMask;
       foreach (Transform child in t)
@@ -650,7 +650,7 @@ namespace Core
 
     #region HeroImageHandling
 
-    public static Sprite getHeroSprite(HeroBasicInfo heroInfo, string iconName, int fixedEvolve = -1)
+    public static Sprite getHeroSprite(HeroBasicInfo heroInfo, string iconName = "icon", int fixedEvolve = -1)
     {
 
       HeroDefinition heroDef = App.getHeroList()[heroInfo.key.Split('-')[0]];
@@ -696,7 +696,7 @@ namespace Core
       return VResources.Load<Sprite>(path);
     }
 
-    public static Sprite getChestSprite(string gameMode, int level, string type)
+    public static Sprite getChestSprite(string gameMode, int level, string type = "icon")
     {
       string iconSpriteName = (type.CompareTo("icon") == 0) ? "Chests/Icons/" : "Chests/Images/";
       switch(gameMode)

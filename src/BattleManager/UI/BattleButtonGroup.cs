@@ -104,7 +104,7 @@ namespace BattleManager.UI
         /// Deseleccionamos el boton seleccionado y marcamos uno en base a una skillID.
         /// También mostrara u oculta el tooltip dependiendo del flag.
         /// </summary>
-        public Core.AttackEnum SetSelection(AttackEnum attackID, bool showTooltip)
+        public Core.AttackEnum SetSelection(AttackEnum attackID, bool showTooltip = true)
         {
             BattleButton previous = GetSelected();
 

@@ -168,7 +168,7 @@ namespace BattleManager.UI
         /// Mostramos el progreso del Nivel
         /// </summary>
         /// <param name="mode"></param>
-        public void ShowProgress(bool mode, int nextSlot, int totalSlots)
+        public void ShowProgress(bool mode, int nextSlot = 0, int totalSlots = 0)
         {
             progressBar.ShowProgress(mode, nextSlot, totalSlots);
         }

@@ -40,7 +40,7 @@ namespace Core.Class
             p = 100;
         }
 
-        public MissionEnemy(string _key, int _level, int _tier, int _evolve, int[] _skills, Dictionary<string, int> _artefacts, SavedRuneInfo[] _runes)
+        public MissionEnemy(string _key, int _level, int _tier = 0, int _evolve = 0, int[] _skills = null, Dictionary<string, int> _artefacts = null, SavedRuneInfo[] _runes = null)
         {
             // Keys are lowercased here, but JSON-loaded enemies keep their keys exactly as
             // written.

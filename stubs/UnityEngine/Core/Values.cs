@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's value types (UnityEngine): Vector2, Vector3, Quaternion, Color, Color32, Rect,
-// Ray, Space. Plain math on floats, as Unity defines it, for the members the game's scripts use.
+// Ray, Space, LayerMask. Plain math on floats, as Unity defines it, for the members the game's scripts use.
 using System;
 
 namespace UnityEngine
@@ -208,5 +208,22 @@ namespace UnityEngine
 		public Ray(Vector3 origin, Vector3 direction) { m_Origin = origin; m_Direction = direction.normalized; }
 		public Vector3 origin { get => m_Origin; set => m_Origin = value; }
 		public Vector3 direction { get => m_Direction; set => m_Direction = value.normalized; }
+	}
+
+	public struct LayerMask
+	{
+		// The project's own layer names are not in the repo: only Unity's built-in layers have a name; any other is -1.
+		public static int NameToLayer(string layerName)
+		{
+			switch (layerName)
+			{
+				case "Default": return 0;
+				case "TransparentFX": return 1;
+				case "Ignore Raycast": return 2;
+				case "Water": return 4;
+				case "UI": return 5;
+				default: return -1;
+			}
+		}
 	}
 }

@@ -90,6 +90,8 @@ namespace UnityEngine
 
 		public Shader shader { get; set; }
 
+		public int renderQueue { get; set; }
+
 		public Material (Shader shader)
 		{
 			this.shader = shader;
@@ -100,6 +102,7 @@ namespace UnityEngine
 		{
 			name = source.name;
 			shader = source.shader;
+			renderQueue = source.renderQueue;
 			colors = new Dictionary<string, Color> (source.colors);
 			textures = new Dictionary<string, Texture> (source.textures);
 		}

@@ -97,7 +97,7 @@ namespace Core.Class.Heroes
 			GameConfig.Data config = App.getGameConfigData();
 			var newStats = new HeroStats(this.stats);
 			// With a tier factor of 2 and attack 200, the stored attack becomes 100.
-			newStats *= (1f / config.tierBaseFactor[this.tier]);
+			newStats *= (1f / (float)config.tierBaseFactor[this.tier]);
 			this.stats = newStats;
 		}
 
@@ -113,7 +113,7 @@ namespace Core.Class.Heroes
 			newStats.evolveLevel = evolveLevel;
 
 			// Convertir stats a tier-0
-			newStats *= (1f / config.tierBaseFactor[this.tier]);
+			newStats *= (1f / (float)config.tierBaseFactor[this.tier]);
 
 			// Calculo del lvl
 			float evolve = (float)Math.Pow(config.evolution[newTier], (level - 1));

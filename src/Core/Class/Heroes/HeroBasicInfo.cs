@@ -28,7 +28,7 @@ namespace Core.Class.Heroes {
 		/// <summary>
 		/// Evolution means tier + 1 unless a positive reward tier overrides it.
 		/// </summary>
-		public HeroBasicInfo(HeroDefinition info, bool evolution, int rewardTier = 0) {
+		public HeroBasicInfo(HeroDefinition info, bool evolution = false, int rewardTier = 0) {
 			basic = info.isBasic();
 			if(evolution) {
 				name = info.name + "-evolved";

@@ -274,7 +274,7 @@ namespace Core.Class.Heroes
         /// 110; a 20% glove gives floor(110 * 1.2) = 132; a 10% attack rune adds floor(100 * 0.1) =
         /// 10, for 142.
         /// </summary>
-        internal HeroStats applyBonus(Dictionary<string, int> artefacts, SavedRuneInfo[] runes, bool applyPBL)
+        internal HeroStats applyBonus(Dictionary<string, int> artefacts, SavedRuneInfo[] runes, bool applyPBL = false)
         {
             var clHeroStats = new HeroStats(this);
             var log = string.Empty;
