@@ -12,7 +12,6 @@ namespace Core
     {
         public List<Item> items;
 
-        [Serializable]
         public class Item
         {
             public string Who;      // display name of the sender

@@ -139,7 +139,12 @@ namespace GameSparks.Core
 				file = Path.Combine(folder, eventKey + "-" + command + ".json");
 			else if (File.Exists(Path.Combine(folder, eventKey + ".json")))
 				file = Path.Combine(folder, eventKey + ".json");
-			if (file == null) return;
+			// No reply file: an empty success, the game's reply shape with no data in its result.
+			if (file == null)
+			{
+				response["scriptData"] = new Dictionary<string, object> { { "result", new Dictionary<string, object> { { "data", new Dictionary<string, object>() } } } };
+				return;
+			}
 			try
 			{
 				IDictionary<string, object> scriptData = GSJson.ReadObject(File.ReadAllText(file));

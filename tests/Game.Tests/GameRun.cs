@@ -1,0 +1,48 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	// Starts the game as the host does, in its own data folder and with its own server replies.
+	public sealed class GameRun : IDisposable
+	{
+		public readonly string DataDir = Directory.CreateTempSubdirectory("game-data-").FullName;
+		public readonly string RepliesDir = Directory.CreateTempSubdirectory("game-replies-").FullName;
+
+		public GameRun()
+		{
+			Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
+			Environment.SetEnvironmentVariable("GAME_SERVER_REPLIES", RepliesDir);
+			EngineHost.SceneTable = Host.Scenes.Table;
+			GameSparks.Core.GS.SentRequests.Clear();
+		}
+
+		// The shipped reply of the server stand-in, for a test to change and write as its own.
+		public static string ShippedReply(string eventKey)
+		{
+			return File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "GameSparks", "replies", eventKey + ".json"));
+		}
+
+		public void Reply(string eventKey, string json)
+		{
+			File.WriteAllText(Path.Combine(RepliesDir, eventKey + ".json"), json);
+		}
+
+		// Boots from the first scene and runs until the menu has started.
+		public MenuManager StartToMenu()
+		{
+			EngineHost.Start("boot");
+			Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectOfType<MenuManager>() != null, 120f), "the menu did not start");
+			EngineHost.RunFrames(2);
+			return UnityEngine.Object.FindObjectOfType<MenuManager>();
+		}
+
+		public void Dispose()
+		{
+			Directory.Delete(DataDir, true);
+			Directory.Delete(RepliesDir, true);
+		}
+	}
+}

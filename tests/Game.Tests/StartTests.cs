@@ -1,0 +1,29 @@
+using System.Linq;
+using GameSparks.Core;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class StartTests
+	{
+		[Fact]
+		public void BootRegistersLogsInAndOpensTheMenuWithTheSaveGame()
+		{
+			using (var run = new GameRun())
+			{
+				run.Reply("login", GameRun.ShippedReply("login")
+					.Replace("\"gold\": 12500", "\"gold\": 4321")
+					.Replace("\"levelInfo\": {\"level\": 6", "\"levelInfo\": {\"level\": 17"));
+
+				MenuManager menu = run.StartToMenu();
+
+				Assert.Contains(GS.SentRequests, r => r.RequestType == "RegistrationRequest");
+				Assert.Contains(GS.SentRequests, r => r.EventKey == "login");
+				Assert.Equal(4321, menu.goldCounter.value);
+				Assert.Equal("17", menu.playerLvl.text);
+				Assert.Equal(0, EngineHost.ErrorCount);
+			}
+		}
+	}
+}
