@@ -39,6 +39,26 @@ namespace Game.Tests
 			return UnityEngine.Object.FindObjectOfType<MenuManager>();
 		}
 
+		// Runs the program itself in its own process on this run's folders; its standard output.
+		public string RunHost(string commands)
+		{
+			var start = new System.Diagnostics.ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Host.dll"))
+			{
+				RedirectStandardInput = true,
+				RedirectStandardOutput = true,
+			};
+			start.Environment["GAME_DATA_DIR"] = DataDir;
+			start.Environment["GAME_SERVER_REPLIES"] = RepliesDir;
+			using (var host = System.Diagnostics.Process.Start(start))
+			{
+				host.StandardInput.Write(commands);
+				host.StandardInput.Close();
+				string output = host.StandardOutput.ReadToEnd();
+				host.WaitForExit();
+				return output;
+			}
+		}
+
 		public void Dispose()
 		{
 			Directory.Delete(DataDir, true);

@@ -25,5 +25,30 @@ namespace Game.Tests
 				Assert.Equal(0, EngineHost.ErrorCount);
 			}
 		}
+
+		[Fact]
+		public void TheSameDeviceLogsInAgainWithoutRegistering()
+		{
+			using (var run = new GameRun())
+			{
+				run.Reply("login", GameRun.ShippedReply("login"));
+
+				string first = run.RunHost("screen\n");
+				string second = run.RunHost("screen\n");
+
+				Assert.Contains("Device First Registration Complete", first);
+				Assert.DoesNotContain("Device First Registration Complete", second);
+				Assert.Equal(UserName(first), UserName(second));
+				Assert.Contains("MenuManager/playerLvl: 6", second);
+				Assert.DoesNotContain("[Error]", first + second);
+				Assert.DoesNotContain("[Exception]", first + second);
+			}
+		}
+
+		// The account the device logs in with.
+		static string UserName(string output)
+		{
+			return output.Split('\n').First(l => l.Contains("Send Authentication UserPass")).Split("userName: ")[1].Trim();
+		}
 	}
 }
