@@ -44,14 +44,13 @@ namespace GameSparks.Core
 			Available = false;
 			Authenticated = false;
 			userId = null;
-			GSFrames.Clear();
 			Reconnect();
 		}
 
 		public static void Reconnect()
 		{
 			if (!initialised || Available) return;
-			GSFrames.Later(() => {
+			Engine.NextFrame(() => {
 				if (Available) return;
 				Available = true;
 				GameSparksAvailable?.Invoke(true);
@@ -79,7 +78,7 @@ namespace GameSparks.Core
 		{
 			var copy = new Dictionary<string, object>(attributes);
 			SentRequests.Add(new SentRequest { RequestType = requestType, EventKey = eventKey, Attributes = copy });
-			GSFrames.Later(() => answer(new GSData(Answer(requestType, eventKey, copy))));
+			Engine.NextFrame(() => answer(new GSData(Answer(requestType, eventKey, copy))));
 		}
 
 		private static Dictionary<string, object> Answer(string requestType, string eventKey, Dictionary<string, object> attributes)
@@ -171,51 +170,6 @@ namespace GameSparks.Core
 				var sb = new StringBuilder();
 				for (int i = 0; i < 12; i++) sb.Append(hash[i].ToString("x2"));
 				return sb.ToString();
-			}
-		}
-	}
-
-	/// <summary>
-	/// Runs the stand-in's answers one frame after they were queued, from a hidden object's Update. (The
-	/// stand-in's own.)
-	/// </summary>
-	internal class GSFrames : MonoBehaviour
-	{
-		private static GSFrames runner;
-		private static readonly List<KeyValuePair<int, Action>> pending = new List<KeyValuePair<int, Action>>();
-
-		internal static void Later(Action action)
-		{
-			if (runner == null)
-			{
-				// None yet, or the engine started again and destroyed it with what was pending.
-				pending.Clear();
-				var go = new GameObject("GameSparks (stand-in)");
-				UnityEngine.Object.DontDestroyOnLoad(go);
-				runner = go.AddComponent<GSFrames>();
-			}
-			pending.Add(new KeyValuePair<int, Action>(Time.frameCount, action));
-		}
-
-		internal static void Clear()
-		{
-			pending.Clear();
-		}
-
-		private void Update()
-		{
-			var due = pending.FindAll(p => p.Key < Time.frameCount);
-			pending.RemoveAll(p => p.Key < Time.frameCount);
-			foreach (var p in due)
-			{
-				try
-				{
-					p.Value();
-				}
-				catch (Exception e)
-				{
-					Debug.LogException(e);
-				}
 			}
 		}
 	}

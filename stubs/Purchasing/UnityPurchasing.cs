@@ -196,12 +196,12 @@ namespace UnityEngine.Purchasing
 		public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
 		{
 			var store = new StandInStore.Controller(listener, builder.Definitions);
-			StandInStore.Later(() => listener.OnInitialized(store, store));
+			Engine.NextFrame(() => listener.OnInitialized(store, store));
 		}
 	}
 
 	/// <summary>The store behind the stand-in. (The stand-in's own.)</summary>
-	public class StandInStore : MonoBehaviour
+	public static class StandInStore
 	{
 		/// <summary>
 		/// For tests only: when set, the next purchase succeeds (ProcessPurchase with a receipt) instead of
@@ -209,38 +209,7 @@ namespace UnityEngine.Purchasing
 		/// </summary>
 		public static bool NextPurchaseSucceeds;
 
-		private static StandInStore runner;
-		private static readonly List<KeyValuePair<int, Action>> pending = new List<KeyValuePair<int, Action>>();
 		private static int transactions;
-
-		internal static void Later(Action action)
-		{
-			if (runner == null)
-			{
-				pending.Clear();
-				var go = new GameObject("Unity IAP (stand-in)");
-				DontDestroyOnLoad(go);
-				runner = go.AddComponent<StandInStore>();
-			}
-			pending.Add(new KeyValuePair<int, Action>(Time.frameCount, action));
-		}
-
-		private void Update()
-		{
-			var due = pending.FindAll(p => p.Key < Time.frameCount);
-			pending.RemoveAll(p => p.Key < Time.frameCount);
-			foreach (var p in due)
-			{
-				try
-				{
-					p.Value();
-				}
-				catch (Exception e)
-				{
-					Debug.LogException(e);
-				}
-			}
-		}
 
 		internal sealed class Controller : IStoreController, IExtensionProvider
 		{
@@ -269,7 +238,7 @@ namespace UnityEngine.Purchasing
 				if (product == null) return;
 				bool paid = NextPurchaseSucceeds;
 				NextPurchaseSucceeds = false;
-				Later(() => {
+				Engine.NextFrame(() => {
 					if (!paid)
 					{
 						listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined);

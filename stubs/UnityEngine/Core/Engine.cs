@@ -271,7 +271,12 @@ namespace UnityEngine
 				catch (Exception ex) { Debug.LogException(ex.InnerException ?? ex); }
 			}
 			foreach (AsyncOperation op in operations.ToArray())
-				if (op.readyFrame <= Time.frameCount) { operations.Remove(op); op.Finish(); }
+			{
+				if (op.readyFrame > Time.frameCount) continue;
+				operations.Remove(op);
+				try { op.Finish(); }
+				catch (Exception ex) { Debug.LogException(ex.InnerException ?? ex); }
+			}
 		}
 
 		internal static AsyncOperation QueueSceneLoad(string name, LoadSceneMode mode)
@@ -285,6 +290,12 @@ namespace UnityEngine
 		{
 			op.readyFrame = Time.frameCount + 1;
 			operations.Add(op);
+		}
+
+		// Runs the action at the start of the next frame (the outside stand-ins' answers); a new start drops it.
+		internal static void NextFrame(Action action)
+		{
+			QueueOperation(new AsyncOperation { onFinish = action });
 		}
 
 		static void LoadSceneNow(string name, LoadSceneMode mode)
