@@ -10,7 +10,9 @@ namespace Host
 	// `dotnet run --project host`: boots the game in the engine stand-in, runs it until the menu has
 	// started, then reads commands, one a line (README, "Start"):
 	//   <Component>.<method> [arg ...]   call a public method on the live component (a button press)
+	//   <Component>[<text>].<method> ... the same on the row of that type that shows <text> (or is named so)
 	//   wait <seconds>                   run the game for that much game time
+	//   pause <seconds>                  the app goes to the background for that long and comes back
 	//   screen                           print the texts that the active objects show
 	public static class Program
 	{
@@ -25,7 +27,7 @@ namespace Host
 				return 1;
 			}
 			EngineHost.RunFrames(2);
-			Console.WriteLine("[Host] menu started; commands: <Component>.<method> [args], wait <seconds>, screen");
+			Console.WriteLine("[Host] menu started; commands: <Component>[<row text>].<method> [args], wait <seconds>, pause <seconds>, screen");
 			string line;
 			while ((line = Console.ReadLine()) != null)
 			{
@@ -39,25 +41,37 @@ namespace Host
 
 		public static string Execute(string line)
 		{
+			string row = null;
+			int open = line.IndexOf('['), close = line.IndexOf("].", StringComparison.Ordinal);
+			if (open > 0 && close > open && line.IndexOf(' ') > open)
+			{
+				row = line.Substring(open + 1, close - open - 1);
+				line = line.Remove(open, close - open + 1);
+			}
 			string[] words = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 			if (words[0] == "screen") return Screen();
-			if (words[0] == "wait")
+			if (words[0] == "wait" || words[0] == "pause")
 			{
-				EngineHost.RunSeconds(float.Parse(words[1], CultureInfo.InvariantCulture));
-				return "[Host] waited " + words[1] + " s";
+				float seconds = float.Parse(words[1], CultureInfo.InvariantCulture);
+				if (words[0] == "wait") EngineHost.RunSeconds(seconds);
+				else EngineHost.Pause(seconds);
+				return "[Host] " + words[0] + (words[0] == "wait" ? "ed " : "d ") + words[1] + " s";
 			}
-			return Call(words[0], words.Skip(1).ToArray());
+			return Call(words[0], words.Skip(1).ToArray(), row);
 		}
 
-		// What a button press does: the public method of the live component, then one frame.
-		public static string Call(string target, string[] args)
+		// What a button press does: the public method of the live component (of the row that shows that text, when
+		// one is named), then one frame.
+		public static string Call(string target, string[] args, string row = null)
 		{
 			int dot = target.LastIndexOf('.');
 			if (dot < 0) throw new ArgumentException("unknown command: " + target);
 			Type type = Scenes.FindType(target.Substring(0, dot));
 			if (type == null) throw new ArgumentException("no component type " + target.Substring(0, dot));
-			UnityEngine.Object live = UnityEngine.Object.FindObjectOfType(type);
-			if (live == null) throw new ArgumentException("no live " + type.Name);
+			UnityEngine.Object live = row == null ? UnityEngine.Object.FindObjectOfType(type)
+				: UnityEngine.Object.FindObjectsOfType(type).Cast<Component>().FirstOrDefault(c => c.name == row
+					|| c.GetComponentsInChildren<Text>().Any(t => t.enabled && t.text != null && t.text.Contains(row)));
+			if (live == null) throw new ArgumentException("no live " + type.Name + (row == null ? "" : " showing " + row));
 			MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
 				.FirstOrDefault(m => m.Name == target.Substring(dot + 1) && m.GetParameters().Length == args.Length);
 			if (method == null) throw new ArgumentException("no public method " + target + " with " + args.Length + " arguments");

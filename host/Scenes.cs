@@ -4,22 +4,22 @@ using System.Linq;
 
 namespace Host
 {
-	// The scenes' root components: Unity's scene files are not in the repo, so this table says which
-	// game component each scene holds (one root object per component). Tests use the same table.
+	// The scenes' contents: Unity's scene files are not in the repo, so this table says, in the prefab manifests'
+	// line form (README), which game component each scene holds (one root object per component), the named child
+	// objects that its code finds and the prefabs in its fields. Tests use the same table.
 	public static class Scenes
 	{
-		static readonly Dictionary<string, string[]> roots = new Dictionary<string, string[]>
+		static readonly Dictionary<string, string[]> scenes = new Dictionary<string, string[]>
 		{
 			{ "boot", new[] { "boot" } },
 			{ "StartScreen", new[] { "StartScreenManager" } },
 			{ "Menu", new[] { "MenuManager" } },
 		};
 
-		public static Type[] Table(string scene)
+		public static string[] Table(string scene)
 		{
-			string[] names;
-			if (!roots.TryGetValue(scene, out names)) return null;
-			return names.Select(FindType).Where(t => t != null).ToArray();
+			string[] lines;
+			return scenes.TryGetValue(scene, out lines) ? lines : null;
 		}
 
 		// A game type by its full name, from the game's assembly.

@@ -250,6 +250,17 @@ namespace UnityEngine
 			}
 		}
 
+		// A message with one argument to every live, enabled behaviour that has it (as the application's messages).
+		internal static void SendMessageToAll(string name, object arg)
+		{
+			foreach (MonoBehaviour mb in behaviours.ToArray())
+			{
+				if (!mb.awoken || mb.IsDestroyed || !mb.isActiveAndEnabled) continue;
+				MethodInfo m = FindMethod(mb.GetType(), name, 1);
+				if (m != null) Call(mb, m, new[] { arg });
+			}
+		}
+
 		static void Broadcast(string name)
 		{
 			foreach (MonoBehaviour mb in behaviours.ToArray())
@@ -300,11 +311,11 @@ namespace UnityEngine
 
 		static void LoadSceneNow(string name, LoadSceneMode mode)
 		{
-			Type[] types = EngineHost.SceneTable?.Invoke(name);
-			if (types == null)
+			string[] lines = EngineHost.SceneTable?.Invoke(name);
+			if (lines == null)
 			{
 				Debug.LogWarning("Scene '" + name + "' is not in the host's scene table: loaded empty.");
-				types = new Type[0];
+				lines = new string[0];
 			}
 			if (mode == LoadSceneMode.Single)
 				foreach (SceneData s in scenes.ToArray()) UnloadScene(s);
@@ -314,11 +325,7 @@ namespace UnityEngine
 			SceneData saved = targetScene;
 			building++;
 			targetScene = data;
-			try
-			{
-				foreach (Type t in types) new GameObject(t.Name).AddComponent(t);
-				FillFields(data.roots.ToArray());
-			}
+			try { Build(null, lines); }
 			finally { building--; targetScene = saved; }
 			foreach (GameObject root in data.roots.ToArray())
 				if (root.activeInHierarchy) ActiveChanged(root, true);
@@ -647,7 +654,7 @@ namespace UnityEngine
 
 		// ---- prefab templates (Resources) ----
 
-		internal static GameObject BuildTemplate(string name, IEnumerable<Type> componentTypes)
+		internal static GameObject BuildTemplate(string name, string[] manifest)
 		{
 			bool saved = makingTemplate;
 			makingTemplate = true;
@@ -655,11 +662,80 @@ namespace UnityEngine
 			try
 			{
 				var go = new GameObject(name);
-				foreach (Type t in componentTypes) go.AddComponent(t);
-				FillFields(new[] { go });
+				Build(go, manifest);
 				return go;
 			}
 			finally { building--; makingTemplate = saved; }
+		}
+
+		// A prefab manifest under root, or a scene's entry (root null: the scene being built), one line each:
+		//   <Type>                       a component on the root (in a scene: a root object of its own, named after it)
+		//   <a/b>: <Type> <Type> ...     a child object at that path, active, with those components (in a scene, the
+		//                                first name is a root object)
+		//   <Type>.<field> = <path>      that serialized field holds the prefab Resources/<path> (or its component)
+		// Then the data stand-in fills the fields still null.
+		static void Build(GameObject root, string[] manifest)
+		{
+			var fieldLines = new List<string>();
+			foreach (string raw in manifest)
+			{
+				string line = raw.Trim();
+				if (line.Length == 0 || line.StartsWith("#")) continue;
+				if (line.Contains(" = ")) { fieldLines.Add(line); continue; }
+				int colon = line.IndexOf(':');
+				if (colon < 0)
+				{
+					Type t = Resources.FindType(line);
+					if (t != null) (root ?? new GameObject(t.Name)).AddComponent(t);
+					continue;
+				}
+				GameObject holder = ChildAt(root, line.Substring(0, colon).Trim().Split('/'));
+				foreach (string name in line.Substring(colon + 1).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+				{
+					Type t = Resources.FindType(name);
+					if (t != null) holder.AddComponent(t);
+				}
+			}
+			GameObject[] roots = root != null ? new[] { root } : targetScene.roots.ToArray();
+			Component[] all = roots.SelectMany(r => r.GetComponentsInChildren<Component>(true)).ToArray();
+			foreach (string line in fieldLines)
+			{
+				string[] sides = line.Split(new[] { " = " }, 2, StringSplitOptions.None);
+				string left = sides[0].Trim();
+				int dot = left.LastIndexOf('.');
+				Type t = dot < 0 ? null : Resources.FindType(left.Substring(0, dot));
+				Component owner = t == null ? null : all.FirstOrDefault(c => t.IsInstanceOfType(c));
+				FieldInfo f = owner == null ? null : Fields(owner.GetType()).FirstOrDefault(x => x.Name == left.Substring(dot + 1));
+				if (f == null) { Debug.LogWarning("Manifest line names no field: " + line); continue; }
+				GameObject prefab = Resources.Load<GameObject>(sides[1].Trim());
+				f.SetValue(owner, f.FieldType == typeof(GameObject) ? prefab : (object)prefab.GetComponent(f.FieldType));
+			}
+			FillFields(roots);
+		}
+
+		// The object at that path of names under root (in a scene: the first name is a root object), made where missing.
+		static GameObject ChildAt(GameObject root, string[] path)
+		{
+			Transform t = root?.transform;
+			foreach (string name in path)
+			{
+				Transform next = t == null
+					? targetScene.roots.FirstOrDefault(g => g.name == name)?.transform
+					: t.m_Children.FirstOrDefault(c => c.name == name);
+				if (next == null)
+				{
+					var go = new GameObject(name);
+					if (t != null)
+					{
+						go.m_Scene?.roots.Remove(go);
+						go.m_Transform.m_Parent = t;
+						t.m_Children.Add(go.m_Transform);
+					}
+					next = go.transform;
+				}
+				t = next;
+			}
+			return t.gameObject;
 		}
 
 		// ---- the scene and prefab data stand-in ----

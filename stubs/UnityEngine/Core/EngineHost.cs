@@ -7,9 +7,9 @@ namespace UnityEngine
 {
 	public static class EngineHost
 	{
-		// Scene name -> the root component types of that scene (one root GameObject per type, named after the type).
-		// An unknown name (null answer) loads an empty scene with a warning.
-		public static Func<string, Type[]> SceneTable;
+		// Scene name -> that scene's manifest lines (Engine.Build: one root GameObject per component type, named after
+		// the type; named child objects; prefab fields). An unknown name (null answer) loads an empty scene with a warning.
+		public static Func<string, string[]> SceneTable;
 
 		// A fresh world: every object destroyed, scenes and DontDestroyOnLoad cleared, time and frame count 0,
 		// Debug's error count 0, PlayerPrefs reloaded; then firstScene is loaded (Single) and one frame runs.
@@ -42,6 +42,16 @@ namespace UnityEngine
 				Engine.RunFrame();
 			}
 			return true;
+		}
+
+		// The app goes to the background for that long and comes back: OnApplicationPause(true), the real time passes
+		// (no frames), OnApplicationPause(false), then one frame.
+		public static void Pause(float seconds)
+		{
+			Engine.SendMessageToAll("OnApplicationPause", true);
+			Time.unscaledTime += seconds;
+			Engine.SendMessageToAll("OnApplicationPause", false);
+			RunFrame();
 		}
 
 		// Debug errors and exceptions since Start.

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's Resources (UnityEngine): a TextAsset is a file <AppContext.BaseDirectory>/Resources/
 // <path>.* (null when there is none); a GameObject is a template built from the manifest Resources/<path>.prefab (one
-// component type full name a line; fields filled by the scene/prefab data stand-in), else a blank placeholder; any
+// component type full name a line, child objects and prefab fields: Engine.Build; other fields filled by the
+// scene/prefab data stand-in), else a blank placeholder; any
 // other asset (sprites, textures, clips, materials...) is a blank placeholder named after the last path part.
 using System;
 using System.Collections.Generic;
@@ -41,10 +42,7 @@ namespace UnityEngine
 			if (type == typeof(GameObject))
 			{
 				string manifest = Path.Combine(Root, path + ".prefab");
-				IEnumerable<Type> comps = File.Exists(manifest)
-					? File.ReadAllLines(manifest).Select(l => l.Trim()).Where(l => l.Length > 0 && !l.StartsWith("#")).Select(FindType).Where(t => t != null).ToArray()
-					: new Type[0];
-				return Engine.BuildTemplate(name, comps);
+				return Engine.BuildTemplate(name, File.Exists(manifest) ? File.ReadAllLines(manifest) : new string[0]);
 			}
 			return Placeholder(type, name);
 		}
@@ -72,10 +70,11 @@ namespace UnityEngine
 			catch (Exception) { return null; }
 		}
 
-		static Type FindType(string fullName)
+		internal static Type FindType(string fullName)
 		{
 			if (types.TryGetValue(fullName, out Type t)) return t;
-			t = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(fullName, false)).FirstOrDefault(x => x != null);
+			t = Type.GetType(fullName + ", Assembly-CSharp", false)
+				?? AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(fullName, false)).FirstOrDefault(x => x != null);
 			if (t == null) Debug.LogWarning("Prefab manifest names an unknown type: " + fullName);
 			return types[fullName] = t;
 		}
