@@ -7,27 +7,25 @@ using UnityEngine.UI;
 
 namespace Host
 {
-	// `dotnet run --project host`: boots the game in the engine stand-in, runs it until the menu has
-	// started, then reads commands, one a line (README, "Start"):
+	// `dotnet run --project host [-- <scene>]`: boots the game in the engine stand-in, runs it until the menu
+	// (or the debug scene named) has started, then reads commands, one a line (README, "Start"):
 	//   <Component>.<method> [arg ...]   call a public method on the live component (a button press)
 	//   <Component>[<text>].<method> ... the same on the row of that type that shows <text> (or is named so)
 	//   wait <seconds>                   run the game for that much game time
+	//   press <caption>                  press the IMGUI button (OnGUI) whose caption holds that text
 	//   pause <seconds>                  the app goes to the background for that long and comes back
 	//   screen                           print the texts that the active objects show
 	public static class Program
 	{
-		public static int Main()
+		public static int Main(string[] args)
 		{
 			EngineHost.SceneTable = Scenes.Table;
-			EngineHost.Start("boot");
-			Type menu = Scenes.FindType("MenuManager");
-			if (!EngineHost.RunUntil(() => UnityEngine.Object.FindObjectOfType(menu) != null, 120f))
+			if (!Start(args.Length > 0 ? args[0] : null))
 			{
-				Console.WriteLine("[Host] the menu did not start");
+				Console.WriteLine("[Host] " + (args.Length > 0 ? args[0] : "the menu") + " did not start");
 				return 1;
 			}
-			EngineHost.RunFrames(2);
-			Console.WriteLine("[Host] menu started; commands: <Component>[<row text>].<method> [args], wait <seconds>, pause <seconds>, screen");
+			Console.WriteLine("[Host] started; commands: <Component>[<row text>].<method> [args], press <caption>, wait <seconds>, pause <seconds>, screen");
 			string line;
 			while ((line = Console.ReadLine()) != null)
 			{
@@ -37,6 +35,28 @@ namespace Host
 				catch (Exception e) { Console.WriteLine("[Host] " + (e.InnerException ?? e).Message); }
 			}
 			return EngineHost.ErrorCount == 0 ? 0 : 1;
+		}
+
+		// Boots to the menu; with a scene's name (a debug scene), starts at that scene instead: a Runner's scene goes
+		// through the start screen and comes back (App.nextScene); any other is loaded once the menu is up, as its
+		// script needs the game started.
+		public static bool Start(string scene)
+		{
+			Type first = scene == null ? null : Scenes.FindType(Scenes.Table(scene)?.FirstOrDefault() ?? "");
+			if (first != null && typeof(Core.Runner).IsAssignableFrom(first))
+				EngineHost.Start(scene);
+			else
+			{
+				EngineHost.Start("boot");
+				Type menu = Scenes.FindType("MenuManager");
+				if (!EngineHost.RunUntil(() => UnityEngine.Object.FindObjectOfType(menu) != null, 120f)) return false;
+				if (scene != null) UnityEngine.SceneManagement.SceneManager.LoadScene(scene);
+			}
+			string active = scene ?? "Menu";
+			bool up = EngineHost.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == active
+				&& UnityEngine.Object.FindObjectOfType(first ?? Scenes.FindType("MenuManager")) != null, 120f);
+			EngineHost.RunFrames(2);
+			return up;
 		}
 
 		public static string Execute(string line)
@@ -50,6 +70,11 @@ namespace Host
 			}
 			string[] words = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 			if (words[0] == "screen") return Screen();
+			if (words[0] == "press")
+			{
+				string caption = line.Substring(line.IndexOf("press", StringComparison.Ordinal) + 5).Trim();
+				return "[Host] " + (EngineHost.Press(caption) ? "pressed " : "no button ") + caption;
+			}
 			if (words[0] == "wait" || words[0] == "pause")
 			{
 				float seconds = float.Parse(words[1], CultureInfo.InvariantCulture);
@@ -102,7 +127,8 @@ namespace Host
 				.Where(o => o.activeInHierarchy)
 				.SelectMany(o => o.GetComponents<Text>())
 				.Where(t => t.enabled && !string.IsNullOrEmpty(t.text))
-				.Select(t => Path(t.transform) + ": " + t.text.Replace("\n", " "));
+				.Select(t => Path(t.transform) + ": " + t.text.Replace("\n", " "))
+				.Concat(EngineHost.GuiTexts().Select(t => "OnGUI: " + t));
 			return string.Join(Environment.NewLine, lines);
 		}
 

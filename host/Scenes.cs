@@ -14,6 +14,16 @@ namespace Host
 			{ "boot", new[] { "boot" } },
 			{ "StartScreen", new[] { "StartScreenManager" } },
 			{ "Menu", new[] { "MenuManager" } },
+			// Debug scenes (README "Debug scenes"), started with `dotnet run --project host -- <scene>`.
+			{ "testArena", new[] { "testArena" } },
+			{ "testChat", new[] { "testChat" } },
+			{ "testClan", new[] { "testClan" } },
+			{ "testEvent", new[] { "testEvent" } },
+			{ "testIAP", new[] { "testIAP" } },
+			{ "testNotification", new[] { "testNotification" } },
+			{ "testTime", new[] { "testTime" } },
+			{ "testWiseUp", new[] { "testWiseUp" } },
+			{ "testVictory", new[] { "testVictory" } },
 		};
 
 		public static string[] Table(string scene)

@@ -231,6 +231,7 @@ namespace UnityEngine
 			StepCoroutines(ReadyInUpdate);
 			RunInvokes();
 			Broadcast("LateUpdate");
+			GUI.RunPass(() => Broadcast("OnGUI"));
 			StepCoroutines(c => c.waitFor is WaitForEndOfFrame);
 			ProcessDestroys();
 		}

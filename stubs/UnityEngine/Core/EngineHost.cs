@@ -54,6 +54,19 @@ namespace UnityEngine
 			RunFrame();
 		}
 
+		// Presses the IMGUI button whose caption holds that text in the next OnGUI pass (one frame); false when none did.
+		public static bool Press(string caption)
+		{
+			GUI.pressCaption = caption;
+			RunFrame();
+			bool pressed = GUI.pressCaption == null;
+			GUI.pressCaption = null;
+			return pressed;
+		}
+
+		// The labels, texts and button captions ("[caption]") that the last OnGUI pass drew.
+		public static IEnumerable<string> GuiTexts() => GUI.drawn;
+
 		// Debug errors and exceptions since Start.
 		public static int ErrorCount => Debug.errorCount;
 

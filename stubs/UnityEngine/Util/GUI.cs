@@ -1,6 +1,12 @@
 // Stand-in for the Unity engine's immediate-mode GUI (GUI, GUILayout, GUILayoutOption, GUIStyle,
-// GUIStyleState, GUISkin, FontStyle, TextAnchor, ScaleMode: UnityEngine): nothing is drawn; buttons are never
-// pressed, text areas return the text given, scroll views keep their position and windows their rect.
+// GUIStyleState, GUISkin, FontStyle, TextAnchor, ScaleMode: UnityEngine): nothing is drawn; the labels, texts and
+// button captions of the last OnGUI pass are kept for the host's `screen`, and a button returns true once when the
+// host presses it by its caption (EngineHost.Press); text areas return the text given, scroll views keep their
+// position, windows their rect and run their function.
+using System;
+using System.Collections.Generic;
+using System.Text.RegularExpressions;
+
 namespace UnityEngine
 {
 	public enum FontStyle
@@ -83,6 +89,34 @@ namespace UnityEngine
 	{
 		public delegate void WindowFunction (int id);
 
+		// The host's part: the texts of the last OnGUI pass, and the caption of the button to press in the next one.
+		internal static List<string> drawn = new List<string> ();
+		static List<string> pass = new List<string> ();
+		internal static string pressCaption;
+
+		internal static void RunPass (Action onGUI)
+		{
+			pass = new List<string> ();
+			onGUI ();
+			drawn = pass;
+		}
+
+		internal static void Draw (string text)
+		{
+			if (!string.IsNullOrEmpty (text))
+				pass.Add (text.Replace ("\n", " ").Trim ());
+		}
+
+		// A button drawn now: true when its caption, without rich-text tags, holds the caption the host pressed.
+		internal static bool Pressed (string text)
+		{
+			Draw ("[" + text + "]");
+			if (pressCaption == null || text == null || !Regex.Replace (text, "<[^>]*>", "").Contains (pressCaption))
+				return false;
+			pressCaption = null;
+			return true;
+		}
+
 		static GUISkin currentSkin = new GUISkin ();
 
 		public static Color color { get; set; } = Color.white;
@@ -96,11 +130,12 @@ namespace UnityEngine
 
 		public static void Label (Rect position, string text)
 		{
+			Draw (text);
 		}
 
 		public static bool Button (Rect position, string text)
 		{
-			return false;
+			return Pressed (text);
 		}
 
 		public static void DrawTexture (Rect position, Texture image)
@@ -122,6 +157,8 @@ namespace UnityEngine
 
 		public static Rect Window (int id, Rect clientRect, WindowFunction func, string text, GUIStyle style)
 		{
+			Draw (text);
+			func (id);
 			return clientRect;
 		}
 	}
@@ -130,15 +167,17 @@ namespace UnityEngine
 	{
 		public static void Label (string text, params GUILayoutOption[] options)
 		{
+			GUI.Draw (text);
 		}
 
 		public static bool Button (string text, params GUILayoutOption[] options)
 		{
-			return false;
+			return GUI.Pressed (text);
 		}
 
 		public static string TextArea (string text, params GUILayoutOption[] options)
 		{
+			GUI.Draw (text);
 			return text;
 		}
 
