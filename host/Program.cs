@@ -53,7 +53,7 @@ namespace Host
 				if (scene != null) UnityEngine.SceneManagement.SceneManager.LoadScene(scene);
 			}
 			string active = scene ?? "Menu";
-			bool up = EngineHost.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == active
+			bool up = EngineHost.RunUntil(() => Core.App.getSaveGame() != null && UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == active
 				&& UnityEngine.Object.FindObjectOfType(first ?? Scenes.FindType("MenuManager")) != null, 120f);
 			EngineHost.RunFrames(2);
 			return up;

@@ -39,10 +39,11 @@ namespace Game.Tests
 			return UnityEngine.Object.FindObjectOfType<MenuManager>();
 		}
 
-		// Runs the program itself in its own process on this run's folders; its standard output.
-		public string RunHost(string commands)
+		// Runs the program itself in its own process on this run's folders (from that debug scene, when one is named);
+		// its standard output.
+		public string RunHost(string commands, string scene = "")
 		{
-			var start = new System.Diagnostics.ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Host.dll"))
+			var start = new System.Diagnostics.ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Host.dll") + " " + scene)
 			{
 				RedirectStandardInput = true,
 				RedirectStandardOutput = true,
