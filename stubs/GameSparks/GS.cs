@@ -23,7 +23,7 @@ namespace GameSparks.Core
 			public Dictionary<string, object> Attributes;
 		}
 
-		/// <summary>Every request sent, oldest first. (The stand-in's own, for tests.)</summary>
+		/// <summary>Every request sent, oldest first (the stand-in's own, for tests); an event is also logged, one line.</summary>
 		public static readonly List<SentRequest> SentRequests = new List<SentRequest>();
 
 		public static event Action<bool> GameSparksAvailable;
@@ -78,6 +78,7 @@ namespace GameSparks.Core
 		{
 			var copy = new Dictionary<string, object>(attributes);
 			SentRequests.Add(new SentRequest { RequestType = requestType, EventKey = eventKey, Attributes = copy });
+			if (eventKey != null) Debug.Log("[GameSparks] sent " + eventKey + " " + Newtonsoft.Json.JsonConvert.SerializeObject(copy));
 			Engine.NextFrame(() => answer(new GSData(Answer(requestType, eventKey, copy))));
 		}
 
