@@ -13,7 +13,7 @@ namespace Host
 		{
 			{ "boot", new[] { "boot" } },
 			{ "StartScreen", new[] { "StartScreenManager" } },
-			{ "Menu", new[] { "MenuManager" } },
+			{ "Menu", new[] { "MenuManager", "MenuManager/Creation:" } },
 			// Debug scenes (README "Debug scenes"), started with `dotnet run --project host -- <scene>`.
 			{ "testArena", new[] { "testArena" } },
 			{ "testChat", new[] { "testChat" } },

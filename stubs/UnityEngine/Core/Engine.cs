@@ -673,7 +673,8 @@ namespace UnityEngine
 		//   <Type>                       a component on the root (in a scene: a root object of its own, named after it)
 		//   <a/b>: <Type> <Type> ...     a child object at that path, active, with those components (in a scene, the
 		//                                first name is a root object)
-		//   <Type>.<field> = <path>      that serialized field holds the prefab Resources/<path> (or its component)
+		//   <Type>.<field> = <path>      that serialized field holds the prefab Resources/<path> (or its component), or
+		//                                the child object at that path; an array or list field: paths separated by commas
 		// Then the data stand-in fills the fields still null.
 		static void Build(GameObject root, string[] manifest)
 		{
@@ -708,10 +709,30 @@ namespace UnityEngine
 				Component owner = t == null ? null : all.FirstOrDefault(c => t.IsInstanceOfType(c));
 				FieldInfo f = owner == null ? null : Fields(owner.GetType()).FirstOrDefault(x => x.Name == left.Substring(dot + 1));
 				if (f == null) { Debug.LogWarning("Manifest line names no field: " + line); continue; }
-				GameObject prefab = Resources.Load<GameObject>(sides[1].Trim());
-				f.SetValue(owner, f.FieldType == typeof(GameObject) ? prefab : (object)prefab.GetComponent(f.FieldType));
+				Type element = f.FieldType.IsArray ? f.FieldType.GetElementType()
+					: f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>) ? f.FieldType.GetGenericArguments()[0] : null;
+				object[] values = sides[1].Split(',').Select(v => ManifestValue(root, v.Trim(), element ?? f.FieldType)).ToArray();
+				if (element == null) f.SetValue(owner, values[0]);
+				else
+				{
+					var list = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(element));
+					foreach (object v in values) list.Add(v);
+					if (f.FieldType.IsArray) { Array a = Array.CreateInstance(element, list.Count); list.CopyTo(a, 0); f.SetValue(owner, a); }
+					else f.SetValue(owner, list);
+				}
 			}
 			FillFields(roots);
+		}
+
+		// A field line's value: a child object of this manifest at that path, else the prefab Resources/<path>; the
+		// object itself or its component of the asked type.
+		static object ManifestValue(GameObject root, string path, Type type)
+		{
+			string[] names = path.Split('/');
+			Transform t = root != null ? root.transform.Find(path)
+				: targetScene.roots.FirstOrDefault(g => g.name == names[0])?.transform.Find(string.Join("/", names.Skip(1)));
+			GameObject go = t != null ? t.gameObject : Resources.Load<GameObject>(path);
+			return type == typeof(GameObject) ? go : (object)go.GetComponent(type);
 		}
 
 		// The object at that path of names under root (in a scene: the first name is a root object), made where missing.
