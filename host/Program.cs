@@ -10,7 +10,9 @@ namespace Host
 	// `dotnet run --project host [-- <scene>]`: boots the game in the engine stand-in, runs it until the menu
 	// (or the debug scene named) has started, then reads commands, one a line (README, "Start"):
 	//   <Component>.<method> [arg ...]   call a public method on the live component (a button press)
-	//   <Component>[<text>].<method> ... the same on the row of that type that shows <text> (or is named so)
+	//   <Component>[<text>].<method> ... the same on the row of that type that shows <text> (or is named so); an
+	//                                    argument of a component type names such a row
+	//   <Component>[<text>].<button>     press the button (or invoke the UnityEvent) that field holds
 	//   wait <seconds>                   run the game for that much game time
 	//   press <caption>                  press the IMGUI button (OnGUI) whose caption holds that text
 	//   pause <seconds>                  the app goes to the background for that long and comes back
@@ -63,7 +65,7 @@ namespace Host
 		{
 			string row = null;
 			int open = line.IndexOf('['), close = line.IndexOf("].", StringComparison.Ordinal);
-			if (open > 0 && close > open && line.IndexOf(' ') > open)
+			if (open > 0 && close > open && (line.IndexOf(' ') < 0 || line.IndexOf(' ') > open))
 			{
 				row = line.Substring(open + 1, close - open - 1);
 				line = line.Remove(open, close - open + 1);
@@ -86,29 +88,55 @@ namespace Host
 		}
 
 		// What a button press does: the public method of the live component (of the row that shows that text, when
-		// one is named), then one frame.
+		// one is named; optional last arguments may be left out), or the press of the button that a field of it holds,
+		// then one frame.
 		public static string Call(string target, string[] args, string row = null)
 		{
 			int dot = target.LastIndexOf('.');
 			if (dot < 0) throw new ArgumentException("unknown command: " + target);
-			Type type = Scenes.FindType(target.Substring(0, dot));
+			Type type = Scenes.FindType(target.Substring(0, dot)) ?? typeof(Button).Assembly.GetType(target.Substring(0, dot));
 			if (type == null) throw new ArgumentException("no component type " + target.Substring(0, dot));
-			UnityEngine.Object live = row == null ? UnityEngine.Object.FindObjectOfType(type)
-				: UnityEngine.Object.FindObjectsOfType(type).Cast<Component>().FirstOrDefault(c => c.name == row
-					|| c.GetComponentsInChildren<Text>().Any(t => t.enabled && t.text != null && t.text.Contains(row)));
+			UnityEngine.Object live = row == null ? UnityEngine.Object.FindObjectOfType(type) : Row(type, row);
 			if (live == null) throw new ArgumentException("no live " + type.Name + (row == null ? "" : " showing " + row));
 			MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
-				.FirstOrDefault(m => m.Name == target.Substring(dot + 1) && m.GetParameters().Length == args.Length);
+				.FirstOrDefault(m => m.Name == target.Substring(dot + 1) && m.GetParameters().Length >= args.Length
+					&& m.GetParameters().Skip(args.Length).All(p => p.IsOptional));
+			if (method == null && args.Length == 0 && Press(live, target.Substring(dot + 1))) return "[Host] " + target;
 			if (method == null) throw new ArgumentException("no public method " + target + " with " + args.Length + " arguments");
-			object[] values = method.GetParameters().Select((p, i) => Convert(args[i], p.ParameterType)).ToArray();
+			object[] values = method.GetParameters().Select((p, i) => i < args.Length ? Convert(args[i], p.ParameterType) : p.DefaultValue).ToArray();
 			object result = method.Invoke(method.IsStatic ? null : live, values);
 			EngineHost.RunFrame();
 			return "[Host] " + target + (method.ReturnType == typeof(void) ? "" : " = " + result);
 		}
 
+		// The live component of that type whose object is named so or shows that text, else one showing a text that
+		// holds it (one row among several).
+		static Component Row(Type type, string row)
+		{
+			Component[] rows = UnityEngine.Object.FindObjectsOfType(type).Cast<Component>().ToArray();
+			return rows.FirstOrDefault(c => c.name == row || c.GetComponentsInChildren<Text>().Any(t => t.enabled && t.text == row))
+				?? rows.FirstOrDefault(c => c.GetComponentsInChildren<Text>().Any(t => t.enabled && t.text != null && t.text.Contains(row)));
+		}
+
+		// A public field or property of the component that holds a button (pressed as a tap does) or a UnityEvent
+		// (invoked), then one frame: a row whose handler its button calls.
+		static bool Press(UnityEngine.Object live, string member)
+		{
+			Type type = live.GetType();
+			object value = type.GetField(member)?.GetValue(live) ?? type.GetProperty(member)?.GetValue(live);
+			if (value is Button button) button.OnPointerClick(null);
+			else if (value is UnityEngine.Events.UnityEvent e) e.Invoke();
+			else return false;
+			EngineHost.RunFrame();
+			return true;
+		}
+
+		// An argument of a component type names a row, as above; "null" is no object.
 		static object Convert(string value, Type type)
 		{
 			if (type == typeof(string)) return value;
+			if (value == "null" && !type.IsValueType) return null;
+			if (typeof(Component).IsAssignableFrom(type)) return Row(type, value) ?? throw new ArgumentException("no live " + type.Name + " showing " + value);
 			if (type.IsEnum) return Enum.Parse(type, value, true);
 			if (type.IsArray)
 			{

@@ -1,12 +1,14 @@
 // Stand-in for the GameSparks Unity SDK's GS (GameSparks.Core), the game server that is not rebuilt here.
 // Registration and authentication succeed locally (the user id comes from the user name). A LogEventRequest is
-// answered with the reply file "<eventKey>-<command>.json" (when the request has a "command" attribute and that
-// file exists) or "<eventKey>.json" from the folder named by GAME_SERVER_REPLIES (default: GameSparks/replies
+// answered with the reply file "<eventKey>-<X>.json" where X is the request's "command" attribute, else its "type"
+// attribute, else the name of one of its attributes (the first such file that exists: a request that an attribute
+// sets apart, as syncPlayer with levelEnter), or "<eventKey>.json", from the folder named by GAME_SERVER_REPLIES (default: GameSparks/replies
 // beside the program); the file holds the response's scriptData. Without a file the reply is an empty success.
 // Every answer, and the service becoming available, comes one frame later.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using UnityEngine;
@@ -107,7 +109,7 @@ namespace GameSparks.Core
 					response["registrationId"] = Id("push:" + Text(attributes, "pushId"));
 					break;
 				case "LogEventRequest":
-					ReadReply(response, eventKey, Text(attributes, "command"));
+					ReadReply(response, eventKey, new[] { Text(attributes, "command"), Text(attributes, "type") }.Concat(attributes.Keys));
 					break;
 			}
 			return response;
@@ -130,15 +132,12 @@ namespace GameSparks.Core
 			GameSparksAuthenticated?.Invoke(userId);
 		}
 
-		private static void ReadReply(Dictionary<string, object> response, string eventKey, string command)
+		private static void ReadReply(Dictionary<string, object> response, string eventKey, IEnumerable<string> names)
 		{
 			string folder = Environment.GetEnvironmentVariable("GAME_SERVER_REPLIES");
 			if (string.IsNullOrEmpty(folder)) folder = Path.Combine(AppContext.BaseDirectory, "GameSparks", "replies");
-			string file = null;
-			if (!string.IsNullOrEmpty(command) && File.Exists(Path.Combine(folder, eventKey + "-" + command + ".json")))
-				file = Path.Combine(folder, eventKey + "-" + command + ".json");
-			else if (File.Exists(Path.Combine(folder, eventKey + ".json")))
-				file = Path.Combine(folder, eventKey + ".json");
+			string file = names.Where(n => !string.IsNullOrEmpty(n)).Select(n => Path.Combine(folder, eventKey + "-" + n + ".json"))
+				.Append(Path.Combine(folder, eventKey + ".json")).FirstOrDefault(File.Exists);
 			// No reply file: an empty success, the game's reply shape with no data in its result.
 			if (file == null)
 			{

@@ -24,6 +24,8 @@ namespace UnityEngine
 		static readonly List<KeyValuePair<Object, float>> destroyQueue = new List<KeyValuePair<Object, float>>();
 		static readonly List<AsyncOperation> operations = new List<AsyncOperation>();
 		static readonly List<PendingLoad> pendingLoads = new List<PendingLoad>();
+		static readonly HashSet<GameObject> declared = new HashSet<GameObject>();   // objects made by manifest child lines
+		static readonly HashSet<KeyValuePair<object, string>> keptEmpty = new HashSet<KeyValuePair<object, string>>();  // fields a manifest leaves empty
 		static int building;                 // > 0 while a scene, prefab or copy is built: no messages yet
 		static bool makingTemplate;          // objects made now are prefab templates (in no scene)
 		static SceneData targetScene;        // the scene new objects go into while one is built
@@ -39,7 +41,7 @@ namespace UnityEngine
 		{
 			foreach (GameObject go in objects) MarkDestroyed(go);
 			objects.Clear(); behaviours.Clear(); coroutines.Clear(); invokes.Clear();
-			destroyQueue.Clear(); operations.Clear(); pendingLoads.Clear();
+			destroyQueue.Clear(); operations.Clear(); pendingLoads.Clear(); declared.Clear(); keptEmpty.Clear();
 			foreach (SceneData s in scenes) s.isLoaded = false;
 			scenes.Clear();
 			activeScene = null;
@@ -671,11 +673,15 @@ namespace UnityEngine
 
 		// A prefab manifest under root, or a scene's entry (root null: the scene being built), one line each:
 		//   <Type>                       a component on the root (in a scene: a root object of its own, named after it)
-		//   <a/b>: <Type> <Type> ...     a child object at that path, active, with those components (in a scene, the
-		//                                first name is a root object)
-		//   <Type>.<field> = <path>      that serialized field holds the prefab Resources/<path> (or its component), or
-		//                                the child object at that path; an array or list field: paths separated by commas
-		// Then the data stand-in fills the fields still null.
+		//   <a/b>[#tag]: <Type> ...      a child object at that path, with those components (in a scene, the first name
+		//                                is a root object); active unless `(inactive)` is among the names; tagged so
+		//   [a/b/]<Type>.<field> = <v>   that serialized field of the component (on the child at a/b) holds: for an
+		//                                object or component, the child at that path, else the prefab Resources/<v>; for
+		//                                a plain type (text, number, enum, bool), that value; for an array or list, the
+		//                                items separated by spaces (child paths, prefabs or assets); nothing or `null`:
+		//                                the field stays empty. A line repeated for a type fills its next component.
+		// Then the data stand-in fills the fields still null; a field named as one of the manifest's child objects
+		// holds that object (or its component).
 		static void Build(GameObject root, string[] manifest)
 		{
 			var fieldLines = new List<string>();
@@ -683,7 +689,7 @@ namespace UnityEngine
 			{
 				string line = raw.Trim();
 				if (line.Length == 0 || line.StartsWith("#")) continue;
-				if (line.Contains(" = ")) { fieldLines.Add(line); continue; }
+				if (line.Contains(" = ") || line.EndsWith(" =")) { fieldLines.Add(line); continue; }
 				int colon = line.IndexOf(':');
 				if (colon < 0)
 				{
@@ -691,52 +697,69 @@ namespace UnityEngine
 					if (t != null) (root ?? new GameObject(t.Name)).AddComponent(t);
 					continue;
 				}
-				GameObject holder = ChildAt(root, line.Substring(0, colon).Trim().Split('/'));
+				string[] pathAndTag = line.Substring(0, colon).Trim().Split('#');
+				GameObject holder = ChildAt(root, pathAndTag[0].Split('/'));
+				declared.Add(holder);
+				if (pathAndTag.Length > 1) holder.tag = pathAndTag[1];
 				foreach (string name in line.Substring(colon + 1).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
 				{
+					if (name == "(inactive)") { holder.m_Active = false; continue; }
 					Type t = Resources.FindType(name);
 					if (t != null) holder.AddComponent(t);
 				}
 			}
 			GameObject[] roots = root != null ? new[] { root } : targetScene.roots.ToArray();
-			Component[] all = roots.SelectMany(r => r.GetComponentsInChildren<Component>(true)).ToArray();
-			foreach (string line in fieldLines)
+			var done = new List<KeyValuePair<Component, string>>();
+			// A line for a component that the data stand-in makes takes effect once it is made (second pass).
+			for (int pass = 0; pass < 2; pass++)
 			{
-				string[] sides = line.Split(new[] { " = " }, 2, StringSplitOptions.None);
-				string left = sides[0].Trim();
-				int dot = left.LastIndexOf('.');
-				Type t = dot < 0 ? null : Resources.FindType(left.Substring(0, dot));
-				Component owner = t == null ? null : all.FirstOrDefault(c => t.IsInstanceOfType(c));
-				FieldInfo f = owner == null ? null : Fields(owner.GetType()).FirstOrDefault(x => x.Name == left.Substring(dot + 1));
-				if (f == null) { Debug.LogWarning("Manifest line names no field: " + line); continue; }
-				Type element = f.FieldType.IsArray ? f.FieldType.GetElementType()
-					: f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>) ? f.FieldType.GetGenericArguments()[0] : null;
-				object[] values = sides[1].Split(',').Select(v => ManifestValue(root, v.Trim(), element ?? f.FieldType)).ToArray();
-				if (element == null) f.SetValue(owner, values[0]);
-				else
+				Component[] all = roots.SelectMany(r => r.GetComponentsInChildren<Component>(true)).ToArray();
+				var later = new List<string>();
+				foreach (string line in fieldLines)
 				{
-					var list = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(element));
-					foreach (object v in values) list.Add(v);
-					if (f.FieldType.IsArray) { Array a = Array.CreateInstance(element, list.Count); list.CopyTo(a, 0); f.SetValue(owner, a); }
-					else f.SetValue(owner, list);
+					string[] sides = (line + " ").Split(new[] { " = ", " =" }, 2, StringSplitOptions.None);
+					string left = sides[0].Trim(), value = sides[1].Trim();
+					int dot = left.LastIndexOf('.'), slash = left.LastIndexOf('/', Math.Max(dot, 0));
+					Type t = dot < 0 ? null : Resources.FindType(left.Substring(slash + 1, dot - slash - 1));
+					Component[] among = slash < 0 ? all : ChildAt(root, left.Substring(0, slash).Split('/')).GetComponents<Component>();
+					Component owner = t == null ? null : among.FirstOrDefault(c => t.IsInstanceOfType(c) && !done.Any(d => d.Key == c && d.Value == left));
+					if (owner == null && t != null && pass == 0) { later.Add(line); continue; }
+					FieldInfo f = owner == null ? null : Fields(owner.GetType()).FirstOrDefault(x => x.Name == left.Substring(dot + 1));
+					if (f == null) { Debug.LogWarning("Manifest line names no field: " + line); continue; }
+					done.Add(new KeyValuePair<Component, string>(owner, left));
+					if (value.Length == 0 || value == "null") { keptEmpty.Add(new KeyValuePair<object, string>(owner, f.Name)); f.SetValue(owner, null); continue; }
+					Type element = f.FieldType.IsArray ? f.FieldType.GetElementType()
+						: f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>) ? f.FieldType.GetGenericArguments()[0] : null;
+					if (element == null) { f.SetValue(owner, ManifestValue(root, value, f.FieldType)); continue; }
+					string[] items = value.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+					System.Collections.IList list = f.FieldType.IsArray ? Array.CreateInstance(element, items.Length) : (System.Collections.IList)Activator.CreateInstance(f.FieldType);
+					for (int i = 0; i < items.Length; i++)
+					{
+						object item = ManifestValue(root, items[i], element);
+						if (f.FieldType.IsArray) list[i] = item; else list.Add(item);
+					}
+					f.SetValue(owner, list);
 				}
+				if (pass == 0) FillFields(roots);
+				fieldLines = later;
 			}
-			FillFields(roots);
 		}
 
-		// A field line's value: a child object of this manifest at that path, else the prefab Resources/<path>; the
-		// object itself or its component of the asked type.
-		static object ManifestValue(GameObject root, string path, Type type)
+		// A field line's value of that type: a plain value parsed; an object or component: the child at that path, else
+		// the prefab Resources/<path> (a manifest or a blank one), its component of that type; an asset: a placeholder.
+		static object ManifestValue(GameObject root, string value, Type type)
 		{
-			string[] names = path.Split('/');
-			Transform t = root != null ? root.transform.Find(path)
-				: targetScene.roots.FirstOrDefault(g => g.name == names[0])?.transform.Find(string.Join("/", names.Skip(1)));
-			GameObject go = t != null ? t.gameObject : Resources.Load<GameObject>(path);
+			if (type == typeof(string)) return value;
+			if (type.IsEnum) return Enum.Parse(type, value, true);
+			if (type.IsPrimitive) return Convert.ChangeType(value, type, System.Globalization.CultureInfo.InvariantCulture);
+			if (type.IsValueType) return Activator.CreateInstance(type);
+			if (type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type)) return Resources.Load(value, type);
+			GameObject go = ChildAt(root, value.Split('/'), false) ?? Resources.Load<GameObject>(value);
 			return type == typeof(GameObject) ? go : (object)go.GetComponent(type);
 		}
 
 		// The object at that path of names under root (in a scene: the first name is a root object), made where missing.
-		static GameObject ChildAt(GameObject root, string[] path)
+		static GameObject ChildAt(GameObject root, string[] path, bool make = true)
 		{
 			Transform t = root?.transform;
 			foreach (string name in path)
@@ -746,6 +769,7 @@ namespace UnityEngine
 					: t.m_Children.FirstOrDefault(c => c.name == name);
 				if (next == null)
 				{
+					if (!make) return null;
 					var go = new GameObject(name);
 					if (t != null)
 					{
@@ -781,7 +805,8 @@ namespace UnityEngine
 		{
 			foreach (FieldInfo f in Fields(type))
 			{
-				if (!IsSerialized(f) || HasAttr(f, "HideInInspector") || f.FieldType.IsValueType || f.GetValue(target) != null) continue;
+				if (!IsSerialized(f) || HasAttr(f, "HideInInspector") || f.FieldType.IsValueType || f.GetValue(target) != null
+					|| keptEmpty.Contains(new KeyValuePair<object, string>(target, f.Name))) continue;
 				object v = FillValue(f.FieldType, f.Name, owner, context, queue, path);
 				if (v != null) f.SetValue(target, v);
 			}
@@ -793,19 +818,28 @@ namespace UnityEngine
 			if (ft.IsArray) return Array.CreateInstance(ft.GetElementType(), 0);
 			if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(ft);
 			if (ft.IsAbstract || ft.IsInterface || ft == typeof(Object) || (ft.Namespace ?? "").StartsWith("System")) return null;
-			if (ft == typeof(GameObject)) return NewChild(owner, name, context).gameObject;
+			// A child object that the manifest made with the field's name: the owner's own first, else any.
+			GameObject named = owner.transform.m_Children.Select(c => c.gameObject).FirstOrDefault(g => g.name == name && declared.Contains(g))
+				?? context.Select(c => c.gameObject).FirstOrDefault(g => g.name == name && declared.Contains(g));
+			if (ft == typeof(GameObject)) return named ?? NewChild(owner, name, context).gameObject;
 			if (typeof(Component).IsAssignableFrom(ft))
 			{
 				if (IsCoreBase(ft) && !typeof(Transform).IsAssignableFrom(ft)) return null;
 				if (IsStubs(ft))
 				{
+					// On the named child, else one on the owner's own object, else on a new child.
+					if (named != null && typeof(Transform).IsAssignableFrom(ft)) return named.transform;
+					Component given = named != null ? named.GetComponent(ft) ?? named.AddComponent(ft)
+						: typeof(Transform).IsAssignableFrom(ft) ? null : owner.gameObject.GetComponent(ft);
+					if (given != null) { context.Add(given); return given; }
 					GameObject child = NewChild(owner, name, context);
 					if (typeof(Transform).IsAssignableFrom(ft)) return child.transform;
 					Component ec = child.AddComponent(ft);
 					context.Add(ec);
 					return ec;
 				}
-				Component found = context.FirstOrDefault(c => c != owner && !c.destroyed && ft.IsInstanceOfType(c));
+				// One on the named child, else the first of the scene or prefab.
+				Component found = named?.GetComponent(ft) ?? context.FirstOrDefault(c => c != owner && !c.destroyed && ft.IsInstanceOfType(c));
 				if (found != null) return found;
 				GameObject holder = NewChild(owner, name, context);
 				holder.m_Active = false;

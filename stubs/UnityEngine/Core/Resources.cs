@@ -39,6 +39,8 @@ namespace UnityEngine
 				string file = DataFile(path);
 				return file == null ? null : new TextAsset { name = name, data = File.ReadAllBytes(file) };
 			}
+			// A component type: that component on the prefab's root (null when it has none), as Unity loads it.
+			if (typeof(Component).IsAssignableFrom(type)) return ((GameObject)Load(path, typeof(GameObject))).GetComponent(type);
 			if (type == typeof(GameObject))
 			{
 				string manifest = Path.Combine(Root, path + ".prefab");
