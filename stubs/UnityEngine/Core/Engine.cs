@@ -783,7 +783,9 @@ namespace UnityEngine
 					context.Add(ec);
 					return ec;
 				}
-				Component found = context.FirstOrDefault(c => c != owner && !c.destroyed && ft.IsInstanceOfType(c));
+				// One named after the field (a manifest's child line) first, else the first of that type.
+				Component found = context.FirstOrDefault(c => c != owner && !c.destroyed && ft.IsInstanceOfType(c) && c.name == name)
+					?? context.FirstOrDefault(c => c != owner && !c.destroyed && ft.IsInstanceOfType(c));
 				if (found != null) return found;
 				GameObject holder = NewChild(owner, name, context);
 				holder.m_Active = false;
