@@ -671,7 +671,7 @@ namespace UnityEngine
 		// A prefab manifest under root, or a scene's entry (root null: the scene being built), one line each:
 		//   <Type>                       a component on the root (in a scene: a root object of its own, named after it)
 		//   <a/b>: <Type> <Type> ...     a child object at that path, active, with those components (in a scene, the
-		//                                first name is a root object)
+		//                                first name is a root object); <a/b>#<tag>: ... also gives it that tag
 		//   <Type>.<field> = <path>      that serialized field holds the prefab Resources/<path> (or its component)
 		// Then the data stand-in fills the fields still null.
 		static void Build(GameObject root, string[] manifest)
@@ -689,7 +689,10 @@ namespace UnityEngine
 					if (t != null) (root ?? new GameObject(t.Name)).AddComponent(t);
 					continue;
 				}
-				GameObject holder = ChildAt(root, line.Substring(0, colon).Trim().Split('/'));
+				// "<a/b>#<tag>: ..." also tags the child (a camera tagged MainCamera is Camera.main).
+				string[] pathAndTag = line.Substring(0, colon).Trim().Split('#');
+				GameObject holder = ChildAt(root, pathAndTag[0].Split('/'));
+				if (pathAndTag.Length > 1) holder.tag = pathAndTag[1];
 				foreach (string name in line.Substring(colon + 1).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
 				{
 					Type t = Resources.FindType(name);
@@ -748,12 +751,19 @@ namespace UnityEngine
 				foreach (Transform t in Hierarchy(r.transform)) context.AddRange(t.gameObject.components);
 			var queue = new Queue<Component>(context.Where(c => !IsStubs(c.GetType())));
 			var filled = new HashSet<Component>();
+			List<Component> savedNamed = named;
+			named = context.ToList();
 			while (queue.Count > 0)
 			{
 				Component c = queue.Dequeue();
 				if (filled.Add(c)) FillObject(c, c.GetType(), c, context, queue, new HashSet<Type>());
 			}
+			named = savedNamed;
 		}
+
+		// The objects that the scene or prefab itself holds (its manifest's lines) while its fields are filled: a
+		// field named as one of them, of a type that it holds, gets it.
+		static List<Component> named;
 
 		static void FillObject(object target, Type type, Component owner, List<Component> context, Queue<Component> queue, HashSet<Type> path)
 		{
@@ -768,9 +778,22 @@ namespace UnityEngine
 		static object FillValue(Type ft, string name, Component owner, List<Component> context, Queue<Component> queue, HashSet<Type> path)
 		{
 			if (ft == typeof(string)) return "";
-			if (ft.IsArray) return Array.CreateInstance(ft.GetElementType(), 0);
-			if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(ft);
+			if (ft.IsArray || (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)))
+			{
+				// The children of the scene's or prefab's object named after the field, when it holds one, else empty.
+				Type et = ft.IsArray ? ft.GetElementType() : ft.GetGenericArguments()[0];
+				Transform holder = named?.FirstOrDefault(c => c is Transform && c.name == name) as Transform;
+				var items = holder == null || !(et == typeof(GameObject) || typeof(Component).IsAssignableFrom(et)) ? new List<object>()
+					: holder.m_Children.Select(c => et == typeof(GameObject) ? c.gameObject : (object)c.GetComponent(et)).ToList();
+				System.Collections.IList list = ft.IsArray ? Array.CreateInstance(et, items.Count) : (System.Collections.IList)Activator.CreateInstance(ft);
+				for (int i = 0; i < items.Count; i++)
+					if (ft.IsArray) list[i] = items[i]; else list.Add(items[i]);
+				return list;
+			}
 			if (ft.IsAbstract || ft.IsInterface || ft == typeof(Object) || (ft.Namespace ?? "").StartsWith("System")) return null;
+			Component same = named?.FirstOrDefault(c => c != owner && !c.destroyed && c.name == name
+				&& (ft == typeof(GameObject) ? c is Transform : ft.IsInstanceOfType(c)));
+			if (same != null) return ft == typeof(GameObject) ? (object)same.gameObject : same;
 			if (ft == typeof(GameObject)) return NewChild(owner, name, context).gameObject;
 			if (typeof(Component).IsAssignableFrom(ft))
 			{
@@ -783,9 +806,7 @@ namespace UnityEngine
 					context.Add(ec);
 					return ec;
 				}
-				// One named after the field (a manifest's child line) first, else the first of that type.
-				Component found = context.FirstOrDefault(c => c != owner && !c.destroyed && ft.IsInstanceOfType(c) && c.name == name)
-					?? context.FirstOrDefault(c => c != owner && !c.destroyed && ft.IsInstanceOfType(c));
+				Component found = context.FirstOrDefault(c => c != owner && !c.destroyed && ft.IsInstanceOfType(c));
 				if (found != null) return found;
 				GameObject holder = NewChild(owner, name, context);
 				holder.m_Active = false;
