@@ -672,7 +672,8 @@ namespace UnityEngine
 		//   <Type>                       a component on the root (in a scene: a root object of its own, named after it)
 		//   <a/b>: <Type> <Type> ...     a child object at that path, active, with those components (in a scene, the
 		//                                first name is a root object); <a/b>#<tag>: ... also gives it that tag
-		//   <Type>.<field> = <path>      that serialized field holds the prefab Resources/<path> (or its component)
+		//   <Type>.<field> = <path>      that serialized field holds the prefab Resources/<path> (or its component), in
+		//                                every component of that type; a string field gets the text; "null" leaves it unset
 		// Then the data stand-in fills the fields still null.
 		static void Build(GameObject root, string[] manifest)
 		{
@@ -701,19 +702,29 @@ namespace UnityEngine
 			}
 			GameObject[] roots = root != null ? new[] { root } : targetScene.roots.ToArray();
 			Component[] all = roots.SelectMany(r => r.GetComponentsInChildren<Component>(true)).ToArray();
+			var unset = new HashSet<Tuple<object, FieldInfo>>();
 			foreach (string line in fieldLines)
 			{
 				string[] sides = line.Split(new[] { " = " }, 2, StringSplitOptions.None);
-				string left = sides[0].Trim();
+				string left = sides[0].Trim(), value = sides[1].Trim();
 				int dot = left.LastIndexOf('.');
 				Type t = dot < 0 ? null : Resources.FindType(left.Substring(0, dot));
-				Component owner = t == null ? null : all.FirstOrDefault(c => t.IsInstanceOfType(c));
-				FieldInfo f = owner == null ? null : Fields(owner.GetType()).FirstOrDefault(x => x.Name == left.Substring(dot + 1));
+				// Every component of that type in the prefab: a string field gets the text, "null" leaves the field
+				// unset (the data stand-in skips it), else the field holds the prefab at that path.
+				Component[] owners = t == null ? new Component[0] : all.Where(c => t.IsInstanceOfType(c)).ToArray();
+				FieldInfo f = owners.Length == 0 ? null : Fields(owners[0].GetType()).FirstOrDefault(x => x.Name == left.Substring(dot + 1));
 				if (f == null) { Debug.LogWarning("Manifest line names no field: " + line); continue; }
-				GameObject prefab = Resources.Load<GameObject>(sides[1].Trim());
-				f.SetValue(owner, f.FieldType == typeof(GameObject) ? prefab : (object)prefab.GetComponent(f.FieldType));
+				GameObject prefab = value == "null" || f.FieldType == typeof(string) ? null : Resources.Load<GameObject>(value);
+				foreach (Component owner in owners)
+				{
+					if (value == "null") unset.Add(Tuple.Create((object)owner, f));
+					else if (f.FieldType == typeof(string)) f.SetValue(owner, value);
+					else f.SetValue(owner, f.FieldType == typeof(GameObject) ? prefab : (object)prefab.GetComponent(f.FieldType));
+				}
 			}
+			keptNull = unset;
 			FillFields(roots);
+			keptNull = null;
 		}
 
 		// The object at that path of names under root (in a scene: the first name is a root object), made where missing.
@@ -764,12 +775,14 @@ namespace UnityEngine
 		// The objects that the scene or prefab itself holds (its manifest's lines) while its fields are filled: a
 		// field named as one of them, of a type that it holds, gets it.
 		static List<Component> named;
+		static HashSet<Tuple<object, FieldInfo>> keptNull;  // fields a manifest line leaves unset ("= null")
 
 		static void FillObject(object target, Type type, Component owner, List<Component> context, Queue<Component> queue, HashSet<Type> path)
 		{
 			foreach (FieldInfo f in Fields(type))
 			{
-				if (!IsSerialized(f) || HasAttr(f, "HideInInspector") || f.FieldType.IsValueType || f.GetValue(target) != null) continue;
+				if (!IsSerialized(f) || HasAttr(f, "HideInInspector") || f.FieldType.IsValueType || f.GetValue(target) != null
+					|| (keptNull != null && keptNull.Contains(Tuple.Create(target, f)))) continue;
 				object v = FillValue(f.FieldType, f.Name, owner, context, queue, path);
 				if (v != null) f.SetValue(target, v);
 			}
