@@ -190,7 +190,7 @@ namespace Game.Tests
 			using (var run = new GameRun())
 			{
 				run.Reply("login", Login("\"levelInfo\": {\"level\": 6", "\"levelInfo\": {\"level\": 9",
-					H1Training, H1Training.Replace("\"training\": 0", "\"training\": 1764990000"), "\"trainLocked\": []", "\"trainLocked\": [0, 0, 0, 1]"));
+					H1Training, H1Training.Replace("\"training\": 0", "\"training\": 1764990000"), "\"trainLocked\": [0, 0, 1, 1]", "\"trainLocked\": [0, 0, 0, 1]"));
 				run.Reply("heroTraining-1", Data("{\"heroes\": {\"h1\": {\"key\": \"thor.blue\", \"level\": 6, \"xp\": 0, \"tier\": 3, \"evolve\": 0, \"locked\": 0, \"training\": 1765000000, \"skills\": [1, 1], \"runes\": []}}}"));
 				run.Reply("heroTraining-0", Data("{\"heroes\": {\"h2\": {\"key\": \"bowman.dark\", \"level\": 4, \"xp\": 20, \"tier\": 2, \"evolve\": 0, \"locked\": 0, \"training\": 1765000000, \"skills\": [1, 1], \"runes\": []}}}"));
 
@@ -199,11 +199,11 @@ namespace Game.Tests
 					+ "GymManager.UnlockTreadmill 3\nscreen\nGymManager.UnlockTreadmillAnswer true\nwait 1\nGymManager.Close\nwait 2\nscreen\n");
 
 				AssertClean(output);
-				Assert.Contains("Global GymScreen/trainingDialogs/0/levelText: Level 5", output);
-				Assert.Contains("Global GymScreen/trainingDialogs/0/levelText: Level 6", output);
+				Assert.Contains("Global GymScreen/trainingDialogs/0/visibleObject/levelText: Level 5", output);
+				Assert.Contains("Global GymScreen/trainingDialogs/0/visibleObject/levelText: Level 6", output);
 				Assert.Contains("Global GymScreen/heroesContent/thor.blue/level: 6", output);
-				Assert.Contains("Global GymScreen/trainingDialogs/1/levelText: Level 4", output);
-				Assert.Contains("Global GymScreen/trainingDialogs/1/xpText: 11 %", output);
+				Assert.Contains("Global GymScreen/trainingDialogs/1/visibleObject/levelText: Level 4", output);
+				Assert.Contains("Global GymScreen/trainingDialogs/1/visibleObject/xpText: 11 %", output);
 				Assert.Contains("Global GymScreen/unlockCost: 50", output);
 				Assert.Contains("MenuManager/playerLvl: 9", output);
 			}
@@ -216,7 +216,7 @@ namespace Game.Tests
 			using (var run = new GameRun())
 			{
 				run.Reply("login", Login("\"levelInfo\": {\"level\": 6", "\"levelInfo\": {\"level\": 9",
-					"\"gems\": 350,", "\"gems\": 10,", "\"trainLocked\": []", "\"trainLocked\": [1, 0, 0, 0]"));
+					"\"gems\": 350,", "\"gems\": 10,", "\"trainLocked\": [0, 0, 1, 1]", "\"trainLocked\": [1, 0, 0, 0]"));
 				run.Reply("heroTraining-0", Data("{\"heroes\": {\"h2\": {\"key\": \"bowman.dark\", \"level\": 4, \"xp\": 20, \"tier\": 2, \"evolve\": 0, \"locked\": 0, \"training\": 1765000000, \"skills\": [1, 1], \"runes\": []}}}"));
 
 				string output = run.RunHost("MenuManager.OnClickButton Gym\nwait 2\n"
@@ -224,8 +224,8 @@ namespace Game.Tests
 					+ "GymManager.UnlockTreadmill 0\nGymManager.UnlockTreadmillAnswer true\nscreen\n");
 
 				AssertClean(output);
-				Assert.Contains("Global GymScreen/trainingDialogs/1/levelText: Level 4", output);
-				Assert.DoesNotContain("trainingDialogs/0/levelText", output);
+				Assert.Contains("Global GymScreen/trainingDialogs/1/visibleObject/levelText: Level 4", output);
+				Assert.DoesNotContain("trainingDialogs/0/visibleObject/levelText", output);
 				Assert.Contains("modalText: You do not have enough gems. Do you want to get more?", output);
 			}
 		}

@@ -795,7 +795,8 @@ namespace UnityEngine
 			{
 				// The children of the scene's or prefab's object named after the field, when it holds one, else empty.
 				Type et = ft.IsArray ? ft.GetElementType() : ft.GetGenericArguments()[0];
-				Transform holder = named?.FirstOrDefault(c => c is Transform && c.name == name) as Transform;
+				Transform holder = named?.Where(c => c is Transform && c.name == name)
+					.OrderBy(c => Under(c.transform, owner.transform) ? 0 : 1).FirstOrDefault() as Transform;
 				var items = holder == null || !(et == typeof(GameObject) || typeof(Component).IsAssignableFrom(et)) ? new List<object>()
 					: holder.m_Children.Select(c => et == typeof(GameObject) ? c.gameObject : (object)c.GetComponent(et)).ToList();
 				System.Collections.IList list = ft.IsArray ? Array.CreateInstance(et, items.Count) : (System.Collections.IList)Activator.CreateInstance(ft);
@@ -804,8 +805,10 @@ namespace UnityEngine
 				return list;
 			}
 			if (ft.IsAbstract || ft.IsInterface || ft == typeof(Object) || (ft.Namespace ?? "").StartsWith("System")) return null;
-			Component same = named?.FirstOrDefault(c => c != owner && !c.destroyed && c.name == name
-				&& (ft == typeof(GameObject) ? c is Transform : ft.IsInstanceOfType(c)));
+			// The nearest one: under the field's owner first (each row of several alike holds its own).
+			Component same = named?.Where(c => c != owner && !c.destroyed && c.name == name
+				&& (ft == typeof(GameObject) ? c is Transform : ft.IsInstanceOfType(c)))
+				.OrderBy(c => Under(c.transform, owner.transform) ? 0 : 1).FirstOrDefault();
 			if (same != null) return ft == typeof(GameObject) ? (object)same.gameObject : same;
 			if (ft == typeof(GameObject)) return NewChild(owner, name, context).gameObject;
 			if (typeof(Component).IsAssignableFrom(ft))
@@ -841,6 +844,13 @@ namespace UnityEngine
 				return inst;
 			}
 			return null;
+		}
+
+		static bool Under(Transform t, Transform root)
+		{
+			for (; t != null; t = t.parent)
+				if (t == root) return true;
+			return false;
 		}
 
 		static GameObject NewChild(Component owner, string name, List<Component> context)
