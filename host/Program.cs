@@ -27,7 +27,7 @@ namespace Host
 				Console.WriteLine("[Host] " + (args.Length > 0 ? args[0] : "the menu") + " did not start");
 				return 1;
 			}
-			Console.WriteLine("[Host] started; commands: <Component>[<row text>].<method> [args], press <caption>, wait <seconds>, pause <seconds>, screen");
+			Console.WriteLine("[Host] " + (args.Length > 0 ? args[0] : "menu") + " started; commands: <Component>[<row text>].<method> [args], press <caption>, wait <seconds>, pause <seconds>, screen");
 			string line;
 			while ((line = Console.ReadLine()) != null)
 			{
@@ -94,7 +94,7 @@ namespace Host
 		{
 			int dot = target.LastIndexOf('.');
 			if (dot < 0) throw new ArgumentException("unknown command: " + target);
-			Type type = Scenes.FindType(target.Substring(0, dot)) ?? typeof(Button).Assembly.GetType(target.Substring(0, dot));
+			Type type = Scenes.FindType(target.Substring(0, dot));
 			if (type == null) throw new ArgumentException("no component type " + target.Substring(0, dot));
 			UnityEngine.Object live = row == null ? UnityEngine.Object.FindObjectOfType(type) : Row(type, row);
 			if (live == null) throw new ArgumentException("no live " + type.Name + (row == null ? "" : " showing " + row));

@@ -1,8 +1,9 @@
 // Stand-in for the GameSparks Unity SDK's GS (GameSparks.Core), the game server that is not rebuilt here.
 // Registration and authentication succeed locally (the user id comes from the user name). A LogEventRequest is
-// answered with the reply file "<eventKey>-<X>.json" where X is the request's "command" attribute, else its "type"
-// attribute, else the name of one of its attributes (the first such file that exists: a request that an attribute
-// sets apart, as syncPlayer with levelEnter), or "<eventKey>.json", from the folder named by GAME_SERVER_REPLIES (default: GameSparks/replies
+// answered with the reply file "<eventKey>-<X>.json" where X is the request's "command" attribute, else the value
+// or else the name of one of its attributes (the first such file that exists: what sets a request apart, as
+// heroTraining's train, claimDailyReward's type or syncPlayer's levelEnter), or "<eventKey>.json", from the folder
+// named by GAME_SERVER_REPLIES (default: GameSparks/replies
 // beside the program); the file holds the response's scriptData. Without a file the reply is an empty success.
 // Every answer, and the service becoming available, comes one frame later.
 using System;
@@ -109,7 +110,7 @@ namespace GameSparks.Core
 					response["registrationId"] = Id("push:" + Text(attributes, "pushId"));
 					break;
 				case "LogEventRequest":
-					ReadReply(response, eventKey, new[] { Text(attributes, "command"), Text(attributes, "type") }.Concat(attributes.Keys));
+					ReadReply(response, eventKey, new[] { Text(attributes, "command") }.Concat(attributes.Values.Select(v => v?.ToString())).Concat(attributes.Keys));
 					break;
 			}
 			return response;

@@ -679,7 +679,8 @@ namespace UnityEngine
 		//                                object or component, the child at that path, else the prefab Resources/<v>; for
 		//                                a plain type (text, number, enum, bool), that value; for an array or list, the
 		//                                items separated by spaces (child paths, prefabs or assets); nothing or `null`:
-		//                                the field stays empty. A line repeated for a type fills its next component.
+		//                                the field stays empty. One line for a type sets every component of it; the
+		//                                same line repeated sets its next component each time.
 		// Then the data stand-in fills the fields still null; a field named as one of the manifest's child objects
 		// holds that object (or its component).
 		static void Build(GameObject root, string[] manifest)
@@ -699,7 +700,6 @@ namespace UnityEngine
 				}
 				string[] pathAndTag = line.Substring(0, colon).Trim().Split('#');
 				GameObject holder = ChildAt(root, pathAndTag[0].Split('/'));
-				declared.Add(holder);
 				if (pathAndTag.Length > 1) holder.tag = pathAndTag[1];
 				foreach (string name in line.Substring(colon + 1).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
 				{
@@ -721,24 +721,30 @@ namespace UnityEngine
 					string left = sides[0].Trim(), value = sides[1].Trim();
 					int dot = left.LastIndexOf('.'), slash = left.LastIndexOf('/', Math.Max(dot, 0));
 					Type t = dot < 0 ? null : Resources.FindType(left.Substring(slash + 1, dot - slash - 1));
-					Component[] among = slash < 0 ? all : ChildAt(root, left.Substring(0, slash).Split('/')).GetComponents<Component>();
-					Component owner = t == null ? null : among.FirstOrDefault(c => t.IsInstanceOfType(c) && !done.Any(d => d.Key == c && d.Value == left));
-					if (owner == null && t != null && pass == 0) { later.Add(line); continue; }
-					FieldInfo f = owner == null ? null : Fields(owner.GetType()).FirstOrDefault(x => x.Name == left.Substring(dot + 1));
+					Component[] among = (slash < 0 ? all : ChildAt(root, left.Substring(0, slash).Split('/')).GetComponents<Component>())
+						.Where(c => t != null && t.IsInstanceOfType(c)).ToArray();
+					// One line for a type: every component of it; the same line repeated: its next component each time.
+					Component[] owners = fieldLines.Count(l => l.Split(new[] { " =" }, 2, StringSplitOptions.None)[0].Trim() == left) > 1
+						? among.Where(c => !done.Any(d => d.Key == c && d.Value == left)).Take(1).ToArray() : among;
+					if (owners.Length == 0 && t != null && pass == 0) { later.Add(line); continue; }
+					FieldInfo f = owners.Length == 0 ? null : Fields(owners[0].GetType()).FirstOrDefault(x => x.Name == left.Substring(dot + 1));
 					if (f == null) { Debug.LogWarning("Manifest line names no field: " + line); continue; }
-					done.Add(new KeyValuePair<Component, string>(owner, left));
-					if (value.Length == 0 || value == "null") { keptEmpty.Add(new KeyValuePair<object, string>(owner, f.Name)); f.SetValue(owner, null); continue; }
-					Type element = f.FieldType.IsArray ? f.FieldType.GetElementType()
-						: f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>) ? f.FieldType.GetGenericArguments()[0] : null;
-					if (element == null) { f.SetValue(owner, ManifestValue(root, value, f.FieldType)); continue; }
-					string[] items = value.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-					System.Collections.IList list = f.FieldType.IsArray ? Array.CreateInstance(element, items.Length) : (System.Collections.IList)Activator.CreateInstance(f.FieldType);
-					for (int i = 0; i < items.Length; i++)
+					foreach (Component owner in owners)
 					{
-						object item = ManifestValue(root, items[i], element);
-						if (f.FieldType.IsArray) list[i] = item; else list.Add(item);
+						done.Add(new KeyValuePair<Component, string>(owner, left));
+						if (value.Length == 0 || value == "null") { keptEmpty.Add(new KeyValuePair<object, string>(owner, f.Name)); f.SetValue(owner, null); continue; }
+						Type element = f.FieldType.IsArray ? f.FieldType.GetElementType()
+							: f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>) ? f.FieldType.GetGenericArguments()[0] : null;
+						if (element == null) { f.SetValue(owner, ManifestValue(root, value, f.FieldType)); continue; }
+						string[] items = value.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+						System.Collections.IList list = f.FieldType.IsArray ? Array.CreateInstance(element, items.Length) : (System.Collections.IList)Activator.CreateInstance(f.FieldType);
+						for (int i = 0; i < items.Length; i++)
+						{
+							object item = ManifestValue(root, items[i], element);
+							if (f.FieldType.IsArray) list[i] = item; else list.Add(item);
+						}
+						f.SetValue(owner, list);
 					}
-					f.SetValue(owner, list);
 				}
 				if (pass == 0) FillFields(roots);
 				fieldLines = later;
@@ -771,6 +777,7 @@ namespace UnityEngine
 				{
 					if (!make) return null;
 					var go = new GameObject(name);
+					declared.Add(go);
 					if (t != null)
 					{
 						go.m_Scene?.roots.Remove(go);
@@ -815,12 +822,24 @@ namespace UnityEngine
 		static object FillValue(Type ft, string name, Component owner, List<Component> context, Queue<Component> queue, HashSet<Type> path)
 		{
 			if (ft == typeof(string)) return "";
-			if (ft.IsArray) return Array.CreateInstance(ft.GetElementType(), 0);
-			if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(ft);
+			// The objects that the manifest made with the field's name, nearest first: under the field's owner (each
+			// row of several alike holds its own), then anywhere in the scene or prefab.
+			GameObject[] namedAll = context.OfType<Transform>().Select(c => c.gameObject).Where(g => g.name == name && declared.Contains(g))
+				.OrderBy(g => Under(g.transform, owner.transform) ? 0 : 1).ToArray();
+			if (ft.IsArray || (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)))
+			{
+				// The children of the object named after the field, when there is one, else empty.
+				Type et = ft.IsArray ? ft.GetElementType() : ft.GetGenericArguments()[0];
+				GameObject holder = namedAll.FirstOrDefault();
+				var items = holder == null || !(et == typeof(GameObject) || typeof(Component).IsAssignableFrom(et)) ? new List<object>()
+					: holder.m_Transform.m_Children.Select(c => et == typeof(GameObject) ? c.gameObject : (object)c.GetComponent(et)).ToList();
+				System.Collections.IList list = ft.IsArray ? Array.CreateInstance(et, items.Count) : (System.Collections.IList)Activator.CreateInstance(ft);
+				for (int i = 0; i < items.Count; i++)
+					if (ft.IsArray) list[i] = items[i]; else list.Add(items[i]);
+				return list;
+			}
 			if (ft.IsAbstract || ft.IsInterface || ft == typeof(Object) || (ft.Namespace ?? "").StartsWith("System")) return null;
-			// A child object that the manifest made with the field's name: the owner's own first, else any.
-			GameObject named = owner.transform.m_Children.Select(c => c.gameObject).FirstOrDefault(g => g.name == name && declared.Contains(g))
-				?? context.Select(c => c.gameObject).FirstOrDefault(g => g.name == name && declared.Contains(g));
+			GameObject named = namedAll.FirstOrDefault(g => ft == typeof(GameObject) || g.GetComponent(ft) != null) ?? namedAll.FirstOrDefault();
 			if (ft == typeof(GameObject)) return named ?? NewChild(owner, name, context).gameObject;
 			if (typeof(Component).IsAssignableFrom(ft))
 			{
@@ -861,6 +880,13 @@ namespace UnityEngine
 				return inst;
 			}
 			return null;
+		}
+
+		static bool Under(Transform t, Transform root)
+		{
+			for (; t != null; t = t.m_Parent)
+				if (t == root) return true;
+			return false;
 		}
 
 		static GameObject NewChild(Component owner, string name, List<Component> context)
