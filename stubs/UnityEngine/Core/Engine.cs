@@ -672,8 +672,11 @@ namespace UnityEngine
 		//   <Type>                       a component on the root (in a scene: a root object of its own, named after it)
 		//   <a/b>: <Type> <Type> ...     a child object at that path, active, with those components (in a scene, the
 		//                                first name is a root object)
-		//   <Type>.<field> = <path>      that serialized field holds the prefab Resources/<path> (or its component)
-		// Then the data stand-in fills the fields still null.
+		//   <Type>.<field> = <path>      that serialized field holds the prefab Resources/<path> (or its component); a
+		//                                field of a plain type (enum, number, bool, string) holds that value instead;
+		//                                <a/b/Type>.<field> names the component on the child at that path
+		// Then the data stand-in fills the fields still null (an object or component field: preferably the child, or
+		// the component on the object, named like the field).
 		static void Build(GameObject root, string[] manifest)
 		{
 			var fieldLines = new List<string>();
@@ -702,11 +705,18 @@ namespace UnityEngine
 			{
 				string[] sides = line.Split(new[] { " = " }, 2, StringSplitOptions.None);
 				string left = sides[0].Trim();
-				int dot = left.LastIndexOf('.');
-				Type t = dot < 0 ? null : Resources.FindType(left.Substring(0, dot));
-				Component owner = t == null ? null : all.FirstOrDefault(c => t.IsInstanceOfType(c));
+				int dot = left.LastIndexOf('.'), slash = left.LastIndexOf('/', Math.Max(dot, 0));
+				Type t = dot < 0 ? null : Resources.FindType(left.Substring(slash + 1, dot - slash - 1));
+				Component[] among = slash < 0 ? all : ChildAt(root, left.Substring(0, slash).Split('/')).GetComponents<Component>();
+				Component owner = t == null ? null : among.FirstOrDefault(c => t.IsInstanceOfType(c));
 				FieldInfo f = owner == null ? null : Fields(owner.GetType()).FirstOrDefault(x => x.Name == left.Substring(dot + 1));
 				if (f == null) { Debug.LogWarning("Manifest line names no field: " + line); continue; }
+				if (!typeof(Object).IsAssignableFrom(f.FieldType))
+				{
+					string text = sides[1].Trim();
+					f.SetValue(owner, f.FieldType.IsEnum ? Enum.Parse(f.FieldType, text) : Convert.ChangeType(text, f.FieldType, System.Globalization.CultureInfo.InvariantCulture));
+					continue;
+				}
 				GameObject prefab = Resources.Load<GameObject>(sides[1].Trim());
 				f.SetValue(owner, f.FieldType == typeof(GameObject) ? prefab : (object)prefab.GetComponent(f.FieldType));
 			}
@@ -771,19 +781,23 @@ namespace UnityEngine
 			if (ft.IsArray) return Array.CreateInstance(ft.GetElementType(), 0);
 			if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(ft);
 			if (ft.IsAbstract || ft.IsInterface || ft == typeof(Object) || (ft.Namespace ?? "").StartsWith("System")) return null;
-			if (ft == typeof(GameObject)) return NewChild(owner, name, context).gameObject;
+			GameObject named = owner.transform.m_Children.FirstOrDefault(c => c.name == name)?.gameObject;
+			if (ft == typeof(GameObject)) return named ?? NewChild(owner, name, context).gameObject;
 			if (typeof(Component).IsAssignableFrom(ft))
 			{
 				if (IsCoreBase(ft) && !typeof(Transform).IsAssignableFrom(ft)) return null;
 				if (IsStubs(ft))
 				{
-					GameObject child = NewChild(owner, name, context);
+					GameObject child = named ?? NewChild(owner, name, context);
 					if (typeof(Transform).IsAssignableFrom(ft)) return child.transform;
-					Component ec = child.AddComponent(ft);
+					Component ec = child.GetComponent(ft);
+					if (ec != null) return ec;
+					ec = child.AddComponent(ft);
 					context.Add(ec);
 					return ec;
 				}
-				Component found = context.FirstOrDefault(c => c != owner && !c.destroyed && ft.IsInstanceOfType(c));
+				Component found = context.FirstOrDefault(c => c != owner && !c.destroyed && ft.IsInstanceOfType(c) && c.name == name)
+					?? context.FirstOrDefault(c => c != owner && !c.destroyed && ft.IsInstanceOfType(c));
 				if (found != null) return found;
 				GameObject holder = NewChild(owner, name, context);
 				holder.m_Active = false;
