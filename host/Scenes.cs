@@ -80,6 +80,9 @@ namespace Host
 				"MenuManager/battleHub/atlantis/battleHUB_Item.mode = ATLANTIS",
 				"MenuManager/battleHub/atlantis/headerLabel: UnityEngine.UI.Text",
 				"MenuManager/battleHub/atlantis/headerLabel/UnityEngine.UI.Text.m_Text = Atlantis",
+				"LoadingSplash",
+				"LoadingSplash/loadingCanvas: UnityEngine.Canvas UnityEngine.UI.Text",
+				"LoadingSplash/loadingCanvas/UnityEngine.UI.Text.m_Text = Loading",
 			} },
 		};
 

@@ -3,6 +3,9 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
+// A GameRun sets this process's environment and clears the server stand-in's request list: test classes run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Game.Tests
 {
 	// Starts the game as the host does, in its own data folder and with its own server replies.

@@ -1,0 +1,107 @@
+using System.Linq;
+using Xunit;
+
+namespace Game.Tests
+{
+	// Jobs 3, 4 and 30: the menu hub, the battle hub, the HUD (the program in its own process, on the test's replies).
+	public class MenuTests
+	{
+		[Fact]
+		public void TheMenuAppliesItsStartRepliesAndComesBackFromAScreenWithTheSaveGame()
+		{
+			using (var run = new GameRun())
+			{
+				run.Reply("login", ArenaUnlocked(GameRun.ShippedReply("login")).Replace("\"gold\": 12500", "\"gold\": 4321"));
+				run.Reply("checkSignupBonus", "{\"inbox\": {\"creationTS\": \"1764000000000\", \"list\": [{\"uid\": \"b1\", \"key\": \"currency\", \"sub\": \"gems\", \"quantity\": 5}]}}");
+				run.Reply("ArenaManager-menuInfo", "{\"result\": {\"data\": {\"arena\": {\"info\": {\"safeInfo\": {\"fillStatus\": 1}}, \"logs\": []}}}}");
+				run.Reply("checkStatus", "{\"result\": {\"data\": {\"market\": {\"nextUpdateTS\": 1764000000, \"list\": []}}}}");
+				run.Reply("ClanManager-MenuInfo", "{\"result\": {\"data\": {\"clan\": {\"teamId\": \"t1\", \"extraData\": {\"joinRequests\": {\"p9\": {}}}}}}}");
+				run.Reply("getFriends", GameRun.ShippedReply("getFriends"));
+
+				string output = run.RunHost("wait 1\nscreen\nMenuManager.OnClickButton Artefacts\nwait 1\nscreen\n"
+					+ "Core.Network.NetworkManager.LoadSceneAsync Menu false 0\nwait 1\nscreen\n");
+				string[] screens = output.Split("[Host] waited 1 s");
+
+				Assert.Contains("MenuManager/goldCounter: 4,321", screens[1]);
+				Assert.Contains("MenuManager/gemCounter: 350", screens[1]);
+				Assert.Contains("MenuManager/inboxMark: !", screens[1]);           // checkSignupBonus: the inbox
+				Assert.Contains("MenuManager/tooltip_SafeBox: Safe", screens[1]);  // ArenaManager{menuInfo}: the safe's fill
+				Assert.Contains("MenuManager/shopMark: !", screens[1]);            // checkStatus: the market
+				Assert.Contains("MenuManager/allianceMark: !", screens[1]);        // ClanManager{MenuInfo}: a join request
+				Assert.DoesNotContain("MenuManager/", screens[2]);                 // the Artefacts screen (blank) is open
+				Assert.Contains("MenuManager/goldCounter: 4,321", screens[3]);
+				Assert.Contains("MenuManager/playerLvl: 6", screens[3]);
+				NoErrors(output);
+			}
+		}
+
+		[Fact]
+		public void TheBattleHubShowsEachModesLockAndTimerAndItsCellOpensTheMap()
+		{
+			using (var run = new GameRun())
+			{
+				run.Reply("login", GameRun.ShippedReply("login"));
+
+				string output = run.RunHost("MenuManager.OnClickButton BattleHUB\nscreen\nMenuManager.OnClickButton BattleHUB_Map\nwait 1\nscreen\n");
+				string hub = output.Split("[Host] MenuManager.OnClickButton")[1];
+
+				Assert.Contains("MenuManager/battleHub/map/headerLabel: Map", hub);
+				Assert.DoesNotContain("battleHub/map/lockInfo", hub);
+				Assert.Contains("MenuManager/battleHub/tower/lockInfo: Locked", hub);
+				Assert.Contains("MenuManager/battleHub/arena/lockInfo: Locked", hub);
+				Assert.Contains("MenuManager/battleHub/atlantis/timerLabel: <color=#99ffaa>Opens in</color>", hub);
+				Assert.DoesNotContain("MenuManager/", output.Split("[Host] waited 1 s")[1]);
+				NoErrors(output);
+			}
+		}
+
+		[Fact]
+		public void TheEnergyTimerRunsOutSendsSyncPlayerAndShowsTheReply()
+		{
+			using (var run = new GameRun())
+			{
+				run.Reply("login", GameRun.ShippedReply("login").Replace("\"nextEnergy\": 1765000300", "\"nextEnergy\": 1765000004"));
+				run.Reply("syncPlayer", "{\"result\": {\"data\": {\"syncDB\": {\"gold\": 12500, \"gems\": 350, \"energy\": 27, \"arenaTickets\": 4, \"slots\": 20, "
+					+ "\"timers\": {\"nextEnergy\": 1765000334}, \"playerLevelInfo\": {\"level\": 7, \"xp\": 0}}}}}");
+
+				string output = run.RunHost("screen\nwait 10\nscreen\n");
+				string before = output.Split("[Host] waited")[0], after = output.Split("[Host] waited")[1];
+
+				Assert.Contains("MenuManager/energyPanel/currentEnergyText: 25", before);
+				Assert.DoesNotContain("Runtime - LevelUp", before);
+				Assert.Contains("MenuManager/energyPanel/currentEnergyText: 27", after);
+				Assert.Contains("MenuManager/energyPanel/timerText: 05:2", after);
+				Assert.Contains("Runtime - LevelUp/textLevel: 7", after);
+				Assert.Contains("MenuManager/playerLvl: 7", after);
+				NoErrors(output);
+			}
+		}
+
+		[Fact]
+		public void ALockedModeShowsItsLockMessageAndOpensNothing()
+		{
+			using (var run = new GameRun())
+			{
+				run.Reply("login", GameRun.ShippedReply("login"));
+
+				string output = run.RunHost("MenuManager.OnClickButton Gym\nwait 1\nscreen\n");
+
+				Assert.Contains("Global - ModalPanel/modalText: The gym unlocks at level 8.", output);
+				Assert.Contains("MenuManager/goldCounter: 12,500", output);
+				NoErrors(output);
+			}
+		}
+
+		// A second history chapter: the arena (unlocks.arena chapter_1) is open.
+		static string ArenaUnlocked(string login)
+		{
+			return login.Replace("\"endTS\": 0}]", "\"endTS\": 0}, {\"stars\": 0, \"missions\": [], \"startTS\": 0, \"endTS\": 0}]");
+		}
+
+		static void NoErrors(string output)
+		{
+			Assert.DoesNotContain("[Error]", output);
+			Assert.DoesNotContain("[Exception]", output);
+		}
+	}
+}
