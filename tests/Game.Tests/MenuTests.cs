@@ -92,6 +92,26 @@ namespace Game.Tests
 			}
 		}
 
+		[Fact]
+		public void ABackgroundPastMaxBackgroundRestartsAndLogsInAgainAShorterOneDoesNot()
+		{
+			using (var run = new GameRun())
+			{
+				run.Reply("login", GameRun.ShippedReply("login"));
+				run.Reply("syncPlayer", GameRun.ShippedReply("syncPlayer"));
+
+				string output = run.RunHost("pause 590\nwait 3\nscreen\npause 700\nwait 3\nscreen\n");
+				string[] steps = output.Split("[Host] waited 3 s");
+
+				Assert.DoesNotContain("RestartGameAndClearCache", steps[0]);        // gameConfig.maxBackground is 600 s
+				Assert.Contains("MenuManager/energyPanel/currentEnergyText: 26", steps[1]);  // the timer ran out in the background
+				Assert.Contains("RestartGameAndClearCache", steps[1]);
+				Assert.Contains("MenuManager/energyPanel/timerText: 05:0", steps[2]);   // logged in again: the login's timer
+				Assert.Contains("MenuManager/energyPanel/currentEnergyText: 25", steps[2]);
+				NoErrors(output);
+			}
+		}
+
 		// A second history chapter: the arena (unlocks.arena chapter_1) is open.
 		static string ArenaUnlocked(string login)
 		{
