@@ -112,6 +112,28 @@ namespace Game.Tests
 			}
 		}
 
+		[Fact]
+		public void TheStartupPopUpsOpenOneAtATimeDailyThenEventsThenQuests()
+		{
+			using (var run = new GameRun())
+			{
+				run.Reply("login", GameRun.ShippedReply("login").Replace("\"status\": [2, 0", "\"status\": [2, 1")
+					.Replace("\"PCL\": \"{}\"", "\"PCL\": \"{\\\"showStartupQuests\\\": \\\"1\\\", \\\"showStartupEvents\\\": \\\"2\\\"}\""));
+
+				string output = run.RunHost("screen\nMenuManager.ClosePopUp daily\nMenuManager.ClosePopUp events\nscreen\n");
+				// the host prints a command's line after what the command logged
+				int daily = output.IndexOf("OPEN DAILY"), menu = output.IndexOf("[Host] menu started");
+				int dailyPanel = output.IndexOf("MenuManager/DailyRewardManager/"), events = output.IndexOf("OPEN EVENTS");
+				int closeDaily = output.IndexOf("[Host] MenuManager.ClosePopUp"), quest = output.IndexOf("OPEN QUEST");
+				int closeEvents = output.LastIndexOf("[Host] MenuManager.ClosePopUp");
+
+				Assert.True(daily >= 0 && daily < menu && menu < dailyPanel && dailyPanel < events && events < closeDaily, output);
+				Assert.True(closeDaily < quest && quest < closeEvents, output);
+				Assert.Contains("MenuManager/QuestManager/", output.Substring(closeEvents));
+				NoErrors(output);
+			}
+		}
+
 		// A second history chapter: the arena (unlocks.arena chapter_1) is open.
 		static string ArenaUnlocked(string login)
 		{
