@@ -61,11 +61,12 @@ namespace Game.Tests
 			using (var run = new GameRun())
 			{
 				run.Reply("login", GameRun.ShippedReply("login").Replace("\"nextEnergy\": 1765000300", "\"nextEnergy\": 1765000004"));
-				run.Reply("syncPlayer", "{\"result\": {\"data\": {\"syncDB\": {\"gold\": 12500, \"gems\": 350, \"energy\": 27, \"arenaTickets\": 4, \"slots\": 20, "
+				run.Reply("syncPlayer", "{\"result\": {\"data\": {\"syncDB\": {\"gold\": 13000, \"gems\": 360, \"energy\": 27, \"arenaTickets\": 4, \"slots\": 20, "
 					+ "\"timers\": {\"nextEnergy\": 1765000334}, \"playerLevelInfo\": {\"level\": 7, \"xp\": 0}}}}}");
 
-				string output = run.RunHost("screen\nwait 10\nscreen\n");
-				string before = output.Split("[Host] waited")[0], after = output.Split("[Host] waited")[1];
+				string output = run.RunHost("screen\nwait 10\nscreen\nLevelUpCanvas.Close\nwait 2\nscreen\n");
+				string[] steps = output.Split("[Host] waited");
+				string before = steps[0], after = steps[1], closed = steps[2];
 
 				Assert.Contains("MenuManager/energyPanel/currentEnergyText: 25", before);
 				Assert.DoesNotContain("Runtime - LevelUp", before);
@@ -73,6 +74,10 @@ namespace Game.Tests
 				Assert.Contains("MenuManager/energyPanel/timerText: 05:2", after);
 				Assert.Contains("Runtime - LevelUp/textLevel: 7", after);
 				Assert.Contains("MenuManager/playerLvl: 7", after);
+				Assert.Contains("MenuManager/goldCounter: 12,500", after);   // the level-up overlay holds the counters
+				Assert.Contains("MenuManager/goldCounter: 13,000", closed);  // until it closes
+				Assert.Contains("MenuManager/gemCounter: 360", closed);
+				Assert.DoesNotContain("Runtime - LevelUp", closed);
 				NoErrors(output);
 			}
 		}

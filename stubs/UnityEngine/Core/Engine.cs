@@ -673,7 +673,8 @@ namespace UnityEngine
 		//   <a/b>: <Type> <Type> ...     a child object at that path, active, with those components (in a scene, the
 		//                                first name is a root object)
 		//   <Type>.<field> = <path>      that serialized field holds the prefab Resources/<path> (or its component); a
-		//                                field of a plain type (enum, number, bool, string) holds that value instead;
+		//                                field (or property, e.g. enabled) of a plain type (enum, number, bool,
+		//                                string) holds that value instead;
 		//                                <a/b/Type>.<field> names the component on the child at that path
 		// Then the data stand-in fills the fields still null (an object or component field: preferably the child, or
 		// the component on the object, named like the field).
@@ -710,11 +711,15 @@ namespace UnityEngine
 				Component[] among = slash < 0 ? all : ChildAt(root, left.Substring(0, slash).Split('/')).GetComponents<Component>();
 				Component owner = t == null ? null : among.FirstOrDefault(c => t.IsInstanceOfType(c));
 				FieldInfo f = owner == null ? null : Fields(owner.GetType()).FirstOrDefault(x => x.Name == left.Substring(dot + 1));
-				if (f == null) { Debug.LogWarning("Manifest line names no field: " + line); continue; }
-				if (!typeof(Object).IsAssignableFrom(f.FieldType))
+				PropertyInfo p = f == null && owner != null ? owner.GetType().GetProperty(left.Substring(dot + 1)) : null;
+				Type vt = f?.FieldType ?? (p != null && p.CanWrite ? p.PropertyType : null);
+				if (vt == null || (f == null && typeof(Object).IsAssignableFrom(vt))) { Debug.LogWarning("Manifest line names no field: " + line); continue; }
+				if (!typeof(Object).IsAssignableFrom(vt))
 				{
 					string text = sides[1].Trim();
-					f.SetValue(owner, f.FieldType.IsEnum ? Enum.Parse(f.FieldType, text) : Convert.ChangeType(text, f.FieldType, System.Globalization.CultureInfo.InvariantCulture));
+					object value = vt.IsEnum ? Enum.Parse(vt, text) : Convert.ChangeType(text, vt, System.Globalization.CultureInfo.InvariantCulture);
+					if (f != null) f.SetValue(owner, value);
+					else p.SetValue(owner, value);
 					continue;
 				}
 				GameObject prefab = Resources.Load<GameObject>(sides[1].Trim());
