@@ -13,7 +13,7 @@ namespace Game.Tests
 			{
 				run.Reply("login", ArenaUnlocked(GameRun.ShippedReply("login")).Replace("\"gold\": 12500", "\"gold\": 4321"));
 				run.Reply("checkSignupBonus", "{\"inbox\": {\"creationTS\": \"1764000000000\", \"list\": [{\"uid\": \"b1\", \"key\": \"currency\", \"sub\": \"gems\", \"quantity\": 5}]}}");
-				run.Reply("ArenaManager-menuInfo", "{\"result\": {\"data\": {\"arena\": {\"info\": {\"safeInfo\": {\"fillStatus\": 1}}, \"logs\": []}}}}");
+				run.Reply("ArenaManager-menuInfo", "{\"result\": {\"data\": {\"arena\": {\"info\": {\"safeInfo\": {\"fillStatus\": 1}}, \"logs\": {\"defenses\": {}}}}}}");
 				run.Reply("checkStatus", "{\"result\": {\"data\": {\"market\": {\"nextUpdateTS\": 1764000000, \"list\": []}}}}");
 				run.Reply("ClanManager-MenuInfo", "{\"result\": {\"data\": {\"clan\": {\"teamId\": \"t1\", \"extraData\": {\"joinRequests\": {\"p9\": {}}}}}}}");
 				run.Reply("getFriends", GameRun.ShippedReply("getFriends"));
