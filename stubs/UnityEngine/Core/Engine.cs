@@ -728,6 +728,13 @@ namespace UnityEngine
 						? among.Where(c => !done.Any(d => d.Key == c && d.Value == left)).Take(1).ToArray() : among;
 					if (owners.Length == 0 && t != null && pass == 0) { later.Add(line); continue; }
 					FieldInfo f = owners.Length == 0 ? null : Fields(owners[0].GetType()).FirstOrDefault(x => x.Name == left.Substring(dot + 1));
+					// A writable property of a plain type (enabled) holds that value too.
+					PropertyInfo p = f == null && owners.Length > 0 ? owners[0].GetType().GetProperty(left.Substring(dot + 1)) : null;
+					if (p != null && p.CanWrite && !typeof(Object).IsAssignableFrom(p.PropertyType))
+					{
+						foreach (Component owner in owners) p.SetValue(owner, ManifestValue(root, value, p.PropertyType));
+						continue;
+					}
 					if (f == null) { Debug.LogWarning("Manifest line names no field: " + line); continue; }
 					foreach (Component owner in owners)
 					{
@@ -822,9 +829,12 @@ namespace UnityEngine
 		static object FillValue(Type ft, string name, Component owner, List<Component> context, Queue<Component> queue, HashSet<Type> path)
 		{
 			if (ft == typeof(string)) return "";
-			// The objects that the manifest made with the field's name, nearest first: under the field's owner (each
-			// row of several alike holds its own), then anywhere in the scene or prefab.
+			// The objects that the manifest made with the field's name, nearest first: under the field's owner, then
+			// anywhere in the scene or prefab but under another component of the owner's type (each row of several
+			// alike holds its own).
 			GameObject[] namedAll = context.OfType<Transform>().Select(c => c.gameObject).Where(g => g.name == name && declared.Contains(g))
+				.Where(g => Under(g.transform, owner.transform) || !Hierarchy(g.transform.root).Any(a => a.gameObject != owner.gameObject
+					&& Under(g.transform, a) && a.GetComponent(owner.GetType()) != null))
 				.OrderBy(g => Under(g.transform, owner.transform) ? 0 : 1).ToArray();
 			if (ft.IsArray || (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)))
 			{
