@@ -11,6 +11,7 @@ namespace Host
 	// started, then reads commands, one a line (README, "Start"):
 	//   <Component>.<method> [arg ...]   call a public method on the live component (a button press)
 	//   <Component>[<text>].<method> ... the same on the row of that type that shows <text> (or is named so)
+	//   <Component>[<text>].<button>     press the button (or invoke the UnityEvent) that field holds
 	//   wait <seconds>                   run the game for that much game time
 	//   pause <seconds>                  the app goes to the background for that long and comes back
 	//   screen                           print the texts that the active objects show
@@ -43,7 +44,7 @@ namespace Host
 		{
 			string row = null;
 			int open = line.IndexOf('['), close = line.IndexOf("].", StringComparison.Ordinal);
-			if (open > 0 && close > open && line.IndexOf(' ') > open)
+			if (open > 0 && close > open && (line.IndexOf(' ') > open || line.IndexOf(' ') < 0))
 			{
 				row = line.Substring(open + 1, close - open - 1);
 				line = line.Remove(open, close - open + 1);
@@ -74,11 +75,25 @@ namespace Host
 			if (live == null) throw new ArgumentException("no live " + type.Name + (row == null ? "" : " showing " + row));
 			MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
 				.FirstOrDefault(m => m.Name == target.Substring(dot + 1) && m.GetParameters().Length == args.Length);
+			if (method == null && args.Length == 0 && Press(live, target.Substring(dot + 1))) return "[Host] " + target;
 			if (method == null) throw new ArgumentException("no public method " + target + " with " + args.Length + " arguments");
 			object[] values = method.GetParameters().Select((p, i) => Convert(args[i], p.ParameterType)).ToArray();
 			object result = method.Invoke(method.IsStatic ? null : live, values);
 			EngineHost.RunFrame();
 			return "[Host] " + target + (method.ReturnType == typeof(void) ? "" : " = " + result);
+		}
+
+		// A public field or property of the component that holds a button (pressed as a tap does) or a UnityEvent
+		// (invoked), then one frame: a row whose handler its button calls.
+		static bool Press(UnityEngine.Object live, string member)
+		{
+			Type type = live.GetType();
+			object value = type.GetField(member)?.GetValue(live) ?? type.GetProperty(member)?.GetValue(live);
+			if (value is Button button) button.OnPointerClick(null);
+			else if (value is UnityEngine.Events.UnityEvent e) e.Invoke();
+			else return false;
+			EngineHost.RunFrame();
+			return true;
 		}
 
 		static object Convert(string value, Type type)

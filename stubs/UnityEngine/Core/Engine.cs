@@ -672,7 +672,10 @@ namespace UnityEngine
 		//   <Type>                       a component on the root (in a scene: a root object of its own, named after it)
 		//   <a/b>: <Type> <Type> ...     a child object at that path, active, with those components (in a scene, the
 		//                                first name is a root object)
-		//   <Type>.<field> = <path>      that serialized field holds the prefab Resources/<path> (or its component)
+		//   <Type>.<field> = <path>      that serialized field holds the prefab Resources/<path> (or its component); a
+		//                                string field holds that text; an array or list field holds the objects (or their
+		//                                components) at those child paths, separated by spaces; nothing: the field stays
+		//                                empty
 		// Then the data stand-in fills the fields still null.
 		static void Build(GameObject root, string[] manifest)
 		{
@@ -681,7 +684,7 @@ namespace UnityEngine
 			{
 				string line = raw.Trim();
 				if (line.Length == 0 || line.StartsWith("#")) continue;
-				if (line.Contains(" = ")) { fieldLines.Add(line); continue; }
+				if (line.Contains(" = ") || line.EndsWith(" =")) { fieldLines.Add(line + " "); continue; }
 				int colon = line.IndexOf(':');
 				if (colon < 0)
 				{
@@ -698,15 +701,35 @@ namespace UnityEngine
 			}
 			GameObject[] roots = root != null ? new[] { root } : targetScene.roots.ToArray();
 			Component[] all = roots.SelectMany(r => r.GetComponentsInChildren<Component>(true)).ToArray();
+			var done = new List<KeyValuePair<Component, string>>();
 			foreach (string line in fieldLines)
 			{
-				string[] sides = line.Split(new[] { " = " }, 2, StringSplitOptions.None);
+				string[] sides = line.TrimEnd().Split(new[] { " =" }, 2, StringSplitOptions.None);
 				string left = sides[0].Trim();
 				int dot = left.LastIndexOf('.');
 				Type t = dot < 0 ? null : Resources.FindType(left.Substring(0, dot));
-				Component owner = t == null ? null : all.FirstOrDefault(c => t.IsInstanceOfType(c));
+				// A line repeated for one type fills its components in their order.
+				Component owner = t == null ? null : all.FirstOrDefault(c => t.IsInstanceOfType(c) && !done.Any(d => ReferenceEquals(d.Key, c) && d.Value == left));
+				done.Add(new KeyValuePair<Component, string>(owner, left));
 				FieldInfo f = owner == null ? null : Fields(owner.GetType()).FirstOrDefault(x => x.Name == left.Substring(dot + 1));
 				if (f == null) { Debug.LogWarning("Manifest line names no field: " + line); continue; }
+				if (sides[1].Trim().Length == 0) { keptEmpty.Add(new KeyValuePair<Component, string>(owner, f.Name)); continue; }
+				if (f.FieldType == typeof(string)) { f.SetValue(owner, sides[1].Trim()); continue; }
+				Type element = f.FieldType.IsArray ? f.FieldType.GetElementType()
+					: f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>) ? f.FieldType.GetGenericArguments()[0] : null;
+				if (element != null)
+				{
+					string[] paths = sides[1].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+					IList items = f.FieldType.IsArray ? Array.CreateInstance(element, paths.Length) : (IList)Activator.CreateInstance(f.FieldType);
+					for (int i = 0; i < paths.Length; i++)
+					{
+						GameObject child = ChildAt(root, paths[i].Split('/'));
+						object item = element == typeof(GameObject) ? child : (object)child.GetComponent(element);
+						if (f.FieldType.IsArray) items[i] = item; else items.Add(item);
+					}
+					f.SetValue(owner, items);
+					continue;
+				}
 				GameObject prefab = Resources.Load<GameObject>(sides[1].Trim());
 				f.SetValue(owner, f.FieldType == typeof(GameObject) ? prefab : (object)prefab.GetComponent(f.FieldType));
 			}
@@ -725,6 +748,7 @@ namespace UnityEngine
 				if (next == null)
 				{
 					var go = new GameObject(name);
+					if (name == "Main Camera") go.tag = "MainCamera";
 					if (t != null)
 					{
 						go.m_Scene?.roots.Remove(go);
@@ -755,11 +779,15 @@ namespace UnityEngine
 			}
 		}
 
+		// The fields that a manifest line leaves empty (`<Type>.<field> =`): the scene data holds nothing there.
+		static readonly List<KeyValuePair<Component, string>> keptEmpty = new List<KeyValuePair<Component, string>>();
+
 		static void FillObject(object target, Type type, Component owner, List<Component> context, Queue<Component> queue, HashSet<Type> path)
 		{
 			foreach (FieldInfo f in Fields(type))
 			{
 				if (!IsSerialized(f) || HasAttr(f, "HideInInspector") || f.FieldType.IsValueType || f.GetValue(target) != null) continue;
+				if (ReferenceEquals(target, owner) && keptEmpty.Any(e => ReferenceEquals(e.Key, owner) && e.Value == f.Name)) continue;
 				object v = FillValue(f.FieldType, f.Name, owner, context, queue, path);
 				if (v != null) f.SetValue(target, v);
 			}
@@ -771,13 +799,16 @@ namespace UnityEngine
 			if (ft.IsArray) return Array.CreateInstance(ft.GetElementType(), 0);
 			if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(ft);
 			if (ft.IsAbstract || ft.IsInterface || ft == typeof(Object) || (ft.Namespace ?? "").StartsWith("System")) return null;
-			if (ft == typeof(GameObject)) return NewChild(owner, name, context).gameObject;
+			// The manifest's object under the owner named like the field, when there is one (a named scene object).
+			GameObject named = Hierarchy(owner.transform).Skip(1).FirstOrDefault(c => c.name == name)?.gameObject;
+			if (ft == typeof(GameObject)) return named ?? NewChild(owner, name, context).gameObject;
 			if (typeof(Component).IsAssignableFrom(ft))
 			{
 				if (IsCoreBase(ft) && !typeof(Transform).IsAssignableFrom(ft)) return null;
+				if (named != null && named.GetComponent(ft) != null) return named.GetComponent(ft);
 				if (IsStubs(ft))
 				{
-					GameObject child = NewChild(owner, name, context);
+					GameObject child = named ?? NewChild(owner, name, context);
 					if (typeof(Transform).IsAssignableFrom(ft)) return child.transform;
 					Component ec = child.AddComponent(ft);
 					context.Add(ec);
