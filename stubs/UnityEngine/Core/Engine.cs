@@ -799,8 +799,9 @@ namespace UnityEngine
 			if (ft.IsArray) return Array.CreateInstance(ft.GetElementType(), 0);
 			if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(ft);
 			if (ft.IsAbstract || ft.IsInterface || ft == typeof(Object) || (ft.Namespace ?? "").StartsWith("System")) return null;
-			// The manifest's object under the owner named like the field, when there is one (a named scene object).
-			GameObject named = Hierarchy(owner.transform).Skip(1).FirstOrDefault(c => c.name == name)?.gameObject;
+			// The manifest's object under the owner named like the field, the nearest when there is one (a named scene object).
+			GameObject named = Hierarchy(owner.transform).Skip(1).Where(c => c.name == name)
+				.OrderBy(c => { int d = 0; for (Transform x = c; x != owner.transform; x = x.parent) d++; return d; }).FirstOrDefault()?.gameObject;
 			if (ft == typeof(GameObject)) return named ?? NewChild(owner, name, context).gameObject;
 			if (typeof(Component).IsAssignableFrom(ft))
 			{
