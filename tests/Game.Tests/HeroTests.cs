@@ -80,9 +80,8 @@ namespace Game.Tests
 				run.Reply("login", GameRun.ShippedReply("login"));
 				run.Reply("RuneManager-equip", GameRun.ShippedReply("RuneManager-equip"));
 				run.Reply("RuneManager-upgrade", GameRun.ShippedReply("RuneManager-upgrade"));
-				run.Reply("RuneManager-unequip", GameRun.ShippedReply("RuneManager-unequip")
-					.Replace("\"uid\": \"r1\", \"quantity\": -1", "\"uid\": \"r3\", \"quantity\": -1")
-					.Replace("\"runes\": []", "\"runes\": [{\"uid\": \"r1\", \"s\": \"attack\", \"p\": 0, \"l\": 4, \"t\": 2, \"o\": [\"attack_23\"]}]"));
+				run.Reply("RuneManager-unequip", "{\"result\": {\"data\": {\"rewards\": [{\"key\": \"rune\", \"sub\": \"equip\", \"uid\": \"r3\", \"quantity\": -1}], "
+					+ "\"heroes\": {\"h1\": {\"key\": \"thor.blue\", \"level\": 5, \"tier\": 3, \"skills\": [1, 1], \"runes\": [{\"uid\": \"r1\", \"s\": \"attack\", \"p\": 0, \"l\": 4, \"t\": 2, \"o\": [\"attack_23\"]}]}}}}}");
 				run.Reply("RuneManager-sell", GameRun.ShippedReply("RuneManager-sell"));
 
 				string output = run.RunHost(Open + "CharacterMenuItem[h1].button\nCharacterManager.SwitchPanel rune\n" + Look
