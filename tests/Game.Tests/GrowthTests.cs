@@ -10,7 +10,7 @@ namespace Game.Tests
 		const string Thor3 = "\"key\": \"thor.red\", \"level\": 2, \"xp\": 0, \"tier\": 3, \"evolve\": 0, \"locked\": 0, \"training\": 0, \"skills\": [1, 1], \"runes\": []";
 
 		// The first hero's training time in the shipped save game.
-		const string H1Training = "\"training\": 0,\n\t\t\t\t\t\"skills\": [1, 1],\n\t\t\t\t\t\"runes\": []\n\t\t\t\t},\n\t\t\t\t\"h2\"";
+		const string H1Training = "\"training\": 0,\n\t\t\t\t\t\"skills\": [1, 1],\n\t\t\t\t\t\"runes\": [{\"uid\": \"r1\"";
 
 		// A reply whose result.data is that JSON.
 		static string Data(string data)
@@ -81,7 +81,7 @@ namespace Game.Tests
 				AssertClean(output);
 				Assert.Contains("modalText: You do not have enough gems. Do you want to get more?", output);
 				Assert.Contains("modalText: You have no X-Cubes. Do you want to get more?", output);
-				Assert.Contains("CanvasExpandSlots(Clone)/dialog/currentText: 2", output);
+				Assert.Contains("CanvasExpandSlots(Clone)/dialog/currentText: 3", output);
 				Assert.Contains("CanvasExpandSlots(Clone)/dialog/maxText: 11", output);
 				Assert.Contains("modalText: Expand your hero slots?", output);
 				Assert.Contains(" + HERO UID:h7", output);
@@ -149,9 +149,9 @@ namespace Game.Tests
 		{
 			using (var run = new GameRun())
 			{
-				run.Reply("login", Login("\"level\": 4,", "\"level\": 20,", "\"h2\": {", "\"h3\": {\"key\": \"bowman.dark\", \"level\": 3, \"xp\": 0, \"tier\": 2, \"evolve\": 0, \"locked\": 0, \"training\": 0, \"skills\": [1, 1], \"runes\": []},"
-					+ " \"h4\": {\"key\": \"thor.red\", \"level\": 4, \"xp\": 0, \"tier\": 2, \"evolve\": 0, \"locked\": 0, \"training\": 0, \"skills\": [1, 1], \"runes\": []}, \"h2\": {"));
-				run.Reply("heroTierUp", Data("{\"heroes\": {\"h2\": {\"key\": \"bowman.dark\", \"level\": 1, \"xp\": 0, \"tier\": 3, \"evolve\": 0, \"locked\": 0, \"training\": 0, \"skills\": [1, 1], \"runes\": []}}, \"materials\": [\"h3\", \"h4\"]}"));
+				run.Reply("login", Login("\"level\": 4,", "\"level\": 20,", "\"h2\": {", "\"h5\": {\"key\": \"bowman.dark\", \"level\": 3, \"xp\": 0, \"tier\": 2, \"evolve\": 0, \"locked\": 0, \"training\": 0, \"skills\": [1, 1], \"runes\": []},"
+					+ " \"h6\": {\"key\": \"thor.red\", \"level\": 4, \"xp\": 0, \"tier\": 2, \"evolve\": 0, \"locked\": 0, \"training\": 0, \"skills\": [1, 1], \"runes\": []}, \"h2\": {"));
+				run.Reply("heroTierUp", Data("{\"heroes\": {\"h2\": {\"key\": \"bowman.dark\", \"level\": 1, \"xp\": 0, \"tier\": 3, \"evolve\": 0, \"locked\": 0, \"training\": 0, \"skills\": [1, 1], \"runes\": []}}, \"materials\": [\"h5\", \"h6\"]}"));
 
 				string output = run.RunHost("MenuManager.OnClickButton Fuse\nwait 2\n"
 					+ "ButtonEx[thor.blue].OnPointerClick null\nwait 1\nFuseManager.Evolve true\nscreen\nButtonEx[thor.blue].OnPointerClick null\nwait 1\n"

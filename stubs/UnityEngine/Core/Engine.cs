@@ -829,13 +829,9 @@ namespace UnityEngine
 		static object FillValue(Type ft, string name, Component owner, List<Component> context, Queue<Component> queue, HashSet<Type> path)
 		{
 			if (ft == typeof(string)) return "";
-			// The objects that the manifest made with the field's name, nearest first: under the field's owner, then
-			// anywhere in the scene or prefab but under another component of the owner's type (each row of several
-			// alike holds its own).
-			GameObject[] namedAll = context.OfType<Transform>().Select(c => c.gameObject).Where(g => g.name == name && declared.Contains(g))
-				.Where(g => Under(g.transform, owner.transform) || !Hierarchy(g.transform.root).Any(a => a.gameObject != owner.gameObject
-					&& Under(g.transform, a) && a.GetComponent(owner.GetType()) != null))
-				.OrderBy(g => Under(g.transform, owner.transform) ? 0 : 1).ToArray();
+			// The objects that the manifest made under the field's owner with the field's name, the nearest first.
+			GameObject[] namedAll = Hierarchy(owner.transform).Skip(1).Select(c => c.gameObject).Where(g => g.name == name && declared.Contains(g))
+				.OrderBy(g => Depth(g.transform, owner.transform)).ToArray();
 			if (ft.IsArray || (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)))
 			{
 				// The children of the object named after the field, when there is one, else empty.
@@ -892,11 +888,11 @@ namespace UnityEngine
 			return null;
 		}
 
-		static bool Under(Transform t, Transform root)
+		static int Depth(Transform t, Transform root)
 		{
-			for (; t != null; t = t.m_Parent)
-				if (t == root) return true;
-			return false;
+			int d = 0;
+			for (; t != null && t != root; t = t.m_Parent) d++;
+			return d;
 		}
 
 		static GameObject NewChild(Component owner, string name, List<Component> context)
