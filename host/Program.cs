@@ -73,9 +73,10 @@ namespace Host
 					|| c.GetComponentsInChildren<Text>().Any(t => t.enabled && t.text != null && t.text.Contains(row)));
 			if (live == null) throw new ArgumentException("no live " + type.Name + (row == null ? "" : " showing " + row));
 			MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
-				.FirstOrDefault(m => m.Name == target.Substring(dot + 1) && m.GetParameters().Length == args.Length);
+				.FirstOrDefault(m => m.Name == target.Substring(dot + 1) && m.GetParameters().Length >= args.Length
+					&& m.GetParameters().Skip(args.Length).All(p => p.IsOptional));
 			if (method == null) throw new ArgumentException("no public method " + target + " with " + args.Length + " arguments");
-			object[] values = method.GetParameters().Select((p, i) => Convert(args[i], p.ParameterType)).ToArray();
+			object[] values = method.GetParameters().Select((p, i) => i < args.Length ? Convert(args[i], p.ParameterType) : p.DefaultValue).ToArray();
 			object result = method.Invoke(method.IsStatic ? null : live, values);
 			EngineHost.RunFrame();
 			return "[Host] " + target + (method.ReturnType == typeof(void) ? "" : " = " + result);

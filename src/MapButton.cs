@@ -13,7 +13,9 @@ public class MapButton : MonoBehaviour
     public Text Title;
     public Image Highlight;
     public Animator animator;
-    public bool isChapter;
+
+    // A chapter's map key is "history-<n>" (ChapterList.getMissionInfo); the other keys are special maps.
+    public bool isChapter { get { return name.StartsWith("history-"); } }
 
     [Header("State")]
     public GameObject LockObject;

@@ -692,6 +692,7 @@ namespace UnityEngine
 				GameObject holder = ChildAt(root, line.Substring(0, colon).Trim().Split('/'));
 				foreach (string name in line.Substring(colon + 1).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
 				{
+					if (name == "(inactive)") { holder.m_Active = false; continue; }
 					Type t = Resources.FindType(name);
 					if (t != null) holder.AddComponent(t);
 				}
@@ -707,6 +708,22 @@ namespace UnityEngine
 				Component owner = t == null ? null : all.FirstOrDefault(c => t.IsInstanceOfType(c));
 				FieldInfo f = owner == null ? null : Fields(owner.GetType()).FirstOrDefault(x => x.Name == left.Substring(dot + 1));
 				if (f == null) { Debug.LogWarning("Manifest line names no field: " + line); continue; }
+				Type et = f.FieldType.IsArray ? f.FieldType.GetElementType()
+					: f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>) ? f.FieldType.GetGenericArguments()[0] : null;
+				if (et != null)
+				{
+					// An array or list: its items, space-separated, child paths for objects and components, Resources paths for assets.
+					string[] items = sides[1].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+					IList list = f.FieldType.IsArray ? Array.CreateInstance(et, items.Length) : (IList)Activator.CreateInstance(f.FieldType);
+					for (int i = 0; i < items.Length; i++)
+					{
+						object item = et == typeof(GameObject) || typeof(Component).IsAssignableFrom(et) ? ChildAt(root, items[i].Split('/')) : (object)Resources.Load(items[i], et);
+						if (item is GameObject g && et != typeof(GameObject)) item = g.GetComponent(et);
+						if (f.FieldType.IsArray) list[i] = item; else list.Add(item);
+					}
+					f.SetValue(owner, list);
+					continue;
+				}
 				GameObject prefab = Resources.Load<GameObject>(sides[1].Trim());
 				f.SetValue(owner, f.FieldType == typeof(GameObject) ? prefab : (object)prefab.GetComponent(f.FieldType));
 			}
@@ -771,15 +788,19 @@ namespace UnityEngine
 			if (ft.IsArray) return Array.CreateInstance(ft.GetElementType(), 0);
 			if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(ft);
 			if (ft.IsAbstract || ft.IsInterface || ft == typeof(Object) || (ft.Namespace ?? "").StartsWith("System")) return null;
-			if (ft == typeof(GameObject)) return NewChild(owner, name, context).gameObject;
+			// A child of that name that the manifest gives is the one the field holds.
+			GameObject named = owner.transform.m_Children.FirstOrDefault(c => c.name == name)?.gameObject;
+			if (ft == typeof(GameObject)) return named ?? NewChild(owner, name, context).gameObject;
 			if (typeof(Component).IsAssignableFrom(ft))
 			{
 				if (IsCoreBase(ft) && !typeof(Transform).IsAssignableFrom(ft)) return null;
 				if (IsStubs(ft))
 				{
-					GameObject child = NewChild(owner, name, context);
+					GameObject child = named ?? NewChild(owner, name, context);
 					if (typeof(Transform).IsAssignableFrom(ft)) return child.transform;
-					Component ec = child.AddComponent(ft);
+					Component ec = child.GetComponent(ft);
+					if (ec != null) return ec;
+					ec = child.AddComponent(ft);
 					context.Add(ec);
 					return ec;
 				}
