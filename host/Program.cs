@@ -68,9 +68,7 @@ namespace Host
 			if (dot < 0) throw new ArgumentException("unknown command: " + target);
 			Type type = Scenes.FindType(target.Substring(0, dot));
 			if (type == null) throw new ArgumentException("no component type " + target.Substring(0, dot));
-			UnityEngine.Object live = row == null ? UnityEngine.Object.FindObjectOfType(type)
-				: UnityEngine.Object.FindObjectsOfType(type).Cast<Component>().FirstOrDefault(c => c.name == row
-					|| c.GetComponentsInChildren<Text>().Any(t => t.enabled && t.text != null && t.text.Contains(row)));
+			UnityEngine.Object live = row == null ? UnityEngine.Object.FindObjectOfType(type) : Row(type, row);
 			if (live == null) throw new ArgumentException("no live " + type.Name + (row == null ? "" : " showing " + row));
 			MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
 				.FirstOrDefault(m => m.Name == target.Substring(dot + 1) && m.GetParameters().Length >= args.Length
@@ -82,9 +80,18 @@ namespace Host
 			return "[Host] " + target + (method.ReturnType == typeof(void) ? "" : " = " + result);
 		}
 
+		// The live component of that type whose object is named so or shows that text.
+		static Component Row(Type type, string row)
+		{
+			return UnityEngine.Object.FindObjectsOfType(type).Cast<Component>().FirstOrDefault(c => c.name == row
+				|| c.GetComponentsInChildren<Text>().Any(t => t.enabled && t.text != null && t.text.Contains(row)));
+		}
+
+		// An argument of a component type names a row, as above.
 		static object Convert(string value, Type type)
 		{
 			if (type == typeof(string)) return value;
+			if (typeof(Component).IsAssignableFrom(type)) return Row(type, value) ?? throw new ArgumentException("no live " + type.Name + " showing " + value);
 			if (type.IsEnum) return Enum.Parse(type, value, true);
 			if (type.IsArray)
 			{

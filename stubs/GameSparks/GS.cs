@@ -1,7 +1,8 @@
 // Stand-in for the GameSparks Unity SDK's GS (GameSparks.Core), the game server that is not rebuilt here.
 // Registration and authentication succeed locally (the user id comes from the user name). A LogEventRequest is
 // answered with the reply file "<eventKey>-<command>.json" (when the request has a "command" attribute and that
-// file exists) or "<eventKey>.json" from the folder named by GAME_SERVER_REPLIES (default: GameSparks/replies
+// file exists), "<eventKey>-<attribute>.json" (when the request has an attribute of that name and that file exists)
+// or "<eventKey>.json" from the folder named by GAME_SERVER_REPLIES (default: GameSparks/replies
 // beside the program); the file holds the response's scriptData. Without a file the reply is an empty success.
 // Every answer, and the service becoming available, comes one frame later.
 using System;
@@ -106,7 +107,7 @@ namespace GameSparks.Core
 					response["registrationId"] = Id("push:" + Text(attributes, "pushId"));
 					break;
 				case "LogEventRequest":
-					ReadReply(response, eventKey, Text(attributes, "command"));
+					ReadReply(response, eventKey, Text(attributes, "command"), attributes.Keys);
 					break;
 			}
 			return response;
@@ -129,13 +130,17 @@ namespace GameSparks.Core
 			GameSparksAuthenticated?.Invoke(userId);
 		}
 
-		private static void ReadReply(Dictionary<string, object> response, string eventKey, string command)
+		private static void ReadReply(Dictionary<string, object> response, string eventKey, string command, IEnumerable<string> attributeNames)
 		{
 			string folder = Environment.GetEnvironmentVariable("GAME_SERVER_REPLIES");
 			if (string.IsNullOrEmpty(folder)) folder = Path.Combine(AppContext.BaseDirectory, "GameSparks", "replies");
 			string file = null;
 			if (!string.IsNullOrEmpty(command) && File.Exists(Path.Combine(folder, eventKey + "-" + command + ".json")))
 				file = Path.Combine(folder, eventKey + "-" + command + ".json");
+			// A request that one of its attributes sets apart (syncPlayer with levelEnter, a battle's start).
+			foreach (string name in attributeNames)
+				if (file == null && File.Exists(Path.Combine(folder, eventKey + "-" + name + ".json")))
+					file = Path.Combine(folder, eventKey + "-" + name + ".json");
 			else if (File.Exists(Path.Combine(folder, eventKey + ".json")))
 				file = Path.Combine(folder, eventKey + ".json");
 			// No reply file: an empty success, the game's reply shape with no data in its result.

@@ -708,6 +708,7 @@ namespace UnityEngine
 				Component owner = t == null ? null : all.FirstOrDefault(c => t.IsInstanceOfType(c));
 				FieldInfo f = owner == null ? null : Fields(owner.GetType()).FirstOrDefault(x => x.Name == left.Substring(dot + 1));
 				if (f == null) { Debug.LogWarning("Manifest line names no field: " + line); continue; }
+				if (sides[1].Trim() == "null") { keepNull.Add((owner, f)); continue; }
 				Type et = f.FieldType.IsArray ? f.FieldType.GetElementType()
 					: f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>) ? f.FieldType.GetGenericArguments()[0] : null;
 				if (et != null)
@@ -724,14 +725,15 @@ namespace UnityEngine
 					f.SetValue(owner, list);
 					continue;
 				}
-				GameObject prefab = Resources.Load<GameObject>(sides[1].Trim());
+				// A child path of this prefab or scene names that object; else it is a prefab's Resources path.
+				GameObject prefab = ChildAt(root, sides[1].Trim().Split('/'), false) ?? Resources.Load<GameObject>(sides[1].Trim());
 				f.SetValue(owner, f.FieldType == typeof(GameObject) ? prefab : (object)prefab.GetComponent(f.FieldType));
 			}
 			FillFields(roots);
 		}
 
 		// The object at that path of names under root (in a scene: the first name is a root object), made where missing.
-		static GameObject ChildAt(GameObject root, string[] path)
+		static GameObject ChildAt(GameObject root, string[] path, bool make = true)
 		{
 			Transform t = root?.transform;
 			foreach (string name in path)
@@ -741,6 +743,7 @@ namespace UnityEngine
 					: t.m_Children.FirstOrDefault(c => c.name == name);
 				if (next == null)
 				{
+					if (!make) return null;
 					var go = new GameObject(name);
 					if (t != null)
 					{
@@ -756,6 +759,9 @@ namespace UnityEngine
 		}
 
 		// ---- the scene and prefab data stand-in ----
+
+		// Fields that a manifest line `<Type>.<field> = null` leaves empty, as the scene or prefab has them.
+		static readonly HashSet<(object, FieldInfo)> keepNull = new HashSet<(object, FieldInfo)>();
 
 		// Fills the null serialized fields of the game's components under these roots (one scene or one prefab).
 		static void FillFields(GameObject[] roots)
@@ -776,7 +782,7 @@ namespace UnityEngine
 		{
 			foreach (FieldInfo f in Fields(type))
 			{
-				if (!IsSerialized(f) || HasAttr(f, "HideInInspector") || f.FieldType.IsValueType || f.GetValue(target) != null) continue;
+				if (!IsSerialized(f) || HasAttr(f, "HideInInspector") || f.FieldType.IsValueType || f.GetValue(target) != null || keepNull.Contains((target, f))) continue;
 				object v = FillValue(f.FieldType, f.Name, owner, context, queue, path);
 				if (v != null) f.SetValue(target, v);
 			}
