@@ -1,0 +1,139 @@
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace Game.Tests
+{
+	// Jobs 12-16: the campaign map, team selection, the special maps and Atlantis, through the host's commands.
+	public class CampaignTests
+	{
+		const string OpenMission = "MenuManager.OnClickButton Map\nwait 2\nMapManager.onClick history-0\nwait 1\nMissionPanel.onClick history-0-1\nwait 1\n";
+
+		static string EnterLevel(string scene, int quantity)
+		{
+			return "{\"result\": {\"data\": {\"rewards\": [{\"key\": \"enterLevel\", \"sub\": \"" + scene + "\", \"quantity\": " + quantity + "}], "
+				+ "\"syncDB\": {\"gold\": 12500, \"gems\": 350, \"energy\": 21, \"arenaTickets\": 4, \"slots\": 20}}}}";
+		}
+
+		// The shipped save game at that level, with history chapters 0-5 played, the cosmus chapter open (its timer
+		// running) and the flying island open.
+		static string UnlockedLogin(int level)
+		{
+			string chapter = "{\"stars\": 3, \"missions\": [{\"stars\": 3}], \"startTS\": 0, \"endTS\": 0}";
+			return GameRun.ShippedReply("login")
+				.Replace("\"levelInfo\": {\"level\": 6", "\"levelInfo\": {\"level\": " + level)
+				.Replace("\"startTS\": 0, \"endTS\": 0}]", "\"startTS\": 0, \"endTS\": 0}, " + string.Join(", ", Enumerable.Repeat(chapter, 5)) + "]"
+					+ ", \"cosmus\": [{\"stars\": 0, \"missions\": [{\"stars\": 0}], \"startTS\": 0, \"endTS\": 0}]"
+					+ ", \"flyingIsland\": [{\"stars\": 0, \"missions\": [{\"stars\": 0}], \"startTS\": 0, \"endTS\": 1900000000}]")
+				.Replace("\"timers\": {}", "\"timers\": {\"cosmus-0\": 1900000000}");
+		}
+
+		static void NoErrors(string output)
+		{
+			Assert.DoesNotContain("[Error]", output);
+			Assert.DoesNotContain("[Exception]", output);
+		}
+
+		[Fact]
+		public void MapListsTheChapterAndATeamEntersTheRepliedScene()
+		{
+			using (var run = new GameRun())
+			{
+				run.Reply("login", GameRun.ShippedReply("login"));
+				run.Reply("syncPlayer-levelEnter", EnterLevel("S2_City", 1));
+
+				string output = run.RunHost("MenuManager.OnClickButton Map\nwait 2\nMapManager.onClick history-0\nwait 1\nscreen\n"
+					+ "MissionPanel.onClick history-0-1\nwait 1\nscreen\nHeroSelectionManager.OnHeroClick h1\nHeroSelectionManager.OnHeroClick h2\n"
+					+ "HeroSelectionManager.Fight true\nwait 3\nCore.App.GetSharedLevelData\nscreen\n");
+
+				Assert.Contains("Global MapScreen/mapGroup/map/history-0/Title: Chapter I: The City", output);
+				Assert.Contains("instances/history-0-3/MissionText: The city boss", output);
+				Assert.Contains("Global MapScreen/heroSelection/mission: Street fight", output);
+				Assert.Contains("heroSelection/heroContent/h2/level: 4", output);
+				// The scene of the reply is loaded, and the level shared with it holds the team and the enemies.
+				Assert.Contains("S2_City", output);
+				string level = output.Split('\n').Single(l => l.StartsWith("[Host] Core.App.GetSharedLevelData"));
+				Assert.Contains("\"heroes\":[{\"UID\":\"h1\",\"key\":\"thor.blue\"},{\"UID\":\"h2\",\"key\":\"bowman.dark\"}]", level);
+				Assert.Contains("{\"key\":\"thor.blue\",\"level\":2,\"tier\":1,\"boss\":true", level);
+				Assert.Contains("\"levelKey\":\"history-0-1\"", level);
+				Assert.DoesNotContain("Global MapScreen", output.Substring(output.IndexOf("[Host] Core.App.GetSharedLevelData")));
+				// The team is kept in the settings.
+				Assert.Contains("\"history-0-1\":[\"h1\",\"h2\"]", File.ReadAllText(Path.Combine(run.DataDir, "settings.json")));
+				NoErrors(output);
+			}
+		}
+
+		[Fact]
+		public void NoHeroOrNoEnergyLoadsNoScene()
+		{
+			using (var run = new GameRun())
+			{
+				run.Reply("login", GameRun.ShippedReply("login"));
+				run.Reply("syncPlayer-levelEnter", EnterLevel("S2_City", -1));
+
+				string output = run.RunHost(OpenMission + "HeroSelectionManager.Fight true\nscreen\n"
+					+ "HeroSelectionManager.OnHeroClick h1\nHeroSelectionManager.OnHeroClick h1\nHeroSelectionManager.OnHeroClick h2\nHeroSelectionManager.Fight true\nscreen\n"
+					+ "HeroSelectionManager.OnHeroClick h1\nHeroSelectionManager.Fight true\nwait 2\nscreen\n");
+
+				Assert.Contains("modalText: Choose your heroes first.", output);
+				// h1 chosen and taken out again: one hero in two slots asks first.
+				Assert.Contains("modalText: Some hero slots are empty. Fight anyway?", output);
+				Assert.Contains("modalText: Not enough energy. Recharge?", output);
+				Assert.DoesNotContain("S2_City", output);
+				Assert.Contains("Global MapScreen/heroSelection/mission: Street fight", output.Substring(output.LastIndexOf("[Host] waited 2 s")));
+				NoErrors(output);
+			}
+		}
+
+		[Fact]
+		public void LockedModesAndMapsSayWhy()
+		{
+			using (var run = new GameRun())
+			{
+				run.Reply("login", GameRun.ShippedReply("login"));
+
+				string output = run.RunHost("MenuManager.OnClickButton Map\nwait 2\nMapManager.changeDifficulty 1\nscreen\nMapManager.onClick cosmus\nscreen\n");
+
+				Assert.Contains("modalText: Intense mode unlocks after chapter", output);
+				Assert.Contains("modalText: Cosmus is locked.", output);
+				Assert.DoesNotContain("specialMissions/contentChapters", output);
+				NoErrors(output);
+			}
+		}
+
+		[Fact]
+		public void SpecialMapOpensItsChapterAndAMissionLeadsToTeamSelection()
+		{
+			using (var run = new GameRun())
+			{
+				run.Reply("login", UnlockedLogin(20));
+
+				string output = run.RunHost("MenuManager.OnClickButton Map\nwait 2\nMapManager.onClick cosmus\nwait 1\n"
+					+ "SpecialMissionsManager.SwitchTab Dark true\nscreen\nSpecialMissionsManager.OnClickMission Shadow\nwait 1\nscreen\n");
+
+				Assert.Contains("specialMissions/contentChapters/chapterTemplate(Clone)/title: Dark lair", output);
+				Assert.Contains("specialMissions/contentMissions/missionTemplate(Clone)/title: Shadow gate", output);
+				Assert.Contains("Global MapScreen/heroSelection/chapter: Dark lair:", output);
+				Assert.Contains("Global MapScreen/heroSelection/energy: 6", output);
+				NoErrors(output);
+			}
+		}
+
+		[Fact]
+		public void AtlantisListsItsMissionsAndLocksThoseAboveThePlayersLevel()
+		{
+			using (var run = new GameRun())
+			{
+				run.Reply("login", UnlockedLogin(10));
+
+				string output = run.RunHost("MenuManager.OnClickButton BattleHUB_Atlantis\nwait 3\nscreen\n"
+					+ "FlyingIslandMissionsManager.OnClickMission throne\nscreen\nFlyingIslandMissionsManager.OnClickMission dock\nwait 1\nscreen\n");
+
+				Assert.Contains("flyingMissions/contentMissions/FlyingMission(Clone)/title: Sky dock", output);
+				Assert.Contains("modalText: This mission unlocks at level 20.", output);
+				Assert.Contains("Global MapScreen/heroSelection/mission: Sky dock", output);
+				NoErrors(output);
+			}
+		}
+	}
+}
