@@ -94,6 +94,7 @@ namespace Host
 		static object Convert(string value, Type type)
 		{
 			if (type == typeof(string)) return value;
+			if (value == "null" && !type.IsValueType) return null;
 			if (typeof(Component).IsAssignableFrom(type)) return Row(type, value) ?? throw new ArgumentException("no live " + type.Name + " showing " + value);
 			if (type.IsEnum) return Enum.Parse(type, value, true);
 			if (type.IsArray)

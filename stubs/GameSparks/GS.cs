@@ -141,7 +141,7 @@ namespace GameSparks.Core
 			foreach (string name in attributeNames)
 				if (file == null && File.Exists(Path.Combine(folder, eventKey + "-" + name + ".json")))
 					file = Path.Combine(folder, eventKey + "-" + name + ".json");
-			else if (File.Exists(Path.Combine(folder, eventKey + ".json")))
+			if (file == null && File.Exists(Path.Combine(folder, eventKey + ".json")))
 				file = Path.Combine(folder, eventKey + ".json");
 			// No reply file: an empty success, the game's reply shape with no data in its result.
 			if (file == null)
