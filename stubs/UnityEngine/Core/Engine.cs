@@ -810,7 +810,7 @@ namespace UnityEngine
 					context.Add(ec);
 					return ec;
 				}
-				Component found = context.FirstOrDefault(c => c != owner && !c.destroyed && ft.IsInstanceOfType(c));
+				Component found = (named != null ? named.GetComponent(ft) : null) ?? context.FirstOrDefault(c => c != owner && !c.destroyed && ft.IsInstanceOfType(c));
 				if (found != null) return found;
 				GameObject holder = NewChild(owner, name, context);
 				holder.m_Active = false;
