@@ -28,6 +28,15 @@ namespace Game.Tests
 				.Replace("\"timers\": {}", "\"timers\": {\"cosmus-0\": 1900000000}");
 		}
 
+		// The shipped login and refresh, and the test's own replies.
+		static GameRun Run(string login = null)
+		{
+			var run = new GameRun();
+			run.Reply("login", login ?? GameRun.ShippedReply("login"));
+			run.Reply("syncPlayer", GameRun.ShippedReply("syncPlayer"));
+			return run;
+		}
+
 		static void NoErrors(string output)
 		{
 			Assert.DoesNotContain("[Error]", output);
@@ -37,9 +46,8 @@ namespace Game.Tests
 		[Fact]
 		public void MapListsTheChapterAndATeamEntersTheRepliedScene()
 		{
-			using (var run = new GameRun())
+			using (var run = Run())
 			{
-				run.Reply("login", GameRun.ShippedReply("login"));
 				run.Reply("syncPlayer-levelEnter", EnterLevel("S2_City", 1));
 
 				string output = run.RunHost("MenuManager.OnClickButton Map\nwait 2\nMapManager.onClick history-0\nwait 1\nscreen\n"
@@ -66,9 +74,8 @@ namespace Game.Tests
 		[Fact]
 		public void NoHeroOrNoEnergyLoadsNoScene()
 		{
-			using (var run = new GameRun())
+			using (var run = Run())
 			{
-				run.Reply("login", GameRun.ShippedReply("login"));
 				run.Reply("syncPlayer-levelEnter", EnterLevel("S2_City", -1));
 
 				string output = run.RunHost(OpenMission + "HeroSelectionManager.Fight true\nscreen\n"
@@ -88,9 +95,8 @@ namespace Game.Tests
 		[Fact]
 		public void LockedModesAndMapsSayWhy()
 		{
-			using (var run = new GameRun())
+			using (var run = Run())
 			{
-				run.Reply("login", GameRun.ShippedReply("login"));
 
 				string output = run.RunHost("MenuManager.OnClickButton Map\nwait 2\nMapManager.changeDifficulty 1\nscreen\nMapManager.onClick cosmus\nscreen\n");
 
@@ -104,9 +110,8 @@ namespace Game.Tests
 		[Fact]
 		public void SpecialMapOpensItsChapterAndAMissionLeadsToTeamSelection()
 		{
-			using (var run = new GameRun())
+			using (var run = Run(UnlockedLogin(20)))
 			{
-				run.Reply("login", UnlockedLogin(20));
 
 				string output = run.RunHost("MenuManager.OnClickButton Map\nwait 2\nMapManager.onClick cosmus\nwait 1\n"
 					+ "SpecialMissionsManager.SwitchTab Dark true\nscreen\nSpecialMissionsManager.OnClickMission Shadow\nwait 1\nscreen\n");
@@ -122,9 +127,8 @@ namespace Game.Tests
 		[Fact]
 		public void AtlantisListsItsMissionsAndLocksThoseAboveThePlayersLevel()
 		{
-			using (var run = new GameRun())
+			using (var run = Run(UnlockedLogin(10)))
 			{
-				run.Reply("login", UnlockedLogin(10));
 
 				string output = run.RunHost("MenuManager.OnClickButton BattleHUB_Atlantis\nwait 3\nscreen\n"
 					+ "FlyingIslandMissionsManager.OnClickMission throne\nscreen\nFlyingIslandMissionsManager.OnClickMission dock\nwait 1\nscreen\n");
@@ -132,6 +136,78 @@ namespace Game.Tests
 				Assert.Contains("flyingMissions/contentMissions/FlyingMission(Clone)/title: Sky dock", output);
 				Assert.Contains("modalText: This mission unlocks at level 20.", output);
 				Assert.Contains("Global MapScreen/heroSelection/mission: Sky dock", output);
+				NoErrors(output);
+			}
+		}
+	
+		[Fact]
+		public void QuickLootClaimsTheMissionWithAKeyAndBackReturnsToTheMenu()
+		{
+			using (var run = Run(GameRun.ShippedReply("login").Replace("\"quickKey\": 0,", "\"quickKey\": 1,")))
+			{
+				run.Reply("syncPlayer", GameRun.ShippedReply("syncPlayer").Replace("\"quickKey\": 0,", "\"quickKey\": 1,"));
+				run.Reply("claimLevelReward", "{\"result\": {\"data\": {\"rewards\": [{\"key\": \"currency\", \"sub\": \"gold\", \"quantity\": 100}], "
+					+ "\"syncDB\": {\"gold\": 12600, \"gems\": 350, \"quickKey\": 0, \"energy\": 21, \"arenaTickets\": 4, \"slots\": 20}}}}");
+
+				string output = run.RunHost("MenuManager.OnClickButton Map\nwait 2\nMapManager.onClick history-0\nwait 1\n"
+					+ "ButtonEx[quickLoot].OnPointerClick null\nwait 1\nscreen\nQuickLootManager.OnClickLoot\nwait 2\nscreen\n"
+					+ "QuickLootManager.CloseQuickLoot\nMapManager.Back\nwait 3\nscreen\n");
+
+				Assert.Contains("Runtime - QuickLoot/dropInfoModal/instances/template(Clone)/quantity: x100", output);
+				Assert.Contains("Global MapScreen/energyPanel/currentEnergyText: 21", output);
+				Assert.Contains("MenuManager/playerLvl: 6", output.Substring(output.IndexOf("[Host] MapManager.Back")));
+				Assert.DoesNotContain("Global MapScreen", output.Substring(output.IndexOf("[Host] MapManager.Back")));
+				NoErrors(output);
+			}
+		}
+
+		[Fact]
+		public void WithoutQuickKeysQuickLootAsksToRecharge()
+		{
+			using (var run = Run())
+			{
+				string output = run.RunHost("MenuManager.OnClickButton Map\nwait 2\nMapManager.onClick history-0\nwait 1\n"
+					+ "ButtonEx[quickLoot].OnPointerClick null\nwait 1\nscreen\n");
+
+				Assert.Contains("modalText: Not enough quick keys. Recharge?", output);
+				Assert.DoesNotContain("Runtime - QuickLoot", output);
+				NoErrors(output);
+			}
+		}
+
+		[Fact]
+		public void TowerShowsItsFloorsLeadsToTeamSelectionAndCompletesTheRun()
+		{
+			using (var run = Run(UnlockedLogin(20)))
+			{
+				run.Reply("TowerManager-get", GameRun.ShippedReply("TowerManager-get"));
+				run.Reply("TowerManager-complete", GameRun.ShippedReply("TowerManager-complete").Replace("\"quantity\": 30", "\"quantity\": 45"));
+
+				string output = run.RunHost("MenuManager.OnClickButton Map\nwait 2\nMapManager.onClick mysteriousIsland\nwait 3\nscreen\n"
+					+ "TowerManager.Fight\nwait 1\nscreen\nHeroSelectionManager.Close\nwait 1\n"
+					+ "TowerManager.CompleteRun\nUnityEngine.UI.Button[okButton].OnPointerClick null\nwait 4\nscreen\nMapManager.CloseTower\nwait 1\nscreen\n");
+
+				Assert.Contains("towerManager/floorsContent/floor2/floorTitle: Floor 3", output);
+				Assert.Contains("towerManager/floorsContent/floor1/enemiesContent/enemyTemplate(Clone)/level: 12", output);
+				Assert.Contains("Global MapScreen/heroSelection/chapter: Tower:", output);
+				Assert.Contains("Global MapScreen/heroSelection/mission: Floor 1", output);
+				Assert.Contains("towerManager/towerCompleteContent/TowerReward(Clone)/amount: x45", output);
+				string closed = output.Substring(output.IndexOf("[Host] MapManager.CloseTower"));
+				Assert.Contains("Global MapScreen/mapGroup/map/history-0/Title", closed);
+				Assert.DoesNotContain("towerManager", closed);
+				NoErrors(output);
+			}
+		}
+
+		[Fact]
+		public void TowerIsLockedBelowItsLevel()
+		{
+			using (var run = Run())
+			{
+				string output = run.RunHost("MenuManager.OnClickButton Map\nwait 2\nMapManager.onClick mysteriousIsland\nwait 1\nscreen\n");
+
+				Assert.Contains("modalText: The tower unlocks at level 15.", output);
+				Assert.DoesNotContain("towerManager/floorsContent", output);
 				NoErrors(output);
 			}
 		}
