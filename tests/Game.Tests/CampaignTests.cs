@@ -98,8 +98,12 @@ namespace Game.Tests
 			using (var run = Run())
 			{
 
-				string output = run.RunHost("MenuManager.OnClickButton Map\nwait 2\nMapManager.changeDifficulty 1\nscreen\nMapManager.onClick cosmus\nscreen\n");
+				string output = run.RunHost("MenuManager.OnClickButton Map\nwait 2\nMapManager.onClick history-0\nMissionPanel.onClick history-0-3\nscreen\n"
+					+ "MapManager.changeDifficulty 1\nscreen\nMapManager.onClick cosmus\nscreen\n");
 
+				// The fourth mission has no saved result yet.
+				Assert.Contains("modalText: Complete the previous missions first.", output);
+				Assert.DoesNotContain("heroSelection/mission", output);
 				Assert.Contains("modalText: Intense mode unlocks after chapter", output);
 				Assert.Contains("modalText: Cosmus is locked.", output);
 				Assert.DoesNotContain("specialMissions/contentChapters", output);
