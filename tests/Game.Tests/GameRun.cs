@@ -11,14 +11,6 @@ namespace Game.Tests
 		public readonly string DataDir = Directory.CreateTempSubdirectory("game-data-").FullName;
 		public readonly string RepliesDir = Directory.CreateTempSubdirectory("game-replies-").FullName;
 
-		public GameRun()
-		{
-			Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
-			Environment.SetEnvironmentVariable("GAME_SERVER_REPLIES", RepliesDir);
-			EngineHost.SceneTable = Host.Scenes.Table;
-			GameSparks.Core.GS.SentRequests.Clear();
-		}
-
 		// The shipped reply of the server stand-in, for a test to change and write as its own.
 		public static string ShippedReply(string eventKey)
 		{
@@ -33,6 +25,12 @@ namespace Game.Tests
 		// Boots from the first scene and runs until the menu has started.
 		public MenuManager StartToMenu()
 		{
+			// The process's own settings, set only here so that runs of the host in their own processes (RunHost), in
+			// tests running beside this one, leave them alone.
+			Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
+			Environment.SetEnvironmentVariable("GAME_SERVER_REPLIES", RepliesDir);
+			EngineHost.SceneTable = Host.Scenes.Table;
+			GameSparks.Core.GS.SentRequests.Clear();
 			EngineHost.Start("boot");
 			Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectOfType<MenuManager>() != null, 120f), "the menu did not start");
 			EngineHost.RunFrames(2);
