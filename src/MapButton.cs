@@ -13,9 +13,7 @@ public class MapButton : MonoBehaviour
     public Text Title;
     public Image Highlight;
     public Animator animator;
-
-    // A chapter's map key is "history-<n>" (ChapterList.getMissionInfo); the other keys are special maps.
-    public bool isChapter { get { return name.StartsWith("history-"); } }
+    public bool isChapter;
 
     [Header("State")]
     public GameObject LockObject;
