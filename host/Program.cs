@@ -92,6 +92,10 @@ namespace Host
 				for (int i = 0; i < parts.Length; i++) array.SetValue(Convert(parts[i], type.GetElementType()), i);
 				return array;
 			}
+			// A component argument names a row as the row form does (what the row's button passes).
+			if (typeof(Component).IsAssignableFrom(type))
+				return UnityEngine.Object.FindObjectsOfType(type).Cast<Component>().FirstOrDefault(c => c.name == value
+					|| c.GetComponentsInChildren<Text>().Any(t => t.enabled && t.text != null && t.text.Contains(value)));
 			return System.Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
 		}
 

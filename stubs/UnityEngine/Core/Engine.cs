@@ -697,7 +697,11 @@ namespace UnityEngine
 				}
 			}
 			GameObject[] roots = root != null ? new[] { root } : targetScene.roots.ToArray();
+			// A line for a component that the data stand-in makes takes effect once it is made (second pass).
+			for (int pass = 0; pass < 2; pass++)
+			{
 			Component[] all = roots.SelectMany(r => r.GetComponentsInChildren<Component>(true)).ToArray();
+			var later = new List<string>();
 			foreach (string line in fieldLines)
 			{
 				string[] sides = line.Split(new[] { " = " }, 2, StringSplitOptions.None);
@@ -705,12 +709,33 @@ namespace UnityEngine
 				int dot = left.LastIndexOf('.');
 				Type t = dot < 0 ? null : Resources.FindType(left.Substring(0, dot));
 				Component owner = t == null ? null : all.FirstOrDefault(c => t.IsInstanceOfType(c));
+				if (owner == null && t != null && pass == 0) { later.Add(line); continue; }
 				FieldInfo f = owner == null ? null : Fields(owner.GetType()).FirstOrDefault(x => x.Name == left.Substring(dot + 1));
 				if (f == null) { Debug.LogWarning("Manifest line names no field: " + line); continue; }
+				Type et = f.FieldType.IsArray ? f.FieldType.GetElementType()
+					: f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>) ? f.FieldType.GetGenericArguments()[0] : null;
+				if (et != null)
+				{
+					// An array or list: its items, space-separated, child paths for objects and components, Resources paths for assets.
+					string[] items = sides[1].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+					IList list = f.FieldType.IsArray ? Array.CreateInstance(et, items.Length) : (IList)Activator.CreateInstance(f.FieldType);
+					for (int i = 0; i < items.Length; i++)
+					{
+						// A value (a colour): a blank one, as missing art is.
+						object item = et.IsValueType ? Activator.CreateInstance(et)
+							: et == typeof(GameObject) || typeof(Component).IsAssignableFrom(et) ? ChildAt(root, items[i].Split('/')) : (object)Resources.Load(items[i], et);
+						if (item is GameObject g && et != typeof(GameObject)) item = g.GetComponent(et);
+						if (f.FieldType.IsArray) list[i] = item; else list.Add(item);
+					}
+					f.SetValue(owner, list);
+					continue;
+				}
 				GameObject prefab = Resources.Load<GameObject>(sides[1].Trim());
 				f.SetValue(owner, f.FieldType == typeof(GameObject) ? prefab : (object)prefab.GetComponent(f.FieldType));
 			}
-			FillFields(roots);
+			if (pass == 0) FillFields(roots);
+			fieldLines = later;
+			}
 		}
 
 		// The object at that path of names under root (in a scene: the first name is a root object), made where missing.
@@ -777,13 +802,18 @@ namespace UnityEngine
 				if (IsCoreBase(ft) && !typeof(Transform).IsAssignableFrom(ft)) return null;
 				if (IsStubs(ft))
 				{
+					// An engine component of a child named after the field (a manifest's child line), else a new child.
+					Component named = context.FirstOrDefault(c => c != owner && !c.destroyed && ft.IsInstanceOfType(c) && c.name == name);
+					if (named != null) return named;
 					GameObject child = NewChild(owner, name, context);
 					if (typeof(Transform).IsAssignableFrom(ft)) return child.transform;
 					Component ec = child.AddComponent(ft);
 					context.Add(ec);
 					return ec;
 				}
-				Component found = context.FirstOrDefault(c => c != owner && !c.destroyed && ft.IsInstanceOfType(c));
+				// One named after the field (a manifest's child line) first, else the first of that type.
+				Component found = context.FirstOrDefault(c => c != owner && !c.destroyed && ft.IsInstanceOfType(c) && c.name == name)
+					?? context.FirstOrDefault(c => c != owner && !c.destroyed && ft.IsInstanceOfType(c));
 				if (found != null) return found;
 				GameObject holder = NewChild(owner, name, context);
 				holder.m_Active = false;
@@ -809,6 +839,9 @@ namespace UnityEngine
 
 		static GameObject NewChild(Component owner, string name, List<Component> context)
 		{
+			// A child named after the field that a manifest's child line made holds it.
+			Transform declared = owner.transform.m_Children.FirstOrDefault(c => c.name == name);
+			if (declared != null) return declared.gameObject;
 			var go = new GameObject(name);
 			go.m_Scene?.roots.Remove(go);
 			go.m_Scene = owner.gameObject.m_Scene;
