@@ -84,6 +84,7 @@ namespace Host
 		static object Convert(string value, Type type)
 		{
 			if (type == typeof(string)) return value;
+			if (value == "null" && !type.IsValueType) return null;
 			if (type.IsEnum) return Enum.Parse(type, value, true);
 			if (type.IsArray)
 			{

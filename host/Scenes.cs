@@ -22,10 +22,11 @@ namespace Host
 			return scenes.TryGetValue(scene, out lines) ? lines : null;
 		}
 
-		// A game type by its full name, from the game's assembly.
+		// A game type by its full name, from the game's assembly, else the engine stand-in's (a UI control such as
+		// UnityEngine.UI.Button).
 		public static Type FindType(string name)
 		{
-			return typeof(Core.App).Assembly.GetType(name);
+			return typeof(Core.App).Assembly.GetType(name) ?? typeof(UnityEngine.Object).Assembly.GetType(name);
 		}
 	}
 }

@@ -692,6 +692,8 @@ namespace UnityEngine
 				GameObject holder = ChildAt(root, line.Substring(0, colon).Trim().Split('/'));
 				foreach (string name in line.Substring(colon + 1).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
 				{
+					// The word "inactive": the child starts inactive, as a panel that the code opens.
+					if (name == "inactive") { holder.m_Active = false; continue; }
 					Type t = Resources.FindType(name);
 					if (t != null) holder.AddComponent(t);
 				}
