@@ -68,23 +68,34 @@ namespace Host
 			if (dot < 0) throw new ArgumentException("unknown command: " + target);
 			Type type = Scenes.FindType(target.Substring(0, dot));
 			if (type == null) throw new ArgumentException("no component type " + target.Substring(0, dot));
-			UnityEngine.Object live = row == null ? UnityEngine.Object.FindObjectOfType(type)
-				: UnityEngine.Object.FindObjectsOfType(type).Cast<Component>().FirstOrDefault(c => c.name == row
-					|| c.GetComponentsInChildren<Text>().Any(t => t.enabled && t.text != null && t.text.Contains(row)));
-			if (live == null) throw new ArgumentException("no live " + type.Name + (row == null ? "" : " showing " + row));
 			MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
-				.FirstOrDefault(m => m.Name == target.Substring(dot + 1) && m.GetParameters().Length == args.Length);
+				.FirstOrDefault(m => m.Name == target.Substring(dot + 1) && m.GetParameters().Length >= args.Length
+					&& m.GetParameters().Skip(args.Length).All(p => p.IsOptional));
 			if (method == null) throw new ArgumentException("no public method " + target + " with " + args.Length + " arguments");
-			object[] values = method.GetParameters().Select((p, i) => Convert(args[i], p.ParameterType)).ToArray();
+			// A static method (a game class's own query, e.g. Core.App.GetSharedLevelData) needs no live component.
+			UnityEngine.Object live = method.IsStatic && row == null ? null : row == null ? UnityEngine.Object.FindObjectOfType(type) : Row(type, row);
+			if (live == null && !method.IsStatic) throw new ArgumentException("no live " + type.Name + (row == null ? "" : " showing " + row));
+			object[] values = method.GetParameters().Select((p, i) => i < args.Length ? Convert(args[i], p.ParameterType) : p.DefaultValue).ToArray();
 			object result = method.Invoke(method.IsStatic ? null : live, values);
 			EngineHost.RunFrame();
-			return "[Host] " + target + (method.ReturnType == typeof(void) ? "" : " = " + result);
+			// A returned data object is printed as its JSON.
+			bool plain = result == null || result is string || result.GetType().IsPrimitive || result is UnityEngine.Object;
+			return "[Host] " + target + (method.ReturnType == typeof(void) ? "" : " = " + (plain ? result : Newtonsoft.Json.JsonConvert.SerializeObject(result)));
 		}
 
+		// The live component of that type whose object is named so or shows that text.
+		static Component Row(Type type, string row)
+		{
+			return UnityEngine.Object.FindObjectsOfType(type).Cast<Component>().FirstOrDefault(c => c.name == row
+				|| c.GetComponentsInChildren<Text>().Any(t => t.enabled && t.text != null && t.text.Contains(row)));
+		}
+
+		// An argument of a component type names a row, as above.
 		static object Convert(string value, Type type)
 		{
 			if (type == typeof(string)) return value;
 			if (value == "null" && !type.IsValueType) return null;
+			if (typeof(Component).IsAssignableFrom(type)) return Row(type, value) ?? throw new ArgumentException("no live " + type.Name + " showing " + value);
 			if (type.IsEnum) return Enum.Parse(type, value, true);
 			if (type.IsArray)
 			{
@@ -93,10 +104,6 @@ namespace Host
 				for (int i = 0; i < parts.Length; i++) array.SetValue(Convert(parts[i], type.GetElementType()), i);
 				return array;
 			}
-			// A component argument names a row as the row form does (what the row's button passes).
-			if (typeof(Component).IsAssignableFrom(type))
-				return UnityEngine.Object.FindObjectsOfType(type).Cast<Component>().FirstOrDefault(c => c.name == value
-					|| c.GetComponentsInChildren<Text>().Any(t => t.enabled && t.text != null && t.text.Contains(value)));
 			return System.Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
 		}
 

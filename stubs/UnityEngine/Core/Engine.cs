@@ -692,8 +692,7 @@ namespace UnityEngine
 				GameObject holder = ChildAt(root, line.Substring(0, colon).Trim().Split('/'));
 				foreach (string name in line.Substring(colon + 1).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
 				{
-					// The word "inactive": the child starts inactive, as a panel that the code opens.
-					if (name == "inactive") { holder.m_Active = false; continue; }
+					if (name == "(inactive)") { holder.m_Active = false; continue; }
 					Type t = Resources.FindType(name);
 					if (t != null) holder.AddComponent(t);
 				}
@@ -714,6 +713,7 @@ namespace UnityEngine
 				if (owner == null && t != null && pass == 0) { later.Add(line); continue; }
 				FieldInfo f = owner == null ? null : Fields(owner.GetType()).FirstOrDefault(x => x.Name == left.Substring(dot + 1));
 				if (f == null) { Debug.LogWarning("Manifest line names no field: " + line); continue; }
+				if (sides[1].Trim() == "null") { keepNull.Add((owner, f)); continue; }
 				Type et = f.FieldType.IsArray ? f.FieldType.GetElementType()
 					: f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>) ? f.FieldType.GetGenericArguments()[0] : null;
 				if (et != null)
@@ -732,7 +732,8 @@ namespace UnityEngine
 					f.SetValue(owner, list);
 					continue;
 				}
-				GameObject prefab = Resources.Load<GameObject>(sides[1].Trim());
+				// A child path of this prefab or scene names that object; else it is a prefab's Resources path.
+				GameObject prefab = ChildAt(root, sides[1].Trim().Split('/'), false) ?? Resources.Load<GameObject>(sides[1].Trim());
 				f.SetValue(owner, f.FieldType == typeof(GameObject) ? prefab : (object)prefab.GetComponent(f.FieldType));
 			}
 			if (pass == 0) FillFields(roots);
@@ -741,7 +742,7 @@ namespace UnityEngine
 		}
 
 		// The object at that path of names under root (in a scene: the first name is a root object), made where missing.
-		static GameObject ChildAt(GameObject root, string[] path)
+		static GameObject ChildAt(GameObject root, string[] path, bool make = true)
 		{
 			Transform t = root?.transform;
 			foreach (string name in path)
@@ -751,6 +752,7 @@ namespace UnityEngine
 					: t.m_Children.FirstOrDefault(c => c.name == name);
 				if (next == null)
 				{
+					if (!make) return null;
 					var go = new GameObject(name);
 					if (t != null)
 					{
@@ -766,6 +768,9 @@ namespace UnityEngine
 		}
 
 		// ---- the scene and prefab data stand-in ----
+
+		// Fields that a manifest line `<Type>.<field> = null` leaves empty, as the scene or prefab has them.
+		static readonly HashSet<(object, FieldInfo)> keepNull = new HashSet<(object, FieldInfo)>();
 
 		// Fills the null serialized fields of the game's components under these roots (one scene or one prefab).
 		static void FillFields(GameObject[] roots)
@@ -786,7 +791,7 @@ namespace UnityEngine
 		{
 			foreach (FieldInfo f in Fields(type))
 			{
-				if (!IsSerialized(f) || HasAttr(f, "HideInInspector") || f.FieldType.IsValueType || f.GetValue(target) != null) continue;
+				if (!IsSerialized(f) || HasAttr(f, "HideInInspector") || f.FieldType.IsValueType || f.GetValue(target) != null || keepNull.Contains((target, f))) continue;
 				object v = FillValue(f.FieldType, f.Name, owner, context, queue, path);
 				if (v != null) f.SetValue(target, v);
 			}
@@ -798,18 +803,22 @@ namespace UnityEngine
 			if (ft.IsArray) return Array.CreateInstance(ft.GetElementType(), 0);
 			if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(ft);
 			if (ft.IsAbstract || ft.IsInterface || ft == typeof(Object) || (ft.Namespace ?? "").StartsWith("System")) return null;
-			if (ft == typeof(GameObject)) return NewChild(owner, name, context).gameObject;
+			// A child of that name that the manifest gives is the one the field holds.
+			GameObject named = owner.transform.m_Children.FirstOrDefault(c => c.name == name)?.gameObject;
+			if (ft == typeof(GameObject)) return named ?? NewChild(owner, name, context).gameObject;
 			if (typeof(Component).IsAssignableFrom(ft))
 			{
 				if (IsCoreBase(ft) && !typeof(Transform).IsAssignableFrom(ft)) return null;
 				if (IsStubs(ft))
 				{
-					// An engine component of a child named after the field (a manifest's child line), else a new child.
-					Component named = context.FirstOrDefault(c => c != owner && !c.destroyed && ft.IsInstanceOfType(c) && c.name == name);
-					if (named != null) return named;
-					GameObject child = NewChild(owner, name, context);
+					// An engine component deeper in the manifest's children, on an object named after the field.
+					Component deep = context.FirstOrDefault(c => c != owner && !c.destroyed && ft.IsInstanceOfType(c) && c.name == name);
+					if (deep != null && named == null) return deep;
+					GameObject child = named ?? NewChild(owner, name, context);
 					if (typeof(Transform).IsAssignableFrom(ft)) return child.transform;
-					Component ec = child.AddComponent(ft);
+					Component ec = child.GetComponent(ft);
+					if (ec != null) return ec;
+					ec = child.AddComponent(ft);
 					context.Add(ec);
 					return ec;
 				}
@@ -817,7 +826,7 @@ namespace UnityEngine
 				Component found = context.FirstOrDefault(c => c != owner && !c.destroyed && ft.IsInstanceOfType(c) && c.name == name)
 					?? context.FirstOrDefault(c => c != owner && !c.destroyed && ft.IsInstanceOfType(c));
 				if (found != null) return found;
-				GameObject holder = NewChild(owner, name, context);
+				GameObject holder = named ?? NewChild(owner, name, context);
 				holder.m_Active = false;
 				Component gc = holder.AddComponent(ft);
 				context.Add(gc);
@@ -841,9 +850,6 @@ namespace UnityEngine
 
 		static GameObject NewChild(Component owner, string name, List<Component> context)
 		{
-			// A child named after the field that a manifest's child line made holds it.
-			Transform declared = owner.transform.m_Children.FirstOrDefault(c => c.name == name);
-			if (declared != null) return declared.gameObject;
 			var go = new GameObject(name);
 			go.m_Scene?.roots.Remove(go);
 			go.m_Scene = owner.gameObject.m_Scene;
