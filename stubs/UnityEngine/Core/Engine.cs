@@ -724,7 +724,9 @@ namespace UnityEngine
 					for (int i = 0; i < items.Length; i++)
 					{
 						// A value (a colour): a blank one, as missing art is.
-						object item = et.IsValueType ? Activator.CreateInstance(et)
+						// An item of a serializable class of the game: its values as JSON (no spaces); the data stand-in fills the rest.
+						object item = et.IsClass && !IsStubs(et) && !typeof(Object).IsAssignableFrom(et) ? Newtonsoft.Json.JsonConvert.DeserializeObject(items[i], et)
+							: et.IsValueType ? Activator.CreateInstance(et)
 							: et == typeof(GameObject) || typeof(Component).IsAssignableFrom(et) ? ChildAt(root, items[i].Split('/')) : (object)Resources.Load(items[i], et);
 						if (item is GameObject g && et != typeof(GameObject)) item = g.GetComponent(et);
 						if (f.FieldType.IsArray) list[i] = item; else list.Add(item);
@@ -736,7 +738,7 @@ namespace UnityEngine
 				GameObject prefab = ChildAt(root, sides[1].Trim().Split('/'), false) ?? Resources.Load<GameObject>(sides[1].Trim());
 				f.SetValue(owner, f.FieldType == typeof(GameObject) ? prefab : (object)prefab.GetComponent(f.FieldType));
 			}
-			if (pass == 0) FillFields(roots);
+			if (pass == 0 || fieldLines.Count > 0) FillFields(roots);
 			fieldLines = later;
 			}
 		}
@@ -791,6 +793,15 @@ namespace UnityEngine
 		{
 			foreach (FieldInfo f in Fields(type))
 			{
+				// Items of a list of the game's serializable class (a manifest line's) are filled as a new instance is.
+				if (IsSerialized(f) && f.GetValue(target) is IList given && f.FieldType.IsGenericType && !path.Contains(f.FieldType))
+					foreach (object item in given)
+						if (item != null && !IsStubs(item.GetType()) && item.GetType().IsDefined(typeof(SerializableAttribute), false) && !(item is Object))
+						{
+							path.Add(f.FieldType);
+							FillObject(item, item.GetType(), owner, context, queue, path);
+							path.Remove(f.FieldType);
+						}
 				if (!IsSerialized(f) || HasAttr(f, "HideInInspector") || f.FieldType.IsValueType || f.GetValue(target) != null || keepNull.Contains((target, f))) continue;
 				object v = FillValue(f.FieldType, f.Name, owner, context, queue, path);
 				if (v != null) f.SetValue(target, v);
