@@ -138,6 +138,21 @@ namespace Game.Tests
 			}
 		}
 
+		[Fact]
+		public void MissingTicketsAreRefilledByTheServerWhenTheirTimerIsDue()
+		{
+			using (var run = Arena())
+			{
+				run.Reply("login", UnlockedLogin("\"levelInfo\": {\"level\": 6", "\"arenaTickets\": 4,", "\"arenaTickets\": 2,"));
+				run.Reply("syncPlayer", "{\"result\": {\"data\": {\"syncDB\": {\"gold\": 12500, \"gems\": 350, \"energy\": 25, \"arenaTickets\": 3, \"slots\": 20,"
+					+ " \"timers\": {\"nextArenaTicket\": 2000000000}}}}}");
+				string output = run.RunHost(Open + Screen);
+
+				Assert.Contains("arenaTicketPanel/currentTicketsText: 3", Screens(output)[0]);
+				Clean(output);
+			}
+		}
+
 		// A run whose save game has the arena unlocked (chapter 1 in the campaign history), on the shipped arena replies.
 		static GameRun Arena(string levelInfo = null)
 		{
