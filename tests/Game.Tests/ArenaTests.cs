@@ -2,7 +2,13 @@ using Xunit;
 
 namespace Game.Tests
 {
+	// GameRun sets the process's data and replies folders, which a test that starts the game in this process reads:
+	// these tests run apart from the others.
+	[CollectionDefinition("Arena", DisableParallelization = true)]
+	public class ArenaCollection { }
+
 	// Jobs 18, 19, 29: the arena, the artefacts screen and the reward chests, from the host start.
+	[Collection("Arena")]
 	public class ArenaTests
 	{
 		const string Open = "MenuManager.OnClickButton Arena\nwait 3\n";

@@ -822,8 +822,9 @@ namespace UnityEngine
 				if (IsCoreBase(ft) && !typeof(Transform).IsAssignableFrom(ft)) return null;
 				if (IsStubs(ft))
 				{
-					// An engine component deeper in the manifest's children, on an object named after the field.
-					Component deep = context.FirstOrDefault(c => c != owner && !c.destroyed && ft.IsInstanceOfType(c) && c.name == name);
+					// An engine component deeper under the owner, on a manifest child named after the field.
+					Component deep = context.FirstOrDefault(c => c != owner && !c.destroyed && ft.IsInstanceOfType(c) && c.name == name
+						&& Hierarchy(owner.transform).Contains(c.transform));
 					if (deep != null && named == null) return deep;
 					GameObject child = named ?? NewChild(owner, name, context);
 					if (typeof(Transform).IsAssignableFrom(ft)) return child.transform;
