@@ -753,7 +753,7 @@ namespace UnityEngine
 						f.SetValue(owner, list);
 					}
 				}
-				if (pass == 0) FillFields(roots);
+				if (pass == 0 || fieldLines.Count > 0) FillFields(roots);
 				fieldLines = later;
 			}
 		}
@@ -763,6 +763,8 @@ namespace UnityEngine
 		static object ManifestValue(GameObject root, string value, Type type)
 		{
 			if (type == typeof(string)) return value;
+			// An item of the game's serializable class: its values as JSON (no spaces); the data stand-in fills the rest.
+			if (value.StartsWith("{")) return Newtonsoft.Json.JsonConvert.DeserializeObject(value, type);
 			if (type.IsEnum) return Enum.Parse(type, value, true);
 			if (type.IsPrimitive) return Convert.ChangeType(value, type, System.Globalization.CultureInfo.InvariantCulture);
 			if (type.IsValueType) return Activator.CreateInstance(type);
@@ -819,6 +821,15 @@ namespace UnityEngine
 		{
 			foreach (FieldInfo f in Fields(type))
 			{
+				// Items of a list of the game's serializable class (a manifest line's) are filled as a new instance is.
+				if (IsSerialized(f) && f.GetValue(target) is System.Collections.IList given && f.FieldType.IsGenericType && !path.Contains(f.FieldType))
+					foreach (object item in given)
+						if (item != null && !IsStubs(item.GetType()) && item.GetType().IsDefined(typeof(SerializableAttribute), false) && !(item is Object))
+						{
+							path.Add(f.FieldType);
+							FillObject(item, item.GetType(), owner, context, queue, path);
+							path.Remove(f.FieldType);
+						}
 				if (!IsSerialized(f) || HasAttr(f, "HideInInspector") || f.FieldType.IsValueType || f.GetValue(target) != null
 					|| keptEmpty.Contains(new KeyValuePair<object, string>(target, f.Name))) continue;
 				object v = FillValue(f.FieldType, f.Name, owner, context, queue, path);
@@ -863,10 +874,12 @@ namespace UnityEngine
 					context.Add(ec);
 					return ec;
 				}
-				// One on the named child, else the first of the scene or prefab.
-				Component found = named?.GetComponent(ft) ?? context.FirstOrDefault(c => c != owner && !c.destroyed && ft.IsInstanceOfType(c));
+				// One on the named child, else one named after the field, else the first of the scene or prefab.
+				Component found = named?.GetComponent(ft) ?? context.FirstOrDefault(c => c != owner && !c.destroyed && ft.IsInstanceOfType(c) && c.name == name)
+					?? context.FirstOrDefault(c => c != owner && !c.destroyed && ft.IsInstanceOfType(c));
 				if (found != null) return found;
-				GameObject holder = NewChild(owner, name, context);
+				// Else a new one, on the named object when there is one, inactive until the code activates it.
+				GameObject holder = named ?? NewChild(owner, name, context);
 				holder.m_Active = false;
 				Component gc = holder.AddComponent(ft);
 				context.Add(gc);
