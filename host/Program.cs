@@ -66,7 +66,7 @@ namespace Host
 		{
 			int dot = target.LastIndexOf('.');
 			if (dot < 0) throw new ArgumentException("unknown command: " + target);
-			Type type = Scenes.FindType(target.Substring(0, dot));
+			Type type = Scenes.FindType(target.Substring(0, dot)) ?? typeof(Button).Assembly.GetType(target.Substring(0, dot));
 			if (type == null) throw new ArgumentException("no component type " + target.Substring(0, dot));
 			UnityEngine.Object live = row == null ? UnityEngine.Object.FindObjectOfType(type)
 				: UnityEngine.Object.FindObjectsOfType(type).Cast<Component>().FirstOrDefault(c => c.name == row
@@ -83,6 +83,7 @@ namespace Host
 
 		static object Convert(string value, Type type)
 		{
+			if (value == "null" && !type.IsValueType) return null;
 			if (type == typeof(string)) return value;
 			if (type.IsEnum) return Enum.Parse(type, value, true);
 			if (type.IsArray)

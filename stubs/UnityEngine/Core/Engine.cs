@@ -670,8 +670,9 @@ namespace UnityEngine
 
 		// A prefab manifest under root, or a scene's entry (root null: the scene being built), one line each:
 		//   <Type>                       a component on the root (in a scene: a root object of its own, named after it)
-		//   <a/b>: <Type> <Type> ...     a child object at that path, active, with those components (in a scene, the
-		//                                first name is a root object)
+		//   <a/b>: <Type> <Type> ...     a child object at that path, active unless `(inactive)` is among the names, with
+		//                                those components (in a scene, the first name is a root object); a field named
+		//                                as a child holds that child (or its component)
 		//   <Type>.<field> = <path>      that serialized field holds the prefab Resources/<path> (or its component)
 		// Then the data stand-in fills the fields still null.
 		static void Build(GameObject root, string[] manifest)
@@ -692,6 +693,7 @@ namespace UnityEngine
 				GameObject holder = ChildAt(root, line.Substring(0, colon).Trim().Split('/'));
 				foreach (string name in line.Substring(colon + 1).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
 				{
+					if (name == "(inactive)") { holder.m_Active = false; continue; }
 					Type t = Resources.FindType(name);
 					if (t != null) holder.AddComponent(t);
 				}
@@ -771,7 +773,8 @@ namespace UnityEngine
 			if (ft.IsArray) return Array.CreateInstance(ft.GetElementType(), 0);
 			if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(ft);
 			if (ft.IsAbstract || ft.IsInterface || ft == typeof(Object) || (ft.Namespace ?? "").StartsWith("System")) return null;
-			if (ft == typeof(GameObject)) return NewChild(owner, name, context).gameObject;
+			if (ft == typeof(GameObject))
+				return owner.transform.m_Children.FirstOrDefault(c => c.name == name)?.gameObject ?? NewChild(owner, name, context).gameObject;
 			if (typeof(Component).IsAssignableFrom(ft))
 			{
 				if (IsCoreBase(ft) && !typeof(Transform).IsAssignableFrom(ft)) return null;
@@ -783,7 +786,8 @@ namespace UnityEngine
 					context.Add(ec);
 					return ec;
 				}
-				Component found = context.FirstOrDefault(c => c != owner && !c.destroyed && ft.IsInstanceOfType(c));
+				Component found = context.FirstOrDefault(c => c != owner && !c.destroyed && ft.IsInstanceOfType(c) && c.name == name)
+					?? context.FirstOrDefault(c => c != owner && !c.destroyed && ft.IsInstanceOfType(c));
 				if (found != null) return found;
 				GameObject holder = NewChild(owner, name, context);
 				holder.m_Active = false;
