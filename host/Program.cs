@@ -43,7 +43,7 @@ namespace Host
 		{
 			string row = null;
 			int open = line.IndexOf('['), close = line.IndexOf("].", StringComparison.Ordinal);
-			if (open > 0 && close > open && line.IndexOf(' ') > open)
+			if (open > 0 && close > open && (line.IndexOf(' ') < 0 || line.IndexOf(' ') > open))
 			{
 				row = line.Substring(open + 1, close - open - 1);
 				line = line.Remove(open, close - open + 1);

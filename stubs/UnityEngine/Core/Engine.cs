@@ -780,6 +780,10 @@ namespace UnityEngine
 				if (IsCoreBase(ft) && !typeof(Transform).IsAssignableFrom(ft)) return null;
 				if (IsStubs(ft))
 				{
+					// One that the manifest put on a child of the field's name, or on the owner's own object.
+					Component given = owner.transform.m_Children.FirstOrDefault(c => c.name == name)?.gameObject.GetComponent(ft)
+						?? (typeof(Transform).IsAssignableFrom(ft) ? null : owner.gameObject.GetComponent(ft));
+					if (given != null) return given;
 					GameObject child = NewChild(owner, name, context);
 					if (typeof(Transform).IsAssignableFrom(ft)) return child.transform;
 					Component ec = child.AddComponent(ft);

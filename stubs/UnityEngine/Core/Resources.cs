@@ -44,6 +44,8 @@ namespace UnityEngine
 				string manifest = Path.Combine(Root, path + ".prefab");
 				return Engine.BuildTemplate(name, File.Exists(manifest) ? File.ReadAllLines(manifest) : new string[0]);
 			}
+			// A component type: that component on the prefab's root (null when it has none), as Unity loads it.
+			if (typeof(Component).IsAssignableFrom(type)) return ((GameObject)Load(path, typeof(GameObject))).GetComponent(type);
 			return Placeholder(type, name);
 		}
 
