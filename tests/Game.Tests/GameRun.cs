@@ -11,14 +11,6 @@ namespace Game.Tests
 		public readonly string DataDir = Directory.CreateTempSubdirectory("game-data-").FullName;
 		public readonly string RepliesDir = Directory.CreateTempSubdirectory("game-replies-").FullName;
 
-		public GameRun()
-		{
-			Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
-			Environment.SetEnvironmentVariable("GAME_SERVER_REPLIES", RepliesDir);
-			EngineHost.SceneTable = Host.Scenes.Table;
-			GameSparks.Core.GS.SentRequests.Clear();
-		}
-
 		// The shipped reply of the server stand-in, for a test to change and write as its own.
 		public static string ShippedReply(string eventKey)
 		{
@@ -31,8 +23,14 @@ namespace Game.Tests
 		}
 
 		// Boots from the first scene and runs until the menu has started.
+		// The process's settings are set here, not when the run is made, so that tests running beside it in their own
+		// processes (RunHost) do not change them.
 		public MenuManager StartToMenu()
 		{
+			Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
+			Environment.SetEnvironmentVariable("GAME_SERVER_REPLIES", RepliesDir);
+			EngineHost.SceneTable = Host.Scenes.Table;
+			GameSparks.Core.GS.SentRequests.Clear();
 			EngineHost.Start("boot");
 			Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectOfType<MenuManager>() != null, 120f), "the menu did not start");
 			EngineHost.RunFrames(2);
