@@ -94,7 +94,7 @@ namespace Host
 		{
 			int dot = target.LastIndexOf('.');
 			if (dot < 0) throw new ArgumentException("unknown command: " + target);
-			Type type = Scenes.FindType(target.Substring(0, dot));
+			Type type = Scenes.FindType(target.Substring(0, dot)) ?? typeof(Button).Assembly.GetType(target.Substring(0, dot));
 			if (type == null) throw new ArgumentException("no component type " + target.Substring(0, dot));
 			MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
 				.FirstOrDefault(m => m.Name == target.Substring(dot + 1) && m.GetParameters().Length >= args.Length
@@ -137,6 +137,7 @@ namespace Host
 		// An argument of a component type names a row, as above; "null" is no object.
 		static object Convert(string value, Type type)
 		{
+			if (value == "null" && !type.IsValueType) return null;
 			if (type == typeof(string)) return value;
 			if (value == "null" && !type.IsValueType) return null;
 			if (typeof(Component).IsAssignableFrom(type)) return Row(type, value) ?? throw new ArgumentException("no live " + type.Name + " showing " + value);
