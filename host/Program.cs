@@ -9,7 +9,8 @@ namespace Host
 {
 	// `dotnet run --project host`: boots the game in the engine stand-in, runs it until the menu has
 	// started, then reads commands, one a line (README, "Start"):
-	//   <Component>.<method> [arg ...]   call a public method on the live component (a button press)
+	//   <Component>.<method> [arg ...]   call a public method on the live component (a button press); an argument
+	//                                    that is a component is the live one named so (a row, as `screen` shows it)
 	//   <Component>[<text>].<method> ... the same on the row of that type that shows <text> (or is named so)
 	//   wait <seconds>                   run the game for that much game time
 	//   pause <seconds>                  the app goes to the background for that long and comes back
@@ -68,9 +69,7 @@ namespace Host
 			if (dot < 0) throw new ArgumentException("unknown command: " + target);
 			Type type = Scenes.FindType(target.Substring(0, dot));
 			if (type == null) throw new ArgumentException("no component type " + target.Substring(0, dot));
-			UnityEngine.Object live = row == null ? UnityEngine.Object.FindObjectOfType(type)
-				: UnityEngine.Object.FindObjectsOfType(type).Cast<Component>().FirstOrDefault(c => c.name == row
-					|| c.GetComponentsInChildren<Text>().Any(t => t.enabled && t.text != null && t.text.Contains(row)));
+			UnityEngine.Object live = row == null ? UnityEngine.Object.FindObjectOfType(type) : Row(type, row);
 			if (live == null) throw new ArgumentException("no live " + type.Name + (row == null ? "" : " showing " + row));
 			MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
 				.FirstOrDefault(m => m.Name == target.Substring(dot + 1) && m.GetParameters().Length == args.Length);
@@ -81,9 +80,17 @@ namespace Host
 			return "[Host] " + target + (method.ReturnType == typeof(void) ? "" : " = " + result);
 		}
 
+		// The live component of that type whose object is named so or shows that text (one row among several).
+		static Component Row(Type type, string row)
+		{
+			return UnityEngine.Object.FindObjectsOfType(type).Cast<Component>().FirstOrDefault(c => c.name == row
+				|| c.GetComponentsInChildren<Text>().Any(t => t.enabled && t.text != null && t.text.Contains(row)));
+		}
+
 		static object Convert(string value, Type type)
 		{
 			if (type == typeof(string)) return value;
+			if (typeof(Component).IsAssignableFrom(type)) return Row(type, value);
 			if (type.IsEnum) return Enum.Parse(type, value, true);
 			if (type.IsArray)
 			{

@@ -13,7 +13,11 @@ namespace Host
 		{
 			{ "boot", new[] { "boot" } },
 			{ "StartScreen", new[] { "StartScreenManager" } },
-			{ "Menu", new[] { "MenuManager" } },
+			{ "Menu", new[] { "MenuManager",
+				"MenuManager/QuestManager/Template: QuestItemScript",
+				"MenuManager/QuestManager/Template/rewardTemplate: QuestRewardScript",
+				"MenuManager/questInfo: QuestTask",
+			} },
 		};
 
 		public static string[] Table(string scene)

@@ -24,6 +24,7 @@ namespace UnityEngine
 		static readonly List<KeyValuePair<Object, float>> destroyQueue = new List<KeyValuePair<Object, float>>();
 		static readonly List<AsyncOperation> operations = new List<AsyncOperation>();
 		static readonly List<PendingLoad> pendingLoads = new List<PendingLoad>();
+		static readonly HashSet<GameObject> declared = new HashSet<GameObject>();   // objects made by manifest lines
 		static int building;                 // > 0 while a scene, prefab or copy is built: no messages yet
 		static bool makingTemplate;          // objects made now are prefab templates (in no scene)
 		static SceneData targetScene;        // the scene new objects go into while one is built
@@ -39,7 +40,7 @@ namespace UnityEngine
 		{
 			foreach (GameObject go in objects) MarkDestroyed(go);
 			objects.Clear(); behaviours.Clear(); coroutines.Clear(); invokes.Clear();
-			destroyQueue.Clear(); operations.Clear(); pendingLoads.Clear();
+			destroyQueue.Clear(); operations.Clear(); pendingLoads.Clear(); declared.Clear();
 			foreach (SceneData s in scenes) s.isLoaded = false;
 			scenes.Clear();
 			activeScene = null;
@@ -725,6 +726,7 @@ namespace UnityEngine
 				if (next == null)
 				{
 					var go = new GameObject(name);
+					declared.Add(go);
 					if (t != null)
 					{
 						go.m_Scene?.roots.Remove(go);
@@ -779,13 +781,14 @@ namespace UnityEngine
 				{
 					GameObject child = NewChild(owner, name, context);
 					if (typeof(Transform).IsAssignableFrom(ft)) return child.transform;
-					Component ec = child.AddComponent(ft);
+					Component ec = child.GetComponent(ft) ?? child.AddComponent(ft);
 					context.Add(ec);
 					return ec;
 				}
 				Component found = context.FirstOrDefault(c => c != owner && !c.destroyed && ft.IsInstanceOfType(c));
 				if (found != null) return found;
 				GameObject holder = NewChild(owner, name, context);
+				if (holder.GetComponent(ft) != null) return holder.GetComponent(ft);
 				holder.m_Active = false;
 				Component gc = holder.AddComponent(ft);
 				context.Add(gc);
@@ -807,8 +810,11 @@ namespace UnityEngine
 			return null;
 		}
 
+		// A child of the field's name that a manifest line made is the field's object (its template rows are in it).
 		static GameObject NewChild(Component owner, string name, List<Component> context)
 		{
+			Transform named = owner.transform.m_Children.FirstOrDefault(c => c.name == name && declared.Contains(c.gameObject));
+			if (named != null) return named.gameObject;
 			var go = new GameObject(name);
 			go.m_Scene?.roots.Remove(go);
 			go.m_Scene = owner.gameObject.m_Scene;
