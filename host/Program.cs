@@ -80,11 +80,13 @@ namespace Host
 			return "[Host] " + target + (method.ReturnType == typeof(void) ? "" : " = " + result);
 		}
 
-		// The live component of that type whose object is named so or shows that text (one row among several).
+		// The live component of that type whose object is named so or shows that text, else a text containing it (one row
+		// among several).
 		static Component Row(Type type, string row)
 		{
-			return UnityEngine.Object.FindObjectsOfType(type).Cast<Component>().FirstOrDefault(c => c.name == row
-				|| c.GetComponentsInChildren<Text>().Any(t => t.enabled && t.text != null && t.text.Contains(row)));
+			Component[] rows = UnityEngine.Object.FindObjectsOfType(type).Cast<Component>().ToArray();
+			return rows.FirstOrDefault(c => c.name == row || c.GetComponentsInChildren<Text>().Any(t => t.enabled && t.text == row))
+				?? rows.FirstOrDefault(c => c.GetComponentsInChildren<Text>().Any(t => t.enabled && t.text != null && t.text.Contains(row)));
 		}
 
 		static object Convert(string value, Type type)

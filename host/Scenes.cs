@@ -17,6 +17,7 @@ namespace Host
 				"MenuManager/QuestManager/Template: QuestItemScript",
 				"MenuManager/QuestManager/Template/rewardTemplate: QuestRewardScript",
 				"MenuManager/questInfo: QuestTask",
+				"MenuManager/beginnerRewards: BeginnerRewards",
 			} },
 		};
 

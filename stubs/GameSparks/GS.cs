@@ -1,7 +1,7 @@
 // Stand-in for the GameSparks Unity SDK's GS (GameSparks.Core), the game server that is not rebuilt here.
 // Registration and authentication succeed locally (the user id comes from the user name). A LogEventRequest is
-// answered with the reply file "<eventKey>-<command>.json" (when the request has a "command" attribute and that
-// file exists) or "<eventKey>.json" from the folder named by GAME_SERVER_REPLIES (default: GameSparks/replies
+// answered with the reply file "<eventKey>-<command>.json" (when the request has a "command" attribute, else a
+// "type" attribute, and that file exists) or "<eventKey>.json" from the folder named by GAME_SERVER_REPLIES (default: GameSparks/replies
 // beside the program); the file holds the response's scriptData. Without a file the reply is an empty success.
 // Every answer, and the service becoming available, comes one frame later.
 using System;
@@ -106,7 +106,7 @@ namespace GameSparks.Core
 					response["registrationId"] = Id("push:" + Text(attributes, "pushId"));
 					break;
 				case "LogEventRequest":
-					ReadReply(response, eventKey, Text(attributes, "command"));
+					ReadReply(response, eventKey, Text(attributes, "command") ?? Text(attributes, "type"));
 					break;
 			}
 			return response;
