@@ -44,7 +44,7 @@ namespace Host
 		{
 			string row = null;
 			int open = line.IndexOf('['), close = line.IndexOf("].", StringComparison.Ordinal);
-			if (open > 0 && close > open && line.IndexOf(' ') > open)
+			if (open > 0 && close > open && (line.IndexOf(' ') < 0 || line.IndexOf(' ') > open))
 			{
 				row = line.Substring(open + 1, close - open - 1);
 				line = line.Remove(open, close - open + 1);
@@ -81,10 +81,12 @@ namespace Host
 		}
 
 		// The live component of that type whose object is named so or shows that text, else a text containing it (one row
-		// among several).
+		// among several); #<n> is the n-th live one of that type (rows that show no text).
 		static Component Row(Type type, string row)
 		{
 			Component[] rows = UnityEngine.Object.FindObjectsOfType(type).Cast<Component>().ToArray();
+			int n;
+			if (row.StartsWith("#") && int.TryParse(row.Substring(1), out n)) return rows.ElementAtOrDefault(n - 1);
 			return rows.FirstOrDefault(c => c.name == row || c.GetComponentsInChildren<Text>().Any(t => t.enabled && t.text == row))
 				?? rows.FirstOrDefault(c => c.GetComponentsInChildren<Text>().Any(t => t.enabled && t.text != null && t.text.Contains(row)));
 		}

@@ -18,6 +18,9 @@ namespace Host
 				"MenuManager/QuestManager/Template/rewardTemplate: QuestRewardScript",
 				"MenuManager/questInfo: QuestTask",
 				"MenuManager/beginnerRewards: BeginnerRewards",
+				"MenuManager/PlayerConfigManager/avatarTemplate: AvatarScript ButtonEx",
+				"MenuManager/PlayerConfigManager/facebook/status: UnityEngine.UI.Text",
+				"MenuManager/PlayerConfigManager/google/status: UnityEngine.UI.Text",
 			} },
 		};
 
@@ -27,10 +30,10 @@ namespace Host
 			return scenes.TryGetValue(scene, out lines) ? lines : null;
 		}
 
-		// A game type by its full name, from the game's assembly.
+		// A game type by its full name, from the game's assembly, else an engine type (UnityEngine.UI.Toggle).
 		public static Type FindType(string name)
 		{
-			return typeof(Core.App).Assembly.GetType(name);
+			return typeof(Core.App).Assembly.GetType(name) ?? typeof(UnityEngine.Object).Assembly.GetType(name);
 		}
 	}
 }

@@ -3,13 +3,15 @@
 // answered with the reply file "<eventKey>-<command>.json" (when the request has a "command" attribute, else a
 // "type" attribute, and that file exists) or "<eventKey>.json" from the folder named by GAME_SERVER_REPLIES (default: GameSparks/replies
 // beside the program); the file holds the response's scriptData. Without a file the reply is an empty success.
-// Every answer, and the service becoming available, comes one frame later.
+// Every answer, and the service becoming available, comes one frame later. The file TeamChatMessage.json there is
+// pushed as a team chat message each time it is written.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Security.Cryptography;
 using System.Text;
 using UnityEngine;
+using GameSparks.Api.Messages;
 
 namespace GameSparks.Core
 {
@@ -78,6 +80,7 @@ namespace GameSparks.Core
 		{
 			var copy = new Dictionary<string, object>(attributes);
 			SentRequests.Add(new SentRequest { RequestType = requestType, EventKey = eventKey, Attributes = copy });
+			if (requestType == "LogEventRequest") Debug.Log("[GameSparks] " + eventKey + " " + GSJson.Write(copy));
 			Engine.NextFrame(() => answer(new GSData(Answer(requestType, eventKey, copy))));
 		}
 
@@ -155,6 +158,21 @@ namespace GameSparks.Core
 			}
 		}
 
+		private static DateTime pushedWriteTime;
+
+		/// <summary>Once a frame while signed in: the file TeamChatMessage.json of the replies folder, each time it is
+		/// written, is pushed to the game as a team chat message (its fields: message, who, fromId, teamId, when...).</summary>
+		internal static void PushTeamChat()
+		{
+			if (!Authenticated || TeamChatMessage.Listener == null) return;
+			string folder = Environment.GetEnvironmentVariable("GAME_SERVER_REPLIES");
+			if (string.IsNullOrEmpty(folder)) folder = Path.Combine(AppContext.BaseDirectory, "GameSparks", "replies");
+			string file = Path.Combine(folder, "TeamChatMessage.json");
+			if (!File.Exists(file) || File.GetLastWriteTimeUtc(file) == pushedWriteTime) return;
+			pushedWriteTime = File.GetLastWriteTimeUtc(file);
+			TeamChatMessage.Listener(new TeamChatMessage(new GSData(GSJson.ReadObject(File.ReadAllText(file)))));
+		}
+
 		private static string Text(Dictionary<string, object> attributes, string key)
 		{
 			object value;
@@ -181,6 +199,11 @@ public class GameSparksUnity : MonoBehaviour
 	private void Start()
 	{
 		GameSparks.Core.GS.Initialise();
+	}
+
+	private void Update()
+	{
+		GameSparks.Core.GS.PushTeamChat();
 	}
 }
 

@@ -1,5 +1,5 @@
 // Stand-in for the GameSparks Unity SDK's pushed messages (GameSparks.Api.Messages): the game registers its
-// listeners; the stand-in server pushes no messages, so they are never called.
+// listeners; the stand-in server pushes only team chat messages (GS.PushTeamChat).
 using System;
 using GameSparks.Core;
 
