@@ -21,6 +21,11 @@ namespace Host
 				"MenuManager/PlayerConfigManager/avatarTemplate: AvatarScript ButtonEx",
 				"MenuManager/PlayerConfigManager/facebook/status: UnityEngine.UI.Text",
 				"MenuManager/PlayerConfigManager/google/status: UnityEngine.UI.Text",
+				"MenuManager/InboxManager/Template: InboxItemScript",
+				"MenuManager/InboxManager/Template/starTemplate: UnityEngine.UI.Image",
+			} },
+			{ "OpenCards", new[] { "CardsManager",
+				"CardsManager/template: RewardItemScript",
 			} },
 		};
 

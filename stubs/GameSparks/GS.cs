@@ -1,7 +1,7 @@
 // Stand-in for the GameSparks Unity SDK's GS (GameSparks.Core), the game server that is not rebuilt here.
 // Registration and authentication succeed locally (the user id comes from the user name). A LogEventRequest is
 // answered with the reply file "<eventKey>-<command>.json" (when the request has a "command" attribute, else a
-// "type" attribute, and that file exists) or "<eventKey>.json" from the folder named by GAME_SERVER_REPLIES (default: GameSparks/replies
+// "type" or "uid" attribute, and that file exists) or "<eventKey>.json" from the folder named by GAME_SERVER_REPLIES (default: GameSparks/replies
 // beside the program); the file holds the response's scriptData. Without a file the reply is an empty success.
 // Every answer, and the service becoming available, comes one frame later. The file TeamChatMessage.json there is
 // pushed as a team chat message each time it is written.
@@ -109,7 +109,7 @@ namespace GameSparks.Core
 					response["registrationId"] = Id("push:" + Text(attributes, "pushId"));
 					break;
 				case "LogEventRequest":
-					ReadReply(response, eventKey, Text(attributes, "command") ?? Text(attributes, "type"));
+					ReadReply(response, eventKey, Text(attributes, "command") ?? Text(attributes, "type") ?? Text(attributes, "uid"));
 					break;
 			}
 			return response;
