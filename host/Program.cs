@@ -10,7 +10,8 @@ namespace Host
 	// `dotnet run --project host`: boots the game in the engine stand-in, runs it until the menu has
 	// started, then reads commands, one a line (README, "Start"):
 	//   <Component>.<method> [arg ...]   call a public method on the live component (a button press); an argument
-	//                                    that is a component is the live one named so (a row, as `screen` shows it)
+	//                                    that is a component is the live one named so (a row, as `screen` shows it);
+	//                                    "" is an empty text
 	//   <Component>[<text>].<method> ... the same on the row of that type that shows <text> (or is named so)
 	//   wait <seconds>                   run the game for that much game time
 	//   pause <seconds>                  the app goes to the background for that long and comes back
@@ -93,7 +94,7 @@ namespace Host
 
 		static object Convert(string value, Type type)
 		{
-			if (type == typeof(string)) return value;
+			if (type == typeof(string)) return value == "\"\"" ? "" : value;
 			if (typeof(Component).IsAssignableFrom(type)) return Row(type, value);
 			if (type.IsEnum) return Enum.Parse(type, value, true);
 			if (type.IsArray)

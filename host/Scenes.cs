@@ -18,6 +18,7 @@ namespace Host
 				"MenuManager/QuestManager/Template/rewardTemplate: QuestRewardScript",
 				"MenuManager/questInfo: QuestTask",
 				"MenuManager/beginnerRewards: BeginnerRewards",
+				"MenuManager/chatIcon: ChatIcon",
 				"MenuManager/PlayerConfigManager/avatarTemplate: AvatarScript ButtonEx",
 				"MenuManager/PlayerConfigManager/facebook/status: UnityEngine.UI.Text",
 				"MenuManager/PlayerConfigManager/google/status: UnityEngine.UI.Text",

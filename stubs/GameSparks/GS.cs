@@ -1,10 +1,10 @@
 // Stand-in for the GameSparks Unity SDK's GS (GameSparks.Core), the game server that is not rebuilt here.
 // Registration and authentication succeed locally (the user id comes from the user name). A LogEventRequest is
 // answered with the reply file "<eventKey>-<command>.json" (when the request has a "command" attribute, else a
-// "type" or "uid" attribute, and that file exists) or "<eventKey>.json" from the folder named by GAME_SERVER_REPLIES (default: GameSparks/replies
-// beside the program); the file holds the response's scriptData. Without a file the reply is an empty success.
-// Every answer, and the service becoming available, comes one frame later. The file TeamChatMessage.json there is
-// pushed as a team chat message each time it is written.
+// "type" or "uid" attribute, and that file exists) or "<eventKey>.json" from the folder named by GAME_SERVER_REPLIES
+// (default: GameSparks/replies beside the program); the file holds the response's scriptData. Without a file the reply is an empty success.
+// Every answer, and the service becoming available, comes one frame later. A file "<reply name>.push.json" there is
+// pushed as a team chat message right after that reply.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -80,8 +80,16 @@ namespace GameSparks.Core
 		{
 			var copy = new Dictionary<string, object>(attributes);
 			SentRequests.Add(new SentRequest { RequestType = requestType, EventKey = eventKey, Attributes = copy });
-			if (requestType == "LogEventRequest") Debug.Log("[GameSparks] " + eventKey + " " + GSJson.Write(copy));
-			Engine.NextFrame(() => answer(new GSData(Answer(requestType, eventKey, copy))));
+			if (requestType != "LogEventRequest")
+			{
+				Engine.NextFrame(() => answer(new GSData(Answer(requestType, eventKey, copy))));
+				return;
+			}
+			Debug.Log("[GameSparks] " + eventKey + " " + GSJson.Write(copy));
+			Engine.NextFrame(() => {
+				answer(new GSData(Answer(requestType, eventKey, copy)));
+				PushTeamChat(eventKey, ReplyName(copy));
+			});
 		}
 
 		private static Dictionary<string, object> Answer(string requestType, string eventKey, Dictionary<string, object> attributes)
@@ -109,7 +117,7 @@ namespace GameSparks.Core
 					response["registrationId"] = Id("push:" + Text(attributes, "pushId"));
 					break;
 				case "LogEventRequest":
-					ReadReply(response, eventKey, Text(attributes, "command") ?? Text(attributes, "type") ?? Text(attributes, "uid"));
+					ReadReply(response, eventKey, ReplyName(attributes));
 					break;
 			}
 			return response;
@@ -158,19 +166,22 @@ namespace GameSparks.Core
 			}
 		}
 
-		private static DateTime pushedWriteTime;
-
-		/// <summary>Once a frame while signed in: the file TeamChatMessage.json of the replies folder, each time it is
-		/// written, is pushed to the game as a team chat message (its fields: message, who, fromId, teamId, when...).</summary>
-		internal static void PushTeamChat()
+		// After the reply to a LogEventRequest, the file "<eventKey>-<command>.push.json" (or "<eventKey>.push.json") of the
+		// replies folder, when there is one, is pushed to the game as a team chat message (message, who, fromId, teamId...).
+		private static void PushTeamChat(string eventKey, string command)
 		{
-			if (!Authenticated || TeamChatMessage.Listener == null) return;
 			string folder = Environment.GetEnvironmentVariable("GAME_SERVER_REPLIES");
 			if (string.IsNullOrEmpty(folder)) folder = Path.Combine(AppContext.BaseDirectory, "GameSparks", "replies");
-			string file = Path.Combine(folder, "TeamChatMessage.json");
-			if (!File.Exists(file) || File.GetLastWriteTimeUtc(file) == pushedWriteTime) return;
-			pushedWriteTime = File.GetLastWriteTimeUtc(file);
+			string file = Path.Combine(folder, eventKey + "-" + command + ".push.json");
+			if (string.IsNullOrEmpty(command) || !File.Exists(file)) file = Path.Combine(folder, eventKey + ".push.json");
+			if (!File.Exists(file) || TeamChatMessage.Listener == null) return;
 			TeamChatMessage.Listener(new TeamChatMessage(new GSData(GSJson.ReadObject(File.ReadAllText(file)))));
+		}
+
+		// What names a reply file beside the event key: the request's command, type or uid attribute.
+		private static string ReplyName(Dictionary<string, object> attributes)
+		{
+			return Text(attributes, "command") ?? Text(attributes, "type") ?? Text(attributes, "uid");
 		}
 
 		private static string Text(Dictionary<string, object> attributes, string key)
@@ -201,10 +212,6 @@ public class GameSparksUnity : MonoBehaviour
 		GameSparks.Core.GS.Initialise();
 	}
 
-	private void Update()
-	{
-		GameSparks.Core.GS.PushTeamChat();
-	}
 }
 
 /// <summary>Stand-in for the GameSparks Unity SDK's GameSparksSettings: the settings the game sets.</summary>

@@ -1,5 +1,5 @@
 // Stand-in for the GameSparks Unity SDK's pushed messages (GameSparks.Api.Messages): the game registers its
-// listeners; the stand-in server pushes only team chat messages (GS.PushTeamChat).
+// listeners; the stand-in server pushes only team chat messages (a "<reply name>.push.json" file after that reply: GS).
 using System;
 using GameSparks.Core;
 

@@ -785,7 +785,8 @@ namespace UnityEngine
 					context.Add(ec);
 					return ec;
 				}
-				Component found = context.FirstOrDefault(c => c != owner && !c.destroyed && ft.IsInstanceOfType(c));
+				Component found = Declared(owner, name)?.GetComponent(ft)
+					?? context.FirstOrDefault(c => c != owner && !c.destroyed && ft.IsInstanceOfType(c));
 				if (found != null) return found;
 				GameObject holder = NewChild(owner, name, context);
 				if (holder.GetComponent(ft) != null) return holder.GetComponent(ft);
@@ -811,10 +812,13 @@ namespace UnityEngine
 		}
 
 		// A child of the field's name that a manifest line made is the field's object (its template rows are in it).
+		static GameObject Declared(Component owner, string name) =>
+			owner.transform.m_Children.FirstOrDefault(c => c.name == name && declared.Contains(c.gameObject))?.gameObject;
+
 		static GameObject NewChild(Component owner, string name, List<Component> context)
 		{
-			Transform named = owner.transform.m_Children.FirstOrDefault(c => c.name == name && declared.Contains(c.gameObject));
-			if (named != null) return named.gameObject;
+			GameObject named = Declared(owner, name);
+			if (named != null) return named;
 			var go = new GameObject(name);
 			go.m_Scene?.roots.Remove(go);
 			go.m_Scene = owner.gameObject.m_Scene;
