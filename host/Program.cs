@@ -11,7 +11,8 @@ namespace Host
 	// started, then reads commands, one a line (README, "Start"):
 	//   <Component>.<method> [arg ...]   call a public method on the live component (a button press); an argument
 	//                                    that is a component is the live one named so (a row, as `screen` shows it);
-	//                                    "" is an empty text
+	//                                    "" is an empty text; an argument of a data type is that field of the row
+	//                                    that shows the text
 	//   <Component>[<text>].<method> ... the same on the row of that type that shows <text> (or is named so)
 	//   wait <seconds>                   run the game for that much game time
 	//   pause <seconds>                  the app goes to the background for that long and comes back
@@ -92,10 +93,20 @@ namespace Host
 				?? rows.FirstOrDefault(c => c.GetComponentsInChildren<Text>().Any(t => t.enabled && t.text != null && t.text.Contains(row)));
 		}
 
+		// An argument of a data type: the public field of that type of a row that shows that text (the data it was made from).
+		static object DataOf(Type type, string row)
+		{
+			return UnityEngine.Object.FindObjectsOfType(typeof(MonoBehaviour)).Cast<Component>()
+				.Where(c => c.name == row || c.GetComponentsInChildren<Text>().Any(t => t.enabled && t.text != null && t.text.Contains(row)))
+				.SelectMany(c => c.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance).Where(f => f.FieldType == type).Select(f => f.GetValue(c)))
+				.FirstOrDefault(v => v != null);
+		}
+
 		static object Convert(string value, Type type)
 		{
 			if (type == typeof(string)) return value == "\"\"" ? "" : value;
 			if (typeof(Component).IsAssignableFrom(type)) return Row(type, value);
+			if (type.IsClass && !type.IsArray) return DataOf(type, value);
 			if (type.IsEnum) return Enum.Parse(type, value, true);
 			if (type.IsArray)
 			{
