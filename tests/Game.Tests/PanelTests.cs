@@ -187,6 +187,119 @@ namespace Game.Tests
 			}
 		}
 
+		[Fact]
+		public void ChatShowsTheLogSendsAndShowsPushedMessages()
+		{
+			using (var run = new GameRun())
+			{
+				run.Reply("login", GameRun.ShippedReply("login"));
+				run.Reply("ClanManager-MenuInfo", "{\"result\": {\"data\": {\"clan\": {\"teamId\": \"team-0001\", \"teamName\": \"Night Owls\"}}}}");
+				run.Reply("ClanManager-MenuInfo.push", "{\"who\": \"Ann\", \"message\": \"Ready for the season?\"}");
+				run.Reply("ClanManager-ChatLog", GameRun.ShippedReply("ClanManager-ChatLog"));
+				run.Reply("ClanManager-Chat.push", "{\"who\": \"Guest Hero\", \"message\": \"Hello\"}");
+
+				string output = run.RunHost(Lines("screen", "MenuManager.ChatClick", "wait 1", "screen",
+					"ChatCanvas.Chat \"\"", "ChatCanvas.Chat Hello", "wait 1", "screen", "ChatCanvas.CloseMe", "wait 1", "screen"));
+
+				Assert.Contains("MenuManager/chatIcon/Message: Ready for the season?", output.Split("[Host] MenuManager.ChatClick")[0]);
+				Assert.Contains("[GameSparks] ClanManager {\"command\":\"ChatLog\",\"params\":\"{\\\"teamID\\\":\\\"team-0001\\\"}\"", output);
+				Assert.Contains("ChatCanvas(Clone)/templateOther(Clone)/message: Welcome to the alliance!", output);
+				Assert.Single(output.Split("[GameSparks] ClanManager {\"command\":\"Chat\"")[1..]);
+				Assert.Contains("\\\"text\\\":\\\"Hello\\\"", output);
+				Assert.Contains("ChatCanvas(Clone)/templateOther(Clone)/message: Hello", output);
+				Assert.Contains("MenuManager/chatIcon/Message: Hello", output);
+				Assert.DoesNotContain("ChatCanvas(Clone)", Last(output));
+				NoErrors(output);
+			}
+		}
+
+		[Fact]
+		public void AllianceSearchJoinCreateAndManageMembers()
+		{
+			using (var run = new GameRun())
+			{
+				run.Reply("login", Level12WithGold(GameRun.ShippedReply("login")));
+				foreach (string reply in new[] { "ClanManager-GetClan", "ClanManager-GetClanRequestInfo", "ClanManager-SearchClan",
+					"ClanManager-GetClanMembers", "ClanManager-JoinClan", "ClanManager-CreateClan", "ClanManager-PlayerAction",
+					"ClanManager-JoinRequestResponse", "getPlayerInfo" })
+					run.Reply(reply, GameRun.ShippedReply(reply));
+
+				string output = run.RunHost(Lines(
+					"MenuManager.allianceClick", "wait 2", "AllianceManager.FindAlliance", "wait 1",
+					"UnityEngine.UI.InputField[searchInput].set_text Wolves", "AllianceSearchManager.Search", "wait 1", "screen",
+					"AllianceSearchManager.ShowAlliance Wolves", "AllianceJoinManager.SwitchTab Members True", "wait 1", "screen",
+					"AllianceJoinManager.Join", "wait 1", "screen", "AllianceMsgManager.Close False", "AllianceManager.Close", "AllianceManager.Close",
+					"AllianceManager.CreateAlliance", "UnityEngine.UI.InputField[nameInput].set_text Owls", "AllianceCreateManager.CheckName Owls", "wait 1",
+					"UnityEngine.UI.InputField[infoInput].set_text Hi", "AllianceCreateManager.CreateAlliance", "wait 1", "screen",
+					"AllianceMsgManager.OpenAllianceMainPanel allianceCreation False", "wait 1", "AllianceManager.OpenAllianceMembers", "wait 1",
+					"AllianceMembersManager.ShowMemberInfo Bob", "wait 1", "PlayerDetailInfo.Promote", "wait 1", "screen",
+					"AllianceMembersManager.SwitchTab Requests True", "AllianceMembersManager.ShowMemberInfo Cleo", "wait 1",
+					"PlayerDetailInfo.AcceptRequest", "wait 1", "AllianceManager.Close", "AllianceManager.OpenAllianceProfile", "wait 1",
+					"AllianceProfileManager.QuitAlliance False", "wait 1", "screen", "AllianceMsgManager.CloseAlliance False", "wait 1", "screen"));
+
+				Assert.Contains("search/content/template(Clone)/allianceNameText: Iron Wolves", output);
+				Assert.Contains("Runtime - AllianceCanvas/join/allianceMsg: Arena players only", output);
+				Assert.Contains("[GameSparks] ClanManager {\"command\":\"GetClanMembers\",\"params\":\"team-0003\"", output);
+				Assert.Contains("join/content/template(Clone)/playerName: Bob", output);
+				Assert.Contains("[GameSparks] ClanManager {\"command\":\"JoinClan\",\"params\":\"team-0003\"", output);
+				Assert.Contains("Runtime - AllianceMsgCanvas/titleText: Request sent", output);
+				Assert.Contains("[GameSparks] ClanManager {\"command\":\"CheckClanName\",\"params\":\"Owls\"", output);
+				Assert.Contains("[GameSparks] ClanManager {\"command\":\"CreateClan\"", output);
+				Assert.Contains("Runtime - AllianceMsgCanvas/titleText: Alliance created!", output);
+				Assert.Contains("[GameSparks] getPlayerInfo {\"id\":\"player-0003\"", output);
+				Assert.Contains("\\\"playerID\\\":\\\"player-0003\\\",\\\"action\\\":\\\"officer\\\"", output);
+				Assert.Contains("members/contentPanel/template(Clone)/rank: Captain", output);
+				Assert.Contains("\\\"playerID\\\":\\\"player-0004\\\",\\\"mode\\\":\\\"accepted\\\"", output);
+				Assert.Contains("[GameSparks] ClanManager {\"command\":\"ExitClan\"", output);
+				Assert.Contains("Runtime - AllianceMsgCanvas/titleText: You left the alliance", output);
+				Assert.DoesNotContain("AllianceCanvas", Last(output));
+				NoErrors(output);
+			}
+		}
+
+		[Fact]
+		public void ClanNamesAreCheckedAndASoldierManagesNoOne()
+		{
+			using (var run = new GameRun())
+			{
+				run.Reply("login", Level12WithGold(GameRun.ShippedReply("login")));
+				run.Reply("ClanManager-GetClan", GameRun.ShippedReply("ClanManager-GetClan"));
+				run.Reply("ClanManager-CheckClanName", "{\"result\": {\"data\": {}, \"errorKey\": \"invalidTeamName\"}}");
+				string naming = run.RunHost(Lines("MenuManager.allianceClick", "wait 2", "AllianceManager.CreateAlliance",
+					"AllianceCreateManager.CheckName \"\"", "AllianceCreateManager.CreateAlliance", "screen", "Core.ModalPanelManager.CloseNow",
+					"UnityEngine.UI.InputField[nameInput].set_text Owls", "UnityEngine.UI.InputField[infoInput].set_text Hi",
+					"AllianceCreateManager.CheckName Owls", "wait 1", "AllianceCreateManager.CreateAlliance", "screen"));
+
+				// Ann commands, Bob is a captain, the player a soldier.
+				run.Reply("ClanManager-GetClan", "{\"result\": {\"data\": {\"clan\": {\"teamId\": \"team-0003\", \"teamName\": \"Iron Wolves\","
+					+ " \"owner\": {\"id\": \"player-0002\", \"displayName\": \"Ann\", \"scriptData\": {\"sharedInfo\": {\"level\": 14}}},"
+					+ " \"members\": [{\"id\": \"player-0002\", \"displayName\": \"Ann\", \"scriptData\": {\"sharedInfo\": {\"level\": 14}}},"
+					+ " {\"id\": \"player-0003\", \"displayName\": \"Bob\", \"scriptData\": {\"sharedInfo\": {\"level\": 9}}},"
+					+ " {\"id\": \"player-0001\", \"displayName\": \"Guest Hero\", \"scriptData\": {\"sharedInfo\": {\"level\": 12}}}],"
+					+ " \"extraData\": {\"_id\": \"team-0003\", \"emblemID\": 5, \"info\": \"Arena players only\", \"officers\": {\"player-0003\": {\"ts\": 1}}, \"joinRequests\": {}}}}}}");
+				string soldier = run.RunHost(Lines("MenuManager.allianceClick", "wait 2", "AllianceManager.OpenAllianceMembers", "wait 1", "screen",
+					"AllianceMembersManager.SwitchTab Requests True", "screen", "Core.ModalPanelManager.CloseNow",
+					"AllianceMembersManager.ShowMemberInfo Bob", "wait 1", "screen"));
+
+				Assert.Contains("Global - ModalPanel/modalText: Fill in the name, the emblem and the message.", naming);
+				Assert.Single(naming.Split("\"command\":\"CheckClanName\"")[1..]);
+				Assert.Contains("Runtime - AllianceCanvas/create/nameCheck: Name taken", naming);
+				Assert.Contains("Global - ModalPanel/modalText: Choose another name.", naming);
+				Assert.DoesNotContain("\"command\":\"CreateClan\"", naming);
+				Assert.Contains("Runtime - AllianceCanvas/title: Iron Wolves", soldier);
+				Assert.Contains("members/contentPanel/template(Clone)/rank: Captain", soldier);
+				Assert.Contains("Global - ModalPanel/modalText: Only the commander and captains can do this.", soldier);
+				Assert.Contains("Runtime - PlayerDetailInfo/emptyText: No information about this player.", soldier);
+				Assert.DoesNotContain("Kick out", soldier);
+				NoErrors(naming + soldier);
+			}
+		}
+
+		static string Level12WithGold(string login)
+		{
+			return login.Replace("\"levelInfo\": {\"level\": 6", "\"levelInfo\": {\"level\": 12").Replace("\"gold\": 12500", "\"gold\": 60000");
+		}
+
 		// The second day of the month is today's and not yet claimed.
 		static string UnclaimedSecondDay(string login)
 		{
