@@ -19,6 +19,7 @@ namespace Host
 				"MenuManager/questInfo: QuestTask",
 				"MenuManager/beginnerRewards: BeginnerRewards",
 				"MenuManager/chatIcon: ChatIcon",
+				"MenuManager/PlayerConfigManager/avatarDialog: inactive",
 				"MenuManager/PlayerConfigManager/avatarTemplate: AvatarScript ButtonEx",
 				"MenuManager/PlayerConfigManager/facebook/status: UnityEngine.UI.Text",
 				"MenuManager/PlayerConfigManager/google/status: UnityEngine.UI.Text",

@@ -131,12 +131,14 @@ namespace Game.Tests
 			{
 				run.Reply("login", GameRun.ShippedReply("login"));
 
-				string first = run.RunHost(Lines("MenuManager.ConfigClick", "PlayerConfigManager.SoundCheck False", "PlayerConfigManager.NotificationsCheck False"));
+				string first = run.RunHost(Lines("MenuManager.ConfigClick", "PlayerConfigManager.SoundCheck False", "PlayerConfigManager.NotificationsCheck False",
+					"MenuManager.ClosePopUp config", "screen"));
 				string second = run.RunHost(Lines("MenuManager.ConfigClick", "UnityEngine.UI.Toggle[sound].get_isOn",
 					"UnityEngine.UI.Toggle[music].get_isOn", "UnityEngine.UI.Toggle[notifications].get_isOn",
 					"MenuManager.ShowContactUs", "UnityEngine.UI.InputField[info].set_text Hi", "ContactUsDialog.OnSend", "screen"));
 
 				Assert.Contains("[Host] UnityEngine.UI.Toggle.get_isOn = False\n[Host] UnityEngine.UI.Toggle.get_isOn = True\n[Host] UnityEngine.UI.Toggle.get_isOn = False", second.Replace("\r", ""));
+				Assert.DoesNotContain("PlayerConfigManager", Last(first));
 				Assert.DoesNotContain("[GameSparks] contactUs", second);
 				Assert.DoesNotContain("Thank you", second);
 				NoErrors(first + second);

@@ -671,8 +671,8 @@ namespace UnityEngine
 
 		// A prefab manifest under root, or a scene's entry (root null: the scene being built), one line each:
 		//   <Type>                       a component on the root (in a scene: a root object of its own, named after it)
-		//   <a/b>: <Type> <Type> ...     a child object at that path, active, with those components (in a scene, the
-		//                                first name is a root object)
+		//   <a/b>: <Type> <Type> ...     a child object at that path, active (unless the word inactive is among them),
+		//                                with those components (in a scene, the first name is a root object)
 		//   <Type>.<field> = <path>      that serialized field holds the prefab Resources/<path> (or its component)
 		// Then the data stand-in fills the fields still null.
 		static void Build(GameObject root, string[] manifest)
@@ -693,6 +693,7 @@ namespace UnityEngine
 				GameObject holder = ChildAt(root, line.Substring(0, colon).Trim().Split('/'));
 				foreach (string name in line.Substring(colon + 1).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
 				{
+					if (name == "inactive") { holder.m_Active = false; continue; }
 					Type t = Resources.FindType(name);
 					if (t != null) holder.AddComponent(t);
 				}
