@@ -3,8 +3,16 @@ using Xunit;
 
 namespace Game.Tests
 {
+	// Apart from the other classes: a GameRun sets the test process's folders, which a test that starts the game in
+	// this process reads.
+	[CollectionDefinition("Panels", DisableParallelization = true)]
+	public class PanelsCollection
+	{
+	}
+
 	// Jobs 21-25 and 27: the menu panels (quests, daily and beginner rewards, settings, inbox) and the alliance and
 	// chat overlays, run as the program runs (GameRun.RunHost) on each test's own replies.
+	[Collection("Panels")]
 	public class PanelTests
 	{
 		[Fact]
