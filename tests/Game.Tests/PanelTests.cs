@@ -43,6 +43,21 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheTaskTooltipGoesToTheOpenMission()
+		{
+			using (var run = new GameRun())
+			{
+				run.Reply("login", GameRun.ShippedReply("login").Replace("\"timers\": {},", "\"timers\": {\"cosmus-0\": 2000000000},"));
+
+				string output = run.RunHost(Lines("MenuManager.questClick daily", "MenuManager.crystalsClick #1", "screen", "TaskToolTip.GoToMission", "wait 1"));
+
+				Assert.Contains("MenuManager/taskToolTip/uiText: Cosmus is open: defeat it!", output);
+				Assert.Contains("GOTO cosmus-0", output);
+				NoErrors(output);
+			}
+		}
+
+		[Fact]
 		public void ClaimedDailyQuestsHideAndTheDailyResetRefreshesThem()
 		{
 			using (var run = new GameRun())
