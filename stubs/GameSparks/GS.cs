@@ -2,9 +2,9 @@
 // Registration and authentication succeed locally (the user id comes from the user name). A LogEventRequest is
 // answered with the reply file "<eventKey>-<command>.json" (when the request has a "command" attribute, else a
 // "type" or "uid" attribute, and that file exists) or "<eventKey>.json" from the folder named by GAME_SERVER_REPLIES
-// (default: GameSparks/replies beside the program); the file holds the response's scriptData. Without a file the reply is an empty success.
-// Every answer, and the service becoming available, comes one frame later. A file "<reply name>.push.json" there is
-// pushed as a team chat message right after that reply.
+// (default: GameSparks/replies beside the program); the file holds the response's scriptData. Without a file the
+// reply is an empty success. Every answer, and the service becoming available, comes one frame later. A file
+// "<reply name>.push.json" there is pushed as a team chat message right after that reply.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -211,7 +211,6 @@ public class GameSparksUnity : MonoBehaviour
 	{
 		GameSparks.Core.GS.Initialise();
 	}
-
 }
 
 /// <summary>Stand-in for the GameSparks Unity SDK's GameSparksSettings: the settings the game sets.</summary>

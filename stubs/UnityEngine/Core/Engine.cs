@@ -790,7 +790,6 @@ namespace UnityEngine
 					?? context.FirstOrDefault(c => c != owner && !c.destroyed && ft.IsInstanceOfType(c));
 				if (found != null) return found;
 				GameObject holder = NewChild(owner, name, context);
-				if (holder.GetComponent(ft) != null) return holder.GetComponent(ft);
 				holder.m_Active = false;
 				Component gc = holder.AddComponent(ft);
 				context.Add(gc);
