@@ -113,10 +113,12 @@ namespace Host
 		}
 
 		// The live component of that type whose object is named so or shows that text, else one showing a text that
-		// holds it (one row among several).
+		// holds it (one row among several); #<n> is the n-th live one of that type (rows that show no text).
 		static Component Row(Type type, string row)
 		{
 			Component[] rows = UnityEngine.Object.FindObjectsOfType(type).Cast<Component>().ToArray();
+			int n;
+			if (row.StartsWith("#") && int.TryParse(row.Substring(1), out n)) return rows.ElementAtOrDefault(n - 1);
 			return rows.FirstOrDefault(c => c.name == row || c.GetComponentsInChildren<Text>().Any(t => t.enabled && t.text == row))
 				?? rows.FirstOrDefault(c => c.GetComponentsInChildren<Text>().Any(t => t.enabled && t.text != null && t.text.Contains(row)));
 		}
@@ -134,13 +136,23 @@ namespace Host
 			return true;
 		}
 
-		// An argument of a component type names a row, as above; "null" is no object.
+		// An argument of a data type: the public field of that type of a row that shows that text (the data it was made from).
+		static object DataOf(Type type, string row)
+		{
+			return UnityEngine.Object.FindObjectsOfType(typeof(MonoBehaviour)).Cast<Component>()
+				.Where(c => c.name == row || c.GetComponentsInChildren<Text>().Any(t => t.enabled && t.text != null && t.text.Contains(row)))
+				.SelectMany(c => c.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance).Where(f => f.FieldType == type).Select(f => f.GetValue(c)))
+				.FirstOrDefault(v => v != null);
+		}
+
+		// An argument of a component type names a row, as above, and one of a data type that row's data; "null" is no
+		// object and "" an empty text.
 		static object Convert(string value, Type type)
 		{
-			if (value == "null" && !type.IsValueType) return null;
-			if (type == typeof(string)) return value;
+			if (type == typeof(string)) return value == "\"\"" ? "" : value;
 			if (value == "null" && !type.IsValueType) return null;
 			if (typeof(Component).IsAssignableFrom(type)) return Row(type, value) ?? throw new ArgumentException("no live " + type.Name + " showing " + value);
+			if (type.IsClass && !type.IsArray) return DataOf(type, value);
 			if (type.IsEnum) return Enum.Parse(type, value, true);
 			if (type.IsArray)
 			{

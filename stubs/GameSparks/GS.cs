@@ -5,7 +5,8 @@
 // heroTraining's train, claimDailyReward's type or syncPlayer's levelEnter), or "<eventKey>.json", from the folder
 // named by GAME_SERVER_REPLIES (default: GameSparks/replies
 // beside the program); the file holds the response's scriptData. Without a file the reply is an empty success.
-// Every answer, and the service becoming available, comes one frame later.
+// Every answer, and the service becoming available, comes one frame later. A file "<reply name>.push.json" there is
+// pushed as a team chat message right after that reply.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -13,6 +14,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using UnityEngine;
+using GameSparks.Api.Messages;
 
 namespace GameSparks.Core
 {
@@ -82,7 +84,35 @@ namespace GameSparks.Core
 			var copy = new Dictionary<string, object>(attributes);
 			SentRequests.Add(new SentRequest { RequestType = requestType, EventKey = eventKey, Attributes = copy });
 			if (eventKey != null) Debug.Log("[GameSparks] sent " + eventKey + " " + Newtonsoft.Json.JsonConvert.SerializeObject(copy));
-			Engine.NextFrame(() => answer(new GSData(Answer(requestType, eventKey, copy))));
+			Engine.NextFrame(() =>
+			{
+				answer(new GSData(Answer(requestType, eventKey, copy)));
+				if (eventKey != null) PushTeamChat(eventKey, ReplyNames(copy));
+			});
+		}
+
+		// After the reply to a LogEventRequest, the file "<eventKey>-<name>.push.json" (or "<eventKey>.push.json") of the
+		// replies folder, named as the reply files are, is pushed to the game as a team chat message (message, who,
+		// fromId, teamId...).
+		private static void PushTeamChat(string eventKey, IEnumerable<string> names)
+		{
+			string file = ReplyFile(eventKey, names, ".push.json");
+			if (file == null || TeamChatMessage.Listener == null) return;
+			TeamChatMessage.Listener(new TeamChatMessage(new GSData(GSJson.ReadObject(File.ReadAllText(file)))));
+		}
+
+		// What names a reply file beside the event key, in order: the request's command, its attributes' values, their names.
+		private static IEnumerable<string> ReplyNames(Dictionary<string, object> attributes)
+		{
+			return new[] { Text(attributes, "command") }.Concat(attributes.Values.Select(v => v?.ToString())).Concat(attributes.Keys);
+		}
+
+		private static string ReplyFile(string eventKey, IEnumerable<string> names, string extension)
+		{
+			string folder = Environment.GetEnvironmentVariable("GAME_SERVER_REPLIES");
+			if (string.IsNullOrEmpty(folder)) folder = Path.Combine(AppContext.BaseDirectory, "GameSparks", "replies");
+			return names.Where(n => !string.IsNullOrEmpty(n)).Select(n => Path.Combine(folder, eventKey + "-" + n + extension))
+				.Append(Path.Combine(folder, eventKey + extension)).FirstOrDefault(File.Exists);
 		}
 
 		private static Dictionary<string, object> Answer(string requestType, string eventKey, Dictionary<string, object> attributes)
@@ -110,7 +140,7 @@ namespace GameSparks.Core
 					response["registrationId"] = Id("push:" + Text(attributes, "pushId"));
 					break;
 				case "LogEventRequest":
-					ReadReply(response, eventKey, new[] { Text(attributes, "command") }.Concat(attributes.Values.Select(v => v?.ToString())).Concat(attributes.Keys));
+					ReadReply(response, eventKey, ReplyNames(attributes));
 					break;
 			}
 			return response;
@@ -135,10 +165,7 @@ namespace GameSparks.Core
 
 		private static void ReadReply(Dictionary<string, object> response, string eventKey, IEnumerable<string> names)
 		{
-			string folder = Environment.GetEnvironmentVariable("GAME_SERVER_REPLIES");
-			if (string.IsNullOrEmpty(folder)) folder = Path.Combine(AppContext.BaseDirectory, "GameSparks", "replies");
-			string file = names.Where(n => !string.IsNullOrEmpty(n)).Select(n => Path.Combine(folder, eventKey + "-" + n + ".json"))
-				.Append(Path.Combine(folder, eventKey + ".json")).FirstOrDefault(File.Exists);
+			string file = ReplyFile(eventKey, names, ".json");
 			// No reply file: an empty success, the game's reply shape with no data in its result.
 			if (file == null)
 			{
