@@ -101,13 +101,13 @@ namespace Host
 			} },
 			// Debug scenes (README "Debug scenes"), started with `dotnet run --project host -- <scene>`.
 			{ "testArena", new[] { "testArena" } },
-			{ "testChat", new[] { "testChat" } },
+			{ "testChat", new[] { "testChat", "testChat/chatIcon: ChatIcon" } },
 			{ "testClan", new[] { "testClan" } },
 			{ "testEvent", new[] { "testEvent" } },
 			{ "testIAP", new[] { "testIAP" } },
 			{ "testNotification", new[] { "testNotification" } },
 			{ "testTime", new[] { "testTime" } },
-			{ "testWiseUp", new[] { "testWiseUp" } },
+			{ "testWiseUp", new[] { "testWiseUp", "testWiseUp.heroKey = thor.blue", "Main Camera#MainCamera: UnityEngine.Camera" } },
 			{ "testVictory", new[] { "testVictory" } },
 		};
 

@@ -18,6 +18,8 @@ public class testWiseUp : Runner {
 	public void OnGUI()
 	{
 		if( GUI.Button(new Rect(Screen.width - 140, 50, 130,40), "WiseUp Test")){
+			// Show runs its animation as a coroutine, which an inactive object cannot start.
+			wiseUp_prefab.gameObject.SetActive(true);
 			wiseUp_prefab.Show(heroKey);
 		}
 	}
