@@ -15,7 +15,9 @@ namespace Host
 			{ "StartScreen", new[] { "StartScreenManager" } },
 			{ "Menu", new[] {
 				"MenuManager",
-				"MenuManager/Creation:",
+				"MenuManager/Creation: UnityEngine.Canvas",
+				"MenuManager/Inbox: UnityEngine.Canvas",
+				"MenuManager/BattleHub: UnityEngine.Canvas",
 				"MenuManager/goldCounter: UI.HUDCoinCounter UnityEngine.UI.Text",
 				"MenuManager/gemCounter: UI.HUDCoinCounter UnityEngine.UI.Text",
 				"MenuManager/gemCounter/UI.HUDCoinCounter.counterType = Gem",

@@ -880,7 +880,8 @@ public class CreationManager : Runner
                         if(Core.Constants.HAS_SECOND_DOWNLOAD){
                             Core.App.getTutorialManager().SetStatus(TutorialManager.MainSteps.MenuDownload);
                         }else{
-                            Core.App.getTutorialManager().SetStatus(TutorialManager.MainSteps.MenuMap);
+                            // SecondCreationConfirm stays the current step until its OK and Back are pressed.
+                            Core.App.getTutorialManager().SetStatus(TutorialManager.MainSteps.MenuMap, false, false, false);
                         }
                     }
                     if (Core.App.getTutorialManager().TutorialStepInProgress(TutorialManager.MainSteps.ThirdCreationIntro)) {

@@ -56,8 +56,8 @@ namespace Game.Tests
 
 				Assert.Contains("Global MapScreen/mapGroup/map/history-0/Title: Chapter I: The City", output);
 				Assert.Contains("instances/history-0-3/MissionText: The city boss", output);
-				Assert.Contains("Global MapScreen/heroSelection/mission: Street fight", output);
-				Assert.Contains("heroSelection/heroContent/h2/level: 4", output);
+				Assert.Contains("Global MapScreen/HeroSelectionManager/mission: Street fight", output);
+				Assert.Contains("HeroSelectionManager/heroContent/h2/level: 4", output);
 				// The scene of the reply is loaded, and the level shared with it holds the team and the enemies.
 				Assert.Contains("S2_City", output);
 				string level = output.Split('\n').Single(l => l.StartsWith("[Host] Core.App.GetSharedLevelData"));
@@ -87,7 +87,7 @@ namespace Game.Tests
 				Assert.Contains("modalText: Some hero slots are empty. Fight anyway?", output);
 				Assert.Contains("modalText: Not enough energy. Recharge?", output);
 				Assert.DoesNotContain("S2_City", output);
-				Assert.Contains("Global MapScreen/heroSelection/mission: Street fight", output.Substring(output.LastIndexOf("[Host] waited 2 s")));
+				Assert.Contains("Global MapScreen/HeroSelectionManager/mission: Street fight", output.Substring(output.LastIndexOf("[Host] waited 2 s")));
 				NoErrors(output);
 			}
 		}
@@ -103,7 +103,7 @@ namespace Game.Tests
 
 				// The fourth mission has no saved result yet.
 				Assert.Contains("modalText: Complete the previous missions first.", output);
-				Assert.DoesNotContain("heroSelection/mission", output);
+				Assert.DoesNotContain("HeroSelectionManager/mission", output);
 				Assert.Contains("modalText: Intense mode unlocks after chapter", output);
 				Assert.Contains("modalText: Cosmus is locked.", output);
 				Assert.DoesNotContain("specialMissions/contentChapters", output);
@@ -122,8 +122,8 @@ namespace Game.Tests
 
 				Assert.Contains("specialMissions/contentChapters/chapterTemplate(Clone)/title: Dark lair", output);
 				Assert.Contains("specialMissions/contentMissions/missionTemplate(Clone)/title: Shadow gate", output);
-				Assert.Contains("Global MapScreen/heroSelection/chapter: Dark lair:", output);
-				Assert.Contains("Global MapScreen/heroSelection/energy: 6", output);
+				Assert.Contains("Global MapScreen/HeroSelectionManager/chapter: Dark lair:", output);
+				Assert.Contains("Global MapScreen/HeroSelectionManager/energy: 6", output);
 				NoErrors(output);
 			}
 		}
@@ -139,7 +139,7 @@ namespace Game.Tests
 
 				Assert.Contains("flyingMissions/contentMissions/FlyingMission(Clone)/title: Sky dock", output);
 				Assert.Contains("modalText: This mission unlocks at level 20.", output);
-				Assert.Contains("Global MapScreen/heroSelection/mission: Sky dock", output);
+				Assert.Contains("Global MapScreen/HeroSelectionManager/mission: Sky dock", output);
 				NoErrors(output);
 			}
 		}
@@ -193,8 +193,8 @@ namespace Game.Tests
 
 				Assert.Contains("towerManager/floorsContent/floor2/floorTitle: Floor 3", output);
 				Assert.Contains("towerManager/floorsContent/floor1/enemiesContent/enemyTemplate(Clone)/level: 12", output);
-				Assert.Contains("Global MapScreen/heroSelection/chapter: Tower:", output);
-				Assert.Contains("Global MapScreen/heroSelection/mission: Floor 1", output);
+				Assert.Contains("Global MapScreen/HeroSelectionManager/chapter: Tower:", output);
+				Assert.Contains("Global MapScreen/HeroSelectionManager/mission: Floor 1", output);
 				Assert.Contains("towerManager/towerCompleteContent/TowerReward(Clone)/amount: x45", output);
 				string closed = output.Substring(output.IndexOf("[Host] MapManager.CloseTower"));
 				Assert.Contains("Global MapScreen/mapGroup/map/history-0/Title", closed);
