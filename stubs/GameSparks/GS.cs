@@ -153,7 +153,8 @@ namespace GameSparks.Core
 				response["error"] = new Dictionary<string, object> { { "USERNAME", "REQUIRED" } };
 				return;
 			}
-			userId = Id(userName);
+			// User names are case-insensitive: the game registers a device and then signs in with its name in lower case.
+			userId = Id(userName.ToLowerInvariant());
 			if (register || !displayNames.ContainsKey(userId)) displayNames[userId] = displayName;
 			Authenticated = true;
 			response["authToken"] = Id("token:" + userName);
