@@ -1,0 +1,159 @@
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Game.Tests
+{
+	// Job 28: the tutorial of a new player, through the host's commands. A message shown is its object active
+	// (`UnityEngine.GameObject.Find <step>` names it); a refused handler leaves the step as it was.
+	public class TutorialTests
+	{
+		// The shipped save game at that tutorial step, with no tutorial events recorded.
+		static string LoginAt(string main)
+		{
+			return Regex.Replace(GameRun.ShippedReply("login"), "\"tutorialStatus\": \\{.*?\\]\\s*\\}",
+				"\"tutorialStatus\": {\"main\": \"" + main + "\", \"events\": []}", RegexOptions.Singleline);
+		}
+
+		static GameRun Run(string login)
+		{
+			var run = new GameRun();
+			run.Reply("login", login);
+			run.Reply("claimHero", GameRun.ShippedReply("claimHero"));
+			run.Reply("syncPlayer", GameRun.ShippedReply("syncPlayer"));
+			run.Reply("syncPlayer-levelEnter", GameRun.ShippedReply("syncPlayer-levelEnter"));
+			return run;
+		}
+
+		static void NoErrors(string output)
+		{
+			Assert.DoesNotContain("[Error]", output);
+			Assert.DoesNotContain("[Exception]", output);
+		}
+
+		static string Shown(string step)
+		{
+			return "[Host] UnityEngine.GameObject.Find = " + step + " (UnityEngine.GameObject)";
+		}
+
+		[Fact]
+		public void NewPlayerIsLedThroughTheFirstCreationToTheTutorialBattle()
+		{
+			using (var run = Run(LoginAt("None")))
+			{
+				string output = run.RunHost("TutorialManager.TutorialStepInProgress Welcome\nUnityEngine.GameObject.Find Welcome\n"
+					+ "MenuManager.OnClickButton Characters\nwait 2\nscreen\nTutorialManager.onClick\nwait 2\n"
+					+ "UnityEngine.GameObject.Find MenuFirstCreation\nMenuManager.OnClickButton Map\nwait 2\nTutorialManager.TutorialStepInProgress MenuFirstCreation\n"
+					+ "MenuManager.OnClickButton Creation\nwait 3\nUnityEngine.GameObject.Find FirstCreation\n"
+					+ "ButtonEx[freeCubeBtn].OnPointerClick null\nwait 3\nCreationManager.changeHero\nwait 2\n"
+					+ "UnityEngine.GameObject.Find FirstCreationConfirm\nTutorialManager.TutorialStepInProgress FirstBattle\n"
+					+ "TutorialManager.onClick\nwait 3\nTutorialManager.TutorialStepInProgress FreeCards\n");
+
+				Assert.Contains("[Host] TutorialManager.TutorialStepInProgress = True", output.Split("MenuManager.OnClickButton\n")[0]);
+				Assert.Contains(Shown("Welcome"), output);
+				// Refused: the characters screen does not open and the menu waits for the welcome's button.
+				Assert.DoesNotContain("CharactersScreen", output);
+				Assert.Contains(Shown("MenuFirstCreation"), output);
+				Assert.DoesNotContain("MapScreen", output);
+				Assert.Contains(Shown("FirstCreation"), output);
+				Assert.Contains("[GameSparks] sent claimHero {\"source\":\"XBasic\",\"currency\":\"XBasic\",\"tutorial\":1,\"free\":1", output);
+				Assert.Contains(Shown("FirstCreationConfirm"), output);
+				Assert.Contains("Scene 'TutorialAlpha'", output);
+				Assert.EndsWith("[Host] TutorialManager.TutorialStepInProgress = True", output.Trim());
+				NoErrors(output);
+			}
+		}
+
+		[Fact]
+		public void AfterTheBattleTheSecondCreationLeadsToTheFirstMission()
+		{
+			using (var run = Run(LoginAt("FreeCardsConfirm").Replace("\"XBasic\": 0", "\"XBasic\": 1")))
+			{
+				string output = run.RunHost("UnityEngine.GameObject.Find MenuSecondCreation\nMenuManager.OnClickButton Creation\nwait 3\n"
+					+ "UnityEngine.GameObject.Find SecondCreation\nButtonEx[cubeButtonCreation].OnPointerClick null\nwait 3\n"
+					+ "CreationManager.changeHero\nwait 2\nUnityEngine.GameObject.Find SecondCreationConfirm\nCreationManager.ResetScene true\n"
+					+ "CreationManager.Back\nwait 3\nUnityEngine.GameObject.Find MenuMap\nMenuManager.OnClickButton BattleHUB\nwait 3\n"
+					+ "UnityEngine.GameObject.Find Map\nMapManager.onClick history-0\nwait 1\nUnityEngine.GameObject.Find Mission\n"
+					+ "MissionPanel.onClick history-0-0\nwait 2\nUnityEngine.GameObject.Find RewardsHeroSelection\nTutorialManager.onClick\nwait 1\n"
+					+ "UnityEngine.GameObject.Find HeroSelection\nHeroSelectionManager.OnHeroClick h2\nHeroSelectionManager.OnHeroClick h1\n"
+					+ "HeroSelectionManager.Fight true\nHeroSelectionManager.OnHeroClick h3\nHeroSelectionManager.Fight true\nwait 3\n"
+					+ "TutorialManager.TutorialStepInProgress BasicHero\n");
+
+				foreach (string step in new[] { "MenuSecondCreation", "SecondCreation", "SecondCreationConfirm", "MenuMap", "Map", "Mission", "RewardsHeroSelection", "HeroSelection" })
+					Assert.Contains(Shown(step), output);
+				Assert.Contains("[GameSparks] sent claimHero {\"source\":\"XBasic\",\"currency\":\"XBasic\",\"tutorial\":1,\"free\":0", output);
+				// The heroes are taken in the order the tutorial shows them; one syncPlayer, after the second.
+				Assert.Single(Regex.Matches(output, "sent syncPlayer \\{\"levelEnter\":\"history-0-0\""));
+				Assert.Contains("Scene 'S1_City'", output);
+				Assert.EndsWith("[Host] TutorialManager.TutorialStepInProgress = True", output.Trim());
+				NoErrors(output);
+			}
+		}
+
+		[Fact]
+		public void ArenaNameStepChecksAndChangesTheDisplayName()
+		{
+			string login = GameRun.ShippedReply("login")
+				.Replace("\"history\": [", "\"history\": [{\"stars\": 3, \"missions\": [{\"stars\": 3}], \"startTS\": 0, \"endTS\": 0}, ")
+				.Replace("\"ArenaNameConfirm\",", "").Replace("\"ArenaDefendersConfirm\",", "").Replace("\"ArenaSafeConfirm\",", "");
+			using (var run = Run(login))
+			{
+				run.Reply("ArenaManager-getArena", GameRun.ShippedReply("ArenaManager-getArena"));
+
+				string output = run.RunHost("MenuManager.OnClickButton Arena\nwait 3\nUnityEngine.GameObject.Find ArenaName\n"
+					+ "UnityEngine.UI.InputField[ArenaNameInput].set_text Bob\nTutorialManager.onClick nameEntered\nwait 1\nscreen\n"
+					+ "TutorialManager.onClick ok\nwait 1\nUnityEngine.GameObject.Find ArenaNameConfirm\nCore.Network.NetworkManager.getDisplayName\n");
+
+				Assert.Contains(Shown("ArenaName"), output);
+				Assert.Contains("[GameSparks] sent checkDisplayName {\"displayName\":\"Bob\"", output);
+				Assert.Contains("Global - TutorialManager/ArenaName/NameCheck: Name available", output);
+				// OK sends ChangeUserDetailsRequest: the server's name comes back and the next step shows.
+				Assert.Contains(Shown("ArenaNameConfirm"), output);
+				Assert.Contains("[Host] Core.Network.NetworkManager.getDisplayName = Bob", output);
+				NoErrors(output);
+			}
+		}
+
+		[Fact]
+		public void StepsSetByAReplyAreKeptForTheNextStartOfThatPlayer()
+		{
+			string menuInfo = GameRun.ShippedReply("ArenaManager-menuInfo").Replace("\"data\": {", "\"data\": {\"tutorialSteps\": [\"Inbox\"], ");
+			using (var run = Run(GameRun.ShippedReply("login")))
+			{
+				run.Reply("ArenaManager-menuInfo", menuInfo);
+				string first = run.RunHost("TutorialManager.TutorialStepInProgress Inbox\nMenuManager.OnClickButton Characters\nwait 2\n"
+					+ "CharacterManager.Close\nwait 2\nTutorialManager.isActive\nMenuManager.inboxClick\nwait 1\n");
+
+				Assert.Contains("[Host] TutorialManager.TutorialStepInProgress = True", first);
+				Assert.Contains("[Host] TutorialManager.isActive = True", first);
+				Assert.Contains("[GameSparks] sent tutorialEvent {\"tutorialStep\":\"Inbox\"", first);
+				NoErrors(first);
+
+				// A new start, without the reply's step: the completed step is kept in the data folder.
+				run.Reply("ArenaManager-menuInfo", GameRun.ShippedReply("ArenaManager-menuInfo"));
+				Assert.Contains("[Host] TutorialManager.TutorialStepCompleted = True", run.RunHost("TutorialManager.TutorialStepCompleted Inbox\n"));
+
+				// Another player's save game does not take it.
+				run.Reply("login", GameRun.ShippedReply("login").Replace("\"_id\": \"player-0001\"", "\"_id\": \"player-0002\""));
+				Assert.Contains("[Host] TutorialManager.TutorialStepCompleted = False", run.RunHost("TutorialManager.TutorialStepCompleted Inbox\n"));
+			}
+		}
+
+		[Fact]
+		public void SaveGameStepCompletesTheChainBeforeItAndResetsTheStepsAfter()
+		{
+			using (var run = Run(LoginAt("SecondCreationConfirm")))
+			{
+				string output = run.RunHost("TutorialManager.TutorialStepCompleted Welcome\nTutorialManager.TutorialStepCompleted FirstBattle\n"
+					+ "TutorialManager.TutorialStepCompleted SecondCreation\nTutorialManager.TutorialStepInProgress MenuMap\n"
+					+ "TutorialManager.TutorialStepNotStarted Map\nTutorialManager.TutorialStepNotStarted MenuFusion\n"
+					+ "UnityEngine.GameObject.Find MenuMap\nMenuManager.OnClickButton Creation\nwait 2\nTutorialManager.TutorialStepInProgress MenuMap\n");
+
+				Assert.Equal(7, Regex.Matches(output, "\\[Host\\] TutorialManager\\.TutorialStep\\w+ = True").Count);
+				Assert.Contains(Shown("MenuMap"), output);
+				// Creation is not what MenuMap waits for.
+				Assert.DoesNotContain("CreationScreen", output);
+				NoErrors(output);
+			}
+		}
+	}
+}
