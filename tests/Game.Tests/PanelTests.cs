@@ -231,7 +231,7 @@ namespace Game.Tests
 				Assert.Contains("ChatCanvas(Clone)/templateOther(Clone)/message: Welcome to the alliance!", output);
 				Assert.Single(output.Split("[GameSparks] sent ClanManager {\"command\":\"Chat\"")[1..]);
 				Assert.Contains("\\\"text\\\":\\\"Hello\\\"", output);
-				Assert.Contains("ChatCanvas(Clone)/templateOther(Clone)/message: Hello", output);
+				Assert.Contains("ChatCanvas(Clone)/templateMe(Clone)/message: Hello", output);
 				Assert.Contains("MenuManager/chatIcon/Message: Hello", output);
 				Assert.DoesNotContain("ChatCanvas(Clone)", Last(output));
 				NoErrors(output);
