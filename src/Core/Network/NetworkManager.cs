@@ -1447,6 +1447,9 @@ namespace Core.Network {
                         Debug.LogWarning("Network issue(checkSignupBonus)\n" + response.JSONString);
                     }
                     else {
+                        if (queryHistory != null) {
+                            queryHistory[query + uid] = Facebook.Unity.Utilities.TotalSeconds(System.DateTime.UtcNow);
+                        }
                         var inbox = TryGetResponseJSON(response, "inbox");
                         if (!string.IsNullOrEmpty(inbox)) {
                             App.loadInbox(TryGetResponseJSON(response, "inbox"));
