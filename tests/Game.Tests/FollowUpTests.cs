@@ -1,0 +1,114 @@
+using System;
+using System.IO;
+using Xunit;
+
+namespace Game.Tests
+{
+	// Follow-ups of jobs 3, 5, 10, 20, 21 and 29: the menu hub's every screen and back, Characters to Fuse and the Gym
+	// and back, the locked hero in a fuse (the program in its own process, on the shipped replies).
+	public class FollowUpTests
+	{
+		// The shipped replies, with the save game at level 12 (gym and alliance open), 60,000 gold and chapter 1
+		// played (arena open).
+		static GameRun Unlocked()
+		{
+			var run = new GameRun();
+			foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "GameSparks", "replies")))
+				File.Copy(file, Path.Combine(run.RepliesDir, Path.GetFileName(file)));
+			run.Reply("login", GameRun.ShippedReply("login").Replace("\"level\": 6, \"xp\": 80", "\"level\": 12, \"xp\": 80")
+				.Replace("\"gold\": 12500", "\"gold\": 60000")
+				.Replace("\"history\": [", "\"history\": [{\"stars\": 3, \"missions\": [{\"stars\": 3}], \"startTS\": 0, \"endTS\": 0}, "));
+			return run;
+		}
+
+		static void NoErrors(string output)
+		{
+			Assert.Contains("[Host] menu started", output);
+			Assert.DoesNotContain("[Error]", output);
+			Assert.DoesNotContain("[Exception]", output);
+		}
+
+		// Each menu target and panel button opens its screen with its texts, and its own back or close shows the
+		// menu with the save game again (and the screen no more).
+		[Fact]
+		public void EveryMenuScreenAndPanelOpensAndComesBackToTheMenu()
+		{
+			string[][] screens = {
+				new[] { "MenuManager.OnClickButton Map", "MapManager.Back", "MapScreen/mapGroup/map/history-0/Title: Chapter I" },
+				new[] { "MenuManager.OnClickButton Characters", "CharacterManager.Close", "CharacterUI/content/h2/level: 4" },
+				new[] { "MenuManager.OnClickButton Fuse", "FuseManager.Close", "FuseScreen/hint: Choose the hero to power up" },
+				new[] { "MenuManager.OnClickButton Creation", "CreationManager.Back", "CreationScreen/superCubeTiers: 3-5" },
+				new[] { "MenuManager.OnClickButton Arena", "ArenaManager.Back", "ArenaScreen/seasonPanel/Header: Guest Hero" },
+				new[] { "MenuManager.OnClickButton Gym", "GymManager.Close", "GymScreen/heroesContent/thor.blue/level: 5" },
+				new[] { "MenuManager.OnClickButton Shop", "ShopManager.Back", "ShopManager/content/ShopItem(Clone)/title: Bag of gold" },
+				new[] { "MenuManager.OnClickButton Market", "ShopManager.Back", "ShopManager/refreshCost: 20" },
+				new[] { "MenuManager.OnClickButton BattleHUB", "BattleHubManager.Close", "battleHub/tower/lockInfo: Locked" },
+				new[] { "MenuManager.inboxClick", "MenuManager.ClosePopUp inbox", "InboxManager/Content/InboxItem/message: New hero: Thor" },
+				new[] { "MenuManager.questClick daily", "MenuManager.ClosePopUp quest", "q0_daily/title: Daily quests" },
+				new[] { "MenuManager.rewardsClick", "MenuManager.ClosePopUp daily", "DailyRewardManager/Title: December daily rewards" },
+				new[] { "MenuManager.ConfigClick", "MenuManager.ClosePopUp config", "PlayerConfigManager/playerLvl: 12" },
+				new[] { "MenuManager.allianceClick", "AllianceManager.Close", "Runtime - AllianceCanvas/title: Alliance" },
+				new[] { "MenuManager.ChatClick", "ChatCanvas.CloseMe", "message: Welcome to the alliance!" },
+				new[] { "MenuManager.EventsClick null", "EventCanvas.Close", "EventCanvas/tabs/goldcave/label: Gold cave" },
+				new[] { "MenuManager.ClockOfferClick null", "EventCanvas.Close", "EventCanvas/tabs/offer_weekend/label: Weekend offer" },
+			};
+			string commands = "";
+			foreach (string[] screen in screens)
+				commands += screen[0] + "\nwait 2\nscreen\n" + screen[1] + "\nwait 2\nscreen\n";
+
+			using (var run = Unlocked())
+			{
+				string output = run.RunHost(commands);
+				string[] shown = output.Split("[Host] waited 2 s");
+
+				for (int i = 0; i < screens.Length; i++)
+				{
+					Assert.Contains(screens[i][2], shown[2 * i + 1]);
+					Assert.DoesNotContain(screens[i][2], shown[2 * i + 2].Split("[Host] ")[0]);
+					Assert.Contains("MenuManager/goldCounter: 60,000", shown[2 * i + 2]);
+					Assert.Contains("MenuManager/playerLvl: 12", shown[2 * i + 2]);
+				}
+				NoErrors(output);
+			}
+		}
+			// Power up and train from the hero info open Fuse (that hero chosen) and the Gym, and their close comes back to
+		// the roster with that hero.
+		[Fact]
+		public void PowerUpAndTrainFromCharactersComeBackToCharacters()
+		{
+			using (var run = Unlocked())
+			{
+				string output = run.RunHost("MenuManager.OnClickButton Characters\nwait 2\nCharacterMenuItem[h2].button\n"
+					+ "CharacterManagerInfo.powerUpHero\nwait 2\nscreen\nFuseManager.Close\nwait 2\nscreen\n"
+					+ "CharacterManagerInfo.trainHero\nwait 2\nscreen\nGymManager.Close\nwait 2\nscreen\n");
+				string[] shown = output.Split("[Host] waited 2 s");
+
+				Assert.Contains("FuseScreen/lvlCurrent: 4", shown[2]);
+				Assert.Contains("FuseScreen/hint: Choose the heroes to fuse into it", shown[2]);
+				Assert.Contains("CharacterUI/nameTxt: Bowman", shown[3]);
+				Assert.DoesNotContain("FuseScreen", shown[3]);
+				Assert.Contains("GymScreen/heroesContent/bowman.dark/level: 4", shown[4]);
+				Assert.Contains("CharacterUI/nameTxt: Bowman", shown[5]);
+				Assert.DoesNotContain("GymScreen", shown[5]);
+				NoErrors(output);
+			}
+		}
+
+		// A locked hero (the shipped h3, hotgirl.green) is not taken as fuse material: the code's message shows and the
+		// power up still has no material.
+		[Fact]
+		public void ALockedHeroIsNoFuseMaterial()
+		{
+			using (var run = Unlocked())
+			{
+				string output = run.RunHost("MenuManager.OnClickButton Fuse\nwait 2\nButtonEx[thor.blue].OnPointerClick null\n"
+					+ "ButtonEx[hotgirl.green].OnPointerClick null\nscreen\n");
+
+				Assert.Contains("ModalPanel/modalText: This hero is locked. Unlock it to use it in a fuse.", output);
+				Assert.Contains("FuseScreen/powerUpCostText: 0", output);
+				Assert.Contains("FuseScreen/lvlNext: 5", output);
+				NoErrors(output);
+			}
+		}
+	}
+}
