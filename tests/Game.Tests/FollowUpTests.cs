@@ -71,7 +71,8 @@ namespace Game.Tests
 				NoErrors(output);
 			}
 		}
-			// Power up and train from the hero info open Fuse (that hero chosen) and the Gym, and their close comes back to
+
+		// Power up and train from the hero info open Fuse (that hero chosen) and the Gym, and their close comes back to
 		// the roster with that hero.
 		[Fact]
 		public void PowerUpAndTrainFromCharactersComeBackToCharacters()
