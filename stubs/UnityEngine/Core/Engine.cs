@@ -673,6 +673,7 @@ namespace UnityEngine
 
 		// A prefab manifest under root, or a scene's entry (root null: the scene being built), one line each:
 		//   <Type>                       a component on the root (in a scene: a root object of its own, named after it)
+		//   (inactive)                   a prefab whose root is saved inactive
 		//   <a/b>[#tag]: <Type> ...      a child object at that path, with those components (in a scene, the first name
 		//                                is a root object); active unless `(inactive)` is among the names; tagged so
 		//   [a/b/]<Type>.<field> = <v>   that serialized field of the component (on the child at a/b) holds: for an
@@ -694,6 +695,7 @@ namespace UnityEngine
 				int colon = line.IndexOf(':');
 				if (colon < 0)
 				{
+					if (line == "(inactive)" && root != null) { root.m_Active = false; continue; }
 					Type t = Resources.FindType(line);
 					if (t != null) (root ?? new GameObject(t.Name)).AddComponent(t);
 					continue;
