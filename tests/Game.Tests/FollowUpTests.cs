@@ -111,5 +111,34 @@ namespace Game.Tests
 				NoErrors(output);
 			}
 		}
+
+		// With a clan made, its chests list their rewards by level, the chest info lists where points come from and goes
+		// there, and the alliance ranking lists the top alliances; an inbox chest shows its rewards one at a time.
+		[Fact]
+		public void AllianceChestsAndRankingAndAnInboxChestShowTheirRewards()
+		{
+			using (var run = Unlocked())
+			{
+				string output = run.RunHost("MenuManager.allianceClick\nwait 1\nAllianceManager.CreateAlliance\n"
+					+ "UnityEngine.UI.InputField[nameInput].set_text Owls\nAllianceCreateManager.CheckName Owls\nwait 1\n"
+					+ "UnityEngine.UI.InputField[infoInput].set_text Hi\nAllianceCreateManager.CreateAlliance\nwait 1\n"
+					+ "AllianceMsgManager.OpenAllianceMainPanel allianceCreation False\n"
+					+ "AllianceManager.OpenRanking\nwait 1\nscreen\nAllianceManager.Close\n"
+					+ "AllianceManager.OpenChestRewards\nwait 1\nscreen\nAllianceManager.OpenChestInfo\nwait 1\nscreen\n"
+					+ "ChestRewardManager.GoTo Arena\nwait 2\nscreen\nArenaManager.Back\nwait 2\n"
+					+ "MenuManager.inboxClick\nInboxManager.OnClickItem Arena\nwait 1.5\nscreen\nTooltipReward.Close\nwait 1\nscreen\n");
+				string[] shown = output.Split("[Host] waited ");
+
+				Assert.Contains("chestRewardsGO/content/template(Clone)/chestLvlText: Level 2", shown[5]);
+				Assert.Contains("randomContent/template(Clone)/descriptionText: X-Cube", shown[5]);
+				Assert.Contains("chestInfoGO/rContent/rTemplate(Clone)/amount: 20-40", shown[6]);
+				Assert.Contains("[GameSparks] sent ArenaManager {\"command\":\"getRanking_TopAlliances\"", output);
+				Assert.Contains("rankingContent/itemTemplate(Clone)/userName: Wolves", shown[4]);
+				Assert.Contains("ArenaScreen/seasonPanel/Header: Guest Hero", shown[7]);
+				Assert.Contains("TMP-CanvasToolTipReward/header: Gold  x800", shown[9]);
+				Assert.Contains("TMP-CanvasToolTipReward/header: Gems  x15", shown[10]);
+				NoErrors(output);
+			}
+		}
 	}
 }
