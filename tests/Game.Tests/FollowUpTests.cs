@@ -140,5 +140,33 @@ namespace Game.Tests
 				NoErrors(output);
 			}
 		}
+
+		// The shop's counters show the save game's gold, gems, keys and (in the tower shop) tower coins, and follow a
+		// purchase's reply.
+		[Fact]
+		public void TheShopsCountersShowTheSaveGameAndFollowAPurchase()
+		{
+			using (var run = Unlocked())
+			{
+				run.Reply("login", GameRun.ShippedReply("login").Replace("\"towerCoins\": 0", "\"towerCoins\": 500"));
+				run.Reply("buyItem", GameRun.ShippedReply("buyItem").Replace("\"towerCoins\": 0", "\"towerCoins\": 500"));
+				run.Reply("TowerManager-buy", GameRun.ShippedReply("TowerManager-buy").Replace("\"towerCoins\": 0", "\"towerCoins\": 380"));
+
+				string output = run.RunHost("MenuManager.OnClickButton Shop\nwait 1\nscreen\n"
+					+ "ButtonEx[Energy refill].OnPointerClick null\nUnityEngine.UI.Button[okButton].OnPointerClick null\nwait 1\nscreen\n"
+					+ "UnityEngine.UI.Button[okButton].OnPointerClick null\nButtonEx[tower].OnPointerClick null\nwait 1\nscreen\n"
+					+ "ButtonEx[Energy].OnPointerClick null\nUnityEngine.UI.Button[okButton].OnPointerClick null\nwait 1\nscreen\n");
+				string[] shown = output.Split("[Host] waited 1 s");
+
+				Assert.Contains("Runtime - ShopManager/goldCounter: 12,500", shown[1]);
+				Assert.Contains("Runtime - ShopManager/gemCounter: 350", shown[1]);
+				Assert.Contains("Runtime - ShopManager/keyCounter: 0", shown[1]);
+				Assert.DoesNotContain("towerCounter", shown[1]);
+				Assert.Contains("Runtime - ShopManager/gemCounter: 320", shown[2]);
+				Assert.Contains("Runtime - ShopManager/towerCounter: 500", shown[3]);
+				Assert.Contains("Runtime - ShopManager/towerCounter: 380", shown[4]);
+				NoErrors(output);
+			}
+		}
 	}
 }
