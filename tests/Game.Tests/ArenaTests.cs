@@ -38,7 +38,7 @@ namespace Game.Tests
 				Assert.Contains("matchupManager/enemyName: Rival Lancer", screens[3]);
 				Assert.Contains("matchupManager/enemyName: Iron Duchess", screens[4]);
 				Assert.Contains("heroSelectionManager/mission: Iron Duchess", screens[5]);
-				Clean(output);
+				GameRun.NoErrors(output);
 			}
 		}
 
@@ -62,7 +62,7 @@ namespace Game.Tests
 				Assert.DoesNotContain("ArenaScreen", screens[4]);
 				// Loading the arena again (as a duel's end does) shows the server's arena anew.
 				Assert.Contains("seasonPanel/RankScore: 12", screens[5]);
-				Clean(output);
+				GameRun.NoErrors(output);
 			}
 		}
 
@@ -77,7 +77,7 @@ namespace Game.Tests
 
 				Assert.Contains("ModalPanel/modalText: The artefacts unlock at level 5.", Screens(locked)[0]);
 				Assert.Equal("", Screens(open)[0].Trim());
-				Clean(locked + open);
+				GameRun.NoErrors(locked + open);
 			}
 		}
 
@@ -92,7 +92,7 @@ namespace Game.Tests
 				Assert.Contains("chestsManager/content/template(Clone)/arenaTitle: Silver division", screens[0]);
 				Assert.Contains("randomContent/template(Clone)/descriptionText: Gems", screens[0]);
 				Assert.DoesNotContain("chestsManager", screens[1]);
-				Clean(output);
+				GameRun.NoErrors(output);
 			}
 		}
 
@@ -109,7 +109,7 @@ namespace Game.Tests
 				Assert.Contains("ModalPanel/modalText: The safe is empty.", Screens(empty)[0]);
 				Assert.Contains("ModalPanel/modalText: Not enough honor.", Screens(empty)[1]);
 				Assert.Contains("safeManager/upgradeCostText: 3,000", Screens(upgraded)[0]);
-				Clean(empty + upgraded);
+				GameRun.NoErrors(empty + upgraded);
 			}
 		}
 
@@ -125,7 +125,7 @@ namespace Game.Tests
 				Assert.Contains("ModalPanel/modalText: Choose at least one defender.", screens[0]);
 				Assert.Contains("ModalPanel/modalText: Some defender slots are empty. Save anyway?", screens[1]);
 				Assert.DoesNotContain("Saving defenders", output);
-				Clean(output);
+				GameRun.NoErrors(output);
 			}
 		}
 
@@ -140,7 +140,7 @@ namespace Game.Tests
 					+ "HeroSelectionManager.OnHeroClick h1\nHeroSelectionManager.Fight False\nwait 3\n" + Screen);
 
 				Assert.Contains("ModalPanel/modalText: You have no arena tickets left. Buy more?", Screens(output)[0]);
-				Clean(output);
+				GameRun.NoErrors(output);
 			}
 		}
 
@@ -155,7 +155,7 @@ namespace Game.Tests
 				string output = run.RunHost(Open + Screen);
 
 				Assert.Contains("arenaTicketPanel/currentTicketsText: 3", Screens(output)[0]);
-				Clean(output);
+				GameRun.NoErrors(output);
 			}
 		}
 
@@ -196,10 +196,5 @@ namespace Game.Tests
 			return screens.ToArray();
 		}
 
-		static void Clean(string output)
-		{
-			Assert.DoesNotContain("[Error]", output);
-			Assert.DoesNotContain("[Exception]", output);
-		}
 	}
 }

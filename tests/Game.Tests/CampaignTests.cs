@@ -37,11 +37,6 @@ namespace Game.Tests
 			return run;
 		}
 
-		static void NoErrors(string output)
-		{
-			Assert.DoesNotContain("[Error]", output);
-			Assert.DoesNotContain("[Exception]", output);
-		}
 
 		[Fact]
 		public void MapListsTheChapterAndATeamEntersTheRepliedScene()
@@ -67,7 +62,7 @@ namespace Game.Tests
 				Assert.DoesNotContain("Global MapScreen", output.Substring(output.IndexOf("[Host] Core.App.GetSharedLevelData")));
 				// The team is kept in the settings.
 				Assert.Contains("\"history-0-1\":[\"h1\",\"h2\"]", File.ReadAllText(Path.Combine(run.DataDir, "settings.json")));
-				NoErrors(output);
+				GameRun.NoErrors(output);
 			}
 		}
 
@@ -88,7 +83,7 @@ namespace Game.Tests
 				Assert.Contains("modalText: Not enough energy. Recharge?", output);
 				Assert.DoesNotContain("S2_City", output);
 				Assert.Contains("Global MapScreen/HeroSelectionManager/mission: Street fight", output.Substring(output.LastIndexOf("[Host] waited 2 s")));
-				NoErrors(output);
+				GameRun.NoErrors(output);
 			}
 		}
 
@@ -107,7 +102,7 @@ namespace Game.Tests
 				Assert.Contains("modalText: Intense mode unlocks after chapter", output);
 				Assert.Contains("modalText: Cosmus is locked.", output);
 				Assert.DoesNotContain("specialMissions/contentChapters", output);
-				NoErrors(output);
+				GameRun.NoErrors(output);
 			}
 		}
 
@@ -124,7 +119,7 @@ namespace Game.Tests
 				Assert.Contains("specialMissions/contentMissions/missionTemplate(Clone)/title: Shadow gate", output);
 				Assert.Contains("Global MapScreen/HeroSelectionManager/chapter: Dark lair:", output);
 				Assert.Contains("Global MapScreen/HeroSelectionManager/energy: 6", output);
-				NoErrors(output);
+				GameRun.NoErrors(output);
 			}
 		}
 
@@ -140,7 +135,7 @@ namespace Game.Tests
 				Assert.Contains("flyingMissions/contentMissions/FlyingMission(Clone)/title: Sky dock", output);
 				Assert.Contains("modalText: This mission unlocks at level 20.", output);
 				Assert.Contains("Global MapScreen/HeroSelectionManager/mission: Sky dock", output);
-				NoErrors(output);
+				GameRun.NoErrors(output);
 			}
 		}
 	
@@ -161,7 +156,7 @@ namespace Game.Tests
 				Assert.Contains("Global MapScreen/energyPanel/currentEnergyText: 21", output);
 				Assert.Contains("MenuManager/playerLvl: 6", output.Substring(output.IndexOf("[Host] MapManager.Back")));
 				Assert.DoesNotContain("Global MapScreen", output.Substring(output.IndexOf("[Host] MapManager.Back")));
-				NoErrors(output);
+				GameRun.NoErrors(output);
 			}
 		}
 
@@ -175,7 +170,7 @@ namespace Game.Tests
 
 				Assert.Contains("modalText: Not enough quick keys. Recharge?", output);
 				Assert.DoesNotContain("Runtime - QuickLoot", output);
-				NoErrors(output);
+				GameRun.NoErrors(output);
 			}
 		}
 
@@ -199,7 +194,7 @@ namespace Game.Tests
 				string closed = output.Substring(output.IndexOf("[Host] MapManager.CloseTower"));
 				Assert.Contains("Global MapScreen/mapGroup/map/history-0/Title", closed);
 				Assert.DoesNotContain("towerManager", closed);
-				NoErrors(output);
+				GameRun.NoErrors(output);
 			}
 		}
 
@@ -212,7 +207,7 @@ namespace Game.Tests
 
 				Assert.Contains("modalText: The tower unlocks at level 15.", output);
 				Assert.DoesNotContain("towerManager/floorsContent", output);
-				NoErrors(output);
+				GameRun.NoErrors(output);
 			}
 		}
 	}

@@ -21,8 +21,7 @@ namespace Game.Tests
 				Assert.Contains("OnGUI: My MMR:1200", output);
 				Assert.Contains("OnGUI: 1.- Rival One", output);
 				Assert.Contains("OnGUI: MMR: 1290", output);
-				Assert.DoesNotContain("[Error]", output);
-				Assert.DoesNotContain("[Exception]", output);
+				GameRun.NoErrors(output);
 			}
 		}
 	}

@@ -21,12 +21,6 @@ namespace Game.Tests
 			return run;
 		}
 
-		static void NoErrors(string output)
-		{
-			Assert.Contains("[Host] menu started", output);
-			Assert.DoesNotContain("[Error]", output);
-			Assert.DoesNotContain("[Exception]", output);
-		}
 
 		// Each menu target and panel button opens its screen with its texts, and its own back or close shows the
 		// menu with the save game again (and the screen no more).
@@ -68,7 +62,7 @@ namespace Game.Tests
 					Assert.Contains("MenuManager/goldCounter: 60,000", shown[2 * i + 2]);
 					Assert.Contains("MenuManager/playerLvl: 12", shown[2 * i + 2]);
 				}
-				NoErrors(output);
+				GameRun.NoErrors(output);
 			}
 		}
 
@@ -91,7 +85,7 @@ namespace Game.Tests
 				Assert.Contains("GymScreen/heroesContent/bowman.dark/level: 4", shown[4]);
 				Assert.Contains("CharacterUI/nameTxt: Bowman", shown[5]);
 				Assert.DoesNotContain("GymScreen", shown[5]);
-				NoErrors(output);
+				GameRun.NoErrors(output);
 			}
 		}
 
@@ -108,7 +102,7 @@ namespace Game.Tests
 				Assert.Contains("ModalPanel/modalText: This hero is locked. Unlock it to use it in a fuse.", output);
 				Assert.Contains("FuseScreen/powerUpCostText: 0", output);
 				Assert.Contains("FuseScreen/lvlNext: 5", output);
-				NoErrors(output);
+				GameRun.NoErrors(output);
 			}
 		}
 
@@ -137,7 +131,7 @@ namespace Game.Tests
 				Assert.Contains("ArenaScreen/seasonPanel/Header: Guest Hero", shown[7]);
 				Assert.Contains("TMP-CanvasToolTipReward/header: Gold  x800", shown[9]);
 				Assert.Contains("TMP-CanvasToolTipReward/header: Gems  x15", shown[10]);
-				NoErrors(output);
+				GameRun.NoErrors(output);
 			}
 		}
 
@@ -165,7 +159,7 @@ namespace Game.Tests
 				Assert.Contains("Runtime - ShopManager/gemCounter: 320", shown[2]);
 				Assert.Contains("Runtime - ShopManager/towerCounter: 500", shown[3]);
 				Assert.Contains("Runtime - ShopManager/towerCounter: 380", shown[4]);
-				NoErrors(output);
+				GameRun.NoErrors(output);
 			}
 		}
 	}

@@ -58,6 +58,14 @@ namespace Game.Tests
 			}
 		}
 
+		// The program started and printed no error or exception.
+		public static void NoErrors(string output)
+		{
+			Assert.Contains(" started; commands", output);
+			Assert.DoesNotContain("[Error]", output);
+			Assert.DoesNotContain("[Exception]", output);
+		}
+
 		public void Dispose()
 		{
 			Directory.Delete(DataDir, true);

@@ -30,12 +30,6 @@ namespace Game.Tests
 			return login;
 		}
 
-		static void AssertClean(string output)
-		{
-			Assert.Contains("[Host] menu started", output);
-			Assert.DoesNotContain("[Error]", output);
-			Assert.DoesNotContain("[Exception]", output);
-		}
 
 		[Fact]
 		public void ACubeCreatesTheRepliedHeroAndShowsIt()
@@ -49,7 +43,7 @@ namespace Game.Tests
 					+ "ButtonEx[superCubeButtonCreation].OnPointerClick null\nwait 3\nscreen\n"
 					+ "CreationManager.skipAnim\nwait 1\nCreationManager.ResetScene true\nwait 1\n");
 
-				AssertClean(output);
+				GameRun.NoErrors(output);
 				Assert.Contains("Global CreationScreen/cubeTiers: 1-3", output);
 				Assert.Contains("Global CreationScreen/singleSuperCreationText: 100", output);
 				Assert.Contains(" + HERO UID:h7", output);
@@ -78,7 +72,7 @@ namespace Game.Tests
 					+ "ButtonEx[basicCubeButtonCreationMultiple].OnPointerClick null\nwait 3\n"
 					+ "CreationManager.ResetScene true\nwait 1\nButtonEx[freeCubeBtn].OnPointerClick null\nwait 34\n");
 
-				AssertClean(output);
+				GameRun.NoErrors(output);
 				Assert.Contains("modalText: You do not have enough gems. Do you want to get more?", output);
 				Assert.Contains("modalText: You have no X-Cubes. Do you want to get more?", output);
 				Assert.Contains("CanvasExpandSlots(Clone)/dialog/currentText: 3", output);
@@ -107,7 +101,7 @@ namespace Game.Tests
 					+ "UnityEngine.UI.Button[okButton].OnPointerClick null\nwait 1\nscreen\n"
 					+ "CreationManager.Back\nCreationManager.OpenSpecialTokens\nwait 1\nscreen\nSpecialTokensManager.CreateHero\nwait 3\n");
 
-				AssertClean(output);
+				GameRun.NoErrors(output);
 				Assert.Contains("tokenInstances/thor.red/currentAmount: 35", output);
 				Assert.Contains("tokenInstances/thor.red/requiredAmount: 30", output);
 				Assert.Contains("modalText: Sell 35 tokens for 15,120 gold?", output);
@@ -132,7 +126,7 @@ namespace Game.Tests
 					+ "FuseManager.PowerUp true\nUnityEngine.UI.Button[okButton].OnPointerClick null\nwait 8\nscreen\n"
 					+ "FuseManager.OpenHelp\nFuseManager.CloseHelp\nFuseManager.Close\nwait 2\nscreen\n");
 
-				AssertClean(output);
+				GameRun.NoErrors(output);
 				Assert.Contains("Global FuseScreen/xpText: 555 %", output);
 				Assert.Contains("Global FuseScreen/lvlNext: 10", output);
 				Assert.Contains("Global FuseScreen/powerUpCostText: 750", output);
@@ -159,7 +153,7 @@ namespace Game.Tests
 					+ "FuseManager.CloseHelpTierUp\nButtonEx[3].OnPointerClick null\nwait 1\nFuseManager.Evolve true\nscreen\n"
 					+ "UnityEngine.UI.Button[okButton].OnPointerClick null\nwait 8\nscreen\n");
 
-				AssertClean(output);
+				GameRun.NoErrors(output);
 				Assert.Contains("modalText: The hero must reach level 25 to tier up.", output);
 				Assert.Contains("Global FuseScreen/evolveCostText: 4,500", output);
 				Assert.Contains("helpTierModal/hint: Fuse 2 heroes of tier 2 into Bowman.", output);
@@ -198,7 +192,7 @@ namespace Game.Tests
 					+ "ButtonEx[thor.blue].OnPointerClick null\nwait 2\nButtonEx[bowman.dark].OnPointerClick null\nwait 2\nscreen\n"
 					+ "GymManager.UnlockTreadmill 3\nscreen\nGymManager.UnlockTreadmillAnswer true\nwait 1\nGymManager.Close\nwait 2\nscreen\n");
 
-				AssertClean(output);
+				GameRun.NoErrors(output);
 				Assert.Contains("Global GymScreen/trainingDialogs/0/visibleObject/levelText: Level 5", output);
 				Assert.Contains("Global GymScreen/trainingDialogs/0/visibleObject/levelText: Level 6", output);
 				Assert.Contains("Global GymScreen/heroesContent/thor.blue/level: 6", output);
@@ -223,7 +217,7 @@ namespace Game.Tests
 					+ "ButtonEx[bowman.dark].OnPointerClick null\nwait 2\nscreen\n"
 					+ "GymManager.UnlockTreadmill 0\nGymManager.UnlockTreadmillAnswer true\nscreen\n");
 
-				AssertClean(output);
+				GameRun.NoErrors(output);
 				Assert.Contains("Global GymScreen/trainingDialogs/1/visibleObject/levelText: Level 4", output);
 				Assert.DoesNotContain("trainingDialogs/0/visibleObject/levelText", output);
 				Assert.Contains("modalText: You do not have enough gems. Do you want to get more?", output);

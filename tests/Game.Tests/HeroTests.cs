@@ -38,7 +38,7 @@ namespace Game.Tests
 				Assert.Contains("modalText: The gym unlocks at level 8.", screens[4]);
 				Assert.Contains("MenuManager/playerLvl: 6", screens[5]);
 				Assert.DoesNotContain("CharacterUI", screens[5]);
-				NoErrors(output);
+				GameRun.NoErrors(output);
 			}
 		}
 
@@ -68,7 +68,7 @@ namespace Game.Tests
 				Assert.Contains("Update Hero Info thor.blue #h1</color></b> | Level 5 Tier 4 WiseUp 1", output);
 				Assert.DoesNotContain("amountText", screens[4]);
 				Assert.DoesNotContain("ModalPanel", screens[4]);
-				NoErrors(output);
+				GameRun.NoErrors(output);
 			}
 		}
 
@@ -112,7 +112,7 @@ namespace Game.Tests
 				Assert.Equal(new[] { "Level 10", "Level 5" }, Rows(screens[7]).OrderBy(r => r));
 				Assert.Contains("CharacterUI/RunePanel/0/filled/level: Level 4", screens[8]);
 				Assert.DoesNotContain("runeManager", screens[8]);
-				NoErrors(output);
+				GameRun.NoErrors(output);
 			}
 		}
 
@@ -147,7 +147,7 @@ namespace Game.Tests
 				Assert.Contains("collectionManager/total: 8", screens[5]);
 				Assert.Contains("CharacterUI/content/h1/level: 5", screens[6]);
 				Assert.DoesNotContain("collectionManager", screens[6]);
-				NoErrors(output);
+				GameRun.NoErrors(output);
 			}
 		}
 
@@ -167,7 +167,7 @@ namespace Game.Tests
 				Assert.Contains("amountText: 30/10", output);
 				Assert.Contains("modalText: You don't have enough crystals to evolve this hero.", Screens(output)[0]);
 				Assert.DoesNotContain("Update Hero Info", output);
-				NoErrors(output);
+				GameRun.NoErrors(output);
 			}
 		}
 
@@ -194,7 +194,7 @@ namespace Game.Tests
 				Assert.Contains("modalText: You have no free nanochip slots.", screens[1]);
 				Assert.Contains("nanobotsEquipped/0/filled/level: Level 4", screens[1]);
 				Assert.DoesNotContain("Update Hero Info", output);
-				NoErrors(output);
+				GameRun.NoErrors(output);
 			}
 		}
 
@@ -219,7 +219,7 @@ namespace Game.Tests
 				Assert.Contains("runeUpgrade/upgradeCostText: 13,200", screens[1]);
 				Assert.Contains("modalText: You don't have enough gold. Get more?", screens[1]);
 				Assert.DoesNotContain("Update Rune Info", output);
-				NoErrors(output);
+				GameRun.NoErrors(output);
 			}
 		}
 
@@ -238,10 +238,5 @@ namespace Game.Tests
 				.Select(l => l.Split(": ")[1].Trim()).ToArray();
 		}
 
-		static void NoErrors(string output)
-		{
-			Assert.DoesNotContain("[Error]", output);
-			Assert.DoesNotContain("[Exception]", output);
-		}
 	}
 }

@@ -31,7 +31,7 @@ namespace Game.Tests
 				Assert.DoesNotContain("MenuManager/", screens[2]);                 // the Artefacts screen (blank) is open
 				Assert.Contains("MenuManager/goldCounter: 4,321", screens[3]);
 				Assert.Contains("MenuManager/playerLvl: 6", screens[3]);
-				NoErrors(output);
+				GameRun.NoErrors(output);
 			}
 		}
 
@@ -51,7 +51,7 @@ namespace Game.Tests
 				Assert.Contains("MenuManager/battleHub/arena/lockInfo: Locked", hub);
 				Assert.Contains("MenuManager/battleHub/atlantis/timerLabel: <color=#99ffaa>Opens in</color>", hub);
 				Assert.DoesNotContain("MenuManager/", output.Split("[Host] waited 1 s")[1]);
-				NoErrors(output);
+				GameRun.NoErrors(output);
 			}
 		}
 
@@ -78,7 +78,7 @@ namespace Game.Tests
 				Assert.Contains("MenuManager/goldCounter: 13,000", closed);  // until it closes
 				Assert.Contains("MenuManager/gemCounter: 360", closed);
 				Assert.DoesNotContain("Runtime - LevelUp", closed);
-				NoErrors(output);
+				GameRun.NoErrors(output);
 			}
 		}
 
@@ -93,7 +93,7 @@ namespace Game.Tests
 
 				Assert.Contains("Global - ModalPanel/modalText: The gym unlocks at level 8.", output);
 				Assert.Contains("MenuManager/goldCounter: 12,500", output);
-				NoErrors(output);
+				GameRun.NoErrors(output);
 			}
 		}
 
@@ -113,7 +113,7 @@ namespace Game.Tests
 				Assert.Contains("RestartGameAndClearCache", steps[1]);
 				Assert.Contains("MenuManager/energyPanel/timerText: 05:0", steps[2]);   // logged in again: the login's timer
 				Assert.Contains("MenuManager/energyPanel/currentEnergyText: 25", steps[2]);
-				NoErrors(output);
+				GameRun.NoErrors(output);
 			}
 		}
 
@@ -135,7 +135,7 @@ namespace Game.Tests
 				Assert.True(daily >= 0 && daily < menu && menu < dailyPanel && dailyPanel < events && events < closeDaily, output);
 				Assert.True(closeDaily < quest && quest < closeEvents, output);
 				Assert.Contains("MenuManager/QuestManager/", output.Substring(closeEvents));
-				NoErrors(output);
+				GameRun.NoErrors(output);
 			}
 		}
 
@@ -145,10 +145,5 @@ namespace Game.Tests
 			return login.Replace("\"endTS\": 0}]", "\"endTS\": 0}, {\"stars\": 0, \"missions\": [], \"startTS\": 0, \"endTS\": 0}]");
 		}
 
-		static void NoErrors(string output)
-		{
-			Assert.DoesNotContain("[Error]", output);
-			Assert.DoesNotContain("[Exception]", output);
-		}
 	}
 }

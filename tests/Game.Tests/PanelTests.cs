@@ -38,7 +38,7 @@ namespace Game.Tests
 				Assert.Contains("Content/q0_create_1/title: Create a hero", output);
 				Assert.DoesNotContain("[GameSparks] sent claimQuest {\"quid\":\"q0_create_1\"", output);
 				Assert.DoesNotContain("QuestManager/Content", Last(output));
-				NoErrors(output);
+				GameRun.NoErrors(output);
 			}
 		}
 
@@ -53,7 +53,7 @@ namespace Game.Tests
 
 				Assert.Contains("MenuManager/taskToolTip/uiText: Cosmus is open: defeat it!", output);
 				Assert.Contains("GOTO cosmus-0", output);
-				NoErrors(output);
+				GameRun.NoErrors(output);
 			}
 		}
 
@@ -73,7 +73,7 @@ namespace Game.Tests
 				Assert.DoesNotContain("Content/q0_create_1", first);
 				Assert.Contains("[GameSparks] sent syncPlayer", output);
 				Assert.Contains("Content/q0_create_1/buttonText: Go", Last(output));
-				NoErrors(output);
+				GameRun.NoErrors(output);
 			}
 		}
 
@@ -99,7 +99,7 @@ namespace Game.Tests
 				Assert.Single(output.Split("[GameSparks] sent claimDailyReward {\"day\":0,\"type\":\"beginnerReward\"")[1..]);
 				Assert.Contains("Runtime - ToastCanvas/msg: Reward collected!", output);
 				Assert.Contains("MenuManager/beginnerRewards/timeOut: 01:00:0", Last(output));
-				NoErrors(output);
+				GameRun.NoErrors(output);
 			}
 		}
 
@@ -116,7 +116,7 @@ namespace Game.Tests
 				Assert.DoesNotContain("DailyRewardManager", output.Split("[Host] MenuManager.rewardsClick")[0]);
 				Assert.Contains("MenuManager/DailyRewardManager/claimText: Close", output);
 				Assert.DoesNotContain("[GameSparks] sent claimDailyReward", output);
-				NoErrors(output);
+				GameRun.NoErrors(output);
 			}
 		}
 
@@ -143,7 +143,7 @@ namespace Game.Tests
 				Assert.Contains("[GameSparks] sent contactUs {\"info\":\"Hello\",\"name\":\"Ann\",\"email\":\"a@b.c\"", output);
 				Assert.Contains("Global - ModalPanel/modalTitle: Thank you", output);
 				Assert.Contains("[Application] OpenURL http://help-portal.example", output);
-				NoErrors(output);
+				GameRun.NoErrors(output);
 			}
 		}
 
@@ -164,7 +164,7 @@ namespace Game.Tests
 				Assert.DoesNotContain("PlayerConfigManager", Last(first));
 				Assert.DoesNotContain("[GameSparks] sent contactUs", second);
 				Assert.DoesNotContain("Thank you", second);
-				NoErrors(first + second);
+				GameRun.NoErrors(first + second);
 			}
 		}
 
@@ -193,7 +193,7 @@ namespace Game.Tests
 				Assert.Contains("[GameSparks] sent claimInbox {\"uid\":\"in4\"", output);
 				Assert.Contains("CardsManager/content/template(Clone)/quantity: x1,500", output);
 				Assert.Contains("MenuManager/playerLvl: 6", Last(output));
-				NoErrors(output);
+				GameRun.NoErrors(output);
 			}
 		}
 
@@ -208,7 +208,7 @@ namespace Game.Tests
 
 				Assert.DoesNotContain("[GameSparks] sent claimInbox", output);
 				Assert.Contains("Content/InboxItem/message: New hero: Thor", Last(output));
-				NoErrors(output);
+				GameRun.NoErrors(output);
 			}
 		}
 
@@ -234,7 +234,7 @@ namespace Game.Tests
 				Assert.Contains("ChatCanvas(Clone)/templateMe(Clone)/message: Hello", output);
 				Assert.Contains("MenuManager/chatIcon/Message: Hello", output);
 				Assert.DoesNotContain("ChatCanvas(Clone)", Last(output));
-				NoErrors(output);
+				GameRun.NoErrors(output);
 			}
 		}
 
@@ -278,7 +278,7 @@ namespace Game.Tests
 				Assert.Contains("[GameSparks] sent ClanManager {\"command\":\"ExitClan\"", output);
 				Assert.Contains("Runtime - AllianceMsgCanvas/titleText: You left the alliance", output);
 				Assert.DoesNotContain("AllianceCanvas", Last(output));
-				NoErrors(output);
+				GameRun.NoErrors(output);
 			}
 		}
 
@@ -316,7 +316,7 @@ namespace Game.Tests
 				Assert.Contains("Global - ModalPanel/modalText: Only the commander and captains can do this.", soldier);
 				Assert.Contains("Runtime - PlayerDetailInfo/emptyText: No information about this player.", soldier);
 				Assert.DoesNotContain("Kick out", soldier);
-				NoErrors(naming + soldier);
+				GameRun.NoErrors(naming + soldier);
 			}
 		}
 
@@ -342,10 +342,5 @@ namespace Game.Tests
 			return output.Substring(output.LastIndexOf("[Host] ", StringComparison.Ordinal));
 		}
 
-		static void NoErrors(string output)
-		{
-			Assert.DoesNotContain("[Error]", output);
-			Assert.DoesNotContain("[Exception]", output);
-		}
 	}
 }

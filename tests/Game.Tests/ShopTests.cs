@@ -18,11 +18,6 @@ namespace Game.Tests
 				run.Reply(key, GameRun.ShippedReply(key));
 		}
 
-		static void NoErrors(string output)
-		{
-			Assert.DoesNotContain("[Error]", output);
-			Assert.DoesNotContain("[Exception]", output);
-		}
 
 		[Fact]
 		public void ShopSellsAnEssentialForGemsThenTheMarketAndTheTowerShopListAndSellTheirItems()
@@ -49,7 +44,7 @@ namespace Game.Tests
 				Assert.Contains("ShopItem(Clone)/heroName: Bowman", screens[5]);
 				Assert.Contains("energyPanel/currentEnergyText: 105", screens[5]);
 				Assert.DoesNotContain("Runtime - ShopManager", screens[6]);
-				NoErrors(output);
+				GameRun.NoErrors(output);
 			}
 		}
 
@@ -77,7 +72,7 @@ namespace Game.Tests
 				Assert.Contains("ModalPanel/modalText: The purchase could not be completed. Nothing was charged.", screens[4]);
 				Assert.Contains("ModalPanel/modalText: You do not have enough tower coins.", screens[6]);
 				Assert.DoesNotContain("Thank you for your purchase!", output);
-				NoErrors(output);
+				GameRun.NoErrors(output);
 			}
 		}
 
@@ -104,7 +99,7 @@ namespace Game.Tests
 				Assert.Contains("eventView/duels/fight/myText: Fight", screens[4]);
 				Assert.DoesNotContain("eventView/goldcave", screens[4]);
 				Assert.Contains("MapManager - Open Mission: | event-goldcave-1", output);
-				NoErrors(output);
+				GameRun.NoErrors(output);
 			}
 		}
 
@@ -126,7 +121,7 @@ namespace Game.Tests
 				Assert.Contains("eventView/goldcave/info/myText: Raid the cave each day for gold.", screens[2]);
 				Assert.DoesNotContain("goldcave/play", screens[2]);
 				Assert.DoesNotContain("goldcave/time", screens[2]);
-				NoErrors(output);
+				GameRun.NoErrors(output);
 			}
 		}
 
@@ -155,7 +150,7 @@ namespace Game.Tests
 				Assert.Contains("CanvasFBLike(Clone)/rewardAmount: x20", screens[7]);
 				Assert.Contains("Loaded Inbox</b> | Items: 1", screens[7]);
 				Assert.DoesNotContain("CanvasFBLike(Clone)", screens[8]);
-				NoErrors(output);
+				GameRun.NoErrors(output);
 			}
 		}
 	}

@@ -40,8 +40,8 @@ namespace Game.Tests
 				Assert.DoesNotContain("Device First Registration Complete", second);
 				Assert.Equal(UserName(first), UserName(second));
 				Assert.Contains("MenuManager/playerLvl: 6", second);
-				Assert.DoesNotContain("[Error]", first + second);
-				Assert.DoesNotContain("[Exception]", first + second);
+				GameRun.NoErrors(first);
+				GameRun.NoErrors(second);
 			}
 		}
 

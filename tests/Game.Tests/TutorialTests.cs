@@ -24,11 +24,6 @@ namespace Game.Tests
 			return run;
 		}
 
-		static void NoErrors(string output)
-		{
-			Assert.DoesNotContain("[Error]", output);
-			Assert.DoesNotContain("[Exception]", output);
-		}
 
 		static string Shown(string step)
 		{
@@ -59,7 +54,7 @@ namespace Game.Tests
 				Assert.Contains(Shown("FirstCreationConfirm"), output);
 				Assert.Contains("Scene 'TutorialAlpha'", output);
 				Assert.EndsWith("[Host] TutorialManager.TutorialStepInProgress = True", output.Trim());
-				NoErrors(output);
+				GameRun.NoErrors(output);
 			}
 		}
 
@@ -85,7 +80,7 @@ namespace Game.Tests
 				Assert.Single(Regex.Matches(output, "sent syncPlayer \\{\"levelEnter\":\"history-0-0\""));
 				Assert.Contains("Scene 'S1_City'", output);
 				Assert.EndsWith("[Host] TutorialManager.TutorialStepInProgress = True", output.Trim());
-				NoErrors(output);
+				GameRun.NoErrors(output);
 			}
 		}
 
@@ -109,7 +104,7 @@ namespace Game.Tests
 				// OK sends ChangeUserDetailsRequest: the server's name comes back and the next step shows.
 				Assert.Contains(Shown("ArenaNameConfirm"), output);
 				Assert.Contains("[Host] Core.Network.NetworkManager.getDisplayName = Bob", output);
-				NoErrors(output);
+				GameRun.NoErrors(output);
 			}
 		}
 
@@ -126,7 +121,7 @@ namespace Game.Tests
 				Assert.Contains("[Host] TutorialManager.TutorialStepInProgress = True", first);
 				Assert.Contains("[Host] TutorialManager.isActive = True", first);
 				Assert.Contains("[GameSparks] sent tutorialEvent {\"tutorialStep\":\"Inbox\"", first);
-				NoErrors(first);
+				GameRun.NoErrors(first);
 
 				// A new start, without the reply's step: the completed step is kept in the data folder.
 				run.Reply("ArenaManager-menuInfo", GameRun.ShippedReply("ArenaManager-menuInfo"));
@@ -152,7 +147,7 @@ namespace Game.Tests
 				Assert.Contains(Shown("MenuMap"), output);
 				// Creation is not what MenuMap waits for.
 				Assert.DoesNotContain("CreationScreen", output);
-				NoErrors(output);
+				GameRun.NoErrors(output);
 			}
 		}
 	}
