@@ -24,6 +24,7 @@ namespace UnityEngine
 		static readonly List<KeyValuePair<Object, float>> destroyQueue = new List<KeyValuePair<Object, float>>();
 		static readonly List<AsyncOperation> operations = new List<AsyncOperation>();
 		static readonly List<PendingLoad> pendingLoads = new List<PendingLoad>();
+		static readonly HashSet<GameObject> declared = new HashSet<GameObject>();   // objects made by manifest lines
 		static int building;                 // > 0 while a scene, prefab or copy is built: no messages yet
 		static bool makingTemplate;          // objects made now are prefab templates (in no scene)
 		static SceneData targetScene;        // the scene new objects go into while one is built
@@ -39,7 +40,7 @@ namespace UnityEngine
 		{
 			foreach (GameObject go in objects) MarkDestroyed(go);
 			objects.Clear(); behaviours.Clear(); coroutines.Clear(); invokes.Clear();
-			destroyQueue.Clear(); operations.Clear(); pendingLoads.Clear();
+			destroyQueue.Clear(); operations.Clear(); pendingLoads.Clear(); declared.Clear();
 			foreach (SceneData s in scenes) s.isLoaded = false;
 			scenes.Clear();
 			activeScene = null;
@@ -230,6 +231,8 @@ namespace UnityEngine
 			Broadcast("Update");
 			StepCoroutines(ReadyInUpdate);
 			RunInvokes();
+			foreach (Animator a in LiveObjects().SelectMany(g => g.components).OfType<Animator>().Where(a => a.runtimeAnimatorController != null).ToArray())
+				if (!a.destroyed) a.Update(Time.deltaTime);
 			Broadcast("LateUpdate");
 			StepCoroutines(c => c.waitFor is WaitForEndOfFrame);
 			ProcessDestroys();
@@ -703,11 +706,52 @@ namespace UnityEngine
 				string[] sides = line.Split(new[] { " = " }, 2, StringSplitOptions.None);
 				string left = sides[0].Trim();
 				int dot = left.LastIndexOf('.');
+				// <Type>[<object name>].<field>: the component of that type on the object of that name, else the first one.
+				string named = null;
+				int open = left.IndexOf('[');
+				if (open > 0 && left.IndexOf("].", open, StringComparison.Ordinal) > open)
+				{
+					named = left.Substring(open + 1, left.IndexOf("].", open, StringComparison.Ordinal) - open - 1);
+					left = left.Remove(open, named.Length + 2);
+					dot = left.LastIndexOf('.');
+				}
 				Type t = dot < 0 ? null : Resources.FindType(left.Substring(0, dot));
-				Component owner = t == null ? null : all.FirstOrDefault(c => t.IsInstanceOfType(c));
+				Component owner = t == null ? null : all.FirstOrDefault(c => t.IsInstanceOfType(c) && (named == null || c.name == named));
 				FieldInfo f = owner == null ? null : Fields(owner.GetType()).FirstOrDefault(x => x.Name == left.Substring(dot + 1));
+				if (owner != null && f == null && left.EndsWith(".tag")) { owner.tag = sides[1].Trim(); continue; }
 				if (f == null) { Debug.LogWarning("Manifest line names no field: " + line); continue; }
-				GameObject prefab = Resources.Load<GameObject>(sides[1].Trim());
+				Type et = f.FieldType.IsArray ? f.FieldType.GetElementType()
+					: f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>) ? f.FieldType.GetGenericArguments()[0] : null;
+				if (et != null)
+				{
+					// An array or list: its items, space-separated, child paths for objects and components, Resources paths for assets.
+					string[] items = sides[1].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+					IList list = f.FieldType.IsArray ? Array.CreateInstance(et, items.Length) : (IList)Activator.CreateInstance(f.FieldType);
+					for (int i = 0; i < items.Length; i++)
+					{
+						object item = et == typeof(GameObject) || typeof(Component).IsAssignableFrom(et) ? ChildAt(root, items[i].Split('/')) : (object)Resources.Load(items[i], et);
+						if (item is GameObject g && et != typeof(GameObject)) item = g.GetComponent(et);
+						if (f.FieldType.IsArray) list[i] = item; else list.Add(item);
+					}
+					f.SetValue(owner, list);
+					continue;
+				}
+				string value = sides[1].Trim();
+				// null: the field stays empty (a reference the scene or prefab leaves unassigned).
+				if (value == "null") { keptNull.Add(new KeyValuePair<object, FieldInfo>(owner, f)); continue; }
+				// A plain field (text, number, flag, enum) holds the value written; an asset other than a prefab is loaded.
+				if (f.FieldType == typeof(string) || f.FieldType.IsPrimitive || f.FieldType.IsEnum)
+				{
+					f.SetValue(owner, f.FieldType == typeof(string) ? value : f.FieldType.IsEnum ? Enum.Parse(f.FieldType, value)
+						: Convert.ChangeType(value, f.FieldType, System.Globalization.CultureInfo.InvariantCulture));
+					continue;
+				}
+				if (f.FieldType != typeof(GameObject) && !typeof(Component).IsAssignableFrom(f.FieldType))
+				{
+					f.SetValue(owner, Resources.Load(value, f.FieldType));
+					continue;
+				}
+				GameObject prefab = Resources.Load<GameObject>(value);
 				f.SetValue(owner, f.FieldType == typeof(GameObject) ? prefab : (object)prefab.GetComponent(f.FieldType));
 			}
 			FillFields(roots);
@@ -725,6 +769,7 @@ namespace UnityEngine
 				if (next == null)
 				{
 					var go = new GameObject(name);
+					declared.Add(go);
 					if (t != null)
 					{
 						go.m_Scene?.roots.Remove(go);
@@ -741,6 +786,8 @@ namespace UnityEngine
 		// ---- the scene and prefab data stand-in ----
 
 		// Fills the null serialized fields of the game's components under these roots (one scene or one prefab).
+		static readonly HashSet<KeyValuePair<object, FieldInfo>> keptNull = new HashSet<KeyValuePair<object, FieldInfo>>();
+
 		static void FillFields(GameObject[] roots)
 		{
 			var context = new List<Component>();
@@ -759,7 +806,8 @@ namespace UnityEngine
 		{
 			foreach (FieldInfo f in Fields(type))
 			{
-				if (!IsSerialized(f) || HasAttr(f, "HideInInspector") || f.FieldType.IsValueType || f.GetValue(target) != null) continue;
+				if (!IsSerialized(f) || HasAttr(f, "HideInInspector") || f.FieldType.IsValueType || f.GetValue(target) != null
+					|| keptNull.Contains(new KeyValuePair<object, FieldInfo>(target, f))) continue;
 				object v = FillValue(f.FieldType, f.Name, owner, context, queue, path);
 				if (v != null) f.SetValue(target, v);
 			}
@@ -779,13 +827,16 @@ namespace UnityEngine
 				{
 					GameObject child = NewChild(owner, name, context);
 					if (typeof(Transform).IsAssignableFrom(ft)) return child.transform;
-					Component ec = child.AddComponent(ft);
+					Component ec = child.GetComponent(ft) ?? child.AddComponent(ft);
 					context.Add(ec);
 					return ec;
 				}
-				Component found = context.FirstOrDefault(c => c != owner && !c.destroyed && ft.IsInstanceOfType(c));
+				// One named after the field (a manifest's child line) first, else the first of that type.
+				Component found = context.FirstOrDefault(c => c != owner && !c.destroyed && ft.IsInstanceOfType(c) && c.name == name)
+					?? context.FirstOrDefault(c => c != owner && !c.destroyed && ft.IsInstanceOfType(c));
 				if (found != null) return found;
 				GameObject holder = NewChild(owner, name, context);
+				if (holder.GetComponent(ft) != null) return holder.GetComponent(ft);
 				holder.m_Active = false;
 				Component gc = holder.AddComponent(ft);
 				context.Add(gc);
@@ -807,8 +858,11 @@ namespace UnityEngine
 			return null;
 		}
 
+		// A child of the field's name that a manifest line made is the field's object (its template rows are in it).
 		static GameObject NewChild(Component owner, string name, List<Component> context)
 		{
+			Transform named = owner.transform.m_Children.FirstOrDefault(c => c.name == name && declared.Contains(c.gameObject));
+			if (named != null) return named.gameObject;
 			var go = new GameObject(name);
 			go.m_Scene?.roots.Remove(go);
 			go.m_Scene = owner.gameObject.m_Scene;

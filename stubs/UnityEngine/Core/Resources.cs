@@ -44,6 +44,12 @@ namespace UnityEngine
 				string manifest = Path.Combine(Root, path + ".prefab");
 				return Engine.BuildTemplate(name, File.Exists(manifest) ? File.ReadAllLines(manifest) : new string[0]);
 			}
+			if (type == typeof(RuntimeAnimatorController) && DataFile(path) != null)
+			{
+				RuntimeAnimatorController c = RuntimeAnimatorController.FromText(File.ReadAllText(DataFile(path)));
+				c.name = name;
+				return c;
+			}
 			return Placeholder(type, name);
 		}
 

@@ -1,0 +1,101 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using BattleManager;
+using Core;
+using Core.Class.Chapters;
+using Core.Class.Heroes;
+using Core.Class.Level;
+using GameSparks.Core;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	// Job 17, the battle. The map and team selection (job 13) are not in this branch yet, so the battle test shares the
+	// LevelSetup as HeroSelectionManager.Fight does (the mission's enemies, the chosen heroes) and loads the scene that
+	// the enterLevel reward names; from there on everything is host commands. It starts the game once (App's statics
+	// live for the process) and plays a won battle and then a lost one.
+	public class BattleTests
+	{
+		[Fact]
+		public void BattleWonWithAutoplayThenLostWithContinueDeclined()
+		{
+			using (var run = new GameRun())
+			{
+				// Heroes at level 25 win the first mission; the same heroes at level 1 lose the fourth.
+				run.Reply("login", GameRun.ShippedReply("login"));
+				run.Reply("claimLevelReward", "{\"result\": {\"data\": {\"rewards\": [{\"key\": \"missionStars\", \"sub\": \"history-0-0\", \"quantity\": 3},"
+					+ " {\"key\": \"currency\", \"sub\": \"gold\", \"quantity\": 77}], \"syncDB\": {\"gold\": 12577, \"gems\": 350, \"energy\": 25}}}}");
+				var console = new StringWriter();
+				TextWriter saved = Console.Out;
+				Console.SetOut(console);
+				try
+				{
+					run.StartToMenu();
+					Battle("history-0-0", 25);
+					Host.Program.Execute("AutoPlayButton.onClick");
+					Assert.True(RunUntil(() => Sent("claimLevelReward") != null, 400), "the battle did not end");
+					GS.SentRequest won = Sent("claimLevelReward");
+					Assert.Equal(100, Convert.ToInt32(won.Attributes["completed"]));
+					Assert.Equal("history-0-0", won.Attributes["level"]);
+					Assert.Contains("\"h1\":1", (string)won.Attributes["heroList"]);
+					Host.Program.Execute("wait 15");
+					string screen = Host.Program.Screen();
+					Assert.Contains("nodeVictory/resultText: Victory!", screen);
+					Assert.Contains("12,577", screen);
+					Host.Program.Execute("Core.UI.Windows.victory.VictoryWindow.onClick map");
+					Assert.Null(MapManager._missionKey);
+
+					GS.SentRequests.Clear();
+					run.Reply("claimLevelReward", "{\"result\": {\"data\": {\"rewards\": [], \"syncDB\": {\"gold\": 12577, \"gems\": 350, \"energy\": 20}}}}");
+					Battle("history-0-3", 1);
+					Assert.True(RunUntil(() => UnityEngine.Object.FindObjectOfType<ResurrectionDialog>() != null, 400), "the heroes did not die");
+					Host.Program.Execute("wait 1");
+					Assert.Contains("gemsText: 10", Host.Program.Screen());
+					Host.Program.Execute("ResurrectionDialog.OnCancelBuy");
+					Assert.True(RunUntil(() => Sent("claimLevelReward") != null, 10), "the defeat was not sent");
+					GS.SentRequest lost = Sent("claimLevelReward");
+					Assert.InRange(Convert.ToInt32(lost.Attributes["completed"]), 0, 99);
+					Assert.Equal("{\"h1\":0,\"h2\":0}", lost.Attributes["heroList"]);
+					Assert.Equal(0, Convert.ToInt32(lost.Attributes["abandon"]));
+					Host.Program.Execute("wait 5");
+					Assert.Contains("nodeVictory/resultText: Defeat", Host.Program.Screen());
+				}
+				finally
+				{
+					Console.SetOut(saved);
+				}
+				Assert.DoesNotContain("[Error]", console.ToString());
+				Assert.DoesNotContain("[Exception]", console.ToString());
+			}
+		}
+
+		// What the team selection does (HeroSelectionManager.Fight, MapManager.SyncUI on enterLevel): the level of the
+		// mission with the save game's two heroes at that level, shared, and the mission's scene loaded.
+		static void Battle(string missionKey, int heroLevel)
+		{
+			string chapter, map;
+			ChapterMission mission = App.getChapterList().getMissionInfo(missionKey, out chapter, out map);
+			App.getSaveGame().getSavedHeroInfo("h1").level = heroLevel;
+			App.getSaveGame().getSavedHeroInfo("h2").level = heroLevel;
+			LevelSetup level = mission.GenerateEnemies(mission.GetKey(), mission.maxHeroSlots);
+			level.AddHero("h1");
+			level.AddHero("h2");
+			App.SetSharedLevelData(level);
+			App.getNetworkManager().GetRunner().LoadSceneAsync(mission.scene, true);
+			Assert.True(RunUntil(() => UnityEngine.Object.FindObjectOfType<AutoPlayButton>() != null, 60), "the battle did not start");
+		}
+
+		static GS.SentRequest Sent(string eventKey)
+		{
+			return GS.SentRequests.LastOrDefault(r => r.EventKey == eventKey);
+		}
+
+		static bool RunUntil(Func<bool> condition, float seconds)
+		{
+			return EngineHost.RunUntil(condition, seconds);
+		}
+	}
+}
