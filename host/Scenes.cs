@@ -25,8 +25,8 @@ namespace Host
 
 		// A battle scene (BattleManager.Start, ActorInstance.Setup): the root "Battles" with the battle manager and the
 		// mode's level class, one area "Battle-<n>" a wave with its enemy and hero spawn nodes, the hero instances
-		// "hero-<n>" (the first holds the scene's dummy actor, which the battle swaps for the team's heroes), the battle
-		// camera and the level canvas with its windows, skill buttons, auto-play and speed buttons.
+		// "hero-<n>" (their actor, HUD and target unassigned: the battle gives them the team's heroes), the battle camera
+		// and the level canvas with its windows, skill buttons, auto-play and speed buttons.
 		static string[] Battle(int waves, string levelClass = "")
 		{
 			var lines = new List<string> { "Battles: BattleManager.BattleManager " + levelClass };
@@ -39,14 +39,12 @@ namespace Host
 			}
 			for (int i = 0; i < 4; i++)
 				lines.AddRange(new[] { "Battles/nodeHeroesInstances/hero-" + i + ": BattleManager.ActorInstance UnityEngine.AI.NavMeshAgent",
-					"BattleManager.ActorInstance[hero-" + i + "].HUD = null", "BattleManager.ActorInstance[hero-" + i + "].target = null" });
+					"BattleManager.ActorInstance[hero-" + i + "].actor = null", "BattleManager.ActorInstance[hero-" + i + "].HUD = null",
+					"BattleManager.ActorInstance[hero-" + i + "].target = null" });
 			if (levelClass != "BattleManager.OnlineLevel")
 				foreach (string t in new[] { "WIN", "LOSE", "WIN_NPC", "LOSE_NPC" })
 					lines.Add("Core.UI.Windows.victory.VictoryWindow.onlineTemplate" + t + " = null");
 			lines.AddRange(new[] {
-				"Battles/nodeHeroesInstances/hero-0/Dummy: Core.ActorScript Core.ActorEvents UnityEngine.Animator UnityEngine.Rigidbody",
-				"Battles/nodeHeroesInstances/hero-0/Dummy/Nodes/FX:",
-				"Core.ActorScript.heroTemplateKey = thor",
 				"Battles/nodeEnemiesInstances:",
 				"Battles/Cache: Core.CacheManager",
 				"Battles/Chest: BattleManager.ChestScript",

@@ -49,11 +49,21 @@ namespace Game.Tests
 					Assert.Null(MapManager._missionKey);
 
 					GS.SentRequests.Clear();
-					run.Reply("claimLevelReward", "{\"result\": {\"data\": {\"rewards\": [], \"syncDB\": {\"gold\": 12577, \"gems\": 350, \"energy\": 20}}}}");
+					run.Reply("claimLevelReward", "{\"result\": {\"data\": {\"rewards\": [], \"syncDB\": {\"gold\": 12577, \"gems\": 340, \"energy\": 20}}}}");
+					run.Reply("continueGame", GameRun.ShippedReply("continueGame"));
 					Battle("history-0-3", 1);
 					Assert.True(RunUntil(() => UnityEngine.Object.FindObjectOfType<ResurrectionDialog>() != null, 400), "the heroes did not die");
 					Host.Program.Execute("wait 1");
 					Assert.Contains("gemsText: 10", Host.Program.Screen());
+					// A continue bought with gems: continueGame, the heroes come back and the battle goes on until
+					// they die again, when the next continue costs twice as much; that one is declined.
+					Host.Program.Execute("ResurrectionDialog.OnBuyWithGems");
+					Assert.True(RunUntil(() => Sent("continueGame") != null, 5), "no continueGame");
+					Assert.Equal(0, Convert.ToInt32(Sent("continueGame").Attributes["Continues"]));
+					Assert.True(RunUntil(() => UnityEngine.Object.FindObjectsOfType<ActorInstance>().Count(a => a.teamID == TeamEnum.heroes && !a.IsDead()) == 2, 10), "the heroes did not come back");
+					Assert.True(RunUntil(() => UnityEngine.Object.FindObjectOfType<ResurrectionDialog>() != null, 400), "the heroes did not die again");
+					Host.Program.Execute("wait 1");
+					Assert.Contains("gemsText: 20", Host.Program.Screen());
 					Host.Program.Execute("ResurrectionDialog.OnCancelBuy");
 					Assert.True(RunUntil(() => Sent("claimLevelReward") != null, 10), "the defeat was not sent");
 					GS.SentRequest lost = Sent("claimLevelReward");
