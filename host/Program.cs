@@ -13,6 +13,7 @@ namespace Host
 	//   <Component>[<text>].<method> ... the same on the row of that type that shows <text> (or is named so)
 	//   wait <seconds>                   run the game for that much game time
 	//   pause <seconds>                  the app goes to the background for that long and comes back
+	//   tap <object name>                a tap on the screen where that object is (Input and Physics.Raycast)
 	//   screen                           print the texts that the active objects show
 	public static class Program
 	{
@@ -43,13 +44,20 @@ namespace Host
 		{
 			string row = null;
 			int open = line.IndexOf('['), close = line.IndexOf("].", StringComparison.Ordinal);
-			if (open > 0 && close > open && line.IndexOf(' ') > open)
+			if (open > 0 && close > open && (line.IndexOf(' ') < 0 || line.IndexOf(' ') > open))
 			{
 				row = line.Substring(open + 1, close - open - 1);
 				line = line.Remove(open, close - open + 1);
 			}
 			string[] words = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 			if (words[0] == "screen") return Screen();
+			if (words[0] == "tap")
+			{
+				GameObject target = EngineHost.AllObjects().FirstOrDefault(o => o.activeInHierarchy && o.name == words[1]);
+				if (target == null) throw new ArgumentException("no active object " + words[1]);
+				EngineHost.Tap(target);
+				return "[Host] tapped " + words[1];
+			}
 			if (words[0] == "wait" || words[0] == "pause")
 			{
 				float seconds = float.Parse(words[1], CultureInfo.InvariantCulture);

@@ -35,6 +35,18 @@ namespace Game.Tests
 				{
 					run.StartToMenu();
 					Battle("history-0-0", 25);
+					// The first hero's turn by hand: its basic attack (its second skill unlocks when it evolves), then a tap on
+					// an enemy; the game computes the hit.
+					var battle = UnityEngine.Object.FindObjectOfType<BattleManager.BattleManager>();
+					Assert.True(RunUntil(() => UnityEngine.Object.FindObjectsOfType<BattleManager.UI.BattleButton>()
+						.Any(b => b.LinkedInstance != null && b.LinkedInstance == battle.getTurnManager().getActiveInstance()), 60), "no hero turn");
+					ActorInstance hero = battle.getTurnManager().getActiveInstance();
+					Assert.Equal(TeamEnum.heroes, hero.teamID);
+					ActorInstance enemy = battle.iEnemies.First(a => a != null);
+					float hp = enemy.stats.HP;
+					Host.Program.Execute("BattleManager.UI.BattleButton[Skill0].onClick");
+					Host.Program.Execute("tap " + enemy.name);
+					Assert.True(RunUntil(() => enemy.IsDead() || enemy.stats.HP < hp, 10), "the tapped enemy was not hit");
 					Host.Program.Execute("AutoPlayButton.onClick");
 					Assert.True(RunUntil(() => Sent("claimLevelReward") != null, 400), "the battle did not end");
 					GS.SentRequest won = Sent("claimLevelReward");

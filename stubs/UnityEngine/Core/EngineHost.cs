@@ -54,6 +54,15 @@ namespace UnityEngine
 			RunFrame();
 		}
 
+		// A tap on the screen where that object is: in the next frame the left button goes down and a ray hits its
+		// collider (the first of it or its children); then that frame runs.
+		public static void Tap(GameObject target)
+		{
+			Physics.tapped = target.GetComponentInChildren<Collider>();
+			Input.tapFrame = Time.frameCount + 1;
+			RunFrame();
+		}
+
 		// Debug errors and exceptions since Start.
 		public static int ErrorCount => Debug.errorCount;
 

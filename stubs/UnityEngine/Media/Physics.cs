@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine's physics (UnityEngine): Physics.Raycast hits nothing (there are no colliders
-// in a world that is not simulated); Collider, SphereCollider and Rigidbody hold what is set on them;
+// in a world that is not simulated) but the collider of the object the host taps in that frame (EngineHost.Tap),
+// when its layer is in the mask; Collider, SphereCollider and Rigidbody hold what is set on them;
 // RaycastHit and ForceMode as in Unity.
 namespace UnityEngine
 {
@@ -19,10 +20,15 @@ namespace UnityEngine
 
 	public static class Physics
 	{
+		internal static Collider tapped;
+
 		public static bool Raycast (Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
 		{
 			hitInfo = new RaycastHit ();
-			return false;
+			if (tapped == null || Time.frameCount != Input.tapFrame || !tapped.gameObject.activeInHierarchy || (layerMask & (1 << tapped.gameObject.layer)) == 0)
+				return false;
+			hitInfo = new RaycastHit { collider = tapped, point = tapped.transform.position };
+			return true;
 		}
 
 		public static bool Raycast (Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask)

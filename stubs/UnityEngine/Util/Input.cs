@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine's Input and KeyCode (UnityEngine): there is no keyboard, mouse or touch
-// screen here, so no key or button is ever down and the pointer stays at the screen's corner.
+// screen here, so no key is ever down and the pointer stays at the screen's corner; the host's tap on an object
+// (EngineHost.Tap) is the left button going down for one frame, its ray hitting that object (Physics).
 namespace UnityEngine
 {
 	public enum KeyCode
@@ -47,9 +48,11 @@ namespace UnityEngine
 			return false;
 		}
 
+		internal static int tapFrame = -1;
+
 		public static bool GetMouseButtonDown (int button)
 		{
-			return false;
+			return button == 0 && Time.frameCount == tapFrame;
 		}
 
 		public static void ResetInputAxes ()
