@@ -94,6 +94,65 @@ namespace Game.Tests
 			}
 		}
 
+		// The hit's damage (ActorInstance.calculateDamage): the skill's power from the attacker's stats, times the defence
+		// factor 1000 / (1000 + 3 x defence) of the target (with its defence buff), times the whole-number category factor
+		// (blue beats red: ceil(1.15) = 2; red against blue does not lower it), the fraction dropped.
+		[Fact]
+		public void DamageFollowsSkillPowerDefenceAndCategory()
+		{
+			HeroSkill skill = new HeroSkill();
+			skill.multiplier.attack = 1f;
+			ActorInstance blue = Actor(HeroSustance.blue, 100f, 200f), red = Actor(HeroSustance.red, 100f, 200f);
+
+			Assert.Equal(125, blue.calculateDamage(blue.stats, red, skill).damage);
+			Assert.Equal(62, red.calculateDamage(red.stats, blue, skill).damage);
+			Assert.Equal(62, blue.calculateDamage(blue.stats, Actor(HeroSustance.blue, 100f, 200f), skill).damage);
+			red.effects.Add(new ActorEffect(HeroEffectID.buff_defense) { power = 30f });
+			Assert.Equal(112, blue.calculateDamage(blue.stats, red, skill).damage);
+		}
+
+		// The effects on a hit (ActorEvents): the attacker's attack buff and nerf scale its damage, rounded up; the
+		// target's shield takes the hit while its power lasts; a weakened target takes more.
+		[Fact]
+		public void EffectsChangeTheHit()
+		{
+			ActorInstance attacker = Actor(HeroSustance.blue, 100f, 0f), target = Actor(HeroSustance.blue, 100f, 0f);
+			HeroHit hit = new HeroHit(attacker, target, null) { damage = 40 };
+			attacker.effects.Add(new ActorEffect(HeroEffectID.buff_attack) { power = 25f });
+			attacker.actor.meEvents.onDoAttack(ref hit);
+			Assert.Equal(50, hit.damage);
+			attacker.effects.Clear();
+			attacker.effects.Add(new ActorEffect(HeroEffectID.nerf_attack) { power = 20f });
+			attacker.actor.meEvents.onDoAttack(ref hit);
+			Assert.Equal(40, hit.damage);
+
+			ActorEffect shield = new ActorEffect(HeroEffectID.buff_brand) { power = 30f };
+			target.effects.Add(shield);
+			hit.damage = 20;
+			target.actor.meEvents.onBeforeReceiveDamage(ref hit);
+			Assert.Equal(0, hit.damage);
+			Assert.Equal(10f, shield.power);
+			target.effects.Clear();
+			target.effects.Add(new ActorEffect(HeroEffectID.nerf_weakened) { power = 50f });
+			hit.damage = 9;
+			target.actor.meEvents.onBeforeReceiveDamage(ref hit);
+			Assert.Equal(14, hit.damage);
+		}
+
+		static ActorInstance Actor(HeroSustance sustance, float attack, float defense)
+		{
+			var go = new GameObject("actor");
+			ActorInstance instance = go.AddComponent<ActorInstance>();
+			var actor = new GameObject("model");
+			actor.transform.SetParent(go.transform);
+			instance.actor = actor.AddComponent<ActorScript>();
+			instance.actor.meEvents = actor.AddComponent<ActorEvents>();
+			instance.stats = new HeroStats { sustance = sustance, attack = attack, defense = defense, maxHP = 1000f, HP = 1000f, critical = -1f };
+			instance.effects = new List<ActorEffect>();
+			instance.hudEffects = new Dictionary<HeroEffectID, Transform>();
+			return instance;
+		}
+
 		// What the team selection does (HeroSelectionManager.Fight, MapManager.SyncUI on enterLevel): the level of the
 		// mission with the save game's two heroes at that level, shared, and the mission's scene loaded.
 		static void Battle(string missionKey, int heroLevel)
