@@ -16,7 +16,14 @@ namespace Game.Tests
 	// Job 17, the battle. The map and team selection (job 13) are not in this branch yet, so the battle test shares the
 	// LevelSetup as HeroSelectionManager.Fight does (the mission's enemies, the chosen heroes) and loads the scene that
 	// the enterLevel reward names; from there on everything is host commands. It starts the game once (App's statics
-	// live for the process) and plays a won battle and then a lost one.
+	// live for the process) and plays a won battle and then a lost one; it runs alone, not beside another test that
+	// starts the game in this process.
+	[CollectionDefinition("Battle", DisableParallelization = true)]
+	public class BattleCollection
+	{
+	}
+
+	[Collection("Battle")]
 	public class BattleTests
 	{
 		[Fact]
