@@ -16,6 +16,7 @@ namespace Host
 	//   wait <seconds>                   run the game for that much game time
 	//   press <caption>                  press the IMGUI button (OnGUI) whose caption holds that text
 	//   pause <seconds>                  the app goes to the background for that long and comes back
+	//   tap <object name>                a tap on the screen where that object is (Input and Physics.Raycast)
 	//   screen                           print the texts that the active objects show
 	public static class Program
 	{
@@ -76,6 +77,13 @@ namespace Host
 			{
 				string caption = line.Substring(line.IndexOf("press", StringComparison.Ordinal) + 5).Trim();
 				return "[Host] " + (EngineHost.Press(caption) ? "pressed " : "no button ") + caption;
+			}
+			if (words[0] == "tap")
+			{
+				GameObject target = EngineHost.AllObjects().FirstOrDefault(o => o.activeInHierarchy && o.name == words[1]);
+				if (target == null) throw new ArgumentException("no active object " + words[1]);
+				EngineHost.Tap(target);
+				return "[Host] tapped " + words[1];
 			}
 			if (words[0] == "wait" || words[0] == "pause")
 			{

@@ -232,6 +232,8 @@ namespace UnityEngine
 			Broadcast("Update");
 			StepCoroutines(ReadyInUpdate);
 			RunInvokes();
+			foreach (Animator a in LiveObjects().SelectMany(g => g.components).OfType<Animator>().Where(a => a.runtimeAnimatorController != null).ToArray())
+				if (!a.destroyed) a.Update(Time.deltaTime);
 			Broadcast("LateUpdate");
 			GUI.RunPass(() => Broadcast("OnGUI"));
 			StepCoroutines(c => c.waitFor is WaitForEndOfFrame);

@@ -67,6 +67,15 @@ namespace UnityEngine
 		// The labels, texts and button captions ("[caption]") that the last OnGUI pass drew.
 		public static IEnumerable<string> GuiTexts() => GUI.drawn;
 
+		// A tap on the screen where that object is: in the next frame the left button goes down and a ray hits its
+		// collider (the first of it or its children); then that frame runs.
+		public static void Tap(GameObject target)
+		{
+			Physics.tapped = target.GetComponentInChildren<Collider>();
+			Input.tapFrame = Time.frameCount + 1;
+			RunFrame();
+		}
+
 		// Debug errors and exceptions since Start.
 		public static int ErrorCount => Debug.errorCount;
 
