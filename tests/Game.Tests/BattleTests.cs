@@ -54,6 +54,12 @@ namespace Game.Tests
 					Host.Program.Execute("BattleManager.UI.BattleButton[Skill0].onClick");
 					Host.Program.Execute("tap " + enemy.name);
 					Assert.True(RunUntil(() => enemy.IsDead() || enemy.stats.HP < hp, 10), "the tapped enemy was not hit");
+					Host.Program.Execute("SpeedButton.onClick");
+					Assert.Contains("Speed/Label: x2", Host.Program.Screen());
+					Host.Program.Execute("BattleManager.UI.LevelCanvas.ShowConfigCanvas true");
+					Assert.Equal(0f, Time.timeScale);
+					Host.Program.Execute("ConfigWindow.Close");
+					Assert.Equal(2f, Time.timeScale);
 					Host.Program.Execute("AutoPlayButton.onClick");
 					Assert.True(RunUntil(() => Sent("claimLevelReward") != null, 400), "the battle did not end");
 					GS.SentRequest won = Sent("claimLevelReward");
@@ -64,8 +70,8 @@ namespace Game.Tests
 					string screen = Host.Program.Screen();
 					Assert.Contains("nodeVictory/resultText: Victory!", screen);
 					Assert.Contains("12,577", screen);
-					Host.Program.Execute("Core.UI.Windows.victory.VictoryWindow.onClick map");
-					Assert.Null(MapManager._missionKey);
+					Host.Program.Execute("Core.UI.Windows.victory.VictoryWindow.onClick forward");
+					Assert.Equal("history-0-1", MapManager._missionKey);
 
 					GS.SentRequests.Clear();
 					run.Reply("claimLevelReward", "{\"result\": {\"data\": {\"rewards\": [], \"syncDB\": {\"gold\": 12577, \"gems\": 340, \"energy\": 20}}}}");
