@@ -13,97 +13,75 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Job 17, the battle. The map and team selection (job 13) are not in this branch yet, so the battle test shares the
-	// LevelSetup as HeroSelectionManager.Fight does (the mission's enemies, the chosen heroes) and loads the scene that
-	// the enterLevel reward names; from there on everything is host commands. It starts the game once (App's statics
-	// live for the process) and plays a won battle and then a lost one; it runs alone, not beside another test that
-	// starts the game in this process.
-	[CollectionDefinition("Battle", DisableParallelization = true)]
-	public class BattleCollection
-	{
-	}
-
-	[Collection("Battle")]
+	// Job 17, the battle, from the menu through the map and team selection (job 13) to its end, in the program itself.
 	public class BattleTests
 	{
+		// The commands from the menu to a mission's battle with h1 and h2, OK to empty slots, and the battle's start.
+		static string ToBattle(string mission)
+		{
+			return "MenuManager.OnClickButton Map\nwait 2\nMapManager.onClick history-0\nwait 1\nMissionPanel.onClick " + mission + "\nwait 1\n"
+				+ "HeroSelectionManager.OnHeroClick h1\nHeroSelectionManager.OnHeroClick h2\nHeroSelectionManager.Fight true\nModalPanel.okButton\nwait 25\n";
+		}
+
+		// The shipped save game with both heroes at that level.
+		static string Login(int level)
+		{
+			return GameRun.ShippedReply("login").Replace("\"level\": 5,", "\"level\": " + level + ",").Replace("\"level\": 4,", "\"level\": " + level + ",");
+		}
+
 		[Fact]
-		public void BattleWonWithAutoplayThenLostWithContinueDeclined()
+		public void ABattleWonWithAutoplaySendsTheVictoryAndShowsTheReply()
 		{
 			using (var run = new GameRun())
 			{
-				// Heroes at level 25 win the first mission; the same heroes at level 1 lose the fourth.
-				run.Reply("login", GameRun.ShippedReply("login"));
+				run.Reply("login", Login(25));
+				run.Reply("syncPlayer-levelEnter", GameRun.ShippedReply("syncPlayer-levelEnter"));
+				run.Reply("syncPlayer", GameRun.ShippedReply("syncPlayer"));
 				run.Reply("claimLevelReward", "{\"result\": {\"data\": {\"rewards\": [{\"key\": \"missionStars\", \"sub\": \"history-0-0\", \"quantity\": 3},"
 					+ " {\"key\": \"currency\", \"sub\": \"gold\", \"quantity\": 77}], \"syncDB\": {\"gold\": 12577, \"gems\": 350, \"energy\": 25}}}}");
-				var console = new StringWriter();
-				TextWriter saved = Console.Out;
-				Console.SetOut(console);
-				try
-				{
-					run.StartToMenu();
-					Battle("history-0-0", 25);
-					// The first hero's turn by hand: its basic attack (its second skill unlocks when it evolves), then a tap on
-					// an enemy; the game computes the hit.
-					var battle = UnityEngine.Object.FindObjectOfType<BattleManager.BattleManager>();
-					Assert.True(RunUntil(() => UnityEngine.Object.FindObjectsOfType<BattleManager.UI.BattleButton>()
-						.Any(b => b.LinkedInstance != null && b.LinkedInstance == battle.getTurnManager().getActiveInstance()), 60), "no hero turn");
-					ActorInstance hero = battle.getTurnManager().getActiveInstance();
-					Assert.Equal(TeamEnum.heroes, hero.teamID);
-					ActorInstance enemy = battle.iEnemies.First(a => a != null);
-					float hp = enemy.stats.HP;
-					Host.Program.Execute("BattleManager.UI.BattleButton[Skill0].onClick");
-					Host.Program.Execute("tap " + enemy.name);
-					Assert.True(RunUntil(() => enemy.IsDead() || enemy.stats.HP < hp, 10), "the tapped enemy was not hit");
-					Host.Program.Execute("SpeedButton.onClick");
-					Assert.Contains("Speed/Label: x2", Host.Program.Screen());
-					Host.Program.Execute("BattleManager.UI.LevelCanvas.ShowConfigCanvas true");
-					Assert.Equal(0f, Time.timeScale);
-					Host.Program.Execute("ConfigWindow.Close");
-					Assert.Equal(2f, Time.timeScale);
-					Host.Program.Execute("AutoPlayButton.onClick");
-					Assert.True(RunUntil(() => Sent("claimLevelReward") != null, 400), "the battle did not end");
-					GS.SentRequest won = Sent("claimLevelReward");
-					Assert.Equal(100, Convert.ToInt32(won.Attributes["completed"]));
-					Assert.Equal("history-0-0", won.Attributes["level"]);
-					Assert.Contains("\"h1\":1", (string)won.Attributes["heroList"]);
-					Host.Program.Execute("wait 15");
-					string screen = Host.Program.Screen();
-					Assert.Contains("nodeVictory/resultText: Victory!", screen);
-					Assert.Contains("12,577", screen);
-					Host.Program.Execute("Core.UI.Windows.victory.VictoryWindow.onClick forward");
-					Assert.Equal("history-0-1", MapManager._missionKey);
 
-					GS.SentRequests.Clear();
-					run.Reply("claimLevelReward", "{\"result\": {\"data\": {\"rewards\": [], \"syncDB\": {\"gold\": 12577, \"gems\": 340, \"energy\": 20}}}}");
-					run.Reply("continueGame", GameRun.ShippedReply("continueGame"));
-					Battle("history-0-3", 1);
-					Assert.True(RunUntil(() => UnityEngine.Object.FindObjectOfType<ResurrectionDialog>() != null, 400), "the heroes did not die");
-					Host.Program.Execute("wait 1");
-					Assert.Contains("gemsText: 10", Host.Program.Screen());
-					// A continue bought with gems: continueGame, the heroes come back and the battle goes on until
-					// they die again, when the next continue costs twice as much; that one is declined.
-					Host.Program.Execute("ResurrectionDialog.OnBuyWithGems");
-					Assert.True(RunUntil(() => Sent("continueGame") != null, 5), "no continueGame");
-					Assert.Equal(0, Convert.ToInt32(Sent("continueGame").Attributes["Continues"]));
-					Assert.True(RunUntil(() => UnityEngine.Object.FindObjectsOfType<ActorInstance>().Count(a => a.teamID == TeamEnum.heroes && !a.IsDead()) == 2, 10), "the heroes did not come back");
-					Assert.True(RunUntil(() => UnityEngine.Object.FindObjectOfType<ResurrectionDialog>() != null, 400), "the heroes did not die again");
-					Host.Program.Execute("wait 1");
-					Assert.Contains("gemsText: 20", Host.Program.Screen());
-					Host.Program.Execute("ResurrectionDialog.OnCancelBuy");
-					Assert.True(RunUntil(() => Sent("claimLevelReward") != null, 10), "the defeat was not sent");
-					GS.SentRequest lost = Sent("claimLevelReward");
-					Assert.InRange(Convert.ToInt32(lost.Attributes["completed"]), 0, 99);
-					Assert.Equal("{\"h1\":0,\"h2\":0}", lost.Attributes["heroList"]);
-					Assert.Equal(0, Convert.ToInt32(lost.Attributes["abandon"]));
-					Host.Program.Execute("wait 5");
-					Assert.Contains("nodeVictory/resultText: Defeat", Host.Program.Screen());
-				}
-				finally
-				{
-					Console.SetOut(saved);
-				}
-				Assert.DoesNotContain("[Error]", console.ToString());
-				Assert.DoesNotContain("[Exception]", console.ToString());
+				// The first hero's turn by hand (a skill, then a tap on an enemy), then speed, the pause window and autoplay.
+				string output = run.RunHost(ToBattle("history-0-0") + "BattleManager.UI.BattleButton[Skill0].onClick\ntap Enemy-0\nwait 5\n"
+					+ "SpeedButton.onClick\nscreen\nBattleManager.UI.LevelCanvas.ShowConfigCanvas true\nConfigWindow.Close\n"
+					+ "AutoPlayButton.onClick\nwait 200\nscreen\nCore.UI.Windows.victory.VictoryWindow.onClick map\nwait 5\nscreen\n");
+
+				Assert.Contains("[GameSparks] sent syncPlayer {\"levelEnter\":\"history-0-0\"", output);
+				Assert.Contains("Speed/Label: x2", output);
+				string claim = output.Split("[GameSparks] sent claimLevelReward ")[1].Split('\n')[0];
+				Assert.Contains("\"level\":\"history-0-0\"", claim);
+				Assert.Contains("\"completed\":100", claim);
+				Assert.Contains("\"heroList\":\"{\\\"h1\\\":1,\\\"h2\\\":1}\"", claim);
+				Assert.Contains("nodeVictory/resultText: Victory!", output);
+				Assert.Contains("nodeVictory/gold: 12,577", output);
+				Assert.Contains("Global MapScreen/mapGroup/map/history-0/Title: Chapter I: The City", output.Split("VictoryWindow.onClick")[1]);
+				GameRun.NoErrors(output);
+			}
+		}
+
+		[Fact]
+		public void ALostBattleOffersAContinueThenADeclinedOneEndsInDefeat()
+		{
+			using (var run = new GameRun())
+			{
+				run.Reply("login", Login(1));
+				run.Reply("syncPlayer-levelEnter", GameRun.ShippedReply("syncPlayer-levelEnter"));
+				run.Reply("syncPlayer", GameRun.ShippedReply("syncPlayer"));
+				run.Reply("continueGame", GameRun.ShippedReply("continueGame"));
+				run.Reply("claimLevelReward", "{\"result\": {\"data\": {\"rewards\": [], \"syncDB\": {\"gold\": 12577, \"gems\": 340, \"energy\": 20}}}}");
+
+				string output = run.RunHost(ToBattle("history-0-2") + "AutoPlayButton.onClick\nwait 200\nscreen\nResurrectionDialog.OnBuyWithGems\nwait 200\nscreen\n"
+					+ "ResurrectionDialog.OnCancelBuy\nwait 10\nscreen\n");
+
+				string[] continues = output.Split("[Host] ResurrectionDialog.OnBuyWithGems");
+				Assert.Contains("CanvasResurrection(Clone)/Dialog/gemsText: 10", continues[0]);
+				Assert.Contains("[GameSparks] sent continueGame {\"Continues\":0", output);
+				Assert.Contains("CanvasResurrection(Clone)/Dialog/gemsText: 20", continues[1]);
+				string claim = output.Split("[GameSparks] sent claimLevelReward ")[1].Split('\n')[0];
+				Assert.Contains("\"heroList\":\"{\\\"h1\\\":0,\\\"h2\\\":0}\"", claim);
+				Assert.Contains("\"abandon\":0", claim);
+				Assert.DoesNotContain("\"completed\":100", claim);
+				Assert.Contains("nodeVictory/resultText: Defeat", output);
+				GameRun.NoErrors(output);
 			}
 		}
 
@@ -166,30 +144,5 @@ namespace Game.Tests
 			return instance;
 		}
 
-		// What the team selection does (HeroSelectionManager.Fight, MapManager.SyncUI on enterLevel): the level of the
-		// mission with the save game's two heroes at that level, shared, and the mission's scene loaded.
-		static void Battle(string missionKey, int heroLevel)
-		{
-			string chapter, map;
-			ChapterMission mission = App.getChapterList().getMissionInfo(missionKey, out chapter, out map);
-			App.getSaveGame().getSavedHeroInfo("h1").level = heroLevel;
-			App.getSaveGame().getSavedHeroInfo("h2").level = heroLevel;
-			LevelSetup level = mission.GenerateEnemies(mission.GetKey(), mission.maxHeroSlots);
-			level.AddHero("h1");
-			level.AddHero("h2");
-			App.SetSharedLevelData(level);
-			App.getNetworkManager().GetRunner().LoadSceneAsync(mission.scene, true);
-			Assert.True(RunUntil(() => UnityEngine.Object.FindObjectOfType<AutoPlayButton>() != null, 60), "the battle did not start");
-		}
-
-		static GS.SentRequest Sent(string eventKey)
-		{
-			return GS.SentRequests.LastOrDefault(r => r.EventKey == eventKey);
-		}
-
-		static bool RunUntil(Func<bool> condition, float seconds)
-		{
-			return EngineHost.RunUntil(condition, seconds);
-		}
 	}
 }

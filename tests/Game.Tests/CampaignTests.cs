@@ -54,7 +54,7 @@ namespace Game.Tests
 				Assert.Contains("Global MapScreen/HeroSelectionManager/mission: Street fight", output);
 				Assert.Contains("HeroSelectionManager/heroContent/h2/level: 4", output);
 				// The scene of the reply is loaded, and the level shared with it holds the team and the enemies.
-				Assert.Contains("S2_City", output);
+				Assert.Contains("<b>BattleManager</b> | Using BattleGroup", output);
 				string level = output.Split('\n').Single(l => l.StartsWith("[Host] Core.App.GetSharedLevelData"));
 				Assert.Contains("\"heroes\":[{\"UID\":\"h1\",\"key\":\"thor.blue\"},{\"UID\":\"h2\",\"key\":\"bowman.dark\"}]", level);
 				Assert.Contains("{\"key\":\"thor.blue\",\"level\":2,\"tier\":1,\"boss\":true", level);

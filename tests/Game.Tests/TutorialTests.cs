@@ -78,7 +78,7 @@ namespace Game.Tests
 				Assert.Contains("[GameSparks] sent claimHero {\"source\":\"XBasic\",\"currency\":\"XBasic\",\"tutorial\":1,\"free\":0", output);
 				// The heroes are taken in the order the tutorial shows them; one syncPlayer, after the second.
 				Assert.Single(Regex.Matches(output, "sent syncPlayer \\{\"levelEnter\":\"history-0-0\""));
-				Assert.Contains("Scene 'S1_City'", output);
+				Assert.Contains("<b>BattleManager</b> | Using BattleGroup", output);
 				Assert.EndsWith("[Host] TutorialManager.TutorialStepInProgress = True", output.Trim());
 				GameRun.NoErrors(output);
 			}
