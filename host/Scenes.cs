@@ -108,6 +108,7 @@ namespace Host
 			{ "Cosmus", Battle(3, "BattleManager.CosmusLevel") },
 			{ "Calamaron", Battle(3, "BattleManager.CalamaronLevel") },
 			{ "Tower", Battle(1, "TowerLevel") },
+			{ "TutorialAlpha", Battle(6) },
 			// Debug scenes (README "Debug scenes"), started with `dotnet run --project host -- <scene>`.
 			{ "testArena", new[] { "testArena" } },
 			{ "testChat", new[] { "testChat", "testChat/chatIcon: ChatIcon" } },

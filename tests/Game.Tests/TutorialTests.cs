@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -41,7 +42,8 @@ namespace Game.Tests
 					+ "MenuManager.OnClickButton Creation\nwait 3\nUnityEngine.GameObject.Find FirstCreation\n"
 					+ "ButtonEx[freeCubeBtn].OnPointerClick null\nwait 3\nCreationManager.changeHero\nwait 2\n"
 					+ "UnityEngine.GameObject.Find FirstCreationConfirm\nTutorialManager.TutorialStepInProgress FirstBattle\n"
-					+ "TutorialManager.onClick\nwait 3\nTutorialManager.TutorialStepInProgress FreeCards\n");
+					+ "TutorialManager.onClick\nwait 3\nTutorialManager.TutorialStepInProgress FreeCards\n"
+					+ "TutorialManager.onClick\nwait 5\nTutorialManager.TutorialStepInProgress MenuSecondCreation\nscreen\n");
 
 				Assert.Contains("[Host] TutorialManager.TutorialStepInProgress = True", output.Split("MenuManager.OnClickButton\n")[0]);
 				Assert.Contains(Shown("Welcome"), output);
@@ -52,8 +54,10 @@ namespace Game.Tests
 				Assert.Contains(Shown("FirstCreation"), output);
 				Assert.Contains("[GameSparks] sent claimHero {\"source\":\"XBasic\",\"currency\":\"XBasic\",\"tutorial\":1,\"free\":1", output);
 				Assert.Contains(Shown("FirstCreationConfirm"), output);
-				Assert.Contains("Scene 'TutorialAlpha'", output);
-				Assert.EndsWith("[Host] TutorialManager.TutorialStepInProgress = True", output.Trim());
+				// The tutorial battle starts in its scene; the next press leads back to the menu for the second creation.
+				Assert.Contains("<b>BattleManager</b> | Using BattleGroup", output);
+				Assert.Contains("[Host] TutorialManager.TutorialStepInProgress = True", output.Split("[Host] TutorialManager.onClick").Last());
+				Assert.Contains("MenuManager/playerName", output.Split("[Host] TutorialManager.onClick").Last());
 				GameRun.NoErrors(output);
 			}
 		}
