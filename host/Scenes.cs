@@ -118,7 +118,21 @@ namespace Host
 			{ "testNotification", new[] { "testNotification" } },
 			{ "testTime", new[] { "testTime" } },
 			{ "testWiseUp", new[] { "testWiseUp", "testWiseUp.heroKey = thor.blue", "Main Camera#MainCamera: UnityEngine.Camera" } },
-			{ "testVictory", new[] { "testVictory" } },
+			{ "testVictory", new[] { "testVictory",
+				"testVictory/victoryCanvas: Core.UI.Windows.victory.VictoryWindow",
+				"testVictory/victoryCanvas/heroInstances: UnityEngine.Animator",
+				"testVictory/victoryCanvasOnline: Core.UI.Windows.victory.VictoryWindow",
+				"testVictory/victoryCanvas/Core.UI.Windows.victory.VictoryWindow.onlineTemplateWIN = null",
+				"testVictory/victoryCanvas/Core.UI.Windows.victory.VictoryWindow.onlineTemplateLOSE = null",
+				"testVictory/victoryCanvas/Core.UI.Windows.victory.VictoryWindow.onlineTemplateWIN_NPC = null",
+				"testVictory/victoryCanvas/Core.UI.Windows.victory.VictoryWindow.onlineTemplateLOSE_NPC = null",
+				"testVictory/victoryCanvasOnline/heroInstances: UnityEngine.Animator",
+				"testVictory/victoryCanvasOnline/onlineInstances: UnityEngine.Animator",
+				"testVictory/victoryCanvasOnline/onlineTemplateWIN: OnlineWinTemplate",
+				"testVictory/victoryCanvasOnline/onlineTemplateWIN/NameText: UnityEngine.UI.Text UnityEngine.UI.Extensions.GradientText",
+				"testVictory/victoryCanvasOnline/onlineTemplateLOSE: OnlineWinTemplate",
+				"testVictory/victoryCanvasOnline/onlineTemplateLOSE/NameText: UnityEngine.UI.Text UnityEngine.UI.Extensions.GradientText",
+			} },
 		};
 
 		// A battle scene (BattleManager.Start, ActorInstance.Setup): the root "Battles" with the battle manager and the
