@@ -157,6 +157,10 @@ namespace Host
 			if (levelClass != "BattleManager.OnlineLevel")
 				foreach (string t in new[] { "WIN", "LOSE", "WIN_NPC", "LOSE_NPC" })
 					lines.Add("Core.UI.Windows.victory.VictoryWindow.onlineTemplate" + t + " = null");
+			else
+				foreach (string t in new[] { "WIN", "LOSE", "WIN_NPC", "LOSE_NPC" })
+					lines.AddRange(new[] { "LevelCanvas/nodeVictory/onlineTemplate" + t + ": OnlineWinTemplate",
+						"LevelCanvas/nodeVictory/onlineTemplate" + t + "/NameText: UnityEngine.UI.Text UnityEngine.UI.Extensions.GradientText" });
 			lines.AddRange(new[] {
 				"Battles/nodeEnemiesInstances:",
 				"Battles/Cache: Core.CacheManager",
@@ -180,6 +184,7 @@ namespace Host
 				"LevelCanvas/energyCounter: UI.HUDCoinCounter",
 				"LevelCanvas/nodeVictory: Core.UI.Windows.victory.VictoryWindow",
 				"LevelCanvas/nodeVictory/heroInstances: UnityEngine.Animator",
+				"LevelCanvas/nodeVictory/onlineInstances: UnityEngine.Animator",
 				"LevelCanvas/nodeVictory/buttons/Home:",
 				"LevelCanvas/nodeVictory/buttons/Map:",
 				"LevelCanvas/nodeVictory/buttons/Replay:",

@@ -1,3 +1,4 @@
+using System.Linq;
 using Xunit;
 
 namespace Game.Tests
@@ -160,6 +161,31 @@ namespace Game.Tests
 		}
 
 		// A run whose save game has the arena unlocked (chapter 1 in the campaign history), on the shipped arena replies.
+		// A duel: team selection enters the online level (syncPlayer{levelEnter: online}, the reply's match), the battle
+		// in the Online scene sends its end with the match, and its end action brings the arena back.
+		[Fact]
+		public void ADuelIsFoughtInTheOnlineSceneAndItsEndReturnsToTheArena()
+		{
+			using (var run = Arena())
+			{
+				run.Reply("syncPlayer", GameRun.ShippedReply("syncPlayer"));
+				run.Reply("syncPlayer-online", GameRun.ShippedReply("syncPlayer-online"));
+				run.Reply("claimLevelReward", "{\"result\": {\"data\": {\"rewards\": [], \"syncDB\": {\"gold\": 12800, \"gems\": 350, \"energy\": 25}}}}");
+
+				string output = run.RunHost(Open + "ArenaManager.OpenEnemies\nwait 2\nMatchupManagerV2.OnClickBattle\nwait 2\n"
+					+ "HeroSelectionManager.OnHeroClick h1\nHeroSelectionManager.Fight true\nModalPanel.okButton\nwait 30\n"
+					+ "BattleManager.BattleManager.OnAction endOnlineMatch\nwait 10\n" + Screen);
+
+				Assert.Contains("[GameSparks] sent syncPlayer {\"levelEnter\":\"online\",\"rivalID\":\"rival-0001\"", output);
+				Assert.Contains("<color=purple>Online Arena -> Init</color>", output);
+				string claim = output.Split("[GameSparks] sent claimLevelReward ")[1].Split('\n')[0];
+				Assert.Contains("\"arenaMatchID\":\"match-0001\"", claim);
+				Assert.Contains("\"level\":\"online\"", claim);
+				Assert.Contains("seasonPanel/RankScore: 12", Screens(output).Last());
+				GameRun.NoErrors(output);
+			}
+		}
+
 		static GameRun Arena(string levelInfo = null)
 		{
 			var run = new GameRun();
