@@ -191,6 +191,8 @@ namespace Host
 				"LevelCanvas/nodeVictory/buttons/Forward:",
 				"LevelCanvas/nodeConfig: ConfigWindow",
 				"LevelCanvas/story: StoryScript",
+				"LevelCanvas/story/LeftPanel/leftTxt: UnityEngine.UI.Text",
+				"LevelCanvas/story/RightPanel/rightTxt: UnityEngine.UI.Text",
 			});
 			return lines.ToArray();
 		}

@@ -41,11 +41,14 @@ namespace Game.Tests
 					+ " {\"key\": \"currency\", \"sub\": \"gold\", \"quantity\": 77}], \"syncDB\": {\"gold\": 12577, \"gems\": 350, \"energy\": 25}}}}");
 
 				// The first hero's turn by hand (a skill, then a tap on an enemy), then speed, the pause window and autoplay.
-				string output = run.RunHost(ToBattle("history-0-0") + "BattleManager.UI.BattleButton[Skill0].onClick\ntap Enemy-0\nwait 5\n"
+				// The mission's story shows first (the shipped story.pak has one for history-0-0) and is skipped.
+				string output = run.RunHost(ToBattle("history-0-0") + "screen\nStoryScript.skipStory\nwait 5\n"
+					+ "BattleManager.UI.BattleButton[Skill0].onClick\ntap Enemy-0\nwait 5\n"
 					+ "SpeedButton.onClick\nscreen\nBattleManager.UI.LevelCanvas.ShowConfigCanvas true\nConfigWindow.Close\n"
 					+ "AutoPlayButton.onClick\nwait 200\nscreen\nCore.UI.Windows.victory.VictoryWindow.onClick map\nwait 5\nscreen\n");
 
 				Assert.Contains("[GameSparks] sent syncPlayer {\"levelEnter\":\"history-0-0\"", output);
+				Assert.Contains("LevelCanvas/story/LeftPanel/leftTxt: The city is under attack. Follow me!", output.Split("StoryScript.skipStory")[0]);
 				Assert.Contains("Speed/Label: x2", output);
 				string claim = output.Split("[GameSparks] sent claimLevelReward ")[1].Split('\n')[0];
 				Assert.Contains("\"level\":\"history-0-0\"", claim);
