@@ -28,7 +28,7 @@ namespace Host
 				Console.WriteLine("[Host] " + (args.Length > 0 ? args[0] : "the menu") + " did not start");
 				return 1;
 			}
-			Console.WriteLine("[Host] " + (args.Length > 0 ? args[0] : "menu") + " started; commands: <Component>[<row text>].<method> [args], press <caption>, wait <seconds>, pause <seconds>, screen");
+			Console.WriteLine("[Host] " + (args.Length > 0 ? args[0] : "menu") + " started; commands: <Component>[<row text>].<method> [args], press <caption>, tap <object>, wait <seconds>, pause <seconds>, screen");
 			string line;
 			while ((line = Console.ReadLine()) != null)
 			{
@@ -102,7 +102,7 @@ namespace Host
 		{
 			int dot = target.LastIndexOf('.');
 			if (dot < 0) throw new ArgumentException("unknown command: " + target);
-			Type type = Scenes.FindType(target.Substring(0, dot)) ?? typeof(Button).Assembly.GetType(target.Substring(0, dot));
+			Type type = Scenes.FindType(target.Substring(0, dot));
 			if (type == null) throw new ArgumentException("no component type " + target.Substring(0, dot));
 			MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
 				.FirstOrDefault(m => m.Name == target.Substring(dot + 1) && m.GetParameters().Length >= args.Length
@@ -127,8 +127,13 @@ namespace Host
 			Component[] rows = UnityEngine.Object.FindObjectsOfType(type).Cast<Component>().ToArray();
 			int n;
 			if (row.StartsWith("#") && int.TryParse(row.Substring(1), out n)) return rows.ElementAtOrDefault(n - 1);
-			return rows.FirstOrDefault(c => c.name == row || c.GetComponentsInChildren<Text>().Any(t => t.enabled && t.text == row))
-				?? rows.FirstOrDefault(c => c.GetComponentsInChildren<Text>().Any(t => t.enabled && t.text != null && t.text.Contains(row)));
+			return rows.FirstOrDefault(c => c.name == row || Shows(c, row, true)) ?? rows.FirstOrDefault(c => Shows(c, row, false));
+		}
+
+		// Whether a text of the component's object or its children is that text (whole) or holds it.
+		static bool Shows(Component c, string text, bool whole)
+		{
+			return c.GetComponentsInChildren<Text>().Any(t => t.enabled && t.text != null && (whole ? t.text == text : t.text.Contains(text)));
 		}
 
 		// A public field or property of the component that holds a button (pressed as a tap does) or a UnityEvent
@@ -148,7 +153,7 @@ namespace Host
 		static object DataOf(Type type, string row)
 		{
 			return UnityEngine.Object.FindObjectsOfType(typeof(MonoBehaviour)).Cast<Component>()
-				.Where(c => c.name == row || c.GetComponentsInChildren<Text>().Any(t => t.enabled && t.text != null && t.text.Contains(row)))
+				.Where(c => c.name == row || Shows(c, row, false))
 				.SelectMany(c => c.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance).Where(f => f.FieldType == type).Select(f => f.GetValue(c)))
 				.FirstOrDefault(v => v != null);
 		}
