@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 
 namespace Host
@@ -108,7 +109,7 @@ namespace Host
 			{ "Cosmus", Battle(3, "BattleManager.CosmusLevel") },
 			{ "Calamaron", Battle(3, "BattleManager.CalamaronLevel") },
 			{ "Tower", Battle(1, "TowerLevel") },
-			{ "TutorialAlpha", Battle(6) },
+			{ "TutorialAlpha", Battle(6, "BattleManager.CalamaronLevel").Concat(SceneHeroes("thor.blue", "bowman.dark", "hotgirl.green", "thor.red")).ToArray() },
 			// Debug scenes (README "Debug scenes"), started with `dotnet run --project host -- <scene>`.
 			{ "testArena", new[] { "testArena" } },
 			{ "testChat", new[] { "testChat", "testChat/chatIcon: ChatIcon" } },
@@ -195,6 +196,21 @@ namespace Host
 				"LevelCanvas/story/RightPanel/rightTxt: UnityEngine.UI.Text",
 			});
 			return lines.ToArray();
+		}
+
+		// The heroes that a battle scene holds for a level without heroes (BattleManager.CreateHeroInstance's debug branch,
+		// which the level class's GetHeroDebugMode turns on): hero instance n holds the n-th hero's model (its prefab's
+		// lines under it) and the substance of its key "<hero>.<substance>".
+		static IEnumerable<string> SceneHeroes(params string[] keys)
+		{
+			for (int i = 0; i < keys.Length; i++)
+			{
+				string[] key = keys[i].Split('.');
+				string instance = "Battles/nodeHeroesInstances/hero-" + i, actor = instance + "/" + key[0];
+				yield return instance + "/BattleManager.ActorInstance.stats = {\"sustance\":\"" + key[1] + "\"}";
+				foreach (string line in File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, "Resources", "heroes", key[0], key[0] + ".prefab")))
+					yield return line.Contains(" =") || line.Contains(":") ? actor + "/" + line : actor + ": " + line;
+			}
 		}
 
 		public static string[] Table(string scene)
