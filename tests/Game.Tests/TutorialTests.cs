@@ -22,6 +22,7 @@ namespace Game.Tests
 			run.Reply("claimHero", GameRun.ShippedReply("claimHero"));
 			run.Reply("syncPlayer", GameRun.ShippedReply("syncPlayer"));
 			run.Reply("syncPlayer-levelEnter", GameRun.ShippedReply("syncPlayer-levelEnter"));
+			run.Reply("claimLevelReward-undefined", GameRun.ShippedReply("claimLevelReward-undefined"));
 			return run;
 		}
 
@@ -42,7 +43,9 @@ namespace Game.Tests
 					+ "MenuManager.OnClickButton Creation\nwait 3\nUnityEngine.GameObject.Find FirstCreation\n"
 					+ "ButtonEx[freeCubeBtn].OnPointerClick null\nwait 3\nCreationManager.changeHero\nwait 2\n"
 					+ "UnityEngine.GameObject.Find FirstCreationConfirm\nTutorialManager.TutorialStepInProgress FirstBattle\n"
-					+ "TutorialManager.onClick\nwait 3\nTutorialManager.TutorialStepInProgress FreeCards\n"
+					+ "TutorialManager.onClick\nwait 20\nTutorialManager.TutorialStepInProgress FreeCards\n"
+					+ "BattleManager.ActorInstance[hero-1].IsTurnActive\nBattleManager.UI.BattleButton[Skill0].onClick\ntap Enemy-0\nwait 1\nscreen\n"
+					+ "AutoPlayButton.onClick\nwait 200\nscreen\nTooltipReward.Close\nwait 2\nUnityEngine.GameObject.Find FreeCards\n"
 					+ "TutorialManager.onClick\nwait 5\nTutorialManager.TutorialStepInProgress MenuSecondCreation\nscreen\n");
 
 				Assert.Contains("[Host] TutorialManager.TutorialStepInProgress = True", output.Split("MenuManager.OnClickButton\n")[0]);
@@ -54,8 +57,14 @@ namespace Game.Tests
 				Assert.Contains(Shown("FirstCreation"), output);
 				Assert.Contains("[GameSparks] sent claimHero {\"source\":\"XBasic\",\"currency\":\"XBasic\",\"tutorial\":1,\"free\":1", output);
 				Assert.Contains(Shown("FirstCreationConfirm"), output);
-				// The tutorial battle starts in its scene; the next press leads back to the menu for the second creation.
+				// The tutorial battle: the scene's heroes fight the waves (the fastest, bowman, takes the first turn and hits),
+				// its won claim gives the cube, FreeCards shows, and its press leads back to the menu for the second creation.
 				Assert.Contains("<b>BattleManager</b> | Using BattleGroup", output);
+				Assert.Contains("[Host] BattleManager.ActorInstance.IsTurnActive = True", output);
+				Assert.Matches("runtimeHUD/HUDText\\(Clone\\)/textNode: \\d+", output.Split("tapped Enemy-0")[1].Split("AutoPlayButton")[0]);
+				Assert.Contains("\"level\":\"undefined\",\"tutorial\":1", output.Split("[GameSparks] sent claimLevelReward ")[1].Split('\n')[0]);
+				Assert.Contains("nodeVictory/resultText: Victory!", output);
+				Assert.Contains(Shown("FreeCards"), output);
 				Assert.Contains("[Host] TutorialManager.TutorialStepInProgress = True", output.Split("[Host] TutorialManager.onClick").Last());
 				Assert.Contains("MenuManager/playerName", output.Split("[Host] TutorialManager.onClick").Last());
 				GameRun.NoErrors(output);
