@@ -107,7 +107,11 @@ namespace Host
 			{ "Atlantis", Battle(6, "BattleManager.AtlantisLevel") },
 			{ "Cosmus", Battle(3, "BattleManager.CosmusLevel") },
 			{ "Calamaron", Battle(3, "BattleManager.CalamaronLevel") },
-			{ "Tower", Battle(1, "TowerLevel") },
+			// The tower's scenes (NetworkManager.LoadSceneAsync lower-cases them) and its rooftop.
+			{ "tower_1", Battle(1, "TowerLevel") },
+			{ "tower_2", Battle(1, "TowerLevel") },
+			{ "tower_3", Battle(1, "TowerLevel") },
+			{ "azotea", Battle(1, "TowerLevel") },
 			{ "TutorialAlpha", Battle(6) },
 			// Debug scenes (README "Debug scenes"), started with `dotnet run --project host -- <scene>`.
 			{ "testArena", new[] { "testArena" } },

@@ -181,10 +181,13 @@ namespace Game.Tests
 			{
 				run.Reply("TowerManager-get", GameRun.ShippedReply("TowerManager-get"));
 				run.Reply("TowerManager-complete", GameRun.ShippedReply("TowerManager-complete").Replace("\"quantity\": 30", "\"quantity\": 45"));
+				run.Reply("syncPlayer-tower-0", GameRun.ShippedReply("syncPlayer-tower-0"));
 
 				string output = run.RunHost("MenuManager.OnClickButton Map\nwait 2\nMapManager.onClick mysteriousIsland\nwait 3\nscreen\n"
 					+ "TowerManager.Fight\nwait 1\nscreen\nHeroSelectionManager.Close\nwait 1\n"
-					+ "TowerManager.CompleteRun\nUnityEngine.UI.Button[okButton].OnPointerClick null\nwait 4\nscreen\nMapManager.CloseTower\nwait 1\nscreen\n");
+					+ "TowerManager.CompleteRun\nUnityEngine.UI.Button[okButton].OnPointerClick null\nwait 4\nscreen\nMapManager.CloseTower\nwait 1\nscreen\n"
+					+ "MapManager.onClick mysteriousIsland\nwait 3\nTowerManager.Fight\nwait 1\nHeroSelectionManager.OnHeroClick h1\nHeroSelectionManager.OnHeroClick h2\n"
+					+ "HeroSelectionManager.Fight true\nwait 5\nUnityEngine.SceneManagement.SceneManager.GetActiveScene\nTowerLevel.get_name\n");
 
 				Assert.Contains("towerManager/floorsContent/floor2/floorTitle: Floor 3", output);
 				Assert.Contains("towerManager/floorsContent/floor1/enemiesContent/enemyTemplate(Clone)/level: 12", output);
@@ -193,7 +196,11 @@ namespace Game.Tests
 				Assert.Contains("towerManager/towerCompleteContent/TowerReward(Clone)/amount: x45", output);
 				string closed = output.Substring(output.IndexOf("[Host] MapManager.CloseTower"));
 				Assert.Contains("Global MapScreen/mapGroup/map/history-0/Title", closed);
-				Assert.DoesNotContain("towerManager", closed);
+				Assert.DoesNotContain("towerManager", closed.Substring(0, closed.IndexOf("[Host] MapManager.onClick")));
+				// The floor's fight: the reply names the tower's scene, a TowerLevel battle.
+				Assert.Contains("[GameSparks] sent syncPlayer {\"levelEnter\":\"tower-0\"", output);
+				Assert.Contains("GetActiveScene = {\"name\":\"tower_1\"", output);
+				Assert.Contains("[Host] TowerLevel.get_name = Battles", output);
 				GameRun.NoErrors(output);
 			}
 		}
