@@ -87,7 +87,7 @@ public class NetworkTime
     public long SecondsTo(long ts, out TimeSpan timeLeft)
     {
         long seconds = ts - GetServerSyncInSeconds();
-        timeLeft = TimeSpan.FromSeconds(Math.Max(0, seconds));
+        timeLeft = TimeSpan.FromSeconds(seconds);
         return seconds;
     }
 

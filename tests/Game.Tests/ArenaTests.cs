@@ -21,7 +21,7 @@ namespace Game.Tests
 		{
 			using (var run = Arena())
 			{
-				string output = run.RunHost(Open + Screen
+				string output = run.RunHost(Open + Screen + "UnityEngine.GameObject.Find statusEndGO\n"
 					+ "ArenaManager.SetDefenders False\nArenaManager.OnHeroClick thor.blue\nwait 2\n" + Screen
 					+ "ArenaManager.SetDefenders True\nUnityEngine.UI.Button[okButton].OnPointerClick null\nwait 2\n" + Screen
 					+ "ArenaManager.OpenEnemies\nwait 2\n" + Screen + "MatchupManagerV2.clickRefresh\nwait 2\n" + Screen
@@ -30,6 +30,9 @@ namespace Game.Tests
 
 				Assert.Contains("seasonPanel/RankScore: 12", screens[0]);
 				Assert.Contains("seasonPanel/GamesRemaining: 35", screens[0]);
+				// The shipped season (seasonID 3, 10 days) has ended: the panel shows it closed.
+				Assert.DoesNotContain("seasonPanel/TimeOut: Ends in", screens[0]);
+				Assert.Contains("[Host] UnityEngine.GameObject.Find = statusEndGO", output);
 				Assert.Contains("arenaTicketPanel/currentTicketsText: 4", screens[0]);
 				Assert.DoesNotContain("uiHeroes", screens[0]);
 				Assert.Contains("uiHeroes/heroesContent/thor.blue/level: 5", screens[1]);
