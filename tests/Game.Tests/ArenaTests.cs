@@ -53,7 +53,8 @@ namespace Game.Tests
 			{
 				string output = run.RunHost(Open
 					+ "ArenaManager.OpenLog\nwait 2\n" + Screen + "LogManager.OnClickRevenge Night\nwait 1\n" + Screen + "HeroSelectionManager.Close\nArenaManager.Back\n"
-					+ "ArenaManager.OpenRanking\nwait 2\n" + Screen + "ArenaManager.Back\n"
+					+ "ArenaManager.OpenRanking\nwait 2\n" + Screen + "RankingManagerV2.SetTab 2\nwait 2\n" + Screen + "RankingManagerV2.SetTab 1\nwait 2\n" + Screen
+					+ "ArenaManager.Back\n"
 					+ "ArenaManager.OpenSafe\nwait 1\nCore.SafeManager.CollectGold\nwait 1\nUnityEngine.UI.Button[cancelButton].OnPointerClick null\nwait 2\n" + Screen
 					+ "ArenaManager.Back\nArenaManager.Back\nwait 3\n" + Screen + "wait 20\n" + Open + Screen);
 				string[] screens = Screens(output);
@@ -61,11 +62,16 @@ namespace Game.Tests
 				Assert.Contains("logContent/template(Clone)/opponentName: Night Raider", screens[0]);
 				Assert.Contains("heroSelectionManager/mission: Night Raider", screens[1]);
 				Assert.Contains("rankingContent/itemTemplate(Clone)/userName: Top Gun", screens[2]);
-				Assert.Contains("safeManager/currentGoldText: 0/6,000", screens[3]);
-				Assert.Contains("MenuManager/playerName", screens[4]);
-				Assert.DoesNotContain("ArenaScreen", screens[4]);
+				// Each tab shows its own reply's rows, also when shown again from the kept ranking.
+				Assert.Contains("top50/rankingContent/itemTemplate(Clone)/userName: Queen Bee", screens[3]);
+				Assert.DoesNotContain("Top Gun", screens[3]);
+				Assert.Contains("myRank/rankingContent/itemTemplate(Clone)/userName: Top Gun", screens[4]);
+				Assert.DoesNotContain("Queen Bee", screens[4]);
+				Assert.Contains("safeManager/currentGoldText: 0/6,000", screens[5]);
+				Assert.Contains("MenuManager/playerName", screens[6]);
+				Assert.DoesNotContain("ArenaScreen", screens[6]);
 				// Loading the arena again (as a duel's end does) shows the server's arena anew.
-				Assert.Contains("seasonPanel/RankScore: 12", screens[5]);
+				Assert.Contains("seasonPanel/RankScore: 12", screens[7]);
 				GameRun.NoErrors(output);
 			}
 		}
@@ -193,7 +199,7 @@ namespace Game.Tests
 		{
 			var run = new GameRun();
 			run.Reply("login", UnlockedLogin(levelInfo ?? "\"levelInfo\": {\"level\": 6"));
-			foreach (string key in new[] { "getArena", "getMatches", "getLog", "getRanking_MyRank", "getNPCRivals", "collectSafe", "upgradeSafe" })
+			foreach (string key in new[] { "getArena", "getMatches", "getLog", "getRanking_MyRank", "getRanking_Top50", "getNPCRivals", "collectSafe", "upgradeSafe" })
 				run.Reply("ArenaManager-" + key, GameRun.ShippedReply("ArenaManager-" + key));
 			return run;
 		}

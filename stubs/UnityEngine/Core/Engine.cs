@@ -767,14 +767,25 @@ namespace UnityEngine
 		static object ManifestValue(GameObject root, string value, Type type)
 		{
 			if (type == typeof(string)) return value;
-			// An item of the game's serializable class: its values as JSON (no spaces); the data stand-in fills the rest.
-			if (value.StartsWith("{")) return Newtonsoft.Json.JsonConvert.DeserializeObject(value, type);
+			// An item of the game's serializable class: its values as JSON (no spaces), an object field's value the child at
+			// that path; the data stand-in fills the rest.
+			if (value.StartsWith("{")) return Newtonsoft.Json.JsonConvert.DeserializeObject(value, type, new ChildPath(root));
 			if (type.IsEnum) return Enum.Parse(type, value, true);
 			if (type.IsPrimitive) return Convert.ChangeType(value, type, System.Globalization.CultureInfo.InvariantCulture);
 			if (type.IsValueType) return Activator.CreateInstance(type);
 			if (type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type)) return Resources.Load(value, type);
 			GameObject go = ChildAt(root, value.Split('/'), false) ?? Resources.Load<GameObject>(value);
 			return type == typeof(GameObject) ? go : (object)go.GetComponent(type);
+		}
+
+		// A JSON item's object or component field: the manifest value of its text (ManifestValue).
+		sealed class ChildPath : Newtonsoft.Json.JsonConverter
+		{
+			readonly GameObject root;
+			public ChildPath(GameObject root) { this.root = root; }
+			public override bool CanConvert(Type t) => t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t);
+			public override object ReadJson(Newtonsoft.Json.JsonReader reader, Type t, object existing, Newtonsoft.Json.JsonSerializer s) => ManifestValue(root, (string)reader.Value, t);
+			public override void WriteJson(Newtonsoft.Json.JsonWriter writer, object value, Newtonsoft.Json.JsonSerializer s) => throw new NotSupportedException();
 		}
 
 		// The object at that path of names under root (in a scene: the first name is a root object), made where missing.
