@@ -128,7 +128,9 @@ namespace Game.Tests
 		{
 			using (var run = Arena())
 			{
-				string output = run.RunHost(Open + "ArenaManager.SetDefenders False\nArenaManager.SetDefenders True\n" + Screen
+				// A tap on a defender's model (h1, thor.blue) takes it out again.
+				string output = run.RunHost(Open + "ArenaManager.SetDefenders False\nArenaManager.OnHeroClick thor.blue\nwait 2\ntap h1\nwait 1\n"
+					+ "ArenaManager.SetDefenders True\n" + Screen
 					+ "UnityEngine.UI.Button[okButton].OnPointerClick null\nArenaManager.OnHeroClick bowman.dark\nwait 1\nArenaManager.SetDefenders True\n" + Screen);
 				string[] screens = Screens(output);
 
