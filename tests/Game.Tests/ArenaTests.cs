@@ -21,7 +21,7 @@ namespace Game.Tests
 		{
 			using (var run = Arena())
 			{
-				string output = run.RunHost(Open + Screen
+				string output = run.RunHost(Open + Screen + "UnityEngine.GameObject.Find statusEndGO\n"
 					+ "ArenaManager.SetDefenders False\nArenaManager.OnHeroClick thor.blue\nwait 2\n" + Screen
 					+ "ArenaManager.SetDefenders True\nUnityEngine.UI.Button[okButton].OnPointerClick null\nwait 2\n" + Screen
 					+ "ArenaManager.OpenEnemies\nwait 2\n" + Screen + "MatchupManagerV2.clickRefresh\nwait 2\n" + Screen
@@ -30,6 +30,9 @@ namespace Game.Tests
 
 				Assert.Contains("seasonPanel/RankScore: 12", screens[0]);
 				Assert.Contains("seasonPanel/GamesRemaining: 35", screens[0]);
+				// The shipped season (seasonID 3, 10 days) has ended: the panel shows it closed.
+				Assert.DoesNotContain("seasonPanel/TimeOut: Ends in", screens[0]);
+				Assert.Contains("[Host] UnityEngine.GameObject.Find = statusEndGO", output);
 				Assert.Contains("arenaTicketPanel/currentTicketsText: 4", screens[0]);
 				Assert.DoesNotContain("uiHeroes", screens[0]);
 				Assert.Contains("uiHeroes/heroesContent/thor.blue/level: 5", screens[1]);
@@ -50,7 +53,8 @@ namespace Game.Tests
 			{
 				string output = run.RunHost(Open
 					+ "ArenaManager.OpenLog\nwait 2\n" + Screen + "LogManager.OnClickRevenge Night\nwait 1\n" + Screen + "HeroSelectionManager.Close\nArenaManager.Back\n"
-					+ "ArenaManager.OpenRanking\nwait 2\n" + Screen + "ArenaManager.Back\n"
+					+ "ArenaManager.OpenRanking\nwait 2\n" + Screen + "RankingManagerV2.SetTab 2\nwait 2\n" + Screen + "RankingManagerV2.SetTab 1\nwait 2\n" + Screen
+					+ "ArenaManager.Back\n"
 					+ "ArenaManager.OpenSafe\nwait 1\nCore.SafeManager.CollectGold\nwait 1\nUnityEngine.UI.Button[cancelButton].OnPointerClick null\nwait 2\n" + Screen
 					+ "ArenaManager.Back\nArenaManager.Back\nwait 3\n" + Screen + "wait 20\n" + Open + Screen);
 				string[] screens = Screens(output);
@@ -58,11 +62,16 @@ namespace Game.Tests
 				Assert.Contains("logContent/template(Clone)/opponentName: Night Raider", screens[0]);
 				Assert.Contains("heroSelectionManager/mission: Night Raider", screens[1]);
 				Assert.Contains("rankingContent/itemTemplate(Clone)/userName: Top Gun", screens[2]);
-				Assert.Contains("safeManager/currentGoldText: 0/6,000", screens[3]);
-				Assert.Contains("MenuManager/playerName", screens[4]);
-				Assert.DoesNotContain("ArenaScreen", screens[4]);
+				// Each tab shows its own reply's rows, also when shown again from the kept ranking.
+				Assert.Contains("top50/rankingContent/itemTemplate(Clone)/userName: Queen Bee", screens[3]);
+				Assert.DoesNotContain("Top Gun", screens[3]);
+				Assert.Contains("myRank/rankingContent/itemTemplate(Clone)/userName: Top Gun", screens[4]);
+				Assert.DoesNotContain("Queen Bee", screens[4]);
+				Assert.Contains("safeManager/currentGoldText: 0/6,000", screens[5]);
+				Assert.Contains("MenuManager/playerName", screens[6]);
+				Assert.DoesNotContain("ArenaScreen", screens[6]);
 				// Loading the arena again (as a duel's end does) shows the server's arena anew.
-				Assert.Contains("seasonPanel/RankScore: 12", screens[5]);
+				Assert.Contains("seasonPanel/RankScore: 12", screens[7]);
 				GameRun.NoErrors(output);
 			}
 		}
@@ -119,7 +128,9 @@ namespace Game.Tests
 		{
 			using (var run = Arena())
 			{
-				string output = run.RunHost(Open + "ArenaManager.SetDefenders False\nArenaManager.SetDefenders True\n" + Screen
+				// A tap on a defender's model (h1, thor.blue) takes it out again.
+				string output = run.RunHost(Open + "ArenaManager.SetDefenders False\nArenaManager.OnHeroClick thor.blue\nwait 2\ntap h1\nwait 1\n"
+					+ "ArenaManager.SetDefenders True\n" + Screen
 					+ "UnityEngine.UI.Button[okButton].OnPointerClick null\nArenaManager.OnHeroClick bowman.dark\nwait 1\nArenaManager.SetDefenders True\n" + Screen);
 				string[] screens = Screens(output);
 
@@ -190,7 +201,7 @@ namespace Game.Tests
 		{
 			var run = new GameRun();
 			run.Reply("login", UnlockedLogin(levelInfo ?? "\"levelInfo\": {\"level\": 6"));
-			foreach (string key in new[] { "getArena", "getMatches", "getLog", "getRanking_MyRank", "getNPCRivals", "collectSafe", "upgradeSafe" })
+			foreach (string key in new[] { "getArena", "getMatches", "getLog", "getRanking_MyRank", "getRanking_Top50", "getNPCRivals", "collectSafe", "upgradeSafe" })
 				run.Reply("ArenaManager-" + key, GameRun.ShippedReply("ArenaManager-" + key));
 			return run;
 		}
