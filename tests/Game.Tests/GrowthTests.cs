@@ -31,19 +31,30 @@ namespace Game.Tests
 		}
 
 
+		// The creation's clips play by themselves to the hero and OK; OK plays the next hero of the reply (a female one,
+		// on her own dummies), whose clips the skip jumps through at five times the speed, back to normal at OK.
 		[Fact]
-		public void ACubeCreatesTheRepliedHeroAndShowsIt()
+		public void ACubeCreatesTheRepliedHeroesAndShowsThem()
 		{
 			using (var run = new GameRun())
 			{
-				run.Reply("login", Login());
-				run.Reply("claimHero", Data("{\"heroes\": {\"h7\": {" + Thor3 + "}}}"));
+				run.Reply("login", Login("\"gems\": 350,", "\"gems\": 1000,"));
+				run.Reply("claimHero", Data("{\"heroes\": {\"h7\": {" + Thor3 + "}, \"h8\": {" + Thor3.Replace("thor.red", "hotgirl.green") + "}}}"));
 
 				string output = run.RunHost("MenuManager.OnClickButton Creation\nwait 2\nscreen\n"
-					+ "ButtonEx[superCubeButtonCreation].OnPointerClick null\nwait 3\nscreen\n"
-					+ "CreationManager.skipAnim\nwait 1\nCreationManager.ResetScene true\nwait 1\n");
+					+ "ButtonEx[superCubeButtonCreationMultiple].OnPointerClick null\nwait 3\nscreen\nUnityEngine.GameObject.Find okButton\n"
+					+ "wait 5\nUnityEngine.GameObject.Find okButton\nCreationManager.ResetScene true\nwait 2\nscreen\n"
+					+ "CreationManager.skipAnim\nwait 1\nUnityEngine.Time.get_timeScale\nUnityEngine.GameObject.Find okButton\n"
+					+ "CreationManager.ResetScene true\nwait 1\nUnityEngine.GameObject.Find backButton\n");
 
 				GameRun.NoErrors(output);
+				string[] finds = output.Split("[Host] UnityEngine.GameObject.Find = ");
+				Assert.StartsWith("\n", finds[1]);
+				Assert.StartsWith("okButton", finds[2]);
+				Assert.StartsWith("okButton", finds[3]);
+				Assert.StartsWith("backButton", finds[4]);
+				Assert.Contains("Global CreationScreen/heroInfo/heroName: Hotgirl", output);
+				Assert.Contains("[Host] UnityEngine.Time.get_timeScale = 1", output);
 				Assert.Contains("Global CreationScreen/cubeTiers: 1-3", output);
 				Assert.Contains("Global CreationScreen/singleSuperCreationText: 100", output);
 				Assert.Contains(" + HERO UID:h7", output);
@@ -85,7 +96,7 @@ namespace Game.Tests
 		}
 
 		// Tokens of the save game are listed with what their tier needs and sold at the tier price times the amount;
-		// special creations are asked for, listed and claimed.
+		// special creations are asked for, listed, left with Back and claimed.
 		[Fact]
 		public void TokensSellAndSpecialCreationsClaim()
 		{
@@ -99,7 +110,8 @@ namespace Game.Tests
 				string output = run.RunHost("MenuManager.OnClickButton Creation\nwait 2\nCreationManager.OpenTokens\nwait 1\nscreen\n"
 					+ "ButtonEx[thor.red].OnPointerClick null\nCreationManager.SellToken true\nscreen\n"
 					+ "UnityEngine.UI.Button[okButton].OnPointerClick null\nwait 1\nscreen\n"
-					+ "CreationManager.Back\nCreationManager.OpenSpecialTokens\nwait 1\nscreen\nSpecialTokensManager.CreateHero\nwait 3\n");
+					+ "CreationManager.Back\nCreationManager.OpenSpecialTokens\nwait 1\nscreen\nCreationManager.Back\nUnityEngine.GameObject.Find specialTokensDialog\n"
+					+ "CreationManager.OpenSpecialTokens\nwait 1\nSpecialTokensManager.CreateHero\nwait 3\n");
 
 				GameRun.NoErrors(output);
 				Assert.Contains("tokenInstances/thor.red/currentAmount: 35", output);
@@ -108,6 +120,7 @@ namespace Game.Tests
 				Assert.Contains("Global CreationScreen/tokensAmountText: 0", output);
 				Assert.Contains("specialTokensDialog/heroContent/template(Clone)", output);
 				Assert.Contains("specialTokensDialog/creationCost: 50", output);
+				Assert.Contains("[Host] UnityEngine.GameObject.Find = \n", output);
 				Assert.Contains(" + HERO UID:h7", output);
 			}
 		}
@@ -137,19 +150,25 @@ namespace Game.Tests
 			}
 		}
 
-		// A tier-up needs the main hero at its highest level and as many materials of its tier as the tier.
+		// A tier-up needs the main hero at its highest level and as many materials of its tier as the tier; at that level a
+		// power up with the same hero raises a skill, and a tier up follows in the same visit.
 		[Fact]
 		public void TierUpNeedsTheMaxLevelAndItsTierOfMaterials()
 		{
 			using (var run = new GameRun())
 			{
 				run.Reply("login", Login("\"level\": 4,", "\"level\": 20,", "\"h2\": {", "\"h5\": {\"key\": \"bowman.dark\", \"level\": 3, \"xp\": 0, \"tier\": 2, \"evolve\": 0, \"locked\": 0, \"training\": 0, \"skills\": [1, 1], \"runes\": []},"
-					+ " \"h6\": {\"key\": \"thor.red\", \"level\": 4, \"xp\": 0, \"tier\": 2, \"evolve\": 0, \"locked\": 0, \"training\": 0, \"skills\": [1, 1], \"runes\": []}, \"h2\": {"));
+					+ " \"h6\": {\"key\": \"thor.red\", \"level\": 4, \"xp\": 0, \"tier\": 2, \"evolve\": 0, \"locked\": 0, \"training\": 0, \"skills\": [1, 1], \"runes\": []},"
+					+ " \"h7\": {\"key\": \"bowman.dark\", \"level\": 2, \"xp\": 0, \"tier\": 1, \"evolve\": 0, \"locked\": 0, \"training\": 0, \"skills\": [1, 1], \"runes\": []}, \"h2\": {"));
+				run.Reply("heroBoostXP", Data("{\"heroes\": {\"h2\": {\"key\": \"bowman.dark\", \"level\": 20, \"xp\": 0, \"tier\": 2, \"evolve\": 0, \"locked\": 0, \"training\": 0, \"skills\": [2, 1], \"runes\": []}}, \"materials\": [\"h7\"]}"));
 				run.Reply("heroTierUp", Data("{\"heroes\": {\"h2\": {\"key\": \"bowman.dark\", \"level\": 1, \"xp\": 0, \"tier\": 3, \"evolve\": 0, \"locked\": 0, \"training\": 0, \"skills\": [1, 1], \"runes\": []}}, \"materials\": [\"h5\", \"h6\"]}"));
 
 				string output = run.RunHost("MenuManager.OnClickButton Fuse\nwait 2\n"
 					+ "ButtonEx[thor.blue].OnPointerClick null\nwait 1\nFuseManager.Evolve true\nscreen\nButtonEx[thor.blue].OnPointerClick null\nwait 1\n"
-					+ "ButtonEx[bowman.dark].OnPointerClick null\nwait 1\nButtonEx[4].OnPointerClick null\nwait 1\nFuseManager.Evolve true\nscreen\n"
+					+ "ButtonEx[bowman.dark].OnPointerClick null\nwait 1\nButtonEx[2].OnPointerClick null\nwait 1\nFuseManager.PowerUp true\n"
+					+ "UnityEngine.UI.Button[okButton].OnPointerClick null\nUnityEngine.UI.Button[okButton].OnPointerClick null\nwait 4\nscreen\n"
+					+ "FuseManager.skipSkillUpgrade\nwait 4\nFuseManager.ResetScene\nwait 1\n"
+					+ "ButtonEx[4].OnPointerClick null\nwait 1\nFuseManager.Evolve true\nscreen\n"
 					+ "FuseManager.CloseHelpTierUp\nButtonEx[3].OnPointerClick null\nwait 1\nFuseManager.Evolve true\nscreen\n"
 					+ "UnityEngine.UI.Button[okButton].OnPointerClick null\nwait 8\nscreen\n");
 
@@ -158,6 +177,9 @@ namespace Game.Tests
 				Assert.Contains("Global FuseScreen/evolveCostText: 4,500", output);
 				Assert.Contains("helpTierModal/hint: Fuse 2 heroes of tier 2 into Bowman.", output);
 				Assert.Contains("modalText: The chosen heroes will be used up. Go on?", output);
+				Assert.Contains("[GameSparks] sent heroBoostXP {\"heroUID\":\"h2\",\"materials\":\"[\\\"h7\\\"]\"", output);
+				Assert.Contains("Global FuseScreen/skillUpgraded/skillLvlText: 2", output.Split("FuseManager.skipSkillUpgrade")[0]);
+				Assert.DoesNotContain("skillUpgraded", output.Split("FuseManager.skipSkillUpgrade")[1]);
 				Assert.Contains("EVOLVE SUCCESS", output);
 				Assert.Contains("Global FuseScreen/maxLvlCurrent: 25", output);
 				Assert.DoesNotContain("heroesContent/thor.red", output.Substring(output.LastIndexOf("EVOLVE SUCCESS")));

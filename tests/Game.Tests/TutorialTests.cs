@@ -40,7 +40,7 @@ namespace Game.Tests
 					+ "MenuManager.OnClickButton Characters\nwait 2\nscreen\nTutorialManager.onClick\nwait 2\n"
 					+ "UnityEngine.GameObject.Find MenuFirstCreation\nMenuManager.OnClickButton Map\nwait 2\nTutorialManager.TutorialStepInProgress MenuFirstCreation\n"
 					+ "MenuManager.OnClickButton Creation\nwait 3\nUnityEngine.GameObject.Find FirstCreation\n"
-					+ "ButtonEx[freeCubeBtn].OnPointerClick null\nwait 3\nCreationManager.changeHero\nwait 2\n"
+					+ "ButtonEx[freeCubeBtn].OnPointerClick null\nwait 8\n"
 					+ "UnityEngine.GameObject.Find FirstCreationConfirm\nTutorialManager.TutorialStepInProgress FirstBattle\n"
 					+ "TutorialManager.onClick\nwait 3\nTutorialManager.TutorialStepInProgress FreeCards\n"
 					+ "TutorialManager.onClick\nwait 5\nTutorialManager.TutorialStepInProgress MenuSecondCreation\nscreen\n");
@@ -69,12 +69,12 @@ namespace Game.Tests
 			{
 				string output = run.RunHost("UnityEngine.GameObject.Find MenuSecondCreation\nMenuManager.OnClickButton Creation\nwait 3\n"
 					+ "UnityEngine.GameObject.Find SecondCreation\nButtonEx[cubeButtonCreation].OnPointerClick null\nwait 3\n"
-					+ "CreationManager.changeHero\nwait 2\nUnityEngine.GameObject.Find SecondCreationConfirm\nCreationManager.ResetScene true\n"
+					+ "wait 5\nUnityEngine.GameObject.Find SecondCreationConfirm\nCreationManager.ResetScene true\n"
 					+ "CreationManager.Back\nwait 3\nUnityEngine.GameObject.Find MenuMap\nMenuManager.OnClickButton BattleHUB\nwait 3\n"
 					+ "UnityEngine.GameObject.Find Map\nMapManager.onClick history-0\nwait 1\nUnityEngine.GameObject.Find Mission\n"
 					+ "MissionPanel.onClick history-0-0\nwait 2\nUnityEngine.GameObject.Find RewardsHeroSelection\nTutorialManager.onClick\nwait 1\n"
-					+ "UnityEngine.GameObject.Find HeroSelection\nHeroSelectionManager.OnHeroClick h2\nHeroSelectionManager.OnHeroClick h1\n"
-					+ "HeroSelectionManager.Fight true\nHeroSelectionManager.OnHeroClick h3\nHeroSelectionManager.Fight true\nwait 3\n"
+					+ "UnityEngine.GameObject.Find HeroSelection\nHeroSelectionManager.OnHeroClick h2\nHeroSelectionManager.OnHeroClick h3\n"
+					+ "HeroSelectionManager.Fight true\nHeroSelectionManager.OnHeroClick h1\nHeroSelectionManager.Fight true\nwait 3\n"
 					+ "TutorialManager.TutorialStepInProgress BasicHero\n");
 
 				foreach (string step in new[] { "MenuSecondCreation", "SecondCreation", "SecondCreationConfirm", "MenuMap", "Map", "Mission", "RewardsHeroSelection", "HeroSelection" })
