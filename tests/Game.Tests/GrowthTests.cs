@@ -225,7 +225,8 @@ namespace Game.Tests
 			}
 		}
 
-		// A hero trains on the first unlocked free treadmill; a treadmill is unlocked only with the gems it costs.
+		// A hero (hotgirl, whose overlay follows her HUD node) trains on the first unlocked free treadmill; a treadmill is
+		// unlocked only with the gems it costs.
 		[Fact]
 		public void TrainingTakesTheFirstUnlockedTreadmillAndUnlockingNeedsGems()
 		{
@@ -233,14 +234,14 @@ namespace Game.Tests
 			{
 				run.Reply("login", Login("\"levelInfo\": {\"level\": 6", "\"levelInfo\": {\"level\": 9",
 					"\"gems\": 350,", "\"gems\": 10,", "\"trainLocked\": [0, 0, 1, 1]", "\"trainLocked\": [1, 0, 0, 0]"));
-				run.Reply("heroTraining-0", Data("{\"heroes\": {\"h2\": {\"key\": \"bowman.dark\", \"level\": 4, \"xp\": 20, \"tier\": 2, \"evolve\": 0, \"locked\": 0, \"training\": 1765000000, \"skills\": [1, 1], \"runes\": []}}}"));
+				run.Reply("heroTraining-0", Data("{\"heroes\": {\"h3\": {\"key\": \"hotgirl.green\", \"level\": 7, \"xp\": 10, \"tier\": 3, \"evolve\": 0, \"locked\": 1, \"training\": 1765000000, \"skills\": [1, 1], \"runes\": []}}}"));
 
 				string output = run.RunHost("MenuManager.OnClickButton Gym\nwait 2\n"
-					+ "ButtonEx[bowman.dark].OnPointerClick null\nwait 2\nscreen\n"
+					+ "ButtonEx[hotgirl.green].OnPointerClick null\nwait 2\nscreen\n"
 					+ "GymManager.UnlockTreadmill 0\nGymManager.UnlockTreadmillAnswer true\nscreen\n");
 
 				GameRun.NoErrors(output);
-				Assert.Contains("Global GymScreen/trainingDialogs/1/visibleObject/levelText: Level 4", output);
+				Assert.Contains("Global GymScreen/trainingDialogs/1/visibleObject/levelText: Level 7", output);
 				Assert.DoesNotContain("trainingDialogs/0/visibleObject/levelText", output);
 				Assert.Contains("modalText: You do not have enough gems. Do you want to get more?", output);
 			}
