@@ -166,7 +166,7 @@ namespace Game.Tests
 				string output = run.RunHost("MenuManager.OnClickButton Fuse\nwait 2\n"
 					+ "ButtonEx[thor.blue].OnPointerClick null\nwait 1\nFuseManager.Evolve true\nscreen\nButtonEx[thor.blue].OnPointerClick null\nwait 1\n"
 					+ "ButtonEx[bowman.dark].OnPointerClick null\nwait 1\nButtonEx[2].OnPointerClick null\nwait 1\nFuseManager.PowerUp true\n"
-					+ "UnityEngine.UI.Button[okButton].OnPointerClick null\nUnityEngine.UI.Button[okButton].OnPointerClick null\nwait 4\nscreen\n"
+					+ "UnityEngine.UI.Button[okButton].OnPointerClick null\nwait 4\nscreen\n"
 					+ "FuseManager.skipSkillUpgrade\nwait 4\nFuseManager.ResetScene\nwait 1\n"
 					+ "ButtonEx[4].OnPointerClick null\nwait 1\nFuseManager.Evolve true\nscreen\n"
 					+ "FuseManager.CloseHelpTierUp\nButtonEx[3].OnPointerClick null\nwait 1\nFuseManager.Evolve true\nscreen\n"
