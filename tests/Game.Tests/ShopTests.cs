@@ -140,7 +140,7 @@ namespace Game.Tests
 					+ "ShopManager.Back\nMenuManager.OnStartFromMemory\nwait 1\nscreen\n"
 					+ "EventCanvas.Close\nMenuManager.OnStartFromMemory\nwait 1\nscreen\nCanvasRateUs.Rate\n"
 					+ "MenuManager.OnClickButton Market\nwait 1\nButtonEx[Energy].OnPointerClick null\n" + Ok + "wait 1\nShopManager.Back\n"
-					+ "MenuManager.OnStartFromMemory\nwait 1\nscreen\nCanvasFBLike.Like\nwait 1\nscreen\n");
+					+ "MenuManager.OnStartFromMemory\nwait 1\nscreen\nCanvasFBLike.Like\nwait 1\nscreen\nMenuManager.inboxClick\nwait 1\nscreen\n");
 
 				string[] screens = output.Split("[Host] waited 1 s");
 				Assert.Contains("EventCanvas/eventView/offer_weekend/title/myText: Weekend offer", screens[3]);
@@ -150,6 +150,7 @@ namespace Game.Tests
 				Assert.Contains("CanvasFBLike(Clone)/rewardAmount: x20", screens[7]);
 				Assert.Contains("Loaded Inbox</b> | Items: 1", screens[7]);
 				Assert.DoesNotContain("CanvasFBLike(Clone)", screens[8]);
+				Assert.Contains("InboxItem/message: Thanks for your like!", screens[9]);
 				GameRun.NoErrors(output);
 			}
 		}
