@@ -47,8 +47,8 @@ namespace Game.Tests
 		{
 			using (var run = new GameRun())
 			{
-				run.Reply("login", GameRun.ShippedReply("login").Replace("\"blue1\": 12", "\"blue1\": 22"));
-				run.Reply("combineCrystal", GameRun.ShippedReply("combineCrystal").Replace("\"blue1\": 2", "\"blue1\": 12"));
+				run.Reply("login", GameRun.ShippedReply("login"));
+				run.Reply("combineCrystal", GameRun.ShippedReply("combineCrystal"));
 				run.Reply("heroWiseUp", GameRun.ShippedReply("heroWiseUp"));
 
 				string output = run.RunHost(Open + "CharacterMenuItem[h1].button\nCharacterManager.SwitchPanel evolve\n" + Look
@@ -158,7 +158,7 @@ namespace Game.Tests
 		{
 			using (var run = new GameRun())
 			{
-				run.Reply("login", GameRun.ShippedReply("login").Replace("\"blue1\": 12, \"blue2\": 5", "\"blue1\": 30, \"blue2\": 4"));
+				run.Reply("login", GameRun.ShippedReply("login").Replace("\"blue1\": 22, \"blue2\": 5", "\"blue1\": 30, \"blue2\": 4"));
 				run.Reply("heroWiseUp", GameRun.ShippedReply("heroWiseUp"));
 
 				string output = run.RunHost(Open + "CharacterMenuItem[h1].button\nCharacterManager.SwitchPanel evolve\n"
