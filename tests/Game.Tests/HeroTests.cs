@@ -55,7 +55,8 @@ namespace Game.Tests
 					+ "CharacterEvolveMaterial[5/5].button\n" + Look
 					+ "CombineCrystals.Combine\nwait 1\n" + Look
 					+ "CombineCrystals.Close\nCharacterManagerEvolve.Evolve\n" + Look
-					+ "ModalPanel.okButton\nwait 15\n" + Look);
+					+ "ModalPanel.okButton\nwait 15\n" + Look
+					+ "CharacterManagerEvolve.OpenShopCrystals\nwait 1\n" + Look);
 				string[] screens = Screens(output);
 
 				Assert.Contains("evolveMaterials/EvolveMaterial(Clone)/amountText: 22/10", screens[0]);
@@ -68,6 +69,7 @@ namespace Game.Tests
 				Assert.Contains("Update Hero Info thor.blue #h1</color></b> | Level 5 Tier 4 WiseUp 1", output);
 				Assert.DoesNotContain("amountText", screens[4]);
 				Assert.DoesNotContain("ModalPanel", screens[4]);
+				Assert.Contains("EventCanvas/eventView/crystalpack_blue/title/myText: Blue crystal pack", screens[5]);
 				GameRun.NoErrors(output);
 			}
 		}
