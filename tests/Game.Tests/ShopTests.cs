@@ -14,7 +14,7 @@ namespace Game.Tests
 			run.Reply("login", GameRun.ShippedReply("login").Replace("\"gems\": 350", "\"gems\": " + gems));
 			run.Reply("syncPlayer", GameRun.ShippedReply("syncPlayer").Replace("\"gems\": 350", "\"gems\": " + gems));
 			foreach (string key in new[] { "buyItem", "marketManager-get", "marketManager-renew", "marketManager-buy",
-				"TowerManager-getShop", "TowerManager-buy", "fbLike" })
+				"TowerManager-getShop", "TowerManager-buy", "fbLike", "checkStatus" })
 				run.Reply(key, GameRun.ShippedReply(key));
 		}
 
