@@ -47,15 +47,16 @@ namespace Game.Tests
 		{
 			using (var run = new GameRun())
 			{
-				run.Reply("login", GameRun.ShippedReply("login").Replace("\"blue1\": 12", "\"blue1\": 22"));
-				run.Reply("combineCrystal", GameRun.ShippedReply("combineCrystal").Replace("\"blue1\": 2", "\"blue1\": 12"));
+				run.Reply("login", GameRun.ShippedReply("login"));
+				run.Reply("combineCrystal", GameRun.ShippedReply("combineCrystal"));
 				run.Reply("heroWiseUp", GameRun.ShippedReply("heroWiseUp"));
 
 				string output = run.RunHost(Open + "CharacterMenuItem[h1].button\nCharacterManager.SwitchPanel evolve\n" + Look
 					+ "CharacterEvolveMaterial[5/5].button\n" + Look
 					+ "CombineCrystals.Combine\nwait 1\n" + Look
 					+ "CombineCrystals.Close\nCharacterManagerEvolve.Evolve\n" + Look
-					+ "ModalPanel.okButton\nwait 15\n" + Look);
+					+ "ModalPanel.okButton\nwait 15\n" + Look
+					+ "CharacterManagerEvolve.OpenShopCrystals\nwait 1\n" + Look);
 				string[] screens = Screens(output);
 
 				Assert.Contains("evolveMaterials/EvolveMaterial(Clone)/amountText: 22/10", screens[0]);
@@ -68,6 +69,7 @@ namespace Game.Tests
 				Assert.Contains("Update Hero Info thor.blue #h1</color></b> | Level 5 Tier 4 WiseUp 1", output);
 				Assert.DoesNotContain("amountText", screens[4]);
 				Assert.DoesNotContain("ModalPanel", screens[4]);
+				Assert.Contains("EventCanvas/eventView/crystalpack_blue/title/myText: Blue crystal pack", screens[5]);
 				GameRun.NoErrors(output);
 			}
 		}
@@ -158,7 +160,7 @@ namespace Game.Tests
 		{
 			using (var run = new GameRun())
 			{
-				run.Reply("login", GameRun.ShippedReply("login").Replace("\"blue1\": 12, \"blue2\": 5", "\"blue1\": 30, \"blue2\": 4"));
+				run.Reply("login", GameRun.ShippedReply("login").Replace("\"blue1\": 22, \"blue2\": 5", "\"blue1\": 30, \"blue2\": 4"));
 				run.Reply("heroWiseUp", GameRun.ShippedReply("heroWiseUp"));
 
 				string output = run.RunHost(Open + "CharacterMenuItem[h1].button\nCharacterManager.SwitchPanel evolve\n"
