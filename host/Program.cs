@@ -23,12 +23,10 @@ namespace Host
 		public static int Main(string[] args)
 		{
 			EngineHost.SceneTable = Scenes.Table;
-			if (!Start(args.Length > 0 ? args[0] : null))
-			{
-				Console.WriteLine("[Host] " + (args.Length > 0 ? args[0] : "the menu") + " did not start");
-				return 1;
-			}
-			Console.WriteLine("[Host] " + (args.Length > 0 ? args[0] : "menu") + " started; commands: <Component>[<row text>].<method> [args], press <caption>, tap <object>, wait <seconds>, pause <seconds>, screen");
+			// A start that stops on the way (a failing login: the network dialog) still takes commands (its Retry).
+			bool started = Start(args.Length > 0 ? args[0] : null);
+			Console.WriteLine("[Host] " + (args.Length > 0 ? args[0] : started ? "menu" : "the menu") + (started ? " started" : " did not start")
+				+ "; commands: <Component>[<row text>].<method> [args], press <caption>, tap <object>, wait <seconds>, pause <seconds>, screen");
 			string line;
 			while ((line = Console.ReadLine()) != null)
 			{
@@ -37,7 +35,7 @@ namespace Host
 				try { Console.WriteLine(Execute(line)); }
 				catch (Exception e) { Console.WriteLine("[Host] " + (e.InnerException ?? e).Message); }
 			}
-			return EngineHost.ErrorCount == 0 ? 0 : 1;
+			return started && EngineHost.ErrorCount == 0 ? 0 : 1;
 		}
 
 		// Boots to the menu; with a scene's name (a debug scene), starts at that scene instead: a Runner's scene goes

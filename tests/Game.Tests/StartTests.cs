@@ -45,6 +45,23 @@ namespace Game.Tests
 			}
 		}
 
+		[Fact]
+		public void AFailingLoginShowsTheNetworkDialogWhoseRetrySendsItAgain()
+		{
+			using (var run = new GameRun())
+			{
+				run.Reply("login", "{not json");
+
+				string output = run.RunHost("screen\nCore.Network.NetworkManager.RetryConnection\n");
+
+				Assert.Contains("[Host] the menu did not start; commands", output);
+				Assert.Contains("Global - NetworkManager/modalDialog/retry: Retry", output);
+				Assert.Equal(3, output.Split("[GameSparks] sent login ").Length);
+				Assert.DoesNotContain("[Error]", output);
+				Assert.DoesNotContain("[Exception]", output);
+			}
+		}
+
 		// The account the device logs in with.
 		static string UserName(string output)
 		{
