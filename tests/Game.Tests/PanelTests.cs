@@ -25,11 +25,12 @@ namespace Game.Tests
 
 				string output = run.RunHost(Lines(
 					"MenuManager.questClick achievement", "screen",
-					"QuestScreenManager.OnClickItem q1_mission_history-0_1", "wait 1", "screen",
+					"QuestScreenManager.OnClickItem q1_mission_history-0_1", "wait 1", "screen", "wait 3",
 					"QuestScreenManager.SwitchTab Daily true", "screen",
 					"QuestScreenManager.OnClickItem q0_create_1", "wait 1", "screen"));
 
 				Assert.Contains("Global - QuestAlert/title: Finish chapter I", output);
+				Assert.DoesNotContain("Global - QuestAlert", output.Split("[Host] QuestScreenManager.SwitchTab")[1]);   // its clip ended
 				Assert.Contains("Content/q1_mission_history-0_1/buttonText: Collect", output);
 				Assert.Contains("Content/q2_levelup_player_10/buttonText: In progress", output);
 				Assert.Contains("[GameSparks] sent claimQuest {\"quid\":\"q1_mission_history-0_1\"", output);
@@ -37,8 +38,16 @@ namespace Game.Tests
 				Assert.Contains("Runtime - ToastCanvas/msg: Quest reward collected!", output);
 				Assert.Contains("Content/q0_create_1/title: Create a hero", output);
 				Assert.DoesNotContain("[GameSparks] sent claimQuest {\"quid\":\"q0_create_1\"", output);
-				Assert.DoesNotContain("QuestManager/Content", Last(output));
+				Assert.DoesNotContain("QuestManager/scrollEx/Content", Last(output));
 				GameRun.NoErrors(output);
+
+				// Below level 3 the daily tab shows the lock instead of the list.
+				run.Reply("login", GameRun.ShippedReply("login").Replace("\"levelInfo\": {\"level\": 6", "\"levelInfo\": {\"level\": 2"));
+				string locked = run.RunHost(Lines("MenuManager.questClick daily", "screen"));
+
+				Assert.Contains("MenuManager/QuestManager/locked: Daily quests unlock at level 3.", locked);
+				Assert.DoesNotContain("QuestManager/scrollEx/Content", locked);
+				GameRun.NoErrors(locked);
 			}
 		}
 
