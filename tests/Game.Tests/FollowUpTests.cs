@@ -113,6 +113,7 @@ namespace Game.Tests
 		{
 			using (var run = Unlocked())
 			{
+				run.Reply("claimInbox-in3", GameRun.ShippedReply("claimInbox-in3").Replace("\"quantity\": 15}", "\"quantity\": 15}, {\"key\": \"hero\", \"sub\": \"bowman_dark\", \"quantity\": 1}"));
 				string output = run.RunHost("MenuManager.allianceClick\nwait 1\nAllianceManager.CreateAlliance\n"
 					+ "UnityEngine.UI.InputField[nameInput].set_text Owls\nAllianceCreateManager.CheckName Owls\nwait 1\n"
 					+ "UnityEngine.UI.InputField[infoInput].set_text Hi\nAllianceCreateManager.CreateAlliance\nwait 1\n"
@@ -120,7 +121,8 @@ namespace Game.Tests
 					+ "AllianceManager.OpenRanking\nwait 1\nscreen\nAllianceManager.Close\n"
 					+ "AllianceManager.OpenChestRewards\nwait 1\nscreen\nAllianceManager.OpenChestInfo\nwait 1\nscreen\n"
 					+ "ChestRewardManager.GoTo Arena\nwait 2\nscreen\nArenaManager.Back\nwait 2\n"
-					+ "MenuManager.inboxClick\nInboxManager.OnClickItem Arena\nwait 1.5\nscreen\nTooltipReward.Close\nwait 1\nscreen\n");
+					+ "MenuManager.inboxClick\nInboxManager.OnClickItem Arena\nwait 1.5\nscreen\nTooltipReward.Close\nwait 1\nscreen\n"
+					+ "TooltipReward.Close\nwait 1.5\nscreen\n");
 				string[] shown = output.Split("[Host] waited ");
 
 				Assert.Contains("chestRewardsGO/content/template(Clone)/chestLvlText: Level 2", shown[5]);
@@ -131,6 +133,8 @@ namespace Game.Tests
 				Assert.Contains("ArenaScreen/seasonPanel/Header: Guest Hero", shown[7]);
 				Assert.Contains("TMP-CanvasToolTipReward/header: Gold  x800", shown[9]);
 				Assert.Contains("TMP-CanvasToolTipReward/header: Gems  x15", shown[10]);
+				Assert.Contains("TMP-CanvasToolTipReward/heroWindow/heroName: Bowman", shown[11]);
+				Assert.Contains("TMP-CanvasToolTipReward/heroWindow/hp: 635", shown[11]);
 				GameRun.NoErrors(output);
 			}
 		}
