@@ -25,9 +25,13 @@ namespace Game.Tests
 			using (var run = new GameRun())
 			{
 				ShopReplies(run);
+				// The premium cube's reply marks its reward as a free card.
+				run.Reply("buyItem-cube_2", GameRun.ShippedReply("buyItem").Replace("{ \"key\": \"currency\", \"sub\": \"energy\", \"quantity\": 30 }",
+					"{\"key\": \"freeCard\"}, {\"key\": \"hero\", \"sub\": \"bowman_dark\", \"quantity\": 1}").Replace("\"gems\": 320", "\"gems\": 20"));
 
 				string output = run.RunHost("MenuManager.OnClickButton Shop\nwait 1\nscreen\n"
 					+ "ButtonEx[Energy refill].OnPointerClick null\n" + Ok + "wait 1\nscreen\n" + Ok
+					+ "ButtonEx[Premium cube].OnPointerClick null\n" + Ok + "wait 1.5\nscreen\nMysteryCardCanvas.Close\nwait 2\nscreen\n"
 					+ "ButtonEx[market].OnPointerClick null\nwait 1\nscreen\n"
 					+ "ButtonEx[tower].OnPointerClick null\nwait 1\nButtonEx[Energy].OnPointerClick null\n" + Ok + "wait 1\nscreen\n"
 					+ "ShopManager.Back\nwait 1\nscreen\n");
@@ -38,6 +42,10 @@ namespace Game.Tests
 				Assert.Contains("energyPanel/currentEnergyText: 25", screens[1]);
 				Assert.Contains("ModalPanel/modalText: Thank you for your purchase!", screens[2]);
 				Assert.Contains("energyPanel/currentEnergyText: 55", screens[2]);
+				string card = output.Split("[Host] waited 1.5 s")[1];
+				Assert.Contains("Runtime - MysteryCardCanvas/title: x 1", card.Split("[Host] MysteryCardCanvas.Close")[0]);
+				Assert.DoesNotContain("Thank you", card.Split("[Host] MysteryCardCanvas.Close")[0]);
+				Assert.DoesNotContain("MysteryCardCanvas", card.Split("[Host] waited 2 s")[1]);
 				Assert.Contains("ShopItem(Clone)/heroName: Thor", screens[3]);
 				Assert.Contains("ShopItem(Clone)/title: Market slot", screens[3]);
 				Assert.DoesNotContain("title: Bag of gold", screens[3]);
