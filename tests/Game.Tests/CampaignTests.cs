@@ -190,7 +190,7 @@ namespace Game.Tests
 				Assert.Contains("towerManager/floorsContent/floor1/enemiesContent/enemyTemplate(Clone)/level: 12", output);
 				Assert.Contains("Global MapScreen/HeroSelectionManager/chapter: Tower:", output);
 				Assert.Contains("Global MapScreen/HeroSelectionManager/mission: Floor 1", output);
-				Assert.Contains("towerManager/towerCompleteContent/TowerReward(Clone)/amount: x45", output);
+				Assert.Contains("towerManager/towerCompleteGO/towerCompleteContent/TowerReward(Clone)/amount: x45", output);
 				string closed = output.Substring(output.IndexOf("[Host] MapManager.CloseTower"));
 				Assert.Contains("Global MapScreen/mapGroup/map/history-0/Title", closed);
 				Assert.DoesNotContain("towerManager", closed);

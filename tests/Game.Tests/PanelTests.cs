@@ -323,7 +323,7 @@ namespace Game.Tests
 				Assert.Contains("Runtime - AllianceCanvas/title: Iron Wolves", soldier);
 				Assert.Contains("members/contentPanel/template(Clone)/rank: Captain", soldier);
 				Assert.Contains("Global - ModalPanel/modalText: Only the commander and captains can do this.", soldier);
-				Assert.Contains("Runtime - PlayerDetailInfo/emptyText: No information about this player.", soldier);
+				Assert.Contains("Runtime - PlayerDetailInfo/emptyPanel/emptyText: No information about this player.", soldier);
 				Assert.DoesNotContain("Kick out", soldier);
 				GameRun.NoErrors(naming + soldier);
 			}
