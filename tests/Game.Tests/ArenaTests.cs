@@ -30,6 +30,7 @@ namespace Game.Tests
 
 				Assert.Contains("seasonPanel/RankScore: 12", screens[0]);
 				Assert.Contains("seasonPanel/GamesRemaining: 35", screens[0]);
+				Assert.DoesNotMatch(@"\[[a-z]\w*\]", screens[0]); // no key missing from the language file, as [less1min]
 				Assert.Contains("arenaTicketPanel/currentTicketsText: 4", screens[0]);
 				Assert.DoesNotContain("uiHeroes", screens[0]);
 				Assert.Contains("uiHeroes/heroesContent/thor.blue/level: 5", screens[1]);
