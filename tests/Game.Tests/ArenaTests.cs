@@ -33,6 +33,7 @@ namespace Game.Tests
 				// The shipped season (seasonID 3, 10 days) has ended: the panel shows it closed.
 				Assert.DoesNotContain("seasonPanel/TimeOut: Ends in", screens[0]);
 				Assert.Contains("[Host] UnityEngine.GameObject.Find = statusEndGO", output);
+				Assert.DoesNotMatch(@"\[[a-z]\w*\]", screens[0]); // no key missing from the language file, as [seasonClosed]
 				Assert.Contains("arenaTicketPanel/currentTicketsText: 4", screens[0]);
 				Assert.DoesNotContain("uiHeroes", screens[0]);
 				Assert.Contains("uiHeroes/heroesContent/thor.blue/level: 5", screens[1]);
