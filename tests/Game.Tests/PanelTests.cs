@@ -271,7 +271,7 @@ namespace Game.Tests
 					"PlayerDetailInfo.AcceptRequest", "wait 1", "AllianceManager.Close", "AllianceManager.OpenAllianceProfile", "wait 1",
 					"AllianceProfileManager.QuitAlliance False", "wait 1", "screen", "AllianceMsgManager.CloseAlliance False", "wait 1", "screen"));
 
-				Assert.Contains("search/content/template(Clone)/allianceNameText: Iron Wolves", output);
+				Assert.Contains("search/elementsPanel/content/template(Clone)/allianceNameText: Iron Wolves", output);
 				Assert.Contains("Runtime - AllianceCanvas/join/allianceMsg: Arena players only", output);
 				Assert.Contains("[GameSparks] sent ClanManager {\"command\":\"GetClanMembers\",\"params\":\"team-0003\"", output);
 				Assert.Contains("join/content/template(Clone)/playerName: Bob", output);
