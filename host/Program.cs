@@ -69,7 +69,9 @@ namespace Host
 				row = line.Substring(open + 1, close - open - 1);
 				line = line.Remove(open, close - open + 1);
 			}
-			string[] words = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+			// An argument in double quotes holds its spaces ("Hello there").
+			string[] words = System.Text.RegularExpressions.Regex.Matches(line, "\"([^\"]*)\"|(\\S+)").Cast<System.Text.RegularExpressions.Match>()
+				.Select(m => m.Groups[1].Success ? m.Groups[1].Value : m.Value).ToArray();
 			if (words[0] == "screen") return Screen();
 			if (words[0] == "press")
 			{

@@ -122,9 +122,9 @@ public class ClanManager : Runner {
 	public static void KickMember(string playerID)
 	{
 		// just remove from lists locally
-		if (clan.extraData.officers.Remove(playerID))
+		clan.extraData.officers.Remove(playerID);
 		{
-			// cachedMembers goes down once for each successful removal from officers, even if the
+			// cachedMembers goes down once for each kick, officer or not, even if the
 			// player is not found in members.
 			--clan.extraData.cachedMembers;
 			

@@ -229,19 +229,22 @@ namespace Game.Tests
 				run.Reply("login", GameRun.ShippedReply("login"));
 				run.Reply("ClanManager-MenuInfo", "{\"result\": {\"data\": {\"clan\": {\"teamId\": \"team-0001\", \"teamName\": \"Night Owls\"}}}}");
 				run.Reply("ClanManager-MenuInfo.push", "{\"who\": \"Ann\", \"message\": \"Ready for the season?\"}");
-				run.Reply("ClanManager-ChatLog", GameRun.ShippedReply("ClanManager-ChatLog"));
-				run.Reply("ClanManager-Chat.push", "{\"who\": \"Guest Hero\", \"message\": \"Hello\"}");
+				// A hero news row after the log's two.
+				run.Reply("ClanManager-ChatLog", GameRun.ShippedReply("ClanManager-ChatLog").Replace("1764990060000}", "1764990060000}, {\"Who\": \"Mia\","
+					+ " \"Message\": \"{\\\"l\\\": {\\\"xx\\\": \\\"Mia got ${heroInfo}\\\"}, \\\"hero\\\": {\\\"key\\\": \\\"bowman.dark\\\", \\\"tier\\\": 2}}\", \"When\": 1764990120000}"));
+				run.Reply("ClanManager-Chat.push", "{\"who\": \"Guest Hero\", \"message\": \"Hello there\"}");
 
 				string output = run.RunHost(Lines("screen", "MenuManager.ChatClick", "wait 1", "screen",
-					"ChatCanvas.Chat \"\"", "ChatCanvas.Chat Hello", "wait 1", "screen", "ChatCanvas.CloseMe", "wait 1", "screen"));
+					"ChatCanvas.Chat \"\"", "ChatCanvas.Chat \"Hello there\"", "wait 1", "screen", "ChatCanvas.CloseMe", "wait 1", "screen"));
 
 				Assert.Contains("MenuManager/chatIcon/Message: Ready for the season?", output.Split("[Host] MenuManager.ChatClick")[0]);
 				Assert.Contains("[GameSparks] sent ClanManager {\"command\":\"ChatLog\",\"params\":\"{\\\"teamID\\\":\\\"team-0001\\\"}\"", output);
 				Assert.Contains("ChatCanvas(Clone)/templateOther(Clone)/message: Welcome to the alliance!", output);
+				Assert.Contains("ChatCanvas(Clone)/templateOtherNews(Clone)/message: Mia got <i><color=yellow>BOWMAN</color></i>", output);
 				Assert.Single(output.Split("[GameSparks] sent ClanManager {\"command\":\"Chat\"")[1..]);
-				Assert.Contains("\\\"text\\\":\\\"Hello\\\"", output);
-				Assert.Contains("ChatCanvas(Clone)/templateMe(Clone)/message: Hello", output);
-				Assert.Contains("MenuManager/chatIcon/Message: Hello", output);
+				Assert.Contains("\\\"text\\\":\\\"Hello there\\\"", output);
+				Assert.Contains("ChatCanvas(Clone)/templateMe(Clone)/message: Hello there", output);
+				Assert.Contains("MenuManager/chatIcon/Message: Hello there", output);
 				Assert.DoesNotContain("ChatCanvas(Clone)", Last(output));
 				GameRun.NoErrors(output);
 			}
@@ -326,6 +329,33 @@ namespace Game.Tests
 				Assert.Contains("Runtime - PlayerDetailInfo/emptyPanel/emptyText: No information about this player.", soldier);
 				Assert.DoesNotContain("Kick out", soldier);
 				GameRun.NoErrors(naming + soldier);
+			}
+		}
+
+		[Fact]
+		public void AKickedSoldierLeavesTheMembersAndTheCount()
+		{
+			using (var run = new GameRun())
+			{
+				run.Reply("login", Level12WithGold(GameRun.ShippedReply("login")));
+				run.Reply("getPlayerInfo", GameRun.ShippedReply("getPlayerInfo"));
+				// The player commands, Bob is a captain, Eve a soldier.
+				const string info = ", \"scriptData\": {\"sharedInfo\": {\"level\": 9}}}";
+				run.Reply("ClanManager-GetClan", "{\"result\": {\"data\": {\"clan\": {\"teamId\": \"team-0009\", \"teamName\": \"Owls\","
+					+ " \"owner\": {\"id\": \"player-0001\", \"displayName\": \"Guest Hero\"" + info + ", \"members\": [{\"id\": \"player-0001\", \"displayName\": \"Guest Hero\"" + info + ","
+					+ " {\"id\": \"player-0003\", \"displayName\": \"Bob\"" + info + ", {\"id\": \"player-0005\", \"displayName\": \"Eve\"" + info + "],"
+					+ " \"extraData\": {\"_id\": \"team-0009\", \"cachedMembers\": 3, \"officers\": {\"player-0003\": {\"ts\": 1}}, \"joinRequests\": {}}}}}}");
+				run.Reply("ClanManager-PlayerAction", "{\"result\": {\"data\": {\"clanJoinRequest\": {\"teamID\": \"team-0009\", \"playerID\": \"player-0005\", \"status\": \"action_kick\"}}}}");
+
+				string output = run.RunHost(Lines("MenuManager.allianceClick", "wait 2", "AllianceManager.OpenAllianceMembers", "wait 1",
+					"AllianceMembersManager.ShowMemberInfo Eve", "wait 1", "PlayerDetailInfo.Kick False", "wait 1", "screen",
+					"AllianceManager.Close", "AllianceManager.OpenAllianceProfile", "wait 1", "screen"));
+
+				Assert.Contains("\\\"playerID\\\":\\\"player-0005\\\",\\\"action\\\":\\\"kick\\\"", output);
+				Assert.Contains("members/contentPanel/template(Clone)/playerName: Bob", output);
+				Assert.DoesNotContain("playerName: Eve", output);
+				Assert.Contains("Runtime - AllianceCanvas/profile/membersText: 2/30", output);
+				GameRun.NoErrors(output);
 			}
 		}
 
