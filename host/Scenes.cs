@@ -103,8 +103,8 @@ namespace Host
 			{ "OpenCards", new[] { "CardsManager",
 				"CardsManager/template: RewardItemScript",
 			} },
-			{ "S1_City", Battle(1) },
-			{ "S2_City", Battle(2) },
+			{ "S1_City", Battle(1, "", "BG_100", "BG_200") },
+			{ "S2_City", Battle(2, "", "BG_220", "BG_230") },
 			{ "Online", Battle(1, "BattleManager.OnlineLevel") },
 			{ "Atlantis", Battle(6, "BattleManager.AtlantisLevel") },
 			{ "Cosmus", Battle(3, "BattleManager.CosmusLevel") },
@@ -144,8 +144,10 @@ namespace Host
 		// A battle scene (BattleManager.Start, ActorInstance.Setup): the root "Battles" with the battle manager and the
 		// mode's level class, one area "Battle-<n>" a wave with its enemy and hero spawn nodes, the hero instances
 		// "hero-<n>" (their actor, HUD and target unassigned: the battle gives them the team's heroes), the battle camera
-		// and the level canvas with its windows, skill buttons, auto-play and speed buttons.
-		static string[] Battle(int waves, string levelClass = "")
+		// and the level canvas with its windows, skill buttons, auto-play and speed buttons. A campaign scene also holds the
+		// battle groups that its missions name (BattleManager.nodeBattleGroups, the level's battleGroup "BG_<n1><n2><n3>"
+		// picked by name, else the first): each wave's area with as many enemy slots as the name's digit for that wave.
+		static string[] Battle(int waves, string levelClass = "", params string[] groups)
 		{
 			var lines = new List<string> { "Battles: BattleManager.BattleManager " + levelClass };
 			for (int w = 0; w < waves; w++)
@@ -154,7 +156,16 @@ namespace Host
 					lines.Add("Battles/Battle-" + w + "/enemy-" + i + ":");
 				for (int i = 0; i < 4; i++)
 					lines.Add("Battles/Battle-" + w + "/hero-" + i + ":");
+				foreach (string g in groups)
+				{
+					for (int i = 0; i < g[3 + w] - '0'; i++)
+						lines.Add("Battles/" + g + "/Battle-" + w + "/enemy-" + i + ":");
+					for (int i = 0; i < 4; i++)
+						lines.Add("Battles/" + g + "/Battle-" + w + "/hero-" + i + ":");
+				}
 			}
+			if (groups.Length > 0)
+				lines.Add("BattleManager.BattleManager.nodeBattleGroups = " + string.Join(" ", groups.Select(g => "Battles/" + g)));
 			for (int i = 0; i < 4; i++)
 				lines.AddRange(new[] { "Battles/nodeHeroesInstances/hero-" + i + ": BattleManager.ActorInstance UnityEngine.AI.NavMeshAgent",
 					"Battles/nodeHeroesInstances/hero-" + i + "/BattleManager.ActorInstance.actor = null",

@@ -34,7 +34,7 @@ namespace Game.Tests
 		{
 			using (var run = new GameRun())
 			{
-				run.Reply("login", Login(25));
+				run.Reply("login", GameRun.ShippedReply("login"));
 				run.Reply("syncPlayer-levelEnter", GameRun.ShippedReply("syncPlayer-levelEnter"));
 				run.Reply("syncPlayer", GameRun.ShippedReply("syncPlayer"));
 				run.Reply("claimLevelReward", "{\"result\": {\"data\": {\"rewards\": [{\"key\": \"missionStars\", \"sub\": \"history-0-0\", \"quantity\": 3},"
@@ -66,13 +66,14 @@ namespace Game.Tests
 		{
 			using (var run = new GameRun())
 			{
+				// h1 alone at level 1 in the mission's own scene (its group BG_220: two enemies a wave); the reply lowers the gems.
 				run.Reply("login", Login(1));
-				run.Reply("syncPlayer-levelEnter", GameRun.ShippedReply("syncPlayer-levelEnter"));
+				run.Reply("syncPlayer-levelEnter", GameRun.ShippedReply("syncPlayer-levelEnter").Replace("S1_City", "S2_City"));
 				run.Reply("syncPlayer", GameRun.ShippedReply("syncPlayer"));
 				run.Reply("continueGame", GameRun.ShippedReply("continueGame"));
-				run.Reply("claimLevelReward", "{\"result\": {\"data\": {\"rewards\": [], \"syncDB\": {\"gold\": 12577, \"gems\": 340, \"energy\": 20}}}}");
+				run.Reply("claimLevelReward", "{\"result\": {\"data\": {\"rewards\": [], \"syncDB\": {\"gold\": 12577, \"gems\": 200, \"energy\": 20}}}}");
 
-				string output = run.RunHost(ToBattle("history-0-2") + "AutoPlayButton.onClick\nwait 200\nscreen\nResurrectionDialog.OnBuyWithGems\nwait 200\nscreen\n"
+				string output = run.RunHost(ToBattle("history-0-2").Replace("HeroSelectionManager.OnHeroClick h2\n", "") + "AutoPlayButton.onClick\nwait 200\nscreen\nResurrectionDialog.OnBuyWithGems\nwait 200\nscreen\n"
 					+ "ResurrectionDialog.OnCancelBuy\nwait 10\nscreen\n");
 
 				string[] continues = output.Split("[Host] ResurrectionDialog.OnBuyWithGems");
@@ -80,10 +81,11 @@ namespace Game.Tests
 				Assert.Contains("[GameSparks] sent continueGame {\"Continues\":0", output);
 				Assert.Contains("CanvasResurrection(Clone)/Dialog/gemsText: 20", continues[1]);
 				string claim = output.Split("[GameSparks] sent claimLevelReward ")[1].Split('\n')[0];
-				Assert.Contains("\"heroList\":\"{\\\"h1\\\":0,\\\"h2\\\":0}\"", claim);
+				Assert.Contains("\"heroList\":\"{\\\"h1\\\":0}\"", claim);
 				Assert.Contains("\"abandon\":0", claim);
 				Assert.DoesNotContain("\"completed\":100", claim);
 				Assert.Contains("nodeVictory/resultText: Defeat", output);
+				Assert.Contains("nodeVictory/gems: 200", output);
 				GameRun.NoErrors(output);
 			}
 		}

@@ -182,7 +182,8 @@ namespace Game.Tests
 		{
 			using (var run = new GameRun())
 			{
-				run.Reply("login", GameRun.ShippedReply("login"));
+				run.Reply("login", GameRun.ShippedReply("login").Replace("\"inboxPack\", \"expireTS\": -1}", "\"inboxPack\", \"expireTS\": -1},"
+					+ " {\"uid\": \"in5\", \"key\": \"chest\", \"sub\": \"alliance\", \"quantity\": 3, \"expireTS\": -1}"));
 				foreach (string reply in new[] { "claimInbox", "claimInbox-in2", "claimInbox-in3", "claimInbox-in4" })
 					run.Reply(reply, GameRun.ShippedReply(reply));
 
@@ -193,6 +194,7 @@ namespace Game.Tests
 
 				Assert.Contains("Content/InboxItem/message: New hero: Thor", output);
 				Assert.Contains("Content/WelcomePack/message: Welcome pack", output);
+				Assert.Contains("Content/InboxItem/message: Alliance chest: Level 3", output);
 				Assert.Contains("[GameSparks] sent claimInbox {\"uid\":\"in1\"", output);
 				Assert.Contains("Runtime - ToastCanvas/msg: Collected!", output);
 				Assert.DoesNotContain("Content/InboxItem/amount: x2,000", output.Split("[Host] InboxManager.OnClickItem")[1].Split("[Host] waited")[1]);

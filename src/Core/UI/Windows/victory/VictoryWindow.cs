@@ -796,7 +796,7 @@ namespace Core.UI.Windows.victory
 			//Do solo depois de 50 ciclos
 			for (int i = 0; i < 50; i++)
 			{
-				delta += 0.02f;
+				delta = (i + 1) / 50f;
 
 				// CeilToInt rounds partial values up, so a gain of 1 already shows the new total
 				// once any fraction is past. The text is formatted with the app culture so the
