@@ -150,6 +150,23 @@ namespace Game.Tests
 			}
 		}
 
+		// The power up's preview stops at the main hero's level cap (bowman.dark tier 2: 20), however much XP the material gives.
+		[Fact]
+		public void PowerUpPreviewStopsAtTheHerosLevelCap()
+		{
+			using (var run = new GameRun())
+			{
+				run.Reply("login", Login("\"level\": 4,", "\"level\": 19,", "\"level\": 5,", "\"level\": 12,"));
+
+				string output = run.RunHost("MenuManager.OnClickButton Fuse\nwait 2\n"
+					+ "ButtonEx[bowman.dark].OnPointerClick null\nwait 1\nButtonEx[thor.blue].OnPointerClick null\nwait 1\nscreen\n");
+
+				GameRun.NoErrors(output);
+				Assert.Contains("Global FuseScreen/lvlNext: 20", output);
+				Assert.Contains("Global FuseScreen/xpText: 100 %", output);
+			}
+		}
+
 		// A tier-up needs the main hero at its highest level and as many materials of its tier as the tier; at that level a
 		// power up with the same hero raises a skill, and a tier up follows in the same visit.
 		[Fact]

@@ -31,6 +31,7 @@ namespace Game.Tests
 				Assert.Contains("CharacterUI/content/h3/level: 7", screens[0]);
 				Assert.Contains("CharacterUI/nameTxt: Bowman", screens[1]);
 				Assert.Contains("InfoPanel/type: Ranger", screens[1]);
+				Assert.Contains("InfoPanel/xpPercentage: 11 %", screens[1]);
 				Assert.Contains("InfoPanel/lockText: Lock", screens[1]);
 				Assert.Contains("SkillPanel/Title: Arrow", screens[2]);
 				Assert.Contains("InfoPanel/lockText: Unlock", screens[3]);
@@ -83,7 +84,7 @@ namespace Game.Tests
 				run.Reply("RuneManager-equip", GameRun.ShippedReply("RuneManager-equip"));
 				run.Reply("RuneManager-upgrade", GameRun.ShippedReply("RuneManager-upgrade"));
 				run.Reply("RuneManager-unequip", "{\"result\": {\"data\": {\"rewards\": [{\"key\": \"rune\", \"sub\": \"equip\", \"uid\": \"r3\", \"quantity\": -1}], "
-					+ "\"heroes\": {\"h1\": {\"key\": \"thor.blue\", \"level\": 5, \"tier\": 3, \"skills\": [1, 1], \"runes\": [{\"uid\": \"r1\", \"s\": \"attack\", \"p\": 0, \"l\": 4, \"t\": 2, \"o\": [\"attack_23\"]}]}}}}}");
+					+ "\"heroes\": {\"h1\": {\"key\": \"thor.blue\", \"level\": 5, \"tier\": 3, \"skills\": [1, 1], \"runes\": [{\"uid\": \"r1\", \"s\": \"atk\", \"p\": 0, \"l\": 4, \"t\": 2, \"o\": [\"atk_23\"]}]}}}}}");
 				run.Reply("RuneManager-sell", GameRun.ShippedReply("RuneManager-sell"));
 
 				string output = run.RunHost(Open + "CharacterMenuItem[h1].button\nCharacterManager.SwitchPanel rune\n" + Look
@@ -95,7 +96,7 @@ namespace Game.Tests
 					+ "CharacterManager.CloseRuneCanvas\nNanobotItem[Level 5].button\nRuneManager.UnEquipRune false\n" + Look
 					+ "ModalPanel.okButton\nwait 1\n" + Look
 					+ "NanobotItem[Level 2].button\nRuneManager.SellRune true\nModalPanel.okButton\nwait 1\n" + Look
-					+ "CharacterManager.CloseRuneCanvas\n" + Look);
+					+ "CharacterManager.CloseRuneCanvas\n" + Look + "CharacterManager.SwitchPanel info\n" + Look);
 				string[] screens = Screens(output);
 
 				Assert.Contains("CharacterUI/RunePanel/0/filled/level: Level 4", screens[0]);
@@ -107,13 +108,15 @@ namespace Game.Tests
 				Assert.Contains("runeManager/currentNanobots: 2", screens[3]);
 				Assert.Equal(new[] { "Level 10", "Level 2" }, Rows(screens[3]).OrderBy(r => r));
 				Assert.Contains("runeUpgrade/currentLvlText: Level 3", screens[4]);
-				Assert.Contains("Update Rune Info attack #r2</color></b> | Level 3 Tier 1", output);
+				Assert.Contains("Update Rune Info atk #r2</color></b> | Level 3 Tier 1", output);
 				Assert.Contains("modalText: Removing this nanochip costs 1,500 gold.", screens[5]);
 				Assert.DoesNotContain("nanobotsEquipped/1/", screens[6]);
 				Assert.Contains("runeManager/currentNanobots: 3", screens[6]);
 				Assert.Equal(new[] { "Level 10", "Level 5" }, Rows(screens[7]).OrderBy(r => r));
 				Assert.Contains("CharacterUI/RunePanel/0/filled/level: Level 4", screens[8]);
 				Assert.DoesNotContain("runeManager", screens[8]);
+				Assert.Contains("InfoPanel/dmg: 175 <color=#17f90ffF>+23</color>", screens[9]);
+				Assert.DoesNotContain("Short]", output);
 				GameRun.NoErrors(output);
 			}
 		}
@@ -180,9 +183,9 @@ namespace Game.Tests
 		{
 			using (var run = new GameRun())
 			{
-				run.Reply("login", GameRun.ShippedReply("login").Replace("\"r2\": {", "\"r5\": {\"s\": \"attack\", \"p\": 3, \"l\": 7, \"t\": 1, \"o\": [\"attack_10\"]},\n"
-					+ "\"r6\": {\"s\": \"attack\", \"p\": 4, \"l\": 8, \"t\": 1, \"o\": [\"attack_10\"]},\n"
-					+ "\"r7\": {\"s\": \"attack\", \"p\": 5, \"l\": 9, \"t\": 1, \"o\": [\"attack_10\"]},\n\"r2\": {"));
+				run.Reply("login", GameRun.ShippedReply("login").Replace("\"r2\": {", "\"r5\": {\"s\": \"atk\", \"p\": 3, \"l\": 7, \"t\": 1, \"o\": [\"atk_10\"]},\n"
+					+ "\"r6\": {\"s\": \"atk\", \"p\": 4, \"l\": 8, \"t\": 1, \"o\": [\"atk_10\"]},\n"
+					+ "\"r7\": {\"s\": \"atk\", \"p\": 5, \"l\": 9, \"t\": 1, \"o\": [\"atk_10\"]},\n\"r2\": {"));
 				run.Reply("RuneManager-equip", GameRun.ShippedReply("RuneManager-equip"));
 				run.Reply("RuneManager-unequip", GameRun.ShippedReply("RuneManager-unequip"));
 
