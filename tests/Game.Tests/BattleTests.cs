@@ -66,7 +66,8 @@ namespace Game.Tests
 		{
 			using (var run = new GameRun())
 			{
-				run.Reply("login", Login(1));
+				// The nanochip on h1 without its bonus, so that the level 1 heroes lose again after the continue.
+				run.Reply("login", Login(1).Replace("\"o\": [\"atk_23\", \"def_4\"]", "\"o\": []"));
 				run.Reply("syncPlayer-levelEnter", GameRun.ShippedReply("syncPlayer-levelEnter"));
 				run.Reply("syncPlayer", GameRun.ShippedReply("syncPlayer"));
 				run.Reply("continueGame", GameRun.ShippedReply("continueGame"));
