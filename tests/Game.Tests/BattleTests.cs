@@ -66,8 +66,9 @@ namespace Game.Tests
 		{
 			using (var run = new GameRun())
 			{
-				// h1 alone at level 1 in the mission's own scene (its group BG_220: two enemies a wave); the reply lowers the gems.
-				run.Reply("login", Login(1));
+				// h1 alone at level 1, its nanochip without its bonus, in the mission's own scene (its group BG_220: two enemies
+				// a wave), so that it loses again after the continue; the reply lowers the gems.
+				run.Reply("login", Login(1).Replace("\"o\": [\"atk_23\", \"def_4\"]", "\"o\": []"));
 				run.Reply("syncPlayer-levelEnter", GameRun.ShippedReply("syncPlayer-levelEnter").Replace("S1_City", "S2_City"));
 				run.Reply("syncPlayer", GameRun.ShippedReply("syncPlayer"));
 				run.Reply("continueGame", GameRun.ShippedReply("continueGame"));
