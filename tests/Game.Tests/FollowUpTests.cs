@@ -101,7 +101,7 @@ namespace Game.Tests
 
 				Assert.Contains("ModalPanel/modalText: This hero is locked. Unlock it to use it in a fuse.", output);
 				Assert.Contains("FuseScreen/powerUpCostText: 0", output);
-				Assert.Contains("FuseScreen/lvlNext: 5", output);
+				Assert.DoesNotContain("FuseScreen/NextInfo/", output);
 				GameRun.NoErrors(output);
 			}
 		}

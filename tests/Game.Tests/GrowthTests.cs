@@ -141,7 +141,7 @@ namespace Game.Tests
 
 				GameRun.NoErrors(output);
 				Assert.Contains("Global FuseScreen/xpText: 555 %", output);
-				Assert.Contains("Global FuseScreen/lvlNext: 10", output);
+				Assert.Contains("Global FuseScreen/NextInfo/lvlNext: 10", output);
 				Assert.Contains("Global FuseScreen/powerUpCostText: 750", output);
 				Assert.Contains("POWERUP SUCCESS", output);
 				Assert.Contains("Global FuseScreen/lvlCurrent: 10", output);
@@ -162,7 +162,7 @@ namespace Game.Tests
 					+ "ButtonEx[bowman.dark].OnPointerClick null\nwait 1\nButtonEx[thor.blue].OnPointerClick null\nwait 1\nscreen\n");
 
 				GameRun.NoErrors(output);
-				Assert.Contains("Global FuseScreen/lvlNext: 20", output);
+				Assert.Contains("Global FuseScreen/NextInfo/lvlNext: 20", output);
 				Assert.Contains("Global FuseScreen/xpText: 100 %", output);
 			}
 		}
