@@ -31,7 +31,7 @@ namespace Game.Tests
 				new[] { "MenuManager.OnClickButton Map", "MapManager.Back", "MapScreen/mapGroup/map/history-0/Title: Chapter I" },
 				new[] { "MenuManager.OnClickButton Characters", "CharacterManager.Close", "CharacterUI/content/h2/level: 4" },
 				new[] { "MenuManager.OnClickButton Fuse", "FuseManager.Close", "FuseScreen/hint: Choose the hero to power up" },
-				new[] { "MenuManager.OnClickButton Creation", "CreationManager.Back", "CreationScreen/superCubeTiers: 3-5" },
+				new[] { "MenuManager.OnClickButton Creation", "CreationManager.Back", "substancesDialog/superCubeTiers: 3-5" },
 				new[] { "MenuManager.OnClickButton Arena", "ArenaManager.Back", "ArenaScreen/seasonPanel/Header: Guest Hero" },
 				new[] { "MenuManager.OnClickButton Gym", "GymManager.Close", "GymScreen/heroesContent/thor.blue/level: 5" },
 				new[] { "MenuManager.OnClickButton Shop", "ShopManager.Back", "ShopManager/content/ShopItem(Clone)/title: Bag of gold" },

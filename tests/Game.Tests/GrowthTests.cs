@@ -55,8 +55,8 @@ namespace Game.Tests
 				Assert.StartsWith("backButton", finds[4]);
 				Assert.Contains("Global CreationScreen/heroInfo/heroName: Hotgirl", output);
 				Assert.Contains("[Host] UnityEngine.Time.get_timeScale = 1", output);
-				Assert.Contains("Global CreationScreen/cubeTiers: 1-3", output);
-				Assert.Contains("Global CreationScreen/singleSuperCreationText: 100", output);
+				Assert.Contains("Global CreationScreen/creationGroup/substancesDialog/cubeTiers: 1-3", output);
+				Assert.Contains("Global CreationScreen/creationGroup/substancesDialog/singleSuperCreationText: 100", output);
 				Assert.Contains(" + HERO UID:h7", output);
 				Assert.Contains("Global CreationScreen/heroInfo/heroName: Thor", output);
 				Assert.Contains("Global CreationScreen/heroInfo/lvl: 2", output);
@@ -88,7 +88,7 @@ namespace Game.Tests
 				Assert.Contains("modalText: You have no X-Cubes. Do you want to get more?", output);
 				Assert.Contains("CanvasExpandSlots(Clone)/dialog/currentText: 3", output);
 				Assert.Contains("CanvasExpandSlots(Clone)/dialog/maxText: 11", output);
-				Assert.Contains("modalText: Expand your hero slots?", output);
+				Assert.Contains("modalText: Your hero slots have been expanded.", output);
 				Assert.Contains(" + HERO UID:h7", output);
 				Assert.Contains("Ads TimeOut: Give the price", output);
 				Assert.Contains("OnEventAD (Creation) = Finished, status= CLOSE_FINISHED,param = freeCube", output);
@@ -110,14 +110,14 @@ namespace Game.Tests
 				string output = run.RunHost("MenuManager.OnClickButton Creation\nwait 2\nCreationManager.OpenTokens\nwait 1\nscreen\n"
 					+ "ButtonEx[thor.red].OnPointerClick null\nCreationManager.SellToken true\nscreen\n"
 					+ "UnityEngine.UI.Button[okButton].OnPointerClick null\nwait 1\nscreen\n"
-					+ "CreationManager.Back\nCreationManager.OpenSpecialTokens\nwait 1\nscreen\nCreationManager.Back\nUnityEngine.GameObject.Find specialTokensDialog\n"
+					+ "CreationManager.Back\nscreen\nCreationManager.OpenSpecialTokens\nwait 1\nscreen\nCreationManager.Back\nUnityEngine.GameObject.Find specialTokensDialog\n"
 					+ "CreationManager.OpenSpecialTokens\nwait 1\nSpecialTokensManager.CreateHero\nwait 3\n");
 
 				GameRun.NoErrors(output);
 				Assert.Contains("tokenInstances/thor.red/currentAmount: 35", output);
 				Assert.Contains("tokenInstances/thor.red/requiredAmount: 30", output);
 				Assert.Contains("modalText: Sell 35 tokens for 15,120 gold?", output);
-				Assert.Contains("Global CreationScreen/tokensAmountText: 0", output);
+				Assert.Contains("Global CreationScreen/creationGroup/substancesDialog/tokensAmountText: 0", output);
 				Assert.Contains("specialTokensDialog/heroContent/template(Clone)", output);
 				Assert.Contains("specialTokensDialog/creationCost: 50", output);
 				Assert.Contains("[Host] UnityEngine.GameObject.Find = \n", output);
@@ -237,7 +237,7 @@ namespace Game.Tests
 				Assert.Contains("Global GymScreen/heroesContent/thor.blue/level: 6", output);
 				Assert.Contains("Global GymScreen/trainingDialogs/1/visibleObject/levelText: Level 4", output);
 				Assert.Contains("Global GymScreen/trainingDialogs/1/visibleObject/xpText: 11 %", output);
-				Assert.Contains("Global GymScreen/unlockCost: 50", output);
+				Assert.Contains("Global GymScreen/unlockInfoModal/unlockCost: 50", output);
 				Assert.Contains("MenuManager/playerLvl: 9", output);
 			}
 		}
