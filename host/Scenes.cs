@@ -87,6 +87,7 @@ namespace Host
 				"MenuManager/QuestManager/scrollEx/Content/Template: QuestItemScript",
 				"MenuManager/QuestManager/scrollEx/Content/Template/rewardTemplate: QuestRewardScript",
 				"MenuManager/QuestManager/locked: UnityEngine.UI.Text (inactive)",
+				"MenuManager/QuestManager/reset/timer: UnityEngine.UI.Text",
 				"MenuManager/questInfo: QuestTask",
 				"MenuManager/beginnerRewards: BeginnerRewards",
 				"MenuManager/chatIcon: ChatIcon",

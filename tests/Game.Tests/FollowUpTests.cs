@@ -35,7 +35,7 @@ namespace Game.Tests
 				new[] { "MenuManager.OnClickButton Arena", "ArenaManager.Back", "ArenaScreen/seasonPanel/Header: Guest Hero" },
 				new[] { "MenuManager.OnClickButton Gym", "GymManager.Close", "GymScreen/heroesContent/thor.blue/level: 5" },
 				new[] { "MenuManager.OnClickButton Shop", "ShopManager.Back", "ShopManager/content/ShopItem(Clone)/title: Bag of gold" },
-				new[] { "MenuManager.OnClickButton Market", "ShopManager.Back", "ShopManager/refreshCost: 20" },
+				new[] { "MenuManager.OnClickButton Market", "ShopManager.Back", "ShopManager/refresh/refreshCost: 20" },
 				new[] { "MenuManager.OnClickButton BattleHUB", "BattleHubManager.Close", "battleHub/tower/lockInfo: Locked" },
 				new[] { "MenuManager.inboxClick", "MenuManager.ClosePopUp inbox", "InboxManager/Content/InboxItem/message: New hero: Thor" },
 				new[] { "MenuManager.questClick daily", "MenuManager.ClosePopUp quest", "q0_daily/title: Daily quests" },

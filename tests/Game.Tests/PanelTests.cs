@@ -82,6 +82,7 @@ namespace Game.Tests
 				Assert.DoesNotContain("Content/q0_create_1", first);
 				Assert.Contains("[GameSparks] sent syncPlayer", output);
 				Assert.Contains("Content/q0_create_1/buttonText: Go", Last(output));
+				Assert.DoesNotContain("/timer: ", Last(output));   // the daily reset's timer hides with its panel
 				GameRun.NoErrors(output);
 			}
 		}

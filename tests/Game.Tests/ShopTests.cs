@@ -28,11 +28,13 @@ namespace Game.Tests
 				// The premium cube's reply marks its reward as a free card.
 				run.Reply("buyItem-cube_2", GameRun.ShippedReply("buyItem").Replace("{ \"key\": \"currency\", \"sub\": \"energy\", \"quantity\": 30 }",
 					"{\"key\": \"freeCard\"}, {\"key\": \"hero\", \"sub\": \"bowman_dark\", \"quantity\": 1}").Replace("\"gems\": 320", "\"gems\": 20"));
+				run.Reply("marketManager-get", GameRun.ShippedReply("marketManager-get").Replace("\"currency\": \"gems\" }\n",
+					"\"currency\": \"gems\" }, { \"uid\": \"m5\", \"key\": \"rune\", \"cost\": 900, \"runeInfo\": {\"s\": \"atk\", \"l\": 3, \"o\": [\"atk_12\"]} }\n"));
 
 				string output = run.RunHost("MenuManager.OnClickButton Shop\nwait 1\nscreen\n"
 					+ "ButtonEx[Energy refill].OnPointerClick null\n" + Ok + "wait 1\nscreen\n" + Ok
 					+ "ButtonEx[Premium cube].OnPointerClick null\n" + Ok + "wait 1.5\nscreen\nMysteryCardCanvas.Close\nwait 2\nscreen\n"
-					+ "ButtonEx[market].OnPointerClick null\nwait 1\nscreen\n"
+					+ "ButtonEx[market].OnPointerClick null\nwait 1\nButtonEx[Nanochip].OnPointerClick null\nscreen\nShopManager.Back\n"
 					+ "ButtonEx[tower].OnPointerClick null\nwait 1\nButtonEx[Energy].OnPointerClick null\n" + Ok + "wait 1\nscreen\n"
 					+ "ShopManager.Back\nwait 1\nscreen\n");
 
@@ -49,6 +51,7 @@ namespace Game.Tests
 				Assert.Contains("ShopItem(Clone)/heroName: Thor", screens[3]);
 				Assert.Contains("ShopItem(Clone)/title: Market slot", screens[3]);
 				Assert.DoesNotContain("title: Bag of gold", screens[3]);
+				Assert.Contains("nanobotInfoModal/options/0/value: +12", screens[3]);   // a nanochip row's info
 				Assert.Contains("ShopItem(Clone)/heroName: Bowman", screens[5]);
 				Assert.Contains("energyPanel/currentEnergyText: 105", screens[5]);
 				Assert.DoesNotContain("Runtime - ShopManager", screens[6]);
