@@ -14,6 +14,7 @@ using Xunit;
 namespace Game.Tests
 {
 	// Job 17, the battle, from the menu through the map and team selection (job 13) to its end, in the program itself.
+	[Collection("engine")]
 	public class BattleTests
 	{
 		// The commands from the menu to a mission's battle with h1 and h2, OK to empty slots, and the battle's start.

@@ -5,6 +5,8 @@ using Xunit;
 
 namespace Game.Tests
 {
+	// The engine in this test process (its boot loads scenes) is shared with BattleTests' own objects: not at once.
+	[Collection("engine")]
 	public class StartTests
 	{
 		[Fact]
