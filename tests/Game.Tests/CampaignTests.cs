@@ -185,7 +185,7 @@ namespace Game.Tests
 
 				string output = run.RunHost("MenuManager.OnClickButton Map\nwait 2\nMapManager.onClick mysteriousIsland\nwait 3\nscreen\n"
 					+ "TowerManager.Fight\nwait 1\nscreen\nHeroSelectionManager.Close\nwait 1\n"
-					+ "TowerManager.CompleteRun\nUnityEngine.UI.Button[okButton].OnPointerClick null\nwait 4\nscreen\nMapManager.CloseTower\nwait 1\nscreen\n"
+					+ "TowerManager.CompleteRun\nUnityEngine.UI.Button[okButton].OnPointerClick null\nwait 4\nscreen\nTowerManager.CloseTowerComplete\nwait 2\nscreen\nMapManager.CloseTower\nwait 1\nscreen\n"
 					+ "MapManager.onClick mysteriousIsland\nwait 3\nTowerManager.Fight\nwait 1\nHeroSelectionManager.OnHeroClick h1\nHeroSelectionManager.OnHeroClick h2\n"
 					+ "HeroSelectionManager.Fight true\nwait 5\nUnityEngine.SceneManagement.SceneManager.GetActiveScene\nTowerLevel.get_name\n");
 
@@ -194,6 +194,7 @@ namespace Game.Tests
 				Assert.Contains("Global MapScreen/HeroSelectionManager/chapter: Tower:", output);
 				Assert.Contains("Global MapScreen/HeroSelectionManager/mission: Floor 1", output);
 				Assert.Contains("towerManager/towerCompleteGO/towerCompleteContent/TowerReward(Clone)/amount: x45", output);
+				Assert.DoesNotContain("towerManager/timer", output);   // the open tower hides timerGO
 				string closed = output.Substring(output.IndexOf("[Host] MapManager.CloseTower"));
 				Assert.Contains("Global MapScreen/mapGroup/map/history-0/Title", closed);
 				Assert.DoesNotContain("towerManager", closed.Substring(0, closed.IndexOf("[Host] MapManager.onClick")));
