@@ -172,11 +172,10 @@ namespace Host
 					"Battles/nodeHeroesInstances/hero-" + i + "/BattleManager.ActorInstance.actor = null",
 					"Battles/nodeHeroesInstances/hero-" + i + "/BattleManager.ActorInstance.HUD = null",
 					"Battles/nodeHeroesInstances/hero-" + i + "/BattleManager.ActorInstance.target = null" });
-			if (levelClass != "BattleManager.OnlineLevel")
-				foreach (string t in new[] { "WIN", "LOSE", "WIN_NPC", "LOSE_NPC" })
+			foreach (string t in new[] { "WIN", "LOSE", "WIN_NPC", "LOSE_NPC" })
+				if (levelClass != "BattleManager.OnlineLevel")
 					lines.Add("Core.UI.Windows.victory.VictoryWindow.onlineTemplate" + t + " = null");
-			else
-				foreach (string t in new[] { "WIN", "LOSE", "WIN_NPC", "LOSE_NPC" })
+				else
 					lines.AddRange(new[] { "LevelCanvas/nodeVictory/onlineTemplate" + t + ": OnlineWinTemplate",
 						"LevelCanvas/nodeVictory/onlineTemplate" + t + "/NameText: UnityEngine.UI.Text UnityEngine.UI.Extensions.GradientText" });
 			lines.AddRange(new[] {
