@@ -59,6 +59,31 @@ namespace Game.Tests
 			}
 		}
 
+		// A market nanochip's window buys through its own button, and closing it leaves the shop's tab buttons as they were.
+		[Fact]
+		public void ANanochipsWindowBuysThroughItsOwnButtonAndTheEssentialsTabSwitchesAfterItCloses()
+		{
+			using (var run = new GameRun())
+			{
+				ShopReplies(run);
+				run.Reply("marketManager-get", GameRun.ShippedReply("marketManager-get").Replace("\"currency\": \"gems\" }\n",
+					"\"currency\": \"gems\" }, { \"uid\": \"m5\", \"key\": \"rune\", \"cost\": 900, \"runeInfo\": {\"s\": \"atk\", \"l\": 3, \"o\": [\"atk_12\"]} }\n"));
+
+				string output = run.RunHost("MenuManager.OnClickButton Market\nwait 1\nButtonEx[Nanochip].OnPointerClick null\nscreen\n"
+					+ "NanobotInfo.Close\nShopManager.essentials\nwait 1\nscreen\n"
+					+ "ShopManager.market\nwait 1\nButtonEx[Nanochip].OnPointerClick null\nNanobotInfo.shopBuy\nwait 1\nscreen\n");
+
+				string[] screens = output.Split("[Host] waited 1 s");
+				Assert.Contains("nanobotInfoModal/nanobotItem/level: Level 3", screens[1]);
+				Assert.Contains("ShopManager/infoLabel: Essentials for your adventure.", screens[2]);
+				Assert.DoesNotContain("nanobotInfoModal", screens[2]);
+				Assert.Contains("[GameSparks] sent marketManager {\"uid\":\"m5\",\"command\":\"buy\"", screens[3]);
+				Assert.DoesNotContain("nanobotInfoModal", screens[4]);
+				Assert.DoesNotContain("infoLabel", screens[4]);
+				GameRun.NoErrors(output);
+			}
+		}
+
 		// Too few gems for an essential or for renewing the market: the recharge question, whose yes opens the gems
 		// tab, and no request; too few tower coins: the message only. An in-app item ends unpaid and grants nothing.
 		[Fact]
