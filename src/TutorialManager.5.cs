@@ -533,6 +533,7 @@ public partial class TutorialManager : MonoBehaviour {
 					}
                 }
 				hideTutorial();
+				TryCompleteStep(MainSteps.ArenaSeasonInfo, true, true);
 				break;
 
             case MainSteps.TowerComplete:
@@ -549,13 +550,13 @@ public partial class TutorialManager : MonoBehaviour {
                         Debug.Log("TUTORIAL - TOWERCOMPLETE: Canvas Component no encontrado");
                     }
                 }
-                TryCompleteStep(MainSteps.TowerComplete);
+                TryCompleteStep(MainSteps.TowerComplete, true, true);
                 hideTutorial();
                 break;
 			
 			case MainSteps.GymInfo:
 				hideTutorial();
-				TryCompleteStep(MainSteps.GymInfo);
+				TryCompleteStep(MainSteps.GymInfo, true, true);
 				Dictionary<string, object> d = new Dictionary<string, object>();
 				d.Add("tutorialStep", MainSteps.GymInfo.ToString());
 				App.getNetworkManager().queryEvent("tutorialEvent", d);
