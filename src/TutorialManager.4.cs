@@ -772,7 +772,7 @@ public partial class TutorialManager : MonoBehaviour
                     // completes and hides itself at once.
                     if (string.IsNullOrEmpty(s_defeatTip))
                     {
-                        TryCompleteStep(MainSteps.DefeatTip);
+                        TryCompleteStep(MainSteps.DefeatTip, true, true);
                         hideTutorial();
                     }
                     break;

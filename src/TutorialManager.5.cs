@@ -275,7 +275,7 @@ public partial class TutorialManager : MonoBehaviour {
 							break;
 					}
                 } else  Analytics.Send_GuiInteraction(Analytics.paramGuiAction.cancel, "defeatTip-" + s_defeatTip);
-                TryCompleteStep(MainSteps.DefeatTip);
+                TryCompleteStep(MainSteps.DefeatTip, true, true);
 			hideTutorial();
 			break;
 

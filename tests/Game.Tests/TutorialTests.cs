@@ -163,5 +163,162 @@ namespace Game.Tests
 				GameRun.NoErrors(output);
 			}
 		}
+
+		// The arena after its name (a save game with ArenaNameConfirm and without the later arena events): defenders, the
+		// safe, the duel against the tutorial's rival john_doe, whose match comes back won (arena UPDATEMATCH) and sets the
+		// season message for the arena's next start.
+		[Fact]
+		public void ArenaStepsLeadThroughDefendersAndSafeToTheFirstDuelAndTheSeasonMessage()
+		{
+			string login = GameRun.ShippedReply("login").Replace("\"history\": [", "\"history\": [{\"stars\": 3, \"missions\": [{\"stars\": 3}], \"startTS\": 0, \"endTS\": 0}, ")
+				.Replace("\"ArenaDefendersConfirm\",", "").Replace("\"ArenaSafeConfirm\",", "");
+			using (var run = Run(login))
+			{
+				run.Reply("ArenaManager-getArena", GameRun.ShippedReply("ArenaManager-getArena").Replace("rival-0001", "john_doe"));
+				run.Reply("ArenaManager-collectSafe", GameRun.ShippedReply("ArenaManager-collectSafe"));
+				run.Reply("syncPlayer-online", GameRun.ShippedReply("syncPlayer-online").Replace("rival-0001", "john_doe"));
+				run.Reply("claimLevelReward", "{\"result\": {\"data\": {\"rewards\": [], \"arena\": {\"serverTag\": \"UPDATEMATCH\", "
+					+ "\"matches\": [{\"info\": {\"userID\": \"john_doe\", \"name\": \"John Doe\"}, \"result\": \"W\"}]}}}}");
+
+				string output = run.RunHost("MenuManager.OnClickButton Arena\nwait 3\nUnityEngine.GameObject.Find ArenaNameConfirm\nArenaManager.OpenLog\n"
+					+ "ArenaManager.SetDefenders False\nUnityEngine.GameObject.Find ArenaDefenders\nArenaManager.OnHeroClick thor.blue\nArenaManager.SetDefenders True\n"
+					+ "ModalPanel.okButton\nwait 1\nUnityEngine.GameObject.Find ArenaDefendersConfirm\nArenaManager.OpenSafe\nwait 1\nUnityEngine.GameObject.Find ArenaSafe\n"
+					+ "Core.SafeManager.CollectGold\nwait 1\nUnityEngine.GameObject.Find ArenaSafeConfirm\nArenaManager.Back\nArenaManager.OpenEnemies\nwait 2\n"
+					+ "UnityEngine.GameObject.Find ArenaBattle\nMatchupManagerV2.OnClickBattle\nwait 2\nHeroSelectionManager.OnHeroClick h1\nHeroSelectionManager.Fight true\n"
+					+ "ModalPanel.okButton\nwait 30\nBattleManager.BattleManager.OnAction endOnlineMatch\nwait 10\nUnityEngine.GameObject.Find ArenaSeasonInfo\nscreen\n"
+					+ "TutorialManager.onClick\nArenaManager.OpenLog\nwait 1\nTutorialManager.TutorialStepCompleted ArenaBattle\n");
+
+				foreach (string step in new[] { "ArenaNameConfirm", "ArenaDefenders", "ArenaDefendersConfirm", "ArenaSafe", "ArenaSafeConfirm", "ArenaBattle", "ArenaSeasonInfo" })
+					Assert.Contains(Shown(step), output);
+				Assert.Contains("sent ArenaManager {\"command\":\"setDefenders\",\"defenders\":\"[\\\"h1\\\",null,null,null]\",\"tutorial\":1", output);
+				Assert.Contains("sent ArenaManager {\"tutorial\":1,\"command\":\"collectSafe\"", output);
+				Assert.Contains("[GameSparks] sent tutorialEvent {\"tutorialStep\":\"ArenaSeasonInfo\"", output);
+				Assert.Contains("Global - TutorialManager/ArenaSeasonInfo: You won! Keep climbing in the arena season.", output);
+				// The log is refused while a step shows, and opens once the season message is closed.
+				Assert.Single(Regex.Matches(output, "sent ArenaManager \\{\"command\":\"getLog\""));
+				Assert.Contains("\"command\":\"getLog\"", output.Split("[Host] TutorialManager.onClick")[1]);
+				Assert.EndsWith("[Host] TutorialManager.TutorialStepCompleted = True", output.Trim());
+				GameRun.NoErrors(output);
+			}
+		}
+
+		// A won mission whose reply opens the next chapter (result.data.unlocked, SaveGame.UnlockLevel): back on the map its
+		// message shows (the map refused meanwhile), then the arena's, open from that chapter on; each closes with its button.
+		[Fact]
+		public void AChapterOpenedByAMissionShowsItsMessageAndTheArenasOnTheMap()
+		{
+			using (var run = Run(GameRun.ShippedReply("login")))
+			{
+				run.Reply("claimLevelReward", GameRun.ShippedReply("claimLevelReward").Replace("\"data\": {", "\"data\": {\"unlocked\": {\"chapterGroup\": \"history\", \"chapter\": 1, \"mission\": 0}, "));
+
+				string output = run.RunHost("MenuManager.OnClickButton Map\nwait 2\nMapManager.onClick history-0\nwait 1\nMissionPanel.onClick history-0-1\nwait 1\n"
+					+ "HeroSelectionManager.OnHeroClick h1\nHeroSelectionManager.OnHeroClick h2\nHeroSelectionManager.Fight true\nwait 20\nAutoPlayButton.onClick\nwait 120\n"
+					+ "Core.UI.Windows.victory.VictoryWindow.onClick map\nwait 5\nUnityEngine.GameObject.Find Chapter2Unlocked\nMapManager.onClick history-0\nwait 1\nscreen\n"
+					+ "TutorialManager.onClick\nUnityEngine.GameObject.Find ArenaUnlocked\nTutorialManager.onClick\nMapManager.onClick history-0\nwait 1\nscreen\n");
+
+				Assert.Contains(Shown("Chapter2Unlocked"), output);
+				Assert.Contains(Shown("ArenaUnlocked"), output);
+				Assert.Contains("[GameSparks] sent tutorialEvent {\"tutorialStep\":\"ArenaUnlocked\"", output);
+				Assert.DoesNotContain("MissionText", output.Split("[Host] TutorialManager.onClick")[0]);
+				Assert.Contains("MissionText", output.Split("[Host] TutorialManager.onClick")[2]);
+				GameRun.NoErrors(output);
+			}
+		}
+
+		// The tower's step, set by a floor's reply (result.data.tutorialSteps): the battle's end brings the tower back (its
+		// data kept: the save's tower timer at -1) with the message; the complete button ends the step and does nothing
+		// else, the next press asks to complete the run.
+		[Fact]
+		public void TowerCompleteShowsWhenAFloorsBattleBringsTheTowerBack()
+		{
+			string login = GameRun.ShippedReply("login").Replace("\"levelInfo\": {\"level\": 6", "\"levelInfo\": {\"level\": 20").Replace("\"timers\": {", "\"timers\": {\"tower\": -1, ");
+			using (var run = Run(login))
+			{
+				run.Reply("TowerManager-get", GameRun.ShippedReply("TowerManager-get"));
+				run.Reply("syncPlayer-tower-0", GameRun.ShippedReply("syncPlayer-tower-0"));
+				run.Reply("claimLevelReward", GameRun.ShippedReply("claimLevelReward").Replace("\"data\": {", "\"data\": {\"tutorialSteps\": [\"TowerComplete\"], "));
+
+				string output = run.RunHost("MenuManager.OnClickButton Map\nwait 2\nMapManager.onClick mysteriousIsland\nwait 3\nTowerManager.Fight\nwait 1\n"
+					+ "HeroSelectionManager.OnHeroClick h1\nHeroSelectionManager.OnHeroClick h2\nHeroSelectionManager.Fight true\nwait 20\nAutoPlayButton.onClick\nwait 120\n"
+					+ "BattleManager.BattleManager.OnAction endTower\nwait 5\nUnityEngine.GameObject.Find TowerComplete\nMapManager.CloseTower\n"
+					+ "TowerManager.CompleteRun\nscreen\nTowerManager.CompleteRun\nscreen\n");
+
+				Assert.Contains("[GameSparks] sent tutorialEvent {\"tutorialStep\":\"TowerComplete\"", output);
+				Assert.Contains(Shown("TowerComplete"), output);
+				string[] presses = output.Split("[Host] TowerManager.CompleteRun");
+				Assert.Contains("towerManager/floorsContent", presses[1]);
+				Assert.DoesNotContain("Claim the rewards", presses[1]);
+				Assert.Contains("modalText: Claim the rewards and end this run?", presses[2]);
+				GameRun.NoErrors(output);
+			}
+		}
+
+		// A lost mission (the heroes at level 1, a reply without stars, the continue declined) while history chapter 3 is
+		// not open (gameConfig paulovRequirement): the battle shows a tip and refuses the end window until its "n".
+		[Fact]
+		public void ALostBattleShowsADefeatTipWhoseNoFreesTheEndWindow()
+		{
+			string login = GameRun.ShippedReply("login").Replace("\"level\": 5,", "\"level\": 1,").Replace("\"level\": 4,", "\"level\": 1,").Replace("\"o\": [\"atk_23\", \"def_4\"]", "\"o\": []");
+			using (var run = Run(login))
+			{
+				run.Reply("syncPlayer-levelEnter", GameRun.ShippedReply("syncPlayer-levelEnter").Replace("S1_City", "S2_City"));
+				run.Reply("claimLevelReward", "{\"result\": {\"data\": {\"rewards\": [], \"syncDB\": {\"gold\": 12577, \"gems\": 350, \"energy\": 20}}}}");
+
+				string output = run.RunHost("MenuManager.OnClickButton Map\nwait 2\nMapManager.onClick history-0\nwait 1\nMissionPanel.onClick history-0-2\nwait 1\n"
+					+ "HeroSelectionManager.OnHeroClick h1\nHeroSelectionManager.Fight true\nModalPanel.okButton\nwait 25\nAutoPlayButton.onClick\nwait 200\n"
+					+ "ResurrectionDialog.OnCancelBuy\nwait 10\nUnityEngine.GameObject.Find DefeatTip\nCore.UI.Windows.victory.VictoryWindow.onClick home\nwait 2\nscreen\n"
+					+ "TutorialManager.onClick n\nCore.UI.Windows.victory.VictoryWindow.onClick home\nwait 3\nscreen\n");
+
+				Assert.Contains(Shown("DefeatTip"), output);
+				string[] closed = output.Split("[Host] TutorialManager.onClick");
+				Assert.Contains("Global - TutorialManager/DefeatTip: Equip nanochips to make your heroes stronger. Go to the nanochips?", closed[0]);
+				Assert.Contains("nodeVictory/resultText: Defeat", closed[0]);
+				Assert.Contains("MenuManager/playerName", closed[1]);
+				GameRun.NoErrors(output);
+			}
+		}
+
+		// The friends' step, set by a reply (result.data.tutorialSteps, here the menu's ArenaManager{menuInfo}): in the team
+		// selection of the last open mission, with a friend to take (the row Fnpc1 of the friend npc1), only that row is taken.
+		[Fact]
+		public void FriendsStepLeadsToTheFriendInTeamSelection()
+		{
+			using (var run = Run(GameRun.ShippedReply("login")))
+			{
+				run.Reply("ArenaManager-menuInfo", GameRun.ShippedReply("ArenaManager-menuInfo").Replace("\"data\": {", "\"data\": {\"tutorialSteps\": [\"FriendsUnlocked\"], "));
+				run.Reply("getFriends", GameRun.ShippedReply("getFriends").Replace("friend-0001", "npc1"));
+
+				string output = run.RunHost("MenuManager.OnClickButton Map\nwait 2\nMapManager.onClick history-0\nwait 1\nMissionPanel.onClick history-0-2\nwait 1\n"
+					+ "UnityEngine.GameObject.Find FriendsUnlocked\nHeroSelectionManager.OnHeroClick h1\nButtonEx[Fnpc1].OnPointerClick null\nHeroSelectionManager.OnHeroClick h1\nscreen\n");
+
+				Assert.Contains(Shown("FriendsUnlocked"), output);
+				Assert.Contains("[GameSparks] sent tutorialEvent {\"tutorialStep\":\"FriendsUnlocked\"", output);
+				Assert.Contains("heroesTopPanel/Fnpc1/selected/level: 8", output);
+				// The first h1 was refused: the second takes it.
+				Assert.Contains("heroesBottomPanel/h1/selected/level: 5", output);
+				GameRun.NoErrors(output);
+			}
+		}
+
+		// The gym's step, set by a reply (the menu's ArenaManager{menuInfo}), shows in the gym (level 8 and up) while its first
+		// treadmill is free; the gym waits for its button, which sends the step.
+		[Fact]
+		public void GymInfoShowsInTheGymUntilItsButton()
+		{
+			using (var run = Run(GameRun.ShippedReply("login").Replace("\"level\": 6, \"xp\": 80", "\"level\": 9, \"xp\": 80")))
+			{
+				run.Reply("ArenaManager-menuInfo", GameRun.ShippedReply("ArenaManager-menuInfo").Replace("\"data\": {", "\"data\": {\"tutorialSteps\": [\"GymInfo\"], "));
+
+				string output = run.RunHost("MenuManager.OnClickButton Gym\nwait 2\nUnityEngine.GameObject.Find GymInfo\nGymManager.Close\nwait 2\nscreen\n"
+					+ "TutorialManager.onClick\nGymManager.Close\nwait 2\nscreen\n");
+
+				Assert.Contains(Shown("GymInfo"), output);
+				string[] closed = output.Split("[Host] TutorialManager.onClick");
+				Assert.Contains("GymScreen/heroesContent", closed[0]);
+				Assert.Contains("[GameSparks] sent tutorialEvent {\"tutorialStep\":\"GymInfo\"", output);
+				Assert.Contains("MenuManager/playerName", closed[1]);
+				GameRun.NoErrors(output);
+			}
+		}
 	}
 }
