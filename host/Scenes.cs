@@ -19,6 +19,7 @@ namespace Host
 				"MenuManager/Creation: UnityEngine.Canvas",
 				"MenuManager/Inbox: UnityEngine.Canvas",
 				"MenuManager/BattleHub: UnityEngine.Canvas",
+				"MenuManager/Fusion: UnityEngine.Canvas",
 				"MenuManager/goldCounter: UI.HUDCoinCounter UnityEngine.UI.Text",
 				"MenuManager/gemCounter: UI.HUDCoinCounter UnityEngine.UI.Text",
 				"MenuManager/gemCounter/UI.HUDCoinCounter.counterType = Gem",
