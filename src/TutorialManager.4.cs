@@ -614,7 +614,7 @@ public partial class TutorialManager : MonoBehaviour
                     // partway through cannot lose the quest progress.
                     App.getQuests().OnEvent("mission", "tutorial", 1);
                     App.getQuests().SaveProgress();
-                    TryCompleteStep(MainSteps.ThirdMissionConfirm);
+                    TryCompleteStep(MainSteps.ThirdMissionConfirm, false, true);
                     App.getSaveGame().getTutorialStatus().GuidedTutorialCompleted();
                     break;
                 case MainSteps.QuestItem:
