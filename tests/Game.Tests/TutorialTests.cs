@@ -163,5 +163,67 @@ namespace Game.Tests
 				GameRun.NoErrors(output);
 			}
 		}
+
+		// The guided tutorial after the first battle: the first mission's chest gives the dog (perro1.red), whose card and
+		// the end window's map lead (BasicHero) to the map's back, the menu's fuse and the fuse screen's steps; the fusion
+		// of Thor with the dog is sent as the tutorial's. A refused press leaves the step: the end window's home, a
+		// hero row other than the step's.
+		[Fact]
+		public void FirstMissionsChestLeadsThroughTheFuseTutorialToTheFusion()
+		{
+			using (var run = Run(LoginAt("SecondCreationConfirm")))
+			{
+				run.Reply("claimLevelReward-history-0-0", "{\"result\": {\"data\": {\"rewards\": [{\"key\": \"missionStars\", \"sub\": \"history-0-0\", \"quantity\": 3}, "
+					+ "{\"key\": \"hero\", \"sub\": \"perro1.red\", \"quantity\": 1}], \"heroes\": {\"h4\": {\"key\": \"perro1.red\", \"level\": 1, \"tier\": 1}}, "
+					+ "\"syncDB\": {\"gold\": 12500, \"gems\": 350, \"energy\": 21}}}}");
+				run.Reply("heroBoostXP-h1", "{\"result\": {\"data\": {\"heroes\": {\"h1\": {\"key\": \"thor.blue\", \"level\": 8, \"tier\": 3}}, \"materials\": [\"h4\"]}}}");
+
+				string output = run.RunHost("MenuManager.OnClickButton BattleHUB\nwait 3\nMapManager.onClick history-0\nwait 1\nMissionPanel.onClick history-0-0\nwait 2\n"
+					+ "TutorialManager.onClick\nwait 1\nHeroSelectionManager.OnHeroClick h3\nHeroSelectionManager.OnHeroClick h1\nHeroSelectionManager.Fight true\nwait 20\n"
+					+ "StoryScript.skipStory\nwait 3\nAutoPlayButton.onClick\nwait 60\nUnityEngine.GameObject.Find BasicHero\nTooltipReward.Close\nwait 3\n"
+					+ "Core.UI.Windows.victory.VictoryWindow.onClick home\nCore.UI.Windows.victory.VictoryWindow.onClick map\nwait 3\nUnityEngine.GameObject.Find MapToFuse\n"
+					+ "MapManager.Back\nwait 3\nUnityEngine.GameObject.Find MenuFusion\nMenuManager.OnClickButton Fuse\nwait 3\nUnityEngine.GameObject.Find FusionIntro\n"
+					+ "TutorialManager.onClick\nwait 1\nUnityEngine.GameObject.Find FusionMainHero\nButtonEx[hotgirl.green].OnPointerClick null\n"
+					+ "ButtonEx[thor.blue].OnPointerClick null\nwait 1\nUnityEngine.GameObject.Find FusionMainHeroInfo\nTutorialManager.onClick\nwait 1\n"
+					+ "UnityEngine.GameObject.Find FusionMaterial\nButtonEx[perro1.red].OnPointerClick null\nwait 1\nUnityEngine.GameObject.Find Fusion\n"
+					+ "FuseManager.PowerUp true\nwait 10\nUnityEngine.GameObject.Find FusionConfirm\nTutorialManager.TutorialStepInProgress FusionConfirm\n");
+
+				Assert.Contains("\"level\":\"history-0-0\",\"tutorial\":1", output);
+				foreach (string step in new[] { "BasicHero", "MapToFuse", "MenuFusion", "FusionIntro", "FusionMainHero", "FusionMainHeroInfo", "FusionMaterial", "Fusion", "FusionConfirm" })
+					Assert.Contains(Shown(step), output);
+				Assert.Contains("[GameSparks] sent heroBoostXP {\"heroUID\":\"h1\",\"materials\":\"[\\\"h4\\\"]\",\"tutorial\":1", output);
+				Assert.EndsWith("[Host] TutorialManager.TutorialStepInProgress = True", output.Trim());
+				GameRun.NoErrors(output);
+			}
+		}
+
+		// The third mission (a save game after the third creation): the map's chapter and mission, the three heroes in the
+		// order shown (another row or an early Fight is refused), the battle claimed as the tutorial's; its end window
+		// shows ThirdMissionConfirm, the guided tutorial is completed and the end window's home goes on.
+		[Fact]
+		public void ThirdMissionsEndCompletesTheGuidedTutorial()
+		{
+			using (var run = Run(LoginAt("ThirdCreationConfirm")))
+			{
+				run.Reply("syncPlayer-history-0-2", GameRun.ShippedReply("syncPlayer-history-0-2"));
+				run.Reply("claimLevelReward", GameRun.ShippedReply("claimLevelReward"));
+
+				string output = run.RunHost("UnityEngine.GameObject.Find MenuThirdMission\nMenuManager.OnClickButton BattleHUB\nwait 3\nUnityEngine.GameObject.Find MapThirdMission\n"
+					+ "MapManager.onClick history-0\nwait 1\nMissionPanel.onClick history-0-1\nMissionPanel.onClick history-0-2\nwait 2\n"
+					+ "UnityEngine.GameObject.Find HeroSelectionThirdMission\nHeroSelectionManager.OnHeroClick h1\nHeroSelectionManager.OnHeroClick h3\n"
+					+ "HeroSelectionManager.OnHeroClick h1\nHeroSelectionManager.Fight true\nHeroSelectionManager.OnHeroClick h2\nHeroSelectionManager.Fight true\nwait 20\n"
+					+ "AutoPlayButton.onClick\nwait 100\nUnityEngine.GameObject.Find ThirdMissionConfirm\nTutorialManager.TutorialStepCompleted ThirdMissionConfirm\n"
+					+ "Core.UI.Windows.victory.VictoryWindow.onClick home\nwait 3\nTutorialManager.isActive\nscreen\n");
+
+				foreach (string step in new[] { "MenuThirdMission", "MapThirdMission", "HeroSelectionThirdMission", "ThirdMissionConfirm" })
+					Assert.Contains(Shown(step), output);
+				Assert.Single(Regex.Matches(output, "sent syncPlayer \\{\"levelEnter\":\"history-0-2\""));
+				Assert.Contains("\"level\":\"history-0-2\",\"tutorial\":1", output);
+				Assert.Contains("[Host] TutorialManager.TutorialStepCompleted = True", output);
+				Assert.Contains("[Host] TutorialManager.isActive = False", output);
+				Assert.Contains("MenuManager/playerName", output.Split("VictoryWindow.onClick")[1]);
+				GameRun.NoErrors(output);
+			}
+		}
 	}
 }
