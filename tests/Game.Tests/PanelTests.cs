@@ -140,7 +140,7 @@ namespace Game.Tests
 
 				string output = run.RunHost(Lines(
 					"MenuManager.ConfigClick", "screen", "PlayerConfigManager.SoundCheck False", "PlayerConfigManager.MusicCheck False",
-					"PlayerConfigManager.OpenAvatarsDialog", "PlayerConfigManager.SetAvatar #1", "wait 1",
+					"PlayerConfigManager.OpenAvatarsDialog", "PlayerConfigManager.SetAvatar #2", "wait 1",
 					"PlayerConfigManager.FacebookLogin False", "wait 1", "PlayerConfigManager.GoogleLogin", "wait 1", "screen",
 					"MenuManager.ShowContactUs", "UnityEngine.UI.InputField[info].set_text Hello",
 					"UnityEngine.UI.InputField[userName].set_text Ann", "UnityEngine.UI.InputField[eMail].set_text a@b.c",
