@@ -643,7 +643,7 @@ public partial class TutorialManager : MonoBehaviour
                         // the step completes, or the list stays frozen.
                         questScrollGO1.GetComponent<ScrollRect>().vertical = true;
                     }
-                    TryCompleteStep(MainSteps.QuestConfirm);
+                    TryCompleteStep(MainSteps.QuestConfirm, true, true);
                     break;
                 case MainSteps.MenuShop:
                     GameObject shopGO = GameObject.Find(shopButton);

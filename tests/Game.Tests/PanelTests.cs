@@ -38,7 +38,7 @@ namespace Game.Tests
 				Assert.Contains("Runtime - ToastCanvas/msg: Quest reward collected!", output);
 				Assert.Contains("Content/q0_create_1/title: Create a hero", output);
 				Assert.DoesNotContain("[GameSparks] sent claimQuest {\"quid\":\"q0_create_1\"", output);
-				Assert.DoesNotContain("QuestManager/scrollEx/Content", Last(output));
+				Assert.DoesNotContain("QuestManager/ScrollQuest/QuestContent", Last(output));
 				GameRun.NoErrors(output);
 
 				// Below level 3 the daily tab shows the lock instead of the list.
@@ -46,7 +46,7 @@ namespace Game.Tests
 				string locked = run.RunHost(Lines("MenuManager.questClick daily", "screen"));
 
 				Assert.Contains("MenuManager/QuestManager/locked: Daily quests unlock at level 3.", locked);
-				Assert.DoesNotContain("QuestManager/scrollEx/Content", locked);
+				Assert.DoesNotContain("QuestManager/ScrollQuest/QuestContent", locked);
 				GameRun.NoErrors(locked);
 			}
 		}
