@@ -819,7 +819,7 @@ public partial class TutorialManager : MonoBehaviour
                     StartCoroutine(lateReparent(evolveActionButton, SelectionArrow.AxisMovement.Vertical));
                     break;
                 case MainSteps.EvolveHeroConfirm:
-                    TryCompleteStep(MainSteps.EvolveHeroConfirm);
+                    TryCompleteStep(MainSteps.EvolveHeroConfirm, true, true);
                     break;
                 case MainSteps.QuestTask:
                     GameObject questTaskGO = GameObject.Find(questTask);
