@@ -1754,6 +1754,7 @@ public partial class TutorialManager : MonoBehaviour
                         if (inventoryNanobotItem && inventoryNanobotItem.pos == 5)
                         {
                             SetStatus(MainSteps.NanoChipEquip, true, true, true);
+                            showMsg();
                             return true;
                         }
                     }
