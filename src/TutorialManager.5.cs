@@ -491,7 +491,7 @@ public partial class TutorialManager : MonoBehaviour {
 				// "fbConnect" starts the sync.
 				if (!string.IsNullOrEmpty(action))
 				{
-					TryCompleteStep(MainSteps.FacebookSync);
+					TryCompleteStep(MainSteps.FacebookSync, true, true);
 					if (action.CompareTo("fbConnect") == 0)
 					{
 						runner.OnAction("fbSync");
