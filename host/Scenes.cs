@@ -104,7 +104,6 @@ namespace Host
 				"MenuManager/InboxManager/Content/Template/Collect:",
 				"MenuManager/InboxManager/InboxScroll: UnityEngine.UI.ScrollRect",
 				"InboxManager.scrollEx = MenuManager/InboxManager/InboxScroll",
-				"MenuManager/InboxManager/CloseButton: UnityEngine.Canvas",
 				"LoadingSplash",
 				"LoadingSplash/loadingCanvas: UnityEngine.Canvas UnityEngine.UI.Text",
 				"LoadingSplash/loadingCanvas/UnityEngine.UI.Text.m_Text = Loading",
