@@ -330,14 +330,14 @@ namespace Game.Tests
 		{
 			using (var run = Run(LoginAt("SecondCreationConfirm")))
 			{
-				run.Reply("claimLevelReward-history-0-0", "{\"result\": {\"data\": {\"rewards\": [{\"key\": \"missionStars\", \"sub\": \"history-0-0\", \"quantity\": 3}, "
+				run.Reply("claimLevelReward-history-0-0", "{\"result\": {\"data\": {\"rewards\": [{\"key\": \"missionStars\", \"sub\": \"history-0-0\", \"quantity\": 3}, {\"key\": \"crystal\", \"sub\": \"blue1\", \"quantity\": 2}, "
 					+ "{\"key\": \"hero\", \"sub\": \"perro1.red\", \"quantity\": 1}], \"heroes\": {\"h4\": {\"key\": \"perro1.red\", \"level\": 1, \"tier\": 1}}, "
 					+ "\"syncDB\": {\"gold\": 12500, \"gems\": 350, \"energy\": 21}}}}");
 				run.Reply("heroBoostXP-h1", "{\"result\": {\"data\": {\"heroes\": {\"h1\": {\"key\": \"thor.blue\", \"level\": 8, \"tier\": 3}}, \"materials\": [\"h4\"]}}}");
 
 				string output = run.RunHost("MenuManager.OnClickButton BattleHUB\nwait 3\nMapManager.onClick history-0\nwait 1\nMissionPanel.onClick history-0-0\nwait 2\n"
 					+ "TutorialManager.onClick\nwait 1\nHeroSelectionManager.OnHeroClick h3\nHeroSelectionManager.OnHeroClick h1\nHeroSelectionManager.Fight true\nwait 20\n"
-					+ "StoryScript.skipStory\nwait 3\nAutoPlayButton.onClick\nwait 60\nUnityEngine.GameObject.Find BasicHero\nTooltipReward.Close\nwait 3\n"
+					+ "StoryScript.skipStory\nwait 3\nAutoPlayButton.onClick\nwait 60\nscreen\nTooltipReward.Close\nwait 1\nUnityEngine.GameObject.Find BasicHero\nTooltipReward.Close\nwait 3\n"
 					+ "Core.UI.Windows.victory.VictoryWindow.onClick home\nCore.UI.Windows.victory.VictoryWindow.onClick map\nwait 3\nUnityEngine.GameObject.Find MapToFuse\n"
 					+ "MapManager.Back\nwait 3\nUnityEngine.GameObject.Find MenuFusion\nMenuManager.OnClickButton Fuse\nwait 3\nUnityEngine.GameObject.Find FusionIntro\n"
 					+ "TutorialManager.onClick\nwait 1\nUnityEngine.GameObject.Find FusionMainHero\nButtonEx[hotgirl.green].OnPointerClick null\n"
@@ -346,6 +346,8 @@ namespace Game.Tests
 					+ "FuseManager.PowerUp true\nwait 10\nUnityEngine.GameObject.Find FusionConfirm\nTutorialManager.TutorialStepInProgress FusionConfirm\n");
 
 				Assert.Contains("\"level\":\"history-0-0\",\"tutorial\":1", output);
+				// The chest's crystal card before the dog's says what the crystal is for.
+				Assert.Contains("TMP-CanvasToolTipReward/body: Evolves blue heroes.", output);
 				foreach (string step in new[] { "BasicHero", "MapToFuse", "MenuFusion", "FusionIntro", "FusionMainHero", "FusionMainHeroInfo", "FusionMaterial", "Fusion", "FusionConfirm" })
 					Assert.Contains(Shown(step), output);
 				Assert.Contains("[GameSparks] sent heroBoostXP {\"heroUID\":\"h1\",\"materials\":\"[\\\"h4\\\"]\",\"tutorial\":1", output);
