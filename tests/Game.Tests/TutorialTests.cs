@@ -27,6 +27,12 @@ namespace Game.Tests
 		}
 
 
+		// A shipped reply whose result.data also sets that tutorial step (tutorialSteps).
+		static string ShippedReplySetting(string eventKey, string step)
+		{
+			return GameRun.ShippedReply(eventKey).Replace("\"data\": {", "\"data\": {\"tutorialSteps\": [\"" + step + "\"], ");
+		}
+
 		static string Shown(string step)
 		{
 			return "[Host] UnityEngine.GameObject.Find = " + step + " (UnityEngine.GameObject)";
@@ -124,7 +130,7 @@ namespace Game.Tests
 		[Fact]
 		public void StepsSetByAReplyAreKeptForTheNextStartOfThatPlayer()
 		{
-			string menuInfo = GameRun.ShippedReply("ArenaManager-menuInfo").Replace("\"data\": {", "\"data\": {\"tutorialSteps\": [\"Inbox\"], ");
+			string menuInfo = ShippedReplySetting("ArenaManager-menuInfo", "Inbox");
 			using (var run = Run(GameRun.ShippedReply("login")))
 			{
 				run.Reply("ArenaManager-menuInfo", menuInfo);
@@ -236,7 +242,7 @@ namespace Game.Tests
 			{
 				run.Reply("TowerManager-get", GameRun.ShippedReply("TowerManager-get"));
 				run.Reply("syncPlayer-tower-0", GameRun.ShippedReply("syncPlayer-tower-0"));
-				run.Reply("claimLevelReward", GameRun.ShippedReply("claimLevelReward").Replace("\"data\": {", "\"data\": {\"tutorialSteps\": [\"TowerComplete\"], "));
+				run.Reply("claimLevelReward", ShippedReplySetting("claimLevelReward", "TowerComplete"));
 
 				string output = run.RunHost("MenuManager.OnClickButton Map\nwait 2\nMapManager.onClick mysteriousIsland\nwait 3\nTowerManager.Fight\nwait 1\n"
 					+ "HeroSelectionManager.OnHeroClick h1\nHeroSelectionManager.OnHeroClick h2\nHeroSelectionManager.Fight true\nwait 20\nAutoPlayButton.onClick\nwait 120\n"
@@ -285,7 +291,7 @@ namespace Game.Tests
 		{
 			using (var run = Run(GameRun.ShippedReply("login")))
 			{
-				run.Reply("ArenaManager-menuInfo", GameRun.ShippedReply("ArenaManager-menuInfo").Replace("\"data\": {", "\"data\": {\"tutorialSteps\": [\"FriendsUnlocked\"], "));
+				run.Reply("ArenaManager-menuInfo", ShippedReplySetting("ArenaManager-menuInfo", "FriendsUnlocked"));
 				run.Reply("getFriends", GameRun.ShippedReply("getFriends").Replace("friend-0001", "npc1"));
 
 				string output = run.RunHost("MenuManager.OnClickButton Map\nwait 2\nMapManager.onClick history-0\nwait 1\nMissionPanel.onClick history-0-2\nwait 1\n"
@@ -307,7 +313,7 @@ namespace Game.Tests
 		{
 			using (var run = Run(GameRun.ShippedReply("login").Replace("\"level\": 6, \"xp\": 80", "\"level\": 9, \"xp\": 80")))
 			{
-				run.Reply("ArenaManager-menuInfo", GameRun.ShippedReply("ArenaManager-menuInfo").Replace("\"data\": {", "\"data\": {\"tutorialSteps\": [\"GymInfo\"], "));
+				run.Reply("ArenaManager-menuInfo", ShippedReplySetting("ArenaManager-menuInfo", "GymInfo"));
 
 				string output = run.RunHost("MenuManager.OnClickButton Gym\nwait 2\nUnityEngine.GameObject.Find GymInfo\nGymManager.Close\nwait 2\nscreen\n"
 					+ "TutorialManager.onClick\nGymManager.Close\nwait 2\nscreen\n");
@@ -388,7 +394,7 @@ namespace Game.Tests
 		[Fact]
 		public void QuestTutorialLeadsFromTheQuestInfoToTheChapterQuestsClaim()
 		{
-			string menuInfo = GameRun.ShippedReply("ArenaManager-menuInfo").Replace("\"data\": {", "\"data\": {\"tutorialSteps\": [\"QuestTask\"], ");
+			string menuInfo = ShippedReplySetting("ArenaManager-menuInfo", "QuestTask");
 			using (var run = Run(GameRun.ShippedReply("login").Replace("\"QuestConfirm\",", "")))
 			{
 				run.Reply("ArenaManager-menuInfo", menuInfo);
