@@ -264,23 +264,44 @@ namespace Game.Tests
 		[Fact]
 		public void ALostBattleShowsADefeatTipWhoseNoFreesTheEndWindow()
 		{
-			string login = GameRun.ShippedReply("login").Replace("\"level\": 5,", "\"level\": 1,").Replace("\"level\": 4,", "\"level\": 1,").Replace("\"o\": [\"atk_23\", \"def_4\"]", "\"o\": []");
+			string output = LoseAMission(string.Empty, "Core.UI.Windows.victory.VictoryWindow.onClick home\nwait 2\nscreen\n"
+				+ "TutorialManager.onClick n\nCore.UI.Windows.victory.VictoryWindow.onClick home\nwait 3\nscreen\n");
+
+			Assert.Contains(Shown("DefeatTip"), output);
+			string[] closed = output.Split("[Host] TutorialManager.onClick");
+			Assert.Contains("Global - TutorialManager/DefeatTip: Equip nanochips to make your heroes stronger. Go to the nanochips?", closed[0]);
+			Assert.Contains("nodeVictory/resultText: Defeat", closed[0]);
+			Assert.Contains("MenuManager/playerName", closed[1]);
+			GameRun.NoErrors(output);
+		}
+
+		// The tutorial's dog perro1.red has no evolve definition: a basic hero, so with it in the roster (not a defender)
+		// the tip is Fuse, and its "y" opens the fuse screen.
+		[Fact]
+		public void ALostBattleWithTheDogInTheRosterOffersTheFuseTip()
+		{
+			string output = LoseAMission("\"h4\": {\"key\": \"perro1.red\", \"level\": 1, \"xp\": 0, \"tier\": 1, \"evolve\": 0, \"locked\": 0, "
+				+ "\"training\": 0, \"skills\": [1], \"runes\": []},", "screen\nTutorialManager.onClick y\nwait 3\nscreen\n");
+
+			Assert.Contains("Global - TutorialManager/DefeatTip: Power up your heroes with a fuse. Go to Fuse?", output);
+			Assert.Contains("FuseScreen/heroesContent/perro1.red/level: 1", output.Split("[Host] TutorialManager.onClick")[1]);
+			GameRun.NoErrors(output);
+		}
+
+		// Loses history-0-2 with h1 alone (the heroes at level 1, a reply without stars, the continue declined), with
+		// extraHero written before the save's h3, then runs the commands with the end window and the tip showing.
+		static string LoseAMission(string extraHero, string commands)
+		{
+			string login = GameRun.ShippedReply("login").Replace("\"level\": 5,", "\"level\": 1,").Replace("\"level\": 4,", "\"level\": 1,")
+				.Replace("\"o\": [\"atk_23\", \"def_4\"]", "\"o\": []").Replace("\"h3\": {", extraHero + "\"h3\": {");
 			using (var run = Run(login))
 			{
 				run.Reply("syncPlayer-levelEnter", GameRun.ShippedReply("syncPlayer-levelEnter").Replace("S1_City", "S2_City"));
 				run.Reply("claimLevelReward", "{\"result\": {\"data\": {\"rewards\": [], \"syncDB\": {\"gold\": 12577, \"gems\": 350, \"energy\": 20}}}}");
 
-				string output = run.RunHost("MenuManager.OnClickButton Map\nwait 2\nMapManager.onClick history-0\nwait 1\nMissionPanel.onClick history-0-2\nwait 1\n"
+				return run.RunHost("MenuManager.OnClickButton Map\nwait 2\nMapManager.onClick history-0\nwait 1\nMissionPanel.onClick history-0-2\nwait 1\n"
 					+ "HeroSelectionManager.OnHeroClick h1\nHeroSelectionManager.Fight true\nModalPanel.okButton\nwait 25\nAutoPlayButton.onClick\nwait 200\n"
-					+ "ResurrectionDialog.OnCancelBuy\nwait 10\nUnityEngine.GameObject.Find DefeatTip\nCore.UI.Windows.victory.VictoryWindow.onClick home\nwait 2\nscreen\n"
-					+ "TutorialManager.onClick n\nCore.UI.Windows.victory.VictoryWindow.onClick home\nwait 3\nscreen\n");
-
-				Assert.Contains(Shown("DefeatTip"), output);
-				string[] closed = output.Split("[Host] TutorialManager.onClick");
-				Assert.Contains("Global - TutorialManager/DefeatTip: Equip nanochips to make your heroes stronger. Go to the nanochips?", closed[0]);
-				Assert.Contains("nodeVictory/resultText: Defeat", closed[0]);
-				Assert.Contains("MenuManager/playerName", closed[1]);
-				GameRun.NoErrors(output);
+					+ "ResurrectionDialog.OnCancelBuy\nwait 10\nUnityEngine.GameObject.Find DefeatTip\n" + commands);
 			}
 		}
 
