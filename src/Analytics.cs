@@ -179,8 +179,8 @@ public class Analytics
 		if(!Core.App.isDevMode)
 		{
 			nextEnvKey = 	"LIVE_ENVIRONMENT_KEY";
-			nextEnvURL = 	"http://collect.analytics.example/collect/api";
-			nextEnvEngageURL=  "http://engage.analytics.example";
+			nextEnvURL = 	"https://collect.analytics.example/collect/api";
+			nextEnvEngageURL=  "https://engage.analytics.example";
 		}
 
 		Singleton<DDNA>.Instance.ClientVersion = Constants.APP_VERSION;
@@ -2489,12 +2489,12 @@ public class Analytics
 					case Constants.STORE_CRYSTAL_TYPE:
 					{
 						itemName = getCrystalItem(ri.sub);
-						productSpent.AddItem(itemName, Analytics.itemType.Consumable.ToString(), ri.quantity);
+						productSpent.AddItem(itemName, Analytics.itemType.Consumable.ToString(), spent);
 					}break;
 					case Constants.STORE_TOKEN_TYPE:
 					{
 						itemName = getTokenItem(ri.sub);
-						productSpent.AddItem(itemName, Analytics.itemType.Consumable.ToString(), ri.quantity);
+						productSpent.AddItem(itemName, Analytics.itemType.Consumable.ToString(), spent);
 					}break;
 					case Constants.STORE_CUBE_TYPE:
 						{
@@ -2510,7 +2510,7 @@ public class Analytics
 
 							itemName = ri.key + "-" + typeCube;
 
-							productSpent.AddItem(itemName, Analytics.itemType.Consumable.ToString(), ri.quantity);
+							productSpent.AddItem(itemName, Analytics.itemType.Consumable.ToString(), spent);
 						}break;
 				}
 			}
