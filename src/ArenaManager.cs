@@ -418,7 +418,7 @@ public class ArenaManager : Runner
 				yield	return	StartCoroutine(HeroLoader.iLoadHero(hl, true));
 				
 				//Two fast clicks Heroes will be incorret in some circumstances
-				if (defenders[pos] != null && defenders[pos].CompareTo(item.uid) == 0)
+				if (defenders[pos] != null && defenders[pos].CompareTo(item.uid) == 0 && !mHeroModelDictionary.ContainsKey(item.uid))
 				{
 					if (hl.loadedAsset == null)
 					{
