@@ -100,6 +100,11 @@ public class ArenaTicketPanel : MonoBehaviour
             {
                 // Update UI Timer:
                 timerText.text = string.Empty;
+                if (isPendingRequest)
+                {
+                    isPendingRequest = false;
+                    this.SyncData();
+                }
                 // Wait 5 seconds more for next update:
                 yield return new WaitForSeconds(5f);
                 // Return to point;
