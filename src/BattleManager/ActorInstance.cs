@@ -369,6 +369,7 @@ namespace BattleManager
             if(actor == null) {
                 actor = GetComponentInChildren<ActorScript>();
                 if(actor == null) {
+                    isInitialized = false;
                     return; // can't load yet
                 }
             }
@@ -1086,6 +1087,7 @@ namespace BattleManager
             target = enemy;
             if(!battleManager.OnSelectEnemy(this, enemy, skillID)) {
                 actor.targetActor = null;
+                target = null;
                 return false;
             }
             
