@@ -83,7 +83,7 @@ namespace BattleManager
 
             //get hud reference 
             GameObject runtimeHUD = nodeCanvas.runtimeHUD;
-            bool reactivateHUD = false;
+            bool reactivateHUD = runtimeHUD.activeSelf;
             // The battle camera is turned off so the cinematic camera renders alone.
             nodeCamera.SetActive(false);
 
@@ -92,9 +92,9 @@ namespace BattleManager
             {
                 //get cam reference
                 Cinematic newCam = cinematicList[i];
-                // A null entry ends the coroutine there, so the battle camera, HUD and panoramic
-                // view are not restored.
-                if (newCam == null) yield break;
+                // A null entry ends the sequence there; the battle camera, HUD and panoramic
+                // view are still restored below.
+                if (newCam == null) break;
 
                 //enable cam
                 newCam.StartActivation(nodeCanvas);
