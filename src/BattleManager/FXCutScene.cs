@@ -129,11 +129,14 @@ namespace BattleManager
             #endregion
 
             #region Impact point
-            // impactFX has no null check here, so a cutscene without an impact node stops at this
-            // line and the damage below never runs.
-            var impactInstance = impactFX.SpawnAtPoint(_target.transform.position);
-            FXNode.FlipFix(_parent, impactInstance);
-            impactInstance.SetActive(true);
+            // impactFX is optional; a cutscene without an impact node skips this and the damage
+            // below still runs.
+            if (impactFX)
+            {
+                var impactInstance = impactFX.SpawnAtPoint(_target.transform.position);
+                FXNode.FlipFix(_parent, impactInstance);
+                impactInstance.SetActive(true);
+            }
             #endregion
 
             yield return new WaitForSeconds(damageDelay);
