@@ -227,10 +227,10 @@ namespace BattleManager
                     iDebrisInterval = 0f;
                     bm.nodeCamera.Shake(ShakeTime, ShakeMagnitude);
 
-                    for (int c = 0; c < arcList.Count; c++)
+                    for (int c = 0; endPointDebrisFX && c < arcList.Count; c++)
                     {
-                        // endPointDebrisFX is used here without a null check even though it is
-                        // optional above.
+                        // endPointDebrisFX is optional, as above, so debris spawns only when it
+                        // is set.
                         var item = endPointDebrisFX.SpawnAtPoint(arcList[c].arc.shapePoints[0], new Vector3(0, UnityEngine.Random.Range(-90f, 90f), 0));
                         Core.Util.placeOverGround(item.transform);
 
