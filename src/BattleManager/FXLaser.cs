@@ -215,8 +215,10 @@ namespace BattleManager {
 
                     var indexData = 0;
                     // Debris follows the first arc only, whatever the direction of the other arcs.
-                    var result = endPointDebrisFX.SpawnAtPoint(arcList[indexData].arc.shapePoints[0], new Vector3(0, Random.Range(-90f, 90f), 0));
-                    Util.placeOverGround(result.transform, 0.05f, 1000);
+                    if (endPointDebrisFX) {
+                        var result = endPointDebrisFX.SpawnAtPoint(arcList[indexData].arc.shapePoints[0], new Vector3(0, Random.Range(-90f, 90f), 0));
+                        Util.placeOverGround(result.transform, 0.05f, 1000);
+                    }
                 }
 
                 iDamageInterval += Time.deltaTime;
