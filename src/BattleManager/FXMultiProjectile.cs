@@ -176,7 +176,7 @@ namespace BattleManager {
             }
 
             if (impactFX) {
-                impactFX.parentNode = targetActor.transform;
+                impactFX.parentNode = _target.transform;
                 impactFX.SpawnAtPoint(targetPoint.position, targetPoint.eulerAngles);
             }
 
