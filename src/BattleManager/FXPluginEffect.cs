@@ -58,10 +58,10 @@ namespace BattleManager {
                         apply = true;
                     }
                 }
-                else if(!apply)
+                else if(!apply && hit.skill != null)
                 {
-                    // The chance roll is dependent, updating the skill's runtime failCount. This
-                    // line reads hit.skill without a null check.
+                    // The chance roll is dependent, updating the skill's runtime failCount. It is
+                    // skipped when the hit has no skill.
                     apply = MathUtil.DependentRandom(chance, ref hit.skill.runtime.failCount);
                 }
 
