@@ -14,17 +14,17 @@ namespace BattleManager
 
         void Start()
         {
-            if (gameObject)
+            if (linkObject)
             {
-                gameObject.gameObject.SetActive(false);
-                StartCoroutine(iSpawn(gameObject));
+                linkObject.gameObject.SetActive(false);
+                StartCoroutine(iSpawn(linkObject));
             }
         }
 
         IEnumerator iSpawn(GameObject instance)
         {
             yield return new WaitForSeconds(delayStart);
-            gameObject.SetActive(true);
+            instance.SetActive(true);
             yield break;
         }
     }
