@@ -118,10 +118,10 @@ namespace BattleManager.UI
                 if (b.AttackID == attackID)
                 {
                     var bm = BattleManager.getSceneInstance();
-                    // A refusal returns early before any button changes, keeping the old selection
-                    // intact.
+                    // A refusal restores the old selection and returns early.
                     if (bm && !bm.OnSelectBattleButton(b.LinkedInstance, attackID))
                     {
+                        if (previous != null) previous.selected = true;
                         return previous != null ? previous.AttackID : AttackEnum.Skill_0;
                     }
                 }
@@ -143,9 +143,9 @@ namespace BattleManager.UI
                 toolTip.Show((BattleButton)null, string.Empty);
 
             var current = GetSelected();
-            // Reverts a selection landing on a button still on cooldown; this assumes a previous
-            // selection existed.
-            if (current && !current.isSelectionable)
+            // Reverts a selection landing on a button still on cooldown, when a previous
+            // selection exists to fall back to.
+            if (current && !current.isSelectionable && previous != null)
             {
                 current.selected = false;
                 previous.selected = true;
