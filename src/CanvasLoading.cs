@@ -36,13 +36,13 @@ public class CanvasLoading : MonoBehaviour
             return;
 
         // An out-of-range id, including the default 999, picks a random splash from index 1
-        // upward, making index 0 reachable only by explicit id; up to ten tries avoid the last one
-        // shown.
+        // upward, making index 0 reachable only by explicit id or as the only splash; up to ten
+        // tries avoid the last one shown.
         if (id < 0 || id >= splashList.Length)
         {
             for (int i = 0; i < 10; i++)
             {
-                id = Random.Range(1, splashList.Length);
+                id = splashList.Length > 1 ? Random.Range(1, splashList.Length) : 0;
                 if (id != lastCanvasID)
                     break;
             }
