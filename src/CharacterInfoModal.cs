@@ -124,8 +124,9 @@ public class CharacterInfoModal : MonoBehaviour
 
 			HeroSkill s = null;
 
-			// Listeners add up on every Init, and Close does not remove them, so reopening the
-			// window calls onPressSkill more than once per press.
+			// Runtime listeners are cleared before adding, so reopening the window still calls
+			// onPressSkill once per press.
+			item.onPressSkill.RemoveAllListeners();
 			item.onPressSkill.AddListener(() => onPressSkill(item));
 			s = hs.TryGetSkill(i);
 
