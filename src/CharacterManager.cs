@@ -736,6 +736,9 @@ public class CharacterManager : Runner
 		// Si lo cargado es todavia lo que esta seleccionado
 		if(item == lastSelected)
 		{
+			if(charSelected != null)
+				Destroy(charSelected);
+
 	        charSelected = Instantiate( hl.loadedAsset ) as GameObject;
 
 			ActorScript ac = charSelected.GetComponentInChildren<ActorScript>();
