@@ -163,8 +163,11 @@ public class CharacterManagerEvolve : MonoBehaviour
 					this.mEvolveMaterialDictionary.Add(component.key, component);
 				}
 				// Integer percentage, truncated before the float cast. Example: 6 of 8 gives 75.
-				// An empty evolve list makes the total 0 and the division throws.
-				this.bar.value = (float)(100 * num2 / num);
+				// An empty evolve list makes the total 0 and leaves the bar as it is.
+				if (num > 0)
+				{
+					this.bar.value = (float)(100 * num2 / num);
+				}
 				if (num2 < num)
 				{
 					this.evolveButtonDisabled.SetActive(true);
@@ -206,9 +209,12 @@ public class CharacterManagerEvolve : MonoBehaviour
 			num2 += current2.RequiredAmount;
 			num += ((current2.CurrentAmount <= current2.RequiredAmount) ? current2.CurrentAmount : current2.RequiredAmount);
 		}
-		// Divides by zero if no material rows were built, for example when the hero is already
-		// evolved.
-		this.bar.value = (float)(100 * num / num2);
+		// With no material rows built, for example when the hero is already evolved, the bar is
+		// left as it is.
+		if (num2 > 0)
+		{
+			this.bar.value = (float)(100 * num / num2);
+		}
 		if (num < num2)
 		{
 			this.evolveButtonDisabled.SetActive(true);
