@@ -121,7 +121,7 @@ public class ChatIcon : MonoBehaviour
             if (msgEx.hero != null)
             {
                 HeroBasicInfo myInfoHero = new HeroBasicInfo();
-                if(myInfoHero.Create(msgEx.hero))
+                if(myInfoHero.Create(msgEx.hero) && message != null)
                 {
                     string strHero = string.Format("<i><color=yellow>{0}</color></i>", App.T(myInfoHero.name).ToUpper());
                     message = message.Replace("${heroInfo}", strHero);
