@@ -100,8 +100,7 @@ public class CollectionDetailManager : MonoBehaviour {
 		if(tempCollection != null){
 			this.tempCollection = tempCollection;
 		}
-		// Index is -1 when the hero isn't in tempCollection; then the left arrow shows and
-		// MoveTo(-1) would read index -2.
+		// Index is -1 when the hero isn't in tempCollection; then the left arrow stays hidden.
 		indexSelected = GetItemIndex(hb);
 		ArrowsHandler();
 
@@ -394,8 +393,8 @@ public class CollectionDetailManager : MonoBehaviour {
 	}
 
 	private void ArrowsHandler() {
-		// The left arrow shows for any index other than 0, including -1.
-		leftArrow.SetActive(indexSelected != 0);
+		// The left arrow shows only for an index above 0.
+		leftArrow.SetActive(indexSelected > 0);
 		rightArrow.SetActive(indexSelected < (tempCollection.Count - 1));
 	}
 
