@@ -469,6 +469,8 @@ namespace Core
 		} // END IA_SELECTTARGET
 		public  virtual bool IA_doAttack(List<ActorInstance> allies, List<ActorInstance> enemies)
 		{
+			cache();
+
 			// A dead or sub-1-HP actor ends its turn without attacking, so the turn still moves
 			// on.
 			if(meInstance.IsDead() || meInstance.stats.HP < 1)
