@@ -1287,8 +1287,9 @@ namespace Core
         /// Checks that the save path is writable by writing about 128 K chars (128 × 1024) to a
         /// probe file and deleting it. On success the path is stored for later runs, overwriting
         /// any stored one. On an IOException it returns false, and only when tries is 0 does it log
-        /// details and the Android files dir, which is logged but not applied. Exceptions other
-        /// than IOException propagate to the caller.
+        /// details and the Android files dir, which is logged but not applied. An
+        /// UnauthorizedAccessException also returns false, without logging. Other exceptions
+        /// propagate to the caller.
         /// </summary>
         public static bool CheckDiskStatus(int tries)
         {
@@ -1335,6 +1336,10 @@ namespace Core
                         UnityEngine.Debug.LogWarning("CheckDiskStatus Error(2):\n " + e.ToString());
                     }
                 }
+                return false;
+            }
+            catch (UnauthorizedAccessException)
+            {
                 return false;
             }
 
