@@ -31,8 +31,7 @@ namespace Core
 
         public void AddItem(string name)
         {
-            // Linear scan keeps names unique, because Preload adds each one with Dictionary.Add,
-            // which throws on a duplicate key.
+            // Linear scan keeps names unique in the list, so Preload sees each key once.
             for (int i = 0; i < listArray.Count; i++)
             {
                 if (listArray[i] == name)
@@ -61,9 +60,9 @@ namespace Core
                 {
                     continue;
                 }
-                // Add throws if the key is already present, so calling Preload twice on the same
-                // list fails.
-                ListDictionary.Add(key, null);
+                // Keys already present, from an earlier Preload or an on-demand load, are kept as
+                // they are.
+                if (!ListDictionary.ContainsKey(key)) ListDictionary.Add(key, null);
             }
 
             // Loading runs one key per frame; isLoaded stays false until the coroutine reaches the
