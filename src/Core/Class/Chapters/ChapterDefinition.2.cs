@@ -136,6 +136,7 @@ namespace Core.Class.Chapters
 
             if (playerScale > 0.1f)
             {
+                bool balanceScaled = false;
                 foreach (MissionEnemy enemy in enemies)
                 {
                     float levelOriginal = enemy.level;
@@ -153,7 +154,7 @@ namespace Core.Class.Chapters
 
                     // For example, with playerScale 1 and 50 levels above the base: FACTOR is
                     // 0.008, the level goes up by 0.4 and is then rounded up. minions gets
-                    // multiplied by about 1.3756 per enemy.
+                    // multiplied by about 1.3756 once for the mission.
                     float FACTOR = playerScale * 0.00016f * PLAYERLEVEL;
 
                     //float level adicional                    
@@ -165,10 +166,13 @@ namespace Core.Class.Chapters
                         balance = new ChapterBalance(1.0f, 1.0f);
                     }
 
-                    // The balance multipliers are applied once for every enemy, so they compound
-                    // with the number of enemies in the mission.
-                    balance.minions *= 1 + ((FACTOR * 0.08f) + (PLAYERLEVEL * 0.0075f));
-                    balance.boss *= 1 + ((FACTOR * 0.145f) + (PLAYERLEVEL * 0.0075f));
+                    // The balance multipliers are applied only once for the whole mission.
+                    if (!balanceScaled)
+                    {
+                        balance.minions *= 1 + ((FACTOR * 0.08f) + (PLAYERLEVEL * 0.0075f));
+                        balance.boss *= 1 + ((FACTOR * 0.145f) + (PLAYERLEVEL * 0.0075f));
+                        balanceScaled = true;
+                    }
                     
                     UnityEngine.Debug.LogFormat("LEVEL PLAYER SCALE ->> {0} / {1} (FACTOR:{2} TIER:{3}) = {4},{5}", levelOriginal, levelTest, FACTOR, enemy.tier,balance.minions,balance.boss);
                 }
@@ -415,8 +419,8 @@ namespace Core.Class.Chapters
                 int enemyDistributionTotalPoints = distributionPoints1 + distributionPoints2 + distributionPoints3;
 
                 // The points are shared among the non-boss enemies. For example, with 2+3+4 points
-                // and 4 enemies, 9/3 = 3 copies each. A single enemy divides by zero.
-                enemyDistributionPoints = (distributionPoints1 + distributionPoints2 + distributionPoints3) / (enemies.Length - 1);     //-1:NO MORE ENEMIES
+                // and 4 enemies, 9/3 = 3 copies each. A single enemy gets no points.
+                enemyDistributionPoints = enemies.Length > 1 ? (distributionPoints1 + distributionPoints2 + distributionPoints3) / (enemies.Length - 1) : 0;     //-1:NO MORE ENEMIES
 
                 Debug.LogFormat("TOTAL ENEMIES POINTS:\n{0} , each {1}", enemyDistributionTotalPoints, enemyDistributionPoints);
             }
