@@ -402,8 +402,8 @@ namespace Core.Class.Heroes
                         var _typeSub = _type.Split('-');
                         _type = Util.TryGetValue(_typeSub, 0);
                         var _sufix = Util.TryGetValue(_typeSub, 1);
-                        // Any second segment after the dash marks the option as a percentage.
-                        bool _pct = string.IsNullOrEmpty(_sufix) ? false : true;
+                        // A second segment equal to the percent marker marks the option as a percentage.
+                        bool _pct = string.Equals(_sufix, "p", StringComparison.OrdinalIgnoreCase);
                         if (string.IsNullOrEmpty(_type)) continue;
 
                         //VALOR
