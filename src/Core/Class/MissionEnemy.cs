@@ -98,9 +98,11 @@ namespace Core.Class
                 copy.runes = new SavedRuneInfo[this.runes.Length];
                 for (int i = 0; i < this.runes.Length; i++)
                 {
-                    // This throws if any rune entry is null, even though the constructor allows
-                    // null entries.
-                    copy.runes[i] = this.runes[i].Clone();
+                    // Null rune entries, which the constructor allows, stay null in the copy.
+                    if (this.runes[i] != null)
+                    {
+                        copy.runes[i] = this.runes[i].Clone();
+                    }
                 }
             }
             return copy;
