@@ -291,6 +291,7 @@ namespace Core.Network {
                 if (string.IsNullOrEmpty(code)) {
                     Log("<b>! GooglePlay authenticated, but NO server authCode yet... Switch to FaceBook...</b>");
                     FacebookAuthentication("authentication", false);
+                    yield break;
                 }
                 App.getNetworkManager().GetServerAuthCodePlatformSocial(ServerAuthCodePlatformSocialCallback_Auto);
             }
