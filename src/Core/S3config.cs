@@ -101,8 +101,11 @@ namespace Core {
 					break;
 				}
 			}
-			// Reached with data null when deserialization gives null, so this line reads data even
-			// in that case.
+			// Reached with data null when deserialization gives null, so that case returns false
+			// here.
+			if (data == null) {
+				return false;
+			}
 			App.serverMode = data.mode;
 
 			return true;
@@ -117,7 +120,7 @@ namespace Core {
 				return "file:///C:/bradalia/Windows/";
 			}
 			if (data == null || data.files == null || data.files == string.Empty) {
-				return Constants.S3_URL_FILES + data.data;
+				return Constants.S3_URL_FILES + (data != null ? data.data : string.Empty);
 			}
 			return data.files + "/" + data.data;
 		}
