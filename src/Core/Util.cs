@@ -220,6 +220,9 @@ namespace Core
         if (predefinedTutorialManager)
         {
           Debug.Log("Found TutorialManager in Scene. Using this one");
+          predefinedTutorialManager.name = name;
+          GameObject.DontDestroyOnLoad(predefinedTutorialManager);
+          return predefinedTutorialManager.GetComponent<T>();
         }
       }
 
