@@ -130,5 +130,10 @@ public class DialogOverlayMenu : MonoBehaviour
         return;
       }
     }
+    else if ((object)actorLink != null)
+    {
+      // The linked actor was destroyed while the bubble was open.
+      Close();
+    }
   }
 }
