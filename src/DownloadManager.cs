@@ -48,7 +48,7 @@ public class DownloadManager : MonoBehaviour
   IEnumerator iDownload()
   {
     if (assetsBundles == null)
-      yield break;
+      assetsBundles = new Dictionary<string, DownloadStatus>();
 
     List<string> pendingFiles = new List<string>();
 
