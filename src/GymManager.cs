@@ -481,11 +481,12 @@ public class GymManager : Runner
 		
 		ActorScript aScript = model.GetComponent<ActorScript>() as ActorScript;
 		
-		// Without an ActorScript there is nothing to fade, and touch stays disabled in this
-		// branch.
+		// Without an ActorScript there is nothing to fade, so touch is enabled again at once in
+		// this branch.
 		if (aScript == null)
 		{
 			Destroy(model, 0.2f);
+			_heroTouchDisabled = false;
 			yield break;
 		}
 		
