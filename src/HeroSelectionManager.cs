@@ -450,6 +450,13 @@ public class HeroSelectionManager : MonoBehaviour
                         break;
                 }
 
+	            foreach (Transform child in specialContent.transform)
+	            {
+	                if (child.name.StartsWith("HERO_"))
+	                {
+	                    Destroy(child.gameObject);
+	                }
+	            }
 	            foreach (string heroBase in missionInfo.specialFeatures.list)
 	            {
 	                Image specialHero = Instantiate(template);
