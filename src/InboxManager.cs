@@ -465,9 +465,12 @@ public class InboxManager : MonoBehaviour
     /// </summary>
     public void Reset()
     {
-        foreach (InboxItemScript item in mInboxItemDictionary.Values)
-            Destroy(item.gameObject);
-        mInboxItemDictionary.Clear();
+        if (mInboxItemDictionary != null)
+        {
+            foreach (InboxItemScript item in mInboxItemDictionary.Values)
+                Destroy(item.gameObject);
+            mInboxItemDictionary.Clear();
+        }
         isInitialized = false;
         App.getInbox().UpToDate();
     }
