@@ -97,19 +97,19 @@ public class LogManager : MonoBehaviour
 		List<ArenaPlayerHistoryDetail> attacks = new List<ArenaPlayerHistoryDetail>(arenaLog.attacks.Values);
 		List<ArenaPlayerHistoryDetail> defenses = new List<ArenaPlayerHistoryDetail>(arenaLog.defenses.Values);
 
-		// Newest first. A pair where either entry has no closed record compares equal, so the
-		// order of open entries is arbitrary; FillLogItem skips them anyway.
+		// Newest first. Entries with no closed record sort after closed ones, in arbitrary
+		// order among themselves; FillLogItem skips them anyway.
 		attacks.Sort((ArenaPlayerHistoryDetail attack1, ArenaPlayerHistoryDetail attack2) =>
 		{
 			if(attack1.closed == null || attack2.closed == null)
-				return 0;
+				return (attack1.closed == null).CompareTo(attack2.closed == null);
 			return attack2.closed.ts.CompareTo(attack1.closed.ts);
 		});
 
 		defenses.Sort((ArenaPlayerHistoryDetail defense1, ArenaPlayerHistoryDetail defense2) =>
 		{
 			if(defense1.closed == null || defense2.closed == null)
-				return 0;
+				return (defense1.closed == null).CompareTo(defense2.closed == null);
 			return defense2.closed.ts.CompareTo(defense1.closed.ts);
 		});
 		
