@@ -46,7 +46,7 @@ public class NanoOption : MonoBehaviour
 
 		option.text = App.T(runeOption + "Short");
 		// The value is floored, so 12.9 shows as 12; text that is not a number throws here.
-		value.text = "+" + Mathf.FloorToInt((float)System.Convert.ToDouble(runeSymbol));
+		value.text = "+" + Mathf.FloorToInt((float)System.Convert.ToDouble(runeSymbol, System.Globalization.CultureInfo.InvariantCulture));
 
 		if (!string.IsNullOrEmpty(percentageSymbol))
 			value.text = value.text + " %";
