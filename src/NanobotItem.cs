@@ -133,7 +133,7 @@ public class NanobotItem : MonoBehaviour
 
 			// The level colour follows the number of options, from 1 (white) to 5 (legendary);
 			// other counts keep the current colour.
-			switch (runeInfo.o.Length)
+			switch (runeInfo.o != null ? runeInfo.o.Length : 0)
 			{
 				case 1:
 					level.color = Color.white;
