@@ -92,9 +92,9 @@ namespace Objects
             }
 
             App.PlaySound(sndTravel, 0.5f);
-            // The spawner and its coin children are destroyed after 5 s, so a coin that is still
-            // in flight then is removed without being credited.
-            Destroy(gameObject, 5f);
+            // The spawner and its coin children are destroyed after 5 s, or once the last coin has
+            // had its attraction time and its flight (at most 0.75 s), so every coin is credited.
+            Destroy(gameObject, Mathf.Max(5f, baseInstance.attractorTime + 1f));
         }
     }
 }
