@@ -199,7 +199,15 @@ public class OpponentItemScript : MonoBehaviour
 
 		// A locked rival never checks its timer, so the lock state is not overwritten.
 		if (!LockedNPC)
+		{
 			CheckOpen(rival.key);
+
+			if (!open && isActiveAndEnabled)
+			{
+				StopAllCoroutines();
+				StartCoroutine(iUpdateTimer());
+			}
+		}
 	}
 
 	private void CheckOpen(string rivalKey)
