@@ -79,7 +79,7 @@ public class QualityManager : MonoBehaviour
         if (App.visualQuality == VisualQuality.Off)
             App.visualQuality = VisualQuality.FastShadowFX;
         else
-            App.visualQuality = VisualQuality.FastShadow;
+            App.visualQuality = VisualQuality.Off;
 
         Apply();
     }
