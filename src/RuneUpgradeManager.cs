@@ -244,6 +244,7 @@ public class RuneUpgradeManager : MonoBehaviour {
 			}
 			if (runeInfo == null) {
 				App.ShowModalPanel (App.T ("error"), App.T ("runeGenericError"), ModalPanelManager.Avatar.COLONELERROR, string.Empty);
+				UpgradeFailed ();
 			} else {
 				StartCoroutine (iRuneUpgrade (runeInfo, false));
 			}
