@@ -180,6 +180,7 @@ public class TrainOverlayXP : MonoBehaviour
 
         this.Level = heroInfo.level;
         this.heroInfo = heroInfo;
+        StopCoroutine("iUpdateTraining");
         StartCoroutine("iUpdateTraining");
     }
 
