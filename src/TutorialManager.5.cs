@@ -707,6 +707,8 @@ public partial class TutorialManager : MonoBehaviour {
 
 		//Check OK/No buttons
 		GameObject go = GameObject.Find("ButtonsDefeat");
+		if (go == null)
+			return null;
 		ButtonEx[] buttons = go.GetComponentsInChildren<ButtonEx>(true);
 		if (buttons == null)
 			return null;
