@@ -1865,10 +1865,9 @@ public partial class TutorialManager : MonoBehaviour
 
                     TryCompleteStep(MainSteps.TowerComplete, true, true);
                     hideTutorial();
-                    // This step is completed and the tutorial hidden, yet the method still returns
-                    // false, so the tower tap itself is blocked. Changing this to true lets the
-                    // normal tower action run as well.
-                    return false;
+                    // This step is completed and the tutorial hidden, and the method returns true,
+                    // so the normal tower action runs as well.
+                    return true;
                 }
                 break;
 

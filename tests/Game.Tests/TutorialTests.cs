@@ -232,8 +232,8 @@ namespace Game.Tests
 		}
 
 		// The tower's step, set by a floor's reply (result.data.tutorialSteps): the battle's end brings the tower back (its
-		// data kept: the save's tower timer at -1) with the message; the complete button ends the step and does nothing
-		// else, the next press asks to complete the run.
+		// data kept: the save's tower timer at -1) with the message; the complete button ends the step and asks to
+		// complete the run.
 		[Fact]
 		public void TowerCompleteShowsWhenAFloorsBattleBringsTheTowerBack()
 		{
@@ -247,14 +247,11 @@ namespace Game.Tests
 				string output = run.RunHost("MenuManager.OnClickButton Map\nwait 2\nMapManager.onClick mysteriousIsland\nwait 3\nTowerManager.Fight\nwait 1\n"
 					+ "HeroSelectionManager.OnHeroClick h1\nHeroSelectionManager.OnHeroClick h2\nHeroSelectionManager.Fight true\nwait 20\nAutoPlayButton.onClick\nwait 120\n"
 					+ "BattleManager.BattleManager.OnAction endTower\nwait 5\nUnityEngine.GameObject.Find TowerComplete\nMapManager.CloseTower\n"
-					+ "TowerManager.CompleteRun\nscreen\nTowerManager.CompleteRun\nscreen\n");
+					+ "TowerManager.CompleteRun\nscreen\n");
 
 				Assert.Contains("[GameSparks] sent tutorialEvent {\"tutorialStep\":\"TowerComplete\"", output);
 				Assert.Contains(Shown("TowerComplete"), output);
-				string[] presses = output.Split("[Host] TowerManager.CompleteRun");
-				Assert.Contains("towerManager/floorsContent", presses[1]);
-				Assert.DoesNotContain("Claim the rewards", presses[1]);
-				Assert.Contains("modalText: Claim the rewards and end this run?", presses[2]);
+				Assert.Contains("modalText: Claim the rewards and end this run?", output.Split("[Host] TowerManager.CompleteRun")[1]);
 				GameRun.NoErrors(output);
 			}
 		}
