@@ -332,9 +332,9 @@ public partial class TutorialManager : MonoBehaviour
                 }
                 else
                 { //Add new step key from definition
-                    // New steps are added as the definition's own StepConfig object. Later status
-                    // changes on progress will also write into that definition object.
-                    _tutorialProgress.progress.Add(kvp.Key, kvp.Value);
+                    // New steps are added as a copy of the definition's StepConfig object, so later
+                    // status changes on progress do not write into the definition.
+                    _tutorialProgress.progress.Add(kvp.Key, CopyStepConfig(kvp.Value));
                 }
 
             }
@@ -524,10 +524,10 @@ public partial class TutorialManager : MonoBehaviour
 
     void ResetProgress()
     {
-        Dictionary<global::TutorialManager.MainSteps, global::TutorialManager.Definition.StepConfig> currentDefinition = App.getTutorialDef().getData();
+        Dictionary<global::TutorialManager.MainSteps, global::TutorialManager.Definition.StepConfig> currentDefinition = App.getTutorialDef() == null ? null : App.getTutorialDef().getData();
 
         // With no definition data, the existing entries are kept and only their statuses are
-        // reset. Otherwise progress is rebuilt with the definition's own objects.
+        // reset. Otherwise progress is rebuilt with copies of the definition's objects.
         if (currentDefinition == null)
         {
             ResetCurrentProgress();
@@ -538,12 +538,17 @@ public partial class TutorialManager : MonoBehaviour
 
             foreach (KeyValuePair<global::TutorialManager.MainSteps, global::TutorialManager.Definition.StepConfig> cfg in currentDefinition)
             {
-                _tutorialProgress.progress.Add(cfg.Key, cfg.Value);
+                _tutorialProgress.progress.Add(cfg.Key, CopyStepConfig(cfg.Value));
             }
         }
 
         // The save is forced because the reset changes progress without setting isDirty.
         SaveProgress(true);
+    }
+
+    private static global::TutorialManager.Definition.StepConfig CopyStepConfig(global::TutorialManager.Definition.StepConfig source)
+    {
+        return Util.JSON_Deserialize<global::TutorialManager.Definition.StepConfig>(Util.JSON_Serialize<global::TutorialManager.Definition.StepConfig>(source));
     }
 
     void ResetCurrentProgress()
