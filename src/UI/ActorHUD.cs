@@ -114,10 +114,11 @@ namespace UI
                 {
                     continue;
                 }
-                // An empty slot has its turn count zeroed and its marker left as it was.
+                // An empty slot has its turn count zeroed and its marker hidden.
                 if (effect.id == HeroEffectID.none)
                 {
                     effect.turns = 0;
+                    mEffectsInstances[i].gameObject.SetActive(false);
                 }
                 else
                 {
