@@ -160,7 +160,7 @@ namespace UI
             if (receivedUID.ContainsKey(_spawnUID)) return;
             receivedUID.Add(_spawnUID, _value);
 
-            if (showParticles)
+            if (showParticles && fxTemplate != null)
             {
                 Core.GFX.GFXNode go = Instantiate(fxTemplate);
                 go.transform.SetParent(transform, false);
