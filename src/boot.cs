@@ -222,6 +222,12 @@ public class boot : MonoBehaviour
             m_obbDownloader.FetchOBB();
 
         }
+        else
+        {
+            // The main file is present yet resources cannot be read, so the data is treated as corrupt.
+            this.OpenDialog(DialogAction.EXIT, "corrupt", "OK");
+            yield break;
+        }
 
         // Polls every half second until the main file appears, then restarts boot so canRead can
         // pass.
