@@ -984,7 +984,7 @@ namespace Core
       typeSprite.sprite = Resources.Load<Sprite>(String.Format("Items/rune/{0}", typeName));
 
       String levelName = String.Empty;
-      int runeLevel = runeInfo.o.Length;
+      int runeLevel = runeInfo.o != null ? runeInfo.o.Length : 0;
       switch(runeLevel)
       {
         case 1: levelName = "NORMAL"; break;
