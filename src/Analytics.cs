@@ -1911,7 +1911,7 @@ public class Analytics
 					string[] rune_id_key = rune_id.Split('_');
 					rune_id = rune_id_key[0];
 					string[] rune_id_kind = rune_id.Split('-');
-					rune_id = rune_id_kind[0] + "-" + ((rune_id_kind[0] == "ctr" || rune_id_kind[0] == "ctd" || rune_id_kind.Length > 1) ? "percentage" : "plain");
+					rune_id = rune_id_kind[0] + "-" + ((rune_id_kind[0] == "ctr" || rune_id_kind[0] == "ctd" || (rune_id_kind.Length > 1 && rune_id_kind[1] == "p")) ? "percentage" : "plain");
 
 					runeID = "rune_"+ rune_id + "_"
 						+ r.runeInfo.s + "_" + r.runeInfo.t + "_" + r.runeInfo.o.Length +"_"+r.runeInfo.l;
@@ -1922,7 +1922,7 @@ public class Analytics
 					string[] rune_id_key = rune_id.Split('_');
 					rune_id = rune_id_key[0];
 					string[] rune_id_kind = rune_id.Split('-');
-					rune_id = rune_id_kind[0] + "-" + ((rune_id_kind[0] == "ctr" || rune_id_kind[0] == "ctd" || rune_id_kind.Length > 1) ? "percentage" : "plain");
+					rune_id = rune_id_kind[0] + "-" + ((rune_id_kind[0] == "ctr" || rune_id_kind[0] == "ctd" || (rune_id_kind.Length > 1 && rune_id_kind[1] == "p")) ? "percentage" : "plain");
 
 					runeBroken = "rune_"+ rune_id +"_"
 						+r.runeInfo.s+"_"+r.runeInfo.t+"_"+r.runeInfo.o.Length +"_"+r.runeInfo.l;
@@ -2472,7 +2472,7 @@ public class Analytics
 						string[] fullId = id.Split('_');
 						id = fullId[0];
 						string[] justID = id.Split('-');
-						id = justID[0] + "-" + ((justID[0] == "ctr" || justID[0] == "ctd" || justID.Length > 1) ? "percentage" : "plain");
+						id = justID[0] + "-" + ((justID[0] == "ctr" || justID[0] == "ctd" || (justID.Length > 1 && justID[1] == "p")) ? "percentage" : "plain");
 
 						string rune_info = "rune_"+ id +"_"
 							+ x.s + "_" + x.t + "_" + x.o.Length + "_" + x.l;
@@ -2794,7 +2794,7 @@ public class Analytics
 		string[] x_fullId = x_id.Split('_');
 		x_id = x_fullId[0];
 		string[] x_justID = x_id.Split('-');
-		x_id = x_justID[0] + ((x_justID[0]=="ctr" || x_justID[0] == "ctd" || x_justID.Length > 1) ? "Percentage" : "Plain");
+		x_id = x_justID[0] + ((x_justID[0]=="ctr" || x_justID[0] == "ctd" || (x_justID.Length > 1 && x_justID[1] == "p")) ? "Percentage" : "Plain");
 
 		return "rune" + "-" + x_id +"-"
 				+runeInfo.s+"-"+runeInfo.t+"-"+runeInfo.o.Length +"-"+runeInfo.l;

@@ -48,7 +48,7 @@ public class NanoOption : MonoBehaviour
 		// The value is floored, so 12.9 shows as 12; text that is not a number throws here.
 		value.text = "+" + Mathf.FloorToInt((float)System.Convert.ToDouble(runeSymbol, System.Globalization.CultureInfo.InvariantCulture));
 
-		if (!string.IsNullOrEmpty(percentageSymbol))
+		if (percentageSymbol == "p")
 			value.text = value.text + " %";
 		
 		gameObject.SetActive(true);
