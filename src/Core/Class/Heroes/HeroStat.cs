@@ -408,7 +408,7 @@ namespace Core.Class.Heroes
 
                         //VALOR
                         float _value = 0;
-                        if (!float.TryParse(Util.TryGetValue(PROP, 1), out _value))
+                        if (!float.TryParse(Util.TryGetValue(PROP, 1), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out _value))
                             continue;
 
                         switch (_type)
