@@ -67,7 +67,7 @@ public class ArenaTicketPanel : MonoBehaviour
         {
             return;
         }
-        if (showParticles)
+        if (showParticles && fxTemplate != null)
         {
             // Each gain spawns a new effect copy under the info panel; copies are not removed
             // here.

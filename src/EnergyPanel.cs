@@ -62,7 +62,7 @@ public class EnergyPanel : MonoBehaviour
         {
             return;
         }
-        if (showParticles)
+        if (showParticles && fxTemplate != null)
         {
             GFXNode copy = Instantiate(fxTemplate);
             copy.transform.SetParent(tInfoPanel, false);
