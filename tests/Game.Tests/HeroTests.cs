@@ -228,6 +228,46 @@ namespace Game.Tests
 			}
 		}
 
+		// An upgrade reply whose rune reward names no known nanochip shows the error and lets the next upgrade be sent.
+		[Fact]
+		public void AnUpgradeReplyWithoutTheNanochipShowsTheErrorAndTheNextUpgradeIsSent()
+		{
+			using (var run = new GameRun())
+			{
+				run.Reply("login", GameRun.ShippedReply("login"));
+				run.Reply("RuneManager-upgrade", "{\"result\": {\"data\": {\"rewards\": [{\"key\": \"rune\", \"sub\": \"upgrade\", \"uid\": \"r9\", \"quantity\": 1}]}}}");
+
+				string output = run.RunHost(Open + "CharacterMenuItem[h1].button\nCharacterManager.SwitchPanel rune\nCharacterManagerRunes.SelectNanobot 1\nwait 1\n"
+					+ "RuneManager.FilterRunes\nRuneManager.FilterRunes\nRuneManager.FilterRunes\nRuneManager.FilterRunes\nRuneManager.FilterRunes\n"
+					+ "NanobotItem[Level 2].button\nRuneManager.UpgradeRune selected\nRuneUpgradeManager.UpgradeRune\nwait 2\n" + Look
+					+ "ModalPanel.okButton\nRuneUpgradeManager.UpgradeRune\nwait 2\n");
+
+				Assert.Contains("modalText: The nanochip could not be updated.", Screens(output)[0]);
+				Assert.Equal(3, output.Split("sent RuneManager {\"command\":\"upgrade\"").Length);
+				GameRun.NoErrors(output);
+			}
+		}
+
+		// A nanochip option is a percentage only with the p marker: a tier-3 attack option adds its value.
+		[Fact]
+		public void ANanochipOptionIsAPercentageOnlyWithThePMarker()
+		{
+			using (var run = new GameRun())
+			{
+				run.Reply("login", GameRun.ShippedReply("login").Replace("\"o\": [\"atk_23\", \"def_4\"]", "\"o\": [\"atk-t3_23\", \"def-p_4\"]"));
+
+				string output = run.RunHost(Open + "CharacterMenuItem[h1].button\n" + Look
+					+ "CharacterManager.SwitchPanel rune\nCharacterManagerRunes.SelectNanobot 0\nwait 1\nNanobotItem[Level 4].button\nwait 1\n" + Look);
+				string[] screens = Screens(output);
+
+				Assert.Contains("InfoPanel/dmg: 175 <color=#17f90ffF>+23</color>", screens[0]);
+				Assert.Contains("InfoPanel/def: 87 <color=#17f90ffF>+3</color>", screens[0]);
+				Assert.Contains("options/0/value: +23\n", screens[1]);
+				Assert.Contains("options/1/value: +4 %", screens[1]);
+				GameRun.NoErrors(output);
+			}
+		}
+
 		// Before each screen the test runs "wait 0", so that each printed screen can be found.
 		const string Look = "wait 0\nscreen\n";
 
