@@ -1,4 +1,4 @@
-// Stand-in for MovementEffects (More Effective Coroutines): src only imports the namespace (TutorialManager.2.cs)
+// Stand-in for MovementEffects (More Effective Coroutines): src only imports the namespace (TutorialManager.CompleteSteps.cs)
 // and calls nothing from it, so the namespace is all that is here.
 namespace MovementEffects
 {
