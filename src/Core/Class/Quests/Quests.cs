@@ -1,499 +1,545 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using System.Collections;
-using Object = UnityEngine.Object;
 
 namespace Core.Class.Quests
 {
-	public class QuestAlertManager
+	/// <summary>
+	/// The quest definition (daily quests, mission quests and achievements) and the player's local
+	/// progress on it. Claims are kept by the server in the save game; progress is counted here
+	/// from the game's events and kept in questProgress.json.
+	/// </summary>
+	public class Quests
 	{
-		GameObject _prefab;
-		GameObject _instance;
-		QuestAlert _questAlert;
-
-		public QuestAlertManager()
+		[Serializable]
+		public class Data
 		{
-			var path = "UI/Windows/Quest/QuestAlert";
-			_prefab = Resources.Load(path) as GameObject;
+			public List<QuestItem> daily;
+			public List<QuestItem> quests;
+			public List<QuestItem> achievements;
 		}
 
-		public void Show(QuestItem quest)
+		private const string PROGRESS_FILE = "questProgress.json";
+		private const string DAILY_UID = "q0_daily";
+
+		private Data _data;
+		private QuestProgress _progress;
+		private bool isDirty;
+		public string md5;
+
+		public Quests()
 		{
-			// Unity's bool check on the object also sees a destroyed instance as missing, so the
-			// alert is rebuilt after a scene change.
-			if (!_instance)
-			{
-				_instance = Object.Instantiate(_prefab) as GameObject;
-				_instance.name = "Global - QuestAlert";
-				_questAlert = _instance.GetComponent<QuestAlert>();
-			}
-
-			// Alerts are queued on the one shared instance rather than each making its own window.
-			_questAlert.Queue(quest);
-		}
-	}
-
-	[Serializable]
-	public class QuestItem
-	{
-		public string uid;
-		public string key;
-		public string sub;
-		public List<string> extra;
-		public int quantity = 1;
-		public List<RewardItem> rewards;
-		public string GoogleKey;
-		public string dependant;
-		public int order;
-		public bool hide;
-		public bool dependantActive;
-
-		public QuestItem()
-		{
-			extra = new List<string>();
-			rewards = new List<RewardItem>();
-		}
-
-		public string getTitle()
-		{
-			// For a sub like "history-2" the number after the dash plus one gives the ordinal,
-			// here III, and the last two characters are cut off to form the key, giving
-			// "q_mission_history_title".
-			if (key.CompareTo("mission") == 0 && !string.IsNullOrEmpty(sub) && sub.StartsWith("history") && quantity == 1 && extra.Count == 0)
-			{
-        var ordinal = Util.NumberToRoman(Convert.ToInt32(sub.Split('-')[1]) + 1);
-				return App.T("q_" + key + "_" + sub.Remove(sub.Length - 2) + "_title").Replace("{ordinal}", ordinal);
-			}
-			else if (key.CompareTo("mission") == 0 && !string.IsNullOrEmpty(sub) && sub.StartsWith("history") && quantity == 1 && extra.Contains("3Stars"))
-			{
-        var ordinal = Util.NumberToRoman(Convert.ToInt32(sub.Split('-')[1]) +  1);
-				return App.T("q_" + key + "_" + sub.Remove(sub.Length - 2) + "_" + Util.TryGetValue(extra, 0) + "_title").Replace("{ordinal}", ordinal);
-			}
-			else if (key.CompareTo("arenaPromo") == 0)
-			{
-				string romanNumeral = string.Empty;
-				switch (sub)
-				{
-					// Divisions count down: division 0 shows as I, 1 as II and 2 as III; any other
-					// sub leaves the ordinal empty.
-					case "seasonDivision2":
-							romanNumeral = Util.NumberToRoman(3);
-						break;
-					case "seasonDivision1":
-							romanNumeral = Util.NumberToRoman(2);
-						break;
-					case "seasonDivision0":
-							romanNumeral = Util.NumberToRoman(1);
-						break;
-				}
-
-				return App.T("q_" + key + "_title").Replace("{ordinal}", romanNumeral);
-			}
-			else if (key.CompareTo("arenaTitle") == 0)
-			{
-				string romanNumeral = string.Empty;
-				switch (sub)
-				{
-					case "seasonDivision3":
-							romanNumeral = Util.NumberToRoman(4);
-						break;
-					case "seasonDivision2":
-							romanNumeral = Util.NumberToRoman(3);
-						break;
-					case "seasonDivision1":
-							romanNumeral = Util.NumberToRoman(2);
-						break;
-					case "seasonDivision0":
-							romanNumeral = Util.NumberToRoman(1);
-						break;
-				}
-
-				return App.T("q_" + key + "_title").Replace("{ordinal}", romanNumeral);
-			}
-			else
-			{
-				// All other quests translate their key from the uid built by generateUID.
-				return App.T(uid + "_title");
-			}
-		}
-
-		public string getInfo()
-		{
-			string info = "";
-			switch (key)
-			{
-				case "daily":
-				{
-					info = App.T("q_daily");
-					break;
-				}
-				case "collect":
-				{
-					info = App.T("q_collect");
-					if (sub.CompareTo("hero") == 0 && quantity > 1)
-					{
-						info = App.T("q_collect_hero");
-						info = info.Replace("{quantity}", quantity.ToString("N0", App.getCultureInfo())).Replace("{item}", App.T("heroes"));
-					}
-					else if (sub.CompareTo("gold") == 0)
-					{
-						info = info.Replace("{quantity}", quantity.ToString("N0", App.getCultureInfo())).Replace("{item}", App.T("q-gold"));
-					}
-					else
-					{
-						info = info.Replace("{quantity}", quantity.ToString("N0", App.getCultureInfo())).Replace("{item}", App.T(sub));
-					}
-					break;
-				}
-				case "create":
-				{
-					info = App.T("q_create");
-					info = info.Replace("{quantity}", quantity.ToString("N0", App.getCultureInfo()));
-					break;
-				}
-				case "levelup":
-				{
-					if (sub.CompareTo("player") == 0)
-					{
-						info = App.T("q_levelup_player");
-						info = info.Replace("{quantity}", quantity.ToString("N0", App.getCultureInfo()));
-					}
-					else
-					{
-						if (extra.Contains("max"))
-						{
-							info = App.T("q_levelup_max");
-						}
-						else
-						{
-							info = App.T("q_levelup");
-						}
-						info = info.Replace("{quantity}", quantity.ToString("N0", App.getCultureInfo()));
-					}
-					break;
-				}
-				case "tierup":
-				{
-					info = App.T("q_tierup");
-					info = info.Replace("{quantity}", quantity.ToString("N0", App.getCultureInfo()));
-					break;
-				}
-				case "defeat":
-				{
-					info = App.T("q_defeat_hero");
-					info = info.Replace("{quantity}", quantity.ToString("N0", App.getCultureInfo())).Replace("{hero}", App.T(sub));
-					break;
-				}
-				case "mission":
-				{
-					if (string.IsNullOrEmpty(sub))
-					{
-						info = App.T("q_mission");
-						info = info.Replace("{quantity}", quantity.ToString("N0", App.getCultureInfo()));
-					}
-					else if (sub.StartsWith("history"))
-					{
-						string mission = "";
-						string mode = "";
-
-						// A sub like "history_1-3" gives mission "history-3" in hard mode, while
-						// any other number before the dash gives hell; a sub with no underscore is
-						// normal mode.
-						var split = sub.Split('_');
-						if (split.Length > 1)
-						{
-							var split2 = split[1].Split('-');
-							// Without a dash after the underscore, mission and mode stay empty.
-							if (split2.Length > 1)
-							{
-								mission = split[0] + "-" + split2[1];
-								mode = (split2[0] == "1") ? "hard" : "hell";
-							}
-						}
-						else
-						{
-							mission = split[0];
-							mode = "normal";
-						}
-
-						if (extra.Contains("3Stars"))
-						{
-							info = App.T("q_mission_3Stars").Replace("{mission}", App.T(mission)).Replace("{mode}", App.T(mode));
-						}
-						else if (sub.CompareTo("history-0") == 0)
-						{
-							info = App.T("q_mission_defeat").Replace("{mission}", App.T(mission)).Replace("{boss}", App.T("cabrito"));
-						}
-						else if (sub.CompareTo("history-1") == 0)
-						{
-							info = App.T("q_mission_defeat").Replace("{mission}", App.T(mission)).Replace("{boss}", App.T("roboto"));
-						}
-						else
-						{
-							info = App.T("q_mission_mode");
-							info = info.Replace("{mission}", App.T(mission)).Replace("{mode}", App.T(mode));
-						}
-
-					}
-					else if (sub.CompareTo("tower") == 0)
-					{
-						info = App.T("q_mission_tower");
-						info = info.Replace("{quantity}", quantity.ToString("N0", App.getCultureInfo()));
-					}
-					else
-					{
-						info = App.T("q_mission_specific");
-						info = info.Replace("{mission}", App.T(sub));
-					}
-					break;
-				}
-				case "specialMission":
-				{
-					var npc = string.Empty;
-					if (extra.Contains("win"))
-					{
-						info = App.T("q_specialMission_win");
-					}
-					else if (extra.Exists(NPCsName))
-					{
-						info = App.T("q_specialMission_npc");
-						npc = extra[0];
-					}
-					else
-					{
-						info = App.T("q_specialMission");
-					}
-					// Placeholders a template does not contain are left alone by Replace, so one
-					// chain serves all three texts.
-					info = info.Replace("{quantity}", quantity.ToString("N0", App.getCultureInfo())).Replace("{mission}", App.T(sub)).Replace("{npc}", App.T(npc));
-					break;
-				}
-				case "islandZ":
-				{
-					var boss = App.T(sub);
-					// These two bosses are shown by fixed names and not through translation.
-					if (sub.CompareTo("cosmus") == 0) boss = "Cosmus";
-					if (sub.CompareTo("cthulhu") == 0) boss = "Cthulhu";
-					info = App.T("q_islandZ");
-					info = info.Replace("{quantity}", quantity.ToString("N0", App.getCultureInfo())).Replace("{boss}", boss);
-					break;
-				}
-				case "consume":
-				{
-					if (sub.CompareTo("shop") == 0)
-					{
-						info = App.T("q_consume_shop");
-						info = info.Replace("{quantity}", quantity.ToString("N0", App.getCultureInfo()));
-					}
-					else
-					{
-						info = App.T("q_consume");
-						info = info.Replace("{quantity}", quantity.ToString("N0", App.getCultureInfo())).Replace("{currency}", App.T(sub));
-					}
-					break;
-				}
-				case "rune":
-				{
-					if (sub.CompareTo("enhance") == 0)
-					{
-						if (extra.Contains("max"))
-						{
-							info = App.T("q_rune_enhance_max");
-							info = info.Replace("{quantity}", quantity.ToString("N0", App.getCultureInfo()));
-						}
-						else
-						{
-							info = App.T("q_rune_enhance");
-							info = info.Replace("{quantity}", quantity.ToString("N0", App.getCultureInfo()));
-						}
-					}
-					else if (sub.CompareTo("set") == 0)
-					{
-						info = App.T("q_rune_set");
-						info = info.Replace("{quantity}", quantity.ToString("N0", App.getCultureInfo()));
-					}
-
-					// Any other sub leaves info empty.
-					break;
-				}
-				case "tower":
-				{
-					if (sub.CompareTo("complete") == 0)
-					{
-						info = App.T("q_tower_complete");
-					}
-
-					break;
-				}
-				case "arenaPromo":
-				{
-					info = App.T("q_arenaPromo");
-					info = info.Replace("{division}", App.T(sub));
-
-					break;
-				}
-				case "arenaTitle":
-				{
-					info = App.T("q_arenaTitle");
-					info = info.Replace("{division}", App.T(sub));
-
-					break;
-				}
-			}
-
-			return info;
-		}
-
-		private static bool NPCsName(string s)
-		{
-			return s == "mrNemo" || s == "diamondGirl" || s == "drZ" || s == "mikeHorseman";
-		}
-
-		public string getAnalyticsQuestType()
-		{
-			// The uid prefix decides the category: q0 is daily, q1 mission and q2 achievement, and
-			// anything else is none; the result is upper-case.
-			var splithUID = uid.Split('_');
-			var questTypeUID = Util.TryGetValue(splithUID, 0);
-			var questType = Analytics.paramQuestType.none.ToString();
-			if (!string.IsNullOrEmpty(questTypeUID))
-			{
-				switch (questTypeUID)
-				{
-					case "q0": questType = Analytics.paramQuestType.daily.ToString(); break;
-					case "q1": questType = Analytics.paramQuestType.mission.ToString(); break;
-					case "q2": questType = Analytics.paramQuestType.achievement.ToString(); break;
-					default: questType = Analytics.paramQuestType.none.ToString(); break;
-				}
-			}
-
-			return questType.ToUpper();
-		}
-
-		public Sprite getIcon()
-		{
-			Sprite sprite = null;
-			switch (key)
-			{
-				case "collect":
-				{
-					sprite = VResources.Load<Sprite>("UI/Windows/Quest/Data/01");
-					break;
-				}
-				case "create":
-				{
-					sprite = VResources.Load<Sprite>("UI/Windows/Quest/Data/02");
-					break;
-				}
-				case "levelup":
-				case "tierup":
-				{
-					sprite = VResources.Load<Sprite>("UI/Windows/Quest/Data/03");
-					break;
-				}
-				case "defeat":
-				{
-					sprite = VResources.Load<Sprite>("UI/Windows/Quest/Data/04");
-					break;
-				}
-				case "mission":
-				{
-					if (!string.IsNullOrEmpty(sub) && sub.CompareTo("tower") == 0)
-						sprite = VResources.Load<Sprite>("UI/Windows/Quest/Data/13");
-					else
-						sprite = VResources.Load<Sprite>("UI/Windows/Quest/Data/05");
-					break;
-				}
-				case "consume":
-				{
-					sprite = VResources.Load<Sprite>("UI/Windows/Quest/Data/06");
-					break;
-				}
-				case "islandZ":
-				{
-					// An islandZ sub that starts with neither name leaves the icon null.
-					if (sub.StartsWith("cosmus"))
-					{
-						sprite = VResources.Load<Sprite>("UI/Windows/Quest/Data/07");
-					}
-					else if (sub.StartsWith("cthulhu"))
-					{
-						sprite = VResources.Load<Sprite>("UI/Windows/Quest/Data/08");
-					}
-					break;
-				}
-				case "daily":
-				{
-					sprite = VResources.Load<Sprite>("UI/Windows/Quest/Data/10");
-					break;
-				}
-				case "rune":
-				{
-					sprite = VResources.Load<Sprite>("UI/Windows/Quest/Data/12");
-					break;
-				}
-				case "specialMission":
-				case "arenaPromo":
-				case "arenaTitle":
-				{
-					sprite = VResources.Load<Sprite>("UI/Windows/Quest/Data/11");
-					break;
-				}
-				case "tower":
-				{
-					sprite = VResources.Load<Sprite>("UI/Windows/Quest/Data/13");
-					break;
-				}
-				default:
-				{
-					sprite = VResources.Load<Sprite>("UI/Windows/Quest/Data/00");
-					break;
-				}
-			}
-
-			return sprite as Sprite;
+			md5 = "0";
+			_data = new Data();
+			_data.daily = new List<QuestItem>();
+			_data.quests = new List<QuestItem>();
+			_data.achievements = new List<QuestItem>();
+			LoadProgress();
 		}
 
 		/// <summary>
-		/// A daily uid is just "q{category}_daily"; any other, such as category 1, key collect, sub
-		/// gold, quantity 500 and extra max, becomes "q1_collect_gold_500_max".
+		/// Returns false when the bundled file cannot be read. The previous data, if any, is kept.
 		/// </summary>
-		public void generateUID(string category)
+		public bool LoadFromFile(string filename)
 		{
-			string uid = string.Empty;
-			if (key.CompareTo("daily") == 0)
+			string text = Util.LoadBundledText(filename);
+			if (text == null)
 			{
-				uid = string.Format("q{0}_{1}", category, key);
+				return false;
 			}
-			else
+			return Load(text, null);
+		}
+
+		/// <summary>
+		/// Uids are built here from the list a quest is in: q0 daily, q1 mission quests, q2
+		/// achievements (see QuestItem.generateUID).
+		/// </summary>
+		public bool Load(string json, string _md5)
+		{
+			try
 			{
-				uid = string.Format("q{0}_{1}{2}_{3}", category, key, (sub == null) ? string.Empty : "_" + sub, quantity);
-				foreach (string c in extra)
+				Data data = Util.JSON_Deserialize<Data>(json);
+				if (data.daily == null) data.daily = new List<QuestItem>();
+				if (data.quests == null) data.quests = new List<QuestItem>();
+				if (data.achievements == null) data.achievements = new List<QuestItem>();
+				Prepare(data.daily, "0");
+				Prepare(data.quests, "1");
+				Prepare(data.achievements, "2");
+				_data = data;
+				md5 = Util.CalculateHASH(_md5, json);
+				return true;
+			}
+			catch (Exception e)
+			{
+				Debug.LogWarning("<b><color=red>Corrupted File: Quests</color></b>\n" + e.ToString());
+				return false;
+			}
+		}
+
+		private void Prepare(List<QuestItem> list, string category)
+		{
+			list.RemoveAll(q => q == null);
+			foreach (QuestItem q in list)
+			{
+				if (q.extra == null) q.extra = new List<string>();
+				if (q.rewards == null) q.rewards = new List<RewardItem>();
+				q.generateUID(category);
+			}
+		}
+
+		#region Lists
+
+		public List<QuestItem> GetDailyList()
+		{
+			return _data.daily;
+		}
+
+		public List<QuestItem> GetQuestsList()
+		{
+			return _data.quests;
+		}
+
+		public List<QuestItem> GetAchievementsList()
+		{
+			return _data.achievements;
+		}
+
+		public List<QuestItem> GetAllQuests()
+		{
+			List<QuestItem> all = new List<QuestItem>(_data.daily);
+			all.AddRange(_data.quests);
+			all.AddRange(_data.achievements);
+			return all;
+		}
+
+		public QuestItem GetQuest(string uid)
+		{
+			if (string.IsNullOrEmpty(uid))
+			{
+				return null;
+			}
+			QuestItem q = _data.daily.Find(x => x.uid == uid);
+			if (q == null) q = _data.quests.Find(x => x.uid == uid);
+			if (q == null) q = _data.achievements.Find(x => x.uid == uid);
+			return q;
+		}
+
+		#endregion
+
+		#region Status
+
+		private int GetProgressValue(string uid)
+		{
+			int value;
+			if (uid != null && _progress.progress.TryGetValue(uid, out value))
+			{
+				return value;
+			}
+			return 0;
+		}
+
+		public void SetProgressValue(string uid, int value)
+		{
+			int old;
+			if (_progress.progress.TryGetValue(uid, out old) && old == value)
+			{
+				return;
+			}
+			_progress.progress[uid] = value;
+			isDirty = true;
+		}
+
+		public bool isCompleted(QuestItem quest)
+		{
+			if (quest == null)
+			{
+				return false;
+			}
+			return GetProgressValue(quest.uid) >= Math.Max(1, quest.quantity);
+		}
+
+		public bool isCompleted(string uid)
+		{
+			return isCompleted(GetQuest(uid));
+		}
+
+		/// <summary>
+		/// Claims are the server's: a quest is claimed when the save game holds it as claimed.
+		/// </summary>
+		public bool isClaimed(QuestItem quest)
+		{
+			if (quest == null)
+			{
+				return false;
+			}
+			return isClaimed(quest.uid);
+		}
+
+		public bool isClaimed(string uid)
+		{
+			if (App.getSaveGame() == null || App.getSaveGame().getData() == null)
+			{
+				return false;
+			}
+			return App.getSaveGame().isQuestClaimed(uid);
+		}
+
+		/// <summary>
+		/// From 0 to 1; a claimed quest is full.
+		/// </summary>
+		public double GetProgressPercentage(QuestItem quest)
+		{
+			if (quest == null)
+			{
+				return 0;
+			}
+			if (isClaimed(quest))
+			{
+				return 1;
+			}
+			double p = (double)GetProgressValue(quest.uid) / Math.Max(1, quest.quantity);
+			return Math.Max(0, Math.Min(1, p));
+		}
+
+		/// <summary>
+		/// How many times a quest was completed (daily quests come back every day).
+		/// </summary>
+		public int GetCompletedCount(string uid)
+		{
+			int count;
+			if (uid != null && _progress.completedCount.TryGetValue(uid, out count))
+			{
+				return count;
+			}
+			return 0;
+		}
+
+		/// <summary>
+		/// Quests whose row can take the player to where they are played (QuestScreenManager.ShowMe).
+		/// </summary>
+		public bool isShowable(QuestItem quest)
+		{
+			if (quest == null)
+			{
+				return false;
+			}
+			switch (quest.key)
+			{
+				case "collect":
+				case "create":
+				case "tierup":
+				case "consume":
+				case "mission":
+				case "rune":
+				case "arenaPromo":
+				case "arenaTitle":
+					return true;
+				case "specialMission":
+					return quest.sub == "arena";
+				case "islandZ":
+					return !string.IsNullOrEmpty(quest.sub);
+			}
+			return false;
+		}
+
+		private bool isActive(QuestItem quest)
+		{
+			if (quest.hide)
+			{
+				return false;
+			}
+			if (string.IsNullOrEmpty(quest.dependant))
+			{
+				return true;
+			}
+			return App.getSaveGame() != null && App.getSaveGame().DependencySatified(quest);
+		}
+
+		private bool isCollectable(QuestItem quest)
+		{
+			return isActive(quest) && isCompleted(quest) && !isClaimed(quest);
+		}
+
+		public bool getBadgeStatusDaily()
+		{
+			UpdateDailyQuest();
+			return _data.daily.Exists(isCollectable);
+		}
+
+		public bool getBadgeStatusAchievements()
+		{
+			return _data.quests.Exists(isCollectable) || _data.achievements.Exists(isCollectable);
+		}
+
+		public bool getBadgeStatus()
+		{
+			return getBadgeStatusDaily() || getBadgeStatusAchievements();
+		}
+
+		/// <summary>
+		/// True when every visible daily quest has been claimed.
+		/// </summary>
+		public bool DailyCompleted()
+		{
+			bool any = false;
+			foreach (QuestItem q in _data.daily)
+			{
+				if (q.hide)
 				{
-					uid = uid + "_" + c;
+					continue;
+				}
+				any = true;
+				if (!isClaimed(q))
+				{
+					return false;
 				}
 			}
-			this.uid = uid;
+			return any;
 		}
-	}
 
-	[Serializable]
-	public class QuestProgress
-	{
-		public string playerID;
-		public Dictionary<string, int> progress;
-		public Dictionary<string, int> completedCount;
-		public QuestProgress()
+		#endregion
+
+		#region Events
+
+		/// <summary>
+		/// Counts an event for every quest it matches: same key, the quest's sub empty, equal to the
+		/// event's sub or to its group before the first '-' ("tower-3" counts for "tower"), and every
+		/// extra of the quest among the event's extras. With accumulate the quantity is added;
+		/// without it the quest is only raised to the quantity, so repeating the event changes
+		/// nothing. Player levels and collected amounts are values, not counts. A quest reaching its
+		/// target shows the quest alert.
+		/// </summary>
+		public void OnEvent(string key, string sub, int quantity = 1, List<string> extra = null, bool accumulate = true)
 		{
-			// The player ID is filled in only when a save game already exists, otherwise it stays
-			// null.
+			if (string.IsNullOrEmpty(key))
+			{
+				return;
+			}
+			if (key == "collect" || (key == "levelup" && sub == "player"))
+			{
+				accumulate = false;
+			}
+
+			foreach (QuestItem q in GetAllQuests())
+			{
+				if (q.key != key || q.uid == DAILY_UID)
+				{
+					continue;
+				}
+				if (!Matches(q, sub, extra))
+				{
+					continue;
+				}
+				if (isClaimed(q))
+				{
+					continue;
+				}
+
+				int value = GetProgressValue(q.uid);
+				int newValue = accumulate ? value + quantity : Math.Max(value, quantity);
+				UpdateProgress(q, newValue);
+			}
+
+			UpdateDailyQuest();
+		}
+
+		private static bool Matches(QuestItem q, string sub, List<string> extra)
+		{
+			if (!string.IsNullOrEmpty(q.sub))
+			{
+				if (string.IsNullOrEmpty(sub))
+				{
+					return false;
+				}
+				if (q.sub != sub && q.sub != sub.Split('-')[0])
+				{
+					return false;
+				}
+			}
+			foreach (string e in q.extra)
+			{
+				if (extra == null || !extra.Contains(e))
+				{
+					return false;
+				}
+			}
+			return true;
+		}
+
+		private void UpdateProgress(QuestItem q, int newValue)
+		{
+			bool wasCompleted = isCompleted(q);
+			SetProgressValue(q.uid, newValue);
+			if (!wasCompleted && isCompleted(q))
+			{
+				int count = GetCompletedCount(q.uid);
+				_progress.completedCount[q.uid] = count + 1;
+				isDirty = true;
+				if (isActive(q))
+				{
+					App.QuestUnlocked(q.uid);
+				}
+			}
+		}
+
+		/// <summary>
+		/// The daily quest q0_daily counts the visible daily quests completed or claimed.
+		/// </summary>
+		private void UpdateDailyQuest()
+		{
+			QuestItem dq = GetQuest(DAILY_UID);
+			if (dq == null || isClaimed(dq))
+			{
+				return;
+			}
+			int completed = 0;
+			foreach (QuestItem q in _data.daily)
+			{
+				if (q == dq || q.hide)
+				{
+					continue;
+				}
+				if (isClaimed(q) || isCompleted(q))
+				{
+					completed++;
+				}
+			}
+			if (completed != GetProgressValue(DAILY_UID))
+			{
+				UpdateProgress(dq, completed);
+			}
+		}
+
+		/// <summary>
+		/// Quests counted from the save game rather than from events: collected heroes and gold,
+		/// and the player level.
+		/// </summary>
+		public void OnUpdateCollectors()
+		{
+			SaveGame.SaveGame save = App.getSaveGame();
+			if (save == null || save.getData() == null)
+			{
+				return;
+			}
+			foreach (QuestItem q in GetAllQuests())
+			{
+				if (isClaimed(q))
+				{
+					continue;
+				}
+				int value;
+				if (q.key == "collect" && q.sub == "hero")
+				{
+					value = save.getUnlockedHeroes();
+				}
+				else if (q.key == "collect" && q.sub == "gold")
+				{
+					value = save.getGold();
+				}
+				else if (q.key == "levelup" && q.sub == "player")
+				{
+					value = save.getPlayerLevel();
+				}
+				else
+				{
+					continue;
+				}
+				if (value > GetProgressValue(q.uid))
+				{
+					UpdateProgress(q, value);
+				}
+			}
+			SaveProgress();
+		}
+
+		/// <summary>
+		/// A new day: the daily quests start again from zero.
+		/// </summary>
+		public void ResetDailyProgress()
+		{
+			foreach (QuestItem q in _data.daily)
+			{
+				_progress.progress.Remove(q.uid);
+			}
+			SaveProgress(true);
+		}
+
+		/// <summary>
+		/// Reports to Google Play the achievements that are done.
+		/// </summary>
+		public void checkGooglePlayAchievements()
+		{
+			if (!Social.localUser.authenticated || App.getNetworkManager() == null)
+			{
+				return;
+			}
+			foreach (QuestItem q in GetAllQuests())
+			{
+				if (!string.IsNullOrEmpty(q.GoogleKey) && (isCompleted(q) || isClaimed(q)))
+				{
+					App.getNetworkManager().UnlockGoogleAchievement(q.GoogleKey);
+				}
+			}
+		}
+
+		#endregion
+
+		#region Progress
+
+		private void LoadProgress()
+		{
+			_progress = null;
+			string json = App.LoadPersistentRAW(PROGRESS_FILE);
+			if (json != null)
+			{
+				try
+				{
+					_progress = Util.JSON_Deserialize<QuestProgress>(json);
+				}
+				catch (Exception)
+				{
+					_progress = null;
+				}
+			}
+			if (_progress == null)
+			{
+				_progress = new QuestProgress();
+			}
+			if (_progress.progress == null) _progress.progress = new Dictionary<string, int>();
+			if (_progress.completedCount == null) _progress.completedCount = new Dictionary<string, int>();
+		}
+
+		/// <summary>
+		/// Progress kept on this device belongs to one player; another player's starts empty.
+		/// </summary>
+		public void checkPlayerID()
+		{
+			string playerID = null;
 			if (App.getSaveGame() != null)
 			{
-				playerID = (App.getSaveGame()).getPlayerID();
+				playerID = App.getSaveGame().getPlayerID();
 			}
-			progress = new Dictionary<string, int>();
-			completedCount = new Dictionary<string, int>();
+			if (_progress.playerID == null || _progress.playerID.CompareTo(playerID) != 0)
+			{
+				_progress = new QuestProgress();
+				_progress.playerID = playerID;
+				SaveProgress(true);
+			}
 		}
+
+		/// <summary>
+		/// The write is skipped unless something changed or forceSave is true.
+		/// </summary>
+		public void SaveProgress(bool forceSave = false)
+		{
+			if (!isDirty && !forceSave)
+			{
+				return;
+			}
+			App.SavePersistentRAW(PROGRESS_FILE, Util.JSON_Serialize<QuestProgress>(_progress));
+			isDirty = false;
+		}
+
+		#endregion
 	}
 }
