@@ -83,15 +83,15 @@ public class DownloadManager : MonoBehaviour
           if (status != DownloadStatus.idle)
             break;
 
-          string hasError;
+          string error;
           AssetBundles.LoadedAssetBundle loadedBundle;
-          loadedBundle = AssetBundles.AssetBundleManager.GetLoadedAssetBundle(assetName, out hasError);
+          loadedBundle = AssetBundles.AssetBundleManager.GetLoadedAssetBundle(assetName, out error);
 
-          if (loadedBundle != null || hasError != null)
+          if (loadedBundle != null || error != null)
           {
-            if (hasError != null)
+            if (error != null)
             {
-              Debug.LogWarning("AssetDownloader Error: " + assetName + "\n" + hasError);
+              Debug.LogWarning("AssetDownloader Error: " + assetName + "\n" + error);
               assetsBundles[assetName] = DownloadStatus.error;
             }
             else

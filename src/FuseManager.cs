@@ -267,7 +267,7 @@ public class FuseManager : Runner
     {
         HeroBasicInfo heroInfo = item.heroInfo;
         HeroDefinition heroDef = App.getHeroList()[heroInfo.key];
-        HeroStats stats = heroDef.calculateStats(heroInfo.level, heroInfo.tier, isEvolved: heroInfo.evolve);
+        HeroStats stats = heroDef.calculateStats(heroInfo.level, heroInfo.tier, evolveLevel: heroInfo.evolve);
 
         if (stats.level < stats.maxLevel) { return false; }
 
@@ -419,7 +419,7 @@ public class FuseManager : Runner
                 HeroBasicInfo mainInfo = mainItem.heroInfo;
                 HeroDefinition mainDef = App.getHeroList()[mainInfo.key];
                 mainIcon.sprite = Core.Util.getHeroSprite(mainInfo, "ingame");
-                HeroStats stats = mainDef.calculateStats(mainInfo.level, mainInfo.tier, isEvolved: mainInfo.evolve);
+                HeroStats stats = mainDef.calculateStats(mainInfo.level, mainInfo.tier, evolveLevel: mainInfo.evolve);
 				// Tier-up is priced only for a hero at max level below tier 6. Otherwise the cost
 				// is 0, which also disables the button.
 				if (mainInfo.tier != 6 && stats.level == stats.maxLevel)
@@ -572,11 +572,11 @@ public class FuseManager : Runner
                     HeroStats stats;
                     if (level > mainInfo.level)
                     {
-                        stats = mainDef.calculateStats(level, mainInfo.tier, isEvolved: mainInfo.evolve);
+                        stats = mainDef.calculateStats(level, mainInfo.tier, evolveLevel: mainInfo.evolve);
                     }
                     else
                     {
-                        stats = mainDef.calculateStats(mainInfo.level, mainInfo.tier, isEvolved: mainInfo.evolve);
+                        stats = mainDef.calculateStats(mainInfo.level, mainInfo.tier, evolveLevel: mainInfo.evolve);
                     }
                     lvlNext.text = stats.level.ToString();
                     hpNext.text = stats.HP.ToString();
@@ -947,7 +947,7 @@ public class FuseManager : Runner
         FillTier(itemInfo);
 
         HeroStats stats = null;
-        stats = hDef.calculateStats(itemInfo.level, itemInfo.tier, isEvolved: itemInfo.evolve);
+        stats = hDef.calculateStats(itemInfo.level, itemInfo.tier, evolveLevel: itemInfo.evolve);
 
         Maxed.SetActive(false);
         NextInfo.SetActive(true);
@@ -969,7 +969,7 @@ public class FuseManager : Runner
             maxLvlCurrentObject.SetActive(true);
             maxLvlNextObject.SetActive(true);
 
-			HeroStats maxedStats = hDef.calculateStats(1, itemInfo.tier + 1, isEvolved: itemInfo.evolve);
+			HeroStats maxedStats = hDef.calculateStats(1, itemInfo.tier + 1, evolveLevel: itemInfo.evolve);
 
             maxLvlCurrent.text = stats.maxLevel.ToString();
             lvlCurrent.text = stats.level.ToString();
@@ -1052,7 +1052,7 @@ public class FuseManager : Runner
                 {
                     HeroBasicInfo mainInfo = mainItem.heroInfo;
                     HeroDefinition mainDef = App.getHeroList()[mainInfo.key];
-                    HeroStats stats = mainDef.calculateStats(mainInfo.level, mainInfo.tier, isEvolved: mainInfo.evolve);
+                    HeroStats stats = mainDef.calculateStats(mainInfo.level, mainInfo.tier, evolveLevel: mainInfo.evolve);
 
                     // At max level a power-up only raises skills. It therefore needs materials of
                     // the same base hero and skills that are not yet maxed.
@@ -1166,7 +1166,7 @@ public class FuseManager : Runner
 
                 if (mainInfo.tier != 6)
                 {
-                    HeroStats stats = mainDef.calculateStats(mainInfo.level, mainInfo.tier, isEvolved: mainInfo.evolve);
+                    HeroStats stats = mainDef.calculateStats(mainInfo.level, mainInfo.tier, evolveLevel: mainInfo.evolve);
                     if (stats.level == stats.maxLevel)
                     {
                         int tierReq = mainInfo.tier;
@@ -2050,7 +2050,7 @@ public class FuseManager : Runner
                 defCurrent.color = Color.green;
 
                 HeroDefinition hDef = App.getHeroList()[_mainHeroInfo.key];
-                HeroStats aux_stats = hDef.calculateStats(info.level, _mainHeroInfo.tier, isEvolved: _mainHeroInfo.evolve);
+                HeroStats aux_stats = hDef.calculateStats(info.level, _mainHeroInfo.tier, evolveLevel: _mainHeroInfo.evolve);
                 lvlCurrent.text = aux_stats.level.ToString();
                 hpCurrent.text = aux_stats.HP.ToString();
                 atkCurrent.text = aux_stats.attack.ToString();
@@ -2174,7 +2174,7 @@ public class FuseManager : Runner
         {
             HeroBasicInfo heroInfo = mainItem.heroInfo;
             HeroDefinition heroDef = App.getHeroList()[mainItem.key];
-            HeroStats stats = heroDef.calculateStats(heroInfo.level, heroInfo.tier, isEvolved: heroInfo.evolve);
+            HeroStats stats = heroDef.calculateStats(heroInfo.level, heroInfo.tier, evolveLevel: heroInfo.evolve);
 
             HeroSkill skill = stats.TryGetSkill(skillIndex);
             if (skill != null)

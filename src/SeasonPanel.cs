@@ -262,7 +262,7 @@ public class SeasonPanel : MonoBehaviour
 
 
             // print the season timeout
-            Util.FillTimerCounter_Arena(status, TimeOut, out TimeSpan startDiff, out TimeSpan endDiff, "yellow");
+            Util.FillTimerCounter_Arena(status, TimeOut, out TimeSpan timeLeft, out TimeSpan timeToStart, "yellow");
 
             if (PromotionPts)
                 PromotionPts.text = currentdivision.promote.ToString();
@@ -350,16 +350,16 @@ public class SeasonPanel : MonoBehaviour
                 showBadge = true;
             }
 
-            // Time left before the season start means it has not begun yet; a negative start
-            // difference means it has ended.
-            if (endDiff.TotalSeconds > 0)
+            // Time left before the season start means it has not begun yet; a negative time left
+            // means it has ended.
+            if (timeToStart.TotalSeconds > 0)
             {
                 statusProgressGO.SetActive(false);
                 statusWinGO.SetActive(false);
                 statusEndGO.SetActive(false);
                 statusStartGO.SetActive(true);
             }
-            else if (startDiff.TotalSeconds < 0)
+            else if (timeLeft.TotalSeconds < 0)
             {
                 statusProgressGO.SetActive(false);
                 statusWinGO.SetActive(false);

@@ -35,7 +35,7 @@ namespace Core
 
         public override void onAfterReceiveDamage(HeroHit hit)
         {
-            bool killThejson = false;
+            bool killMinions = false;
 
             base.onAfterReceiveDamage(hit);
 
@@ -44,13 +44,13 @@ namespace Core
             if (hit.target.stats.HP < 0 && !hit.isFinalBlow)
             {
                 Debug.Log("?? HP<0, no final blow??");
-                killThejson = true;
+                killMinions = true;
             }
 
             if (hit.isFinalBlow)
-                killThejson = true;
+                killMinions = true;
 
-            if (killThejson)
+            if (killMinions)
             {
                 KillMinions(hit.target.heroClassKey);
             }
@@ -91,16 +91,16 @@ namespace Core
             var r = new RandomSelect<int>();
 
             //ratio HP, mientras menos vida mayor probabilidad de atacar con EAT
-            float pxEats = 0;
+            float eatWeight = 0;
             if (meInstance.stats.maxHP > 0)
             {
                 // Percent of max HP already lost. Below 50 the eat weight is zeroed, so eating
                 // only competes once half the health is gone: HP 300 of 1000 gives weight 70, HP
                 // 600 gives 0.
-                pxEats = 100f - meInstance.stats.HP * 100 / meInstance.stats.maxHP;
+                eatWeight = 100f - meInstance.stats.HP * 100 / meInstance.stats.maxHP;
 
-                if (pxEats < 50)
-                    pxEats = 0;
+                if (eatWeight < 50)
+                    eatWeight = 0;
             }
 
             for (int i = 0; i < meInstance.stats.skills.Length; i++)
@@ -116,7 +116,7 @@ namespace Core
                     if (enemyLeft == null)
                         continue;
 
-                    r.Add(pxEats, i);
+                    r.Add(eatWeight, i);
                     // Only the first eat skill found gets weighted; the loop stops there, so
                     // skills listed after it are never offered this turn.
                     break;
@@ -127,7 +127,7 @@ namespace Core
                     if (enemyRight == null)
                         continue;
 
-                    r.Add(pxEats, i);
+                    r.Add(eatWeight, i);
                     break;
                 }
                 else

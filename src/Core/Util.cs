@@ -391,17 +391,17 @@ namespace Core
     }
     #endregion
 
-    #region pakaging
+    #region packing
 
     public static string GetMD5(string src)
     {
       MD5 md5 = MD5.Create();
       byte[] bs = Encoding.ASCII.GetBytes(src);
-      byte[] psws = md5.ComputeHash(bs);
+      byte[] hash = md5.ComputeHash(bs);
       StringBuilder buff = new StringBuilder();
-      for (int i = 0; i < psws.Length; i++)
+      for (int i = 0; i < hash.Length; i++)
       {
-        buff.Append(psws[i].ToString("x2"));
+        buff.Append(hash[i].ToString("x2"));
       }
       return buff.ToString();
     }
@@ -1268,11 +1268,11 @@ namespace Core
     /// <param name="TimeOut">Text place</param>
     public static void FillTimerCounter_Arena(ArenaPlayerLeagueStatus status, Text TimeOut, out TimeSpan timeLeft, out TimeSpan timeToStart, string colorString = "yellow")
     {
-      long millisecs =  status.seasonID + (long)(status.seasonDays * 24 * 60 * 60);
-      long pillisecs =  status.seasonID;
-      long res = App.getTime().SecondsTo(millisecs, out timeLeft);
+      long seasonEnd =  status.seasonID + (long)(status.seasonDays * 24 * 60 * 60);
+      long seasonStart =  status.seasonID;
+      long res = App.getTime().SecondsTo(seasonEnd, out timeLeft);
       string label = App.T("eventTimeOut");
-      if( App.getTime().SecondsTo(pillisecs, out timeToStart) > 0 )
+      if( App.getTime().SecondsTo(seasonStart, out timeToStart) > 0 )
       {
         timeLeft = timeToStart;
         label = App.T("eventTimeStart");

@@ -102,7 +102,7 @@ namespace Core.Class.Heroes
 		}
 
 		//Permite calcular las estadisticas del heroe segun su lvl y tier
-		public HeroStats calculateStats(int level, int newTier, int[] skillTiers = null, int isEvolved = 0)
+		public HeroStats calculateStats(int level, int newTier, int[] skillTiers = null, int evolveLevel = 0)
 		{
 			// Cargar datos de configuración	
 			GameConfig.Data config = App.getGameConfigData();
@@ -110,7 +110,7 @@ namespace Core.Class.Heroes
 			var newStats = new HeroStats(this.stats);
 
 			// Set before scaling so the returned copy records which evolution it was built for.
-			newStats.evolveLevel = isEvolved;
+			newStats.evolveLevel = evolveLevel;
 
 			// Convertir stats a tier-0
 			newStats *= (1f / (float)config.tierBaseFactor[this.tier]);
@@ -124,7 +124,7 @@ namespace Core.Class.Heroes
 
 			// Evolution bonuses are percentages per evolve level, applied after level and tier
 			// scaling. An evolveStats.attack of 10 at evolve level 2 multiplies attack by 1.2.
-			if (isEvolved > 0)
+			if (evolveLevel > 0)
 			{
 				// A hero with no evolveStats keeps its unevolved stats here, and only a log line
 				// records it.
@@ -134,15 +134,15 @@ namespace Core.Class.Heroes
 				}
 				else
 				{				
-					newStats.attack *= (1f + ((stats.evolveStats.attack * 0.01f) * isEvolved));
-					newStats.defense *= (1f + ((stats.evolveStats.defense * 0.01f) * isEvolved));
-					newStats.maxHP *= (1f + ((stats.evolveStats.maxHP * 0.01f) * isEvolved));
-					newStats.critical *= (1f + ((stats.evolveStats.critical * 0.01f) * isEvolved));
-					newStats.criticalBonus *= (1f + ((stats.evolveStats.criticalBonus * 0.01f) * isEvolved));
-					newStats.evade *= (1f + ((stats.evolveStats.evade * 0.01f) * isEvolved));
+					newStats.attack *= (1f + ((stats.evolveStats.attack * 0.01f) * evolveLevel));
+					newStats.defense *= (1f + ((stats.evolveStats.defense * 0.01f) * evolveLevel));
+					newStats.maxHP *= (1f + ((stats.evolveStats.maxHP * 0.01f) * evolveLevel));
+					newStats.critical *= (1f + ((stats.evolveStats.critical * 0.01f) * evolveLevel));
+					newStats.criticalBonus *= (1f + ((stats.evolveStats.criticalBonus * 0.01f) * evolveLevel));
+					newStats.evade *= (1f + ((stats.evolveStats.evade * 0.01f) * evolveLevel));
 
 					// Speed gets a flat bonus per evolve level instead of a percentage.
-					newStats.speed += (stats.evolveStats.speed * isEvolved);
+					newStats.speed += (stats.evolveStats.speed * evolveLevel);
 				}
 			}
 
