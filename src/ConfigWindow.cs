@@ -17,7 +17,7 @@ public class ConfigWindow : MonoBehaviour
     public  Toggle      musicEnabled;
     #endregion
 
-    #region UNITY_MOBBEHAVIOUR_METHODS
+    #region UNITY_MONOBEHAVIOUR_METHODS
     void Start ()
     {
     }

@@ -11,7 +11,7 @@ using Core.Class.Heroes;
 
 public class CreationManager : Runner
 {
-    #region kekse
+    #region DEBUG
     [HeaderAttribute("DEBUG")]
     public bool overrideDummy;
     public string dummy;
