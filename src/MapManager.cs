@@ -121,14 +121,14 @@ public class MapManager : Core.Runner
 				int number;
 				if(int.TryParse(parts[2], out number))
 				{
-					ChapterMission shr = App.getEvents().GetMissionInfo(parts[1], number);
-					if(shr != null)
+					ChapterMission eventMission = App.getEvents().GetMissionInfo(parts[1], number);
+					if(eventMission != null)
 					{
 						string title = App.getEvents().GetHeader(parts[1]);
-						shr.SetKey(missionKey);
-						shr.ApplyPlayerScale();
+						eventMission.SetKey(missionKey);
+						eventMission.ApplyPlayerScale();
 						heroSelection.gameObject.SetActive(true);
-						heroSelection.UpdateSelectionManager(title, shr, false, true);
+						heroSelection.UpdateSelectionManager(title, eventMission, false, true);
 						mapGroup.SetActive(false);
 					}
 					// The key is only cleared when SEQ parses as an int. A non-numeric SEQ keeps

@@ -675,7 +675,7 @@ public class MenuManager : Runner
         {
             
             PlayerDetailInfo playerDetailManager = App.getNetworkManager().GetPlayerDetailInfoManager();
-            AllianceManager allianceManed = App.getNetworkManager().GetAllianceManager();
+            AllianceManager allianceManager = App.getNetworkManager().GetAllianceManager();
 
             
             if (playerDetailManager != null && playerDetailManager.gameObject.activeInHierarchy)
@@ -685,10 +685,10 @@ public class MenuManager : Runner
             }
             else if(ChatCanvas.FindAndClose())
             { }
-            else if (allianceManed != null && allianceManed.gameObject.activeInHierarchy)
+            else if (allianceManager != null && allianceManager.gameObject.activeInHierarchy)
             {
                 //Close Alliance
-                allianceManed.Close();
+                allianceManager.Close();
             }
             else if (this.battleHub.gameObject.activeInHierarchy)
             {
@@ -2129,10 +2129,10 @@ public class MenuManager : Runner
         }
         else if(query == "ArenaManager")
         {
-            AllianceManager allianceManed = App.getNetworkManager().GetAllianceManager();
-            if(allianceManed)
+            AllianceManager allianceManager = App.getNetworkManager().GetAllianceManager();
+            if(allianceManager)
             {
-                allianceManed.rankingManager.OnNetworkRewards(sReward);
+                allianceManager.rankingManager.OnNetworkRewards(sReward);
             }
             
         }

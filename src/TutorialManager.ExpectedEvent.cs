@@ -465,12 +465,12 @@ public partial class TutorialManager : MonoBehaviour
                             if (heroItem.heroInfo.key.CompareTo(fusionHero) == 0)
                             {
                                 Core.Class.Heroes.HeroDefinition hero = Core.App.getHeroList()[heroItem.heroInfo.key];
-                                Core.Class.Heroes.HeroStats hroStr = hero.calculateStats(heroItem.heroInfo.level, heroItem.heroInfo.tier, null, heroItem.heroInfo.evolve);
+                                Core.Class.Heroes.HeroStats heroStats = hero.calculateStats(heroItem.heroInfo.level, heroItem.heroInfo.tier, null, heroItem.heroInfo.evolve);
                                 // Stats are recalculated from level, tier and evolve to compare
                                 // level with maxLevel. An instance already at max level is skipped
                                 // as a target, but the step still advances below even when no
                                 // target is found.
-                                if (hroStr.level < hroStr.maxLevel)
+                                if (heroStats.level < heroStats.maxLevel)
                                 {
                                     targetHero = heroItem.gameObject;
                                     break;
@@ -768,11 +768,11 @@ public partial class TutorialManager : MonoBehaviour
                     if (heroClicked != null && heroClicked.key.CompareTo("bowman.dark") == 0)
                     {
                         Core.Class.Heroes.HeroDefinition hero = Core.App.getHeroList()[heroClicked.heroInfo.key];
-                        Core.Class.Heroes.HeroStats hroStr = hero.calculateStats(heroClicked.heroInfo.level, heroClicked.heroInfo.tier, null, heroClicked.heroInfo.evolve);
+                        Core.Class.Heroes.HeroStats heroStats = hero.calculateStats(heroClicked.heroInfo.level, heroClicked.heroInfo.tier, null, heroClicked.heroInfo.evolve);
                         // Only a clicked item below its max level becomes the target. At max level
                         // nothing is changed, subStep stays None, the later ifs do not match, and
                         // the tap is blocked.
-                        if (hroStr.level < hroStr.maxLevel)
+                        if (heroStats.level < heroStats.maxLevel)
                         {
                             targetHero = heroClicked.gameObject;
                         }

@@ -463,10 +463,10 @@ public partial class TutorialManager : MonoBehaviour
 
         foreach (var child in Content.transform)
         {
-            QuestItemScript qos = ((Transform)child).GetComponent<QuestItemScript>();
-            if (qos != null && qos.gameObject.activeInHierarchy && qos.Collectable())
+            QuestItemScript questItem = ((Transform)child).GetComponent<QuestItemScript>();
+            if (questItem != null && questItem.gameObject.activeInHierarchy && questItem.Collectable())
             {
-                targetQuest = qos.name;
+                targetQuest = questItem.name;
                 break;
             }
         }

@@ -575,32 +575,32 @@ namespace BattleManager
 
 		public List<int> getTeamInstancesStatus(TeamEnum teamID)
 		{
-			List<ActorInstance> aaa = null;
+			List<ActorInstance> team = null;
 			if(teamID == TeamEnum.enemies)
 			{
-				aaa = this.iEnemies;
+				team = this.iEnemies;
 			}
 			if(teamID == TeamEnum.heroes)
 			{
-				aaa = this.iHeroes;
+				team = this.iHeroes;
 			}
 
-			if(aaa == null)
+			if(team == null)
 				return new List<int> ();
 
-			List<int> l = new List<int>(aaa.Count);
-			for (int i = 0; i < aaa.Count; i++)
+			List<int> l = new List<int>(team.Count);
+			for (int i = 0; i < team.Count; i++)
 			{
 				l.Add(0);
 			}
 
-			for (int i = 0; i < aaa.Count; i++)
+			for (int i = 0; i < team.Count; i++)
 			{
-				if(aaa[i] != null)
+				if(team[i] != null)
 				{
-					if(!aaa [i].IsDead())
+					if(!team [i].IsDead())
 					{
-						int idx = aaa [i].index;
+						int idx = team [i].index;
 						if(idx >= 0 && idx < l.Count)
 						{
 							l[idx] = 1;
@@ -1559,9 +1559,9 @@ namespace BattleManager
                     // A revival is offered only when the player is at least at the configured
                     // level, and never for online, tower or Atlantis levels. Event levels always
                     // offer it.
-                    int cul = App.getSaveGame().getPlayerLevel();
-					int mitop = App.getGameConfigData().gameData.revivalMinLevel;
-					if(cul<mitop){
+                    int playerLevel = App.getSaveGame().getPlayerLevel();
+					int revivalMinLevel = App.getGameConfigData().gameData.revivalMinLevel;
+					if(playerLevel<revivalMinLevel){
 						checkRevenge=false;
 					}
 

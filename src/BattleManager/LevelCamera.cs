@@ -318,14 +318,14 @@ namespace BattleManager
             float __fixedDeltaTime = 0.008333334f;
             // Counts whole 1/120 s steps so the follow speed does not depend on frame rate; at 30
             // fps that is 4 steps per frame.
-            int frute = 0;
+            int steps = 0;
 
             //accumulate real time
             acumDeltaTime += Time.deltaTime;
             //how many delta time we have to process since last update
             while (acumDeltaTime >= __fixedDeltaTime)
             {
-                frute++;
+                steps++;
                 // Any leftover time below one step carries into the next frame.
                 acumDeltaTime -= __fixedDeltaTime;
             }
@@ -345,7 +345,7 @@ namespace BattleManager
                 return;
             }
 
-            for (int i = 0; i < frute; i++) {
+            for (int i = 0; i < steps; i++) {
                 float iter = 1;
 
                 //we smoothly interpolate between the current value of our positionFactor and the value we want it to be

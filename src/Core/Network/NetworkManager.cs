@@ -2264,8 +2264,8 @@ namespace Core.Network {
                         if (xRunner) xRunner.OnStartFromMemory();
                     }
                 }
-                catch (System.Exception xESRC) {
-                    Debug.LogError("ERROR LOADING SCENE(A):" + xESRC.ToString());
+                catch (System.Exception ex) {
+                    Debug.LogError("ERROR LOADING SCENE(A):" + ex.ToString());
                     App.RestartGameAndCleanCache();
                     yield break;
                 }
@@ -2306,8 +2306,8 @@ namespace Core.Network {
                         SceneManager.UnloadSceneAsync(currentScene.name);
                     }
                 }
-                catch (System.Exception xuESRC) {
-                    Debug.LogError("ERROR LOADING SCENE(B):" + xuESRC.ToString());
+                catch (System.Exception ex) {
+                    Debug.LogError("ERROR LOADING SCENE(B):" + ex.ToString());
                     App.RestartGameAndCleanCache();
                     yield break;
 
@@ -2343,8 +2343,8 @@ namespace Core.Network {
                 }
 
             }
-            catch (System.Exception xOHWP) {
-                Debug.LogError("ERROR LOADING SCENE(C):" + xOHWP.ToString());
+            catch (System.Exception ex) {
+                Debug.LogError("ERROR LOADING SCENE(C):" + ex.ToString());
                 App.RestartGameAndCleanCache();
                 yield break;
             }
@@ -2391,8 +2391,8 @@ namespace Core.Network {
                     }
                 }
             }
-            catch (System.Exception xaXJCG) {
-                Debug.LogError("ERROR LOADING SCENE(C):" + xaXJCG.ToString());
+            catch (System.Exception ex) {
+                Debug.LogError("ERROR LOADING SCENE(C):" + ex.ToString());
                 App.RestartGameAndCleanCache();
                 yield break;
             }

@@ -354,8 +354,8 @@ namespace Core.Class.Quests
 		{
 			// The uid prefix decides the category: q0 is daily, q1 mission and q2 achievement, and
 			// anything else is none; the result is upper-case.
-			var splithUID = uid.Split('_');
-			var questTypeUID = Util.TryGetValue(splithUID, 0);
+			var uidParts = uid.Split('_');
+			var questTypeUID = Util.TryGetValue(uidParts, 0);
 			var questType = Analytics.paramQuestType.none.ToString();
 			if (!string.IsNullOrEmpty(questTypeUID))
 			{
