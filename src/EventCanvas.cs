@@ -508,7 +508,7 @@ public class EventCanvas : MonoBehaviour
 
         s_openParams = openParams;
         // INSTANT
-        GameObject n = Instantiate((GameObject)VResources.Load<GameObject>("UI/Canvas/EventCanvas"));
+        GameObject n = Instantiate(VResources.Load<GameObject>("UI/Canvas/EventCanvas"));
         n.name = "Runtime - EventCanvas";
 
         var canvas = n.GetComponent<Canvas>();

@@ -479,7 +479,7 @@ public class GymManager : Runner
 	{
 		_heroTouchDisabled = true;
 		
-		ActorScript aScript = model.GetComponent<ActorScript>() as ActorScript;
+		ActorScript aScript = model.GetComponent<ActorScript>();
 		
 		// Without an ActorScript there is nothing to fade, so touch is enabled again at once in
 		// this branch.

@@ -1205,7 +1205,7 @@ namespace Core
             {
                 return false;
             }
-            return (bool)runner.FadeOutSound(clip, fadeOutSpeed);
+            return runner.FadeOutSound(clip, fadeOutSpeed);
         }
 
         /**

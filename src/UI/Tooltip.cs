@@ -68,7 +68,7 @@ namespace UI
         public void Show(HeroStats stats, int skillID, RectTransform rc)
         {
             HeroSkill skill;
-            skill = stats.TryGetSkill((int)skillID);
+            skill = stats.TryGetSkill(skillID);
 
             // A hero without this skill gets no tooltip.
             if (skill == null)

@@ -2434,7 +2434,7 @@ namespace Core.Network {
             int size = list.Call<int>("size");
             for (int i = 0; i < size; i++) {
                 AndroidJavaObject item = list.Call<AndroidJavaObject>("get", i);
-                string pkg = (String)item.Get<string>("packageName");
+                string pkg = item.Get<string>("packageName");
                 if (pkg.CompareTo(package) == 0) {
                     return true;
                 }

@@ -102,7 +102,7 @@ namespace Core.Class.Heroes
 				{
 					heroDefinition.useSkills = new int[0];
 				}
-				int n = (int)heroDefinition.useSkills.Length;
+				int n = heroDefinition.useSkills.Length;
 				// Slot 0 holds the template's base skill and slots 1..n hold the chosen useSkills.
 				// With useSkills [2,4], the array is [t0, t2, t4].
 				heroDefinition.stats.skills = new HeroSkill[1 + n];

@@ -452,7 +452,7 @@ namespace Core.Class.Quests
 				}
 			}
 
-			return sprite as Sprite;
+			return sprite;
 		}
 
 		/// <summary>

@@ -279,7 +279,7 @@ namespace Core.Class.SaveGame
 				string key = entry.Value.key;
 				// Heroes whose definition is missing are collected first and removed afterwards,
 				// because removing during enumeration throws.
-				HeroDefinition h = (HeroDefinition)App.getHeroList()[key];
+				HeroDefinition h = App.getHeroList()[key];
 				if(h == null){
 					toRemove.Add(entry.Key);
 					Debug.LogWarningFormat("<b><color=purple>SaveGame - Remove invalid hero with key: {0}</color></b>\nUID:{1}",entry.Value.key,entry.Key);
@@ -685,8 +685,8 @@ namespace Core.Class.SaveGame
 			}
 			vec.Sort(delegate(KeyValuePair<string, SavedHeroInfo> pair1, KeyValuePair<string, SavedHeroInfo> pair2) 
 			         {
-				HeroDefinition heroInfo1 = (HeroDefinition)App.getHeroList()[pair1.Value.key];
-				HeroDefinition heroInfo2 = (HeroDefinition)App.getHeroList()[pair2.Value.key];
+				HeroDefinition heroInfo1 = App.getHeroList()[pair1.Value.key];
+				HeroDefinition heroInfo2 = App.getHeroList()[pair2.Value.key];
 				bool pair1Basic = heroInfo1.isBasic();
 				bool pair2Basic = heroInfo2.isBasic();
 				// Ordering: tier descending, then non-basic before basic, then level, XP and
@@ -719,8 +719,8 @@ namespace Core.Class.SaveGame
 			}
 			vec.Sort(delegate(KeyValuePair<string, SavedHeroInfo> pair1, KeyValuePair<string, SavedHeroInfo> pair2) 
 			         {
-				HeroDefinition heroInfo1 = (HeroDefinition)App.getHeroList()[pair1.Value.key];
-				HeroDefinition heroInfo2 = (HeroDefinition)App.getHeroList()[pair2.Value.key];
+				HeroDefinition heroInfo1 = App.getHeroList()[pair1.Value.key];
+				HeroDefinition heroInfo2 = App.getHeroList()[pair2.Value.key];
 				bool pair1Basic = heroInfo1.isBasic();
 				bool pair2Basic = heroInfo2.isBasic();
 				int res = pair2.Value.tier.CompareTo(pair1.Value.tier);
@@ -755,8 +755,8 @@ namespace Core.Class.SaveGame
 			}
 			vec.Sort(delegate(KeyValuePair<string, SavedHeroInfo> pair1, KeyValuePair<string, SavedHeroInfo> pair2) 
 			         {
-				HeroDefinition heroInfo1 = (HeroDefinition)App.getHeroList()[pair1.Value.key];
-				HeroDefinition heroInfo2 = (HeroDefinition)App.getHeroList()[pair2.Value.key];
+				HeroDefinition heroInfo1 = App.getHeroList()[pair1.Value.key];
+				HeroDefinition heroInfo2 = App.getHeroList()[pair2.Value.key];
 				bool pair1Basic = heroInfo1.isBasic();
 				bool pair2Basic = heroInfo2.isBasic();
 				int res2 = pair2.Value.tier.CompareTo(pair1.Value.tier);
@@ -826,7 +826,7 @@ namespace Core.Class.SaveGame
 
 			int[] skills = savedInfo.skills;
 			if (skills == null) { return false; }
-			HeroDefinition hero = (HeroDefinition)App.getHeroList()[savedInfo.key];
+			HeroDefinition hero = App.getHeroList()[savedInfo.key];
 			HeroStats heroStats = hero.calculateStats(savedInfo.level,savedInfo.tier, savedInfo.skills, savedInfo.evolve);
 			for (int i = 0; i < heroStats.skills.Length; i++) {
 				// The method returns false as soon as any skill unlocked by the current evolve is
@@ -1028,8 +1028,8 @@ namespace Core.Class.SaveGame
 			}
 			vec.Sort(delegate(KeyValuePair<string, Friend> pair1, KeyValuePair<string, Friend> pair2) 
 			         {
-				HeroDefinition heroInfo1 = (HeroDefinition)App.getHeroList()[pair1.Value.hero.key];
-				HeroDefinition heroInfo2 = (HeroDefinition)App.getHeroList()[pair2.Value.hero.key];
+				HeroDefinition heroInfo1 = App.getHeroList()[pair1.Value.hero.key];
+				HeroDefinition heroInfo2 = App.getHeroList()[pair2.Value.hero.key];
 				bool pair1Active = (App.getTime().SecondsTo(pair1.Value.nextUseTS) > 1);
 				bool pair2Active = (App.getTime().SecondsTo(pair2.Value.nextUseTS) > 1);
 				// Friends on cooldown sort after available ones, then by tier and level
@@ -1418,7 +1418,7 @@ namespace Core.Class.SaveGame
 				} else {
 					int rarity;
 					string lookForKey = pair.Key.Replace('_','.');
-					HeroDefinition roster = (HeroDefinition)App.getHeroList()[lookForKey];
+					HeroDefinition roster = App.getHeroList()[lookForKey];
 					if (roster == null) { continue; } // Random
 					App.getGameConfigData().creationTokens.getCost(roster.tier, out cost, out rarity);
 				}
@@ -1448,7 +1448,7 @@ namespace Core.Class.SaveGame
 				}
 				foreach (KeyValuePair<string, SavedHeroInfo> entry in list) {
 					if (entry.Value.key.CompareTo("thor.blue") == 0) {
-						HeroDefinition roster = (HeroDefinition)App.getHeroList () [entry.Value.key];
+						HeroDefinition roster = App.getHeroList () [entry.Value.key];
 						HeroStats statsroster = roster.calculateStats (entry.Value.level, entry.Value.tier, null, entry.Value.evolve);
 						if (statsroster.level < statsroster.maxLevel) {
 							foundThor = true;
@@ -1491,7 +1491,7 @@ namespace Core.Class.SaveGame
 				}
 				foreach (KeyValuePair<string, SavedHeroInfo> entry in list) {
 					if (entry.Value.key.CompareTo("bowman.dark") == 0) {
-						HeroDefinition roster = (HeroDefinition)App.getHeroList () [entry.Value.key];
+						HeroDefinition roster = App.getHeroList () [entry.Value.key];
 						HeroStats statsroster = roster.calculateStats (entry.Value.level, entry.Value.tier, null, entry.Value.evolve);
 						if (statsroster.level < statsroster.maxLevel && !areSkillsMax (entry.Key)) {
 							foundDark = true;
@@ -1535,7 +1535,7 @@ namespace Core.Class.SaveGame
 					}
 				}
 				if (foundToTransmute) {
-					HeroDefinition roster = (HeroDefinition)App.getHeroList()["bowman.dark"];
+					HeroDefinition roster = App.getHeroList()["bowman.dark"];
 					Dictionary<string, int> req = roster.evolve;
 					foreach (KeyValuePair<string, int> cr in req) {
 						foundCrystalRequirement = saveGame.getCrystal(cr.Key) >= cr.Value;
@@ -2288,7 +2288,7 @@ namespace Core.Class.SaveGame
 					App.getQuests ().OnEvent ("levelup", "hero", 1, null, true);
 					App.getQuests ().SaveProgress ();
 				}
-				HeroDefinition heroInfo = (HeroDefinition)App.getHeroList()[serverHeroInfo.key];
+				HeroDefinition heroInfo = App.getHeroList()[serverHeroInfo.key];
 				HeroStats customStat =heroInfo.calculateStats(serverHeroInfo.level, serverHeroInfo.tier, null, serverHeroInfo.evolve);
 				if (customStat.level == customStat.maxLevel) { 
 					List<String> param = new List<string>();

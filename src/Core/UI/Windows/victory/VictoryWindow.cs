@@ -264,7 +264,7 @@ namespace Core.UI.Windows.victory
 				var mSavedMissionInfo = App.getSaveGame().getMission(rewardInfo.sub);
 				if (mSavedMissionInfo != null)
 				{
-					startMissionStars = (int)mSavedMissionInfo.stars;
+					startMissionStars = mSavedMissionInfo.stars;
 				}
 			}
 
