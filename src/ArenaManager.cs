@@ -543,7 +543,7 @@ public class ArenaManager : Runner
 				// Always four slots. Saved entries past index 3 would index out of range at
 				// defenders[i]. Saved uids with no matching hero item are skipped, and their slot
 				// stays empty.
-				defenders					=	new string[4];
+				defenders					=	new string[Constants.MAX_HERO_DEFENDERS];
 					
 				if (savedDefenders != null && savedDefenders.Count > 0)
 				{

@@ -271,7 +271,7 @@ public class FuseManager : Runner
 
         if (stats.level < stats.maxLevel) { return false; }
 
-        if (heroInfo.tier < 6) { return false; }
+        if (heroInfo.tier < Constants.MAX_TIER) { return false; }
 
         if (!App.getSaveGame().areSkillsMax(item.uid)) { return false; }
 
@@ -984,7 +984,7 @@ public class FuseManager : Runner
             defNext.text = maxedStats.defense.ToString();
 
             // Tier 6 is the top, so there is no next tier to preview.
-            bool isMaxTier = (itemInfo.tier == 6);
+            bool isMaxTier = (itemInfo.tier == Constants.MAX_TIER);
 			if (isMaxTier)
             {
                 NextInfo.SetActive(false);

@@ -64,7 +64,7 @@ namespace UI
             mEffectsInstances = new List<ActorEffectHUD>();
             // Four markers spaced separator apart from leftMarkPosition; UpdateEffects shows at
             // most this many.
-            for(int i=0;i<4;i++)
+            for(int i=0;i<Constants.MAX_HERO_EFFECTS;i++)
             {
                 GameObject copy = GameObject.Instantiate(EffectTemplate.gameObject, new Vector3(leftMarkPosition + separator * (float)i, 0, 0), Quaternion.identity);
                 copy.transform.SetParent(EffectTemplate.transform.parent, false);

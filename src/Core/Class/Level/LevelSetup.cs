@@ -83,7 +83,7 @@ namespace Core.Class.Level
 
       // The check runs before adding, so a sixth battle is still accepted and only the seventh is
       // refused (Count 6 > 5).
-      if (battles.Count > 5)
+      if (battles.Count > Constants.MAX_LEVEL_BATTLES)
       {
         Debug.LogWarning("Demasiadas batallas en definición del nivel!. Max = Constants.MAX_LEVEL_BATTLES");
         return false;
