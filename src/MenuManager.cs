@@ -488,12 +488,12 @@ public class MenuManager : Runner
         SaveGame sg = App.getSaveGame();
         bool show = false;
         TutorialManager tm = App.getTutorialManager();
-        if (tm.GetStepStatus(TutorialManager.MainSteps.FusionConfirm) == 2)
+        if (tm.GetStepStatus(TutorialManager.MainSteps.FusionConfirm) == TutorialManager.Completed)
         {
             this.fuseMark.Show = false;
             return true;
         }
-        if (tm.GetStepStatus(TutorialManager.MainSteps.MenuFusion) == 1)
+        if (tm.GetStepStatus(TutorialManager.MainSteps.MenuFusion) == TutorialManager.InProgress)
         {
             bool hasItems = sg.hasFuseTutorialRequirements();
             if (hasItems)

@@ -27,34 +27,34 @@ public partial class TutorialManager : MonoBehaviour
                 {
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.Welcome, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.WelcomeNew, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.WelcomeBack, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.MenuFirstCreation, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.FirstCreation, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.FirstCreationConfirm, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     // FirstBattle is set to 1 here, but a FreeCards call that recurses into this
                     // case then sets it to 2. Only a direct FirstCreationConfirm call leaves
                     // FirstBattle active.
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.FirstBattle, out item))
                     {
-                        item.status = 1;
+                        item.status = InProgress;
                     }
                     // This reset runs before any caller's own writes, because callers recurse
                     // first. When FreeCards recurses here, its own marks on FreeCards and
@@ -71,15 +71,15 @@ public partial class TutorialManager : MonoBehaviour
                     this.CompleteSteps(TutorialManager.MainSteps.FirstCreationConfirm);
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.FirstBattle, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.FreeCards, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.FreeCardsConfirm, out item))
                     {
-                        item.status = 1;
+                        item.status = InProgress;
                     }
                     this.ResetSteps(TutorialManager.MainSteps.FreeCardsConfirm);
                     return;
@@ -92,11 +92,11 @@ public partial class TutorialManager : MonoBehaviour
                     this.CompleteSteps(TutorialManager.MainSteps.FreeCards);
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.FreeCardsConfirm, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.MenuSecondCreation, out item))
                     {
-                        item.status = 1;
+                        item.status = InProgress;
                     }
                     // The reset starts at SecondCreationConfirm, not at the step just made active.
                     // Confirming FreeCardsConfirm therefore clears progress from that point
@@ -111,24 +111,24 @@ public partial class TutorialManager : MonoBehaviour
                     this.CompleteSteps(TutorialManager.MainSteps.FreeCardsConfirm);
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.MenuSecondCreation, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.SecondCreation, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.SecondCreationToken, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.SecondCreationConfirm, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     // MenuMap becomes active here, and the BasicHero case later marks it done.
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.MenuMap, out item))
                     {
-                        item.status = 1;
+                        item.status = InProgress;
                     }
                     this.ResetSteps(TutorialManager.MainSteps.BasicHero);
                     return;
@@ -140,35 +140,35 @@ public partial class TutorialManager : MonoBehaviour
                     this.CompleteSteps(TutorialManager.MainSteps.SecondCreationConfirm);
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.MenuDownload, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.MenuMap, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.Map, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.Mission, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.RewardsHeroSelection, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.HeroSelection, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.BasicHero, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.MenuFusion, out item))
                     {
-                        item.status = 1;
+                        item.status = InProgress;
                     }
                     this.ResetSteps(TutorialManager.MainSteps.FusionConfirm);
                     return;
@@ -181,35 +181,35 @@ public partial class TutorialManager : MonoBehaviour
                     this.CompleteSteps(TutorialManager.MainSteps.BasicHero);
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.MenuFusion, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.FusionIntro, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.FusionMainHero, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.FusionMainHeroInfo, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.FusionMaterial, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.Fusion, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.FusionConfirm, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.MenuBackToBattle, out item))
                     {
-                        item.status = 1;
+                        item.status = InProgress;
                     }
                     this.ResetSteps(TutorialManager.MainSteps.BackToBattleConfirm);
                     return;
@@ -219,29 +219,29 @@ public partial class TutorialManager : MonoBehaviour
                     this.CompleteSteps(TutorialManager.MainSteps.FusionConfirm);
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.MenuBackToBattle, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.MapBackToBattle, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.HeroSelectionBackToBattle, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.BackToBattleConfirm, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     // FusionSkillMapToFuse is marked done here, one step before the fusion-skill
                     // menu is activated. It is never set active by this method.
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.FusionSkillMapToFuse, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.MenuFusionSkill, out item))
                     {
-                        item.status = 1;
+                        item.status = InProgress;
                     }
                     this.ResetSteps(TutorialManager.MainSteps.FusionSkillConfirm);
                     return;
@@ -251,19 +251,19 @@ public partial class TutorialManager : MonoBehaviour
                     this.CompleteSteps(TutorialManager.MainSteps.BackToBattleConfirm);
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.MenuFusionSkill, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.FusionSkillIntro, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.FusionSkillConfirm, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.MenuThirdCreation, out item))
                     {
-                        item.status = 1;
+                        item.status = InProgress;
                     }
                     this.ResetSteps(TutorialManager.MainSteps.ThirdCreationConfirm);
                     return;
@@ -273,19 +273,19 @@ public partial class TutorialManager : MonoBehaviour
                     this.CompleteSteps(TutorialManager.MainSteps.FusionSkillConfirm);
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.MenuThirdCreation, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.ThirdCreationIntro, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.ThirdCreationConfirm, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.MenuThirdMission, out item))
                     {
-                        item.status = 1;
+                        item.status = InProgress;
                     }
                     this.ResetSteps(TutorialManager.MainSteps.ThirdMissionConfirm);
                     return;
@@ -297,19 +297,19 @@ public partial class TutorialManager : MonoBehaviour
                     this.CompleteSteps(TutorialManager.MainSteps.ThirdCreationConfirm);
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.MenuThirdMission, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.MapThirdMission, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.HeroSelectionThirdMission, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.ThirdMissionConfirm, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     return;
                 }
@@ -319,11 +319,11 @@ public partial class TutorialManager : MonoBehaviour
                 {
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.QuestItem, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.QuestConfirm, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     return;
                 }
@@ -331,11 +331,11 @@ public partial class TutorialManager : MonoBehaviour
                 {
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.InboxItem, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.InboxItemConfirm, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     return;
                 }
@@ -345,7 +345,7 @@ public partial class TutorialManager : MonoBehaviour
                 {
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.EvolveMenu, out item))
                     {
-                        item.status = 1;
+                        item.status = InProgress;
                     }
                     return;
                 }
@@ -354,15 +354,15 @@ public partial class TutorialManager : MonoBehaviour
                 {
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.EvolveMenu, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.EvolveInbox, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.EvolveMenuToHeroes, out item))
                     {
-                        item.status = 1;
+                        item.status = InProgress;
                     }
                     return;
                 }
@@ -373,27 +373,27 @@ public partial class TutorialManager : MonoBehaviour
                 {
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.EvolveMenu, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.EvolveInbox, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.EvolveMenuToHeroes, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.EvolveCharacters, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.EvolveHeroAction, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.EvolveHeroConfirm, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     return;
                 }
@@ -406,7 +406,7 @@ public partial class TutorialManager : MonoBehaviour
                 {
                     if (_tutorialProgress.progress.TryGetValue(step, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     return;
                 }
@@ -416,11 +416,11 @@ public partial class TutorialManager : MonoBehaviour
                 {
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.ArenaName, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.ArenaNameConfirm, out item))
                     {
-                        item.status = 1;
+                        item.status = InProgress;
                     }
                     return;
                 }
@@ -428,15 +428,15 @@ public partial class TutorialManager : MonoBehaviour
                 {
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.ArenaNameConfirm, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.ArenaDefenders, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.ArenaDefendersConfirm, out item))
                     {
-                        item.status = 1;
+                        item.status = InProgress;
                     }
                     return;
                 }
@@ -444,21 +444,21 @@ public partial class TutorialManager : MonoBehaviour
                 {
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.ArenaDefendersConfirm, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.ArenaSafe, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.ArenaSafeConfirm, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     // ArenaBattle is marked done here, at the end of the arena sequence. It is
                     // never set active by this method.
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.ArenaBattle, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     return;
                 }
@@ -466,7 +466,7 @@ public partial class TutorialManager : MonoBehaviour
                 {
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.FriendsUnlocked, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     return;
                 }
@@ -474,7 +474,7 @@ public partial class TutorialManager : MonoBehaviour
                 {
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.Artefacts, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     return;
                 }
@@ -484,11 +484,11 @@ public partial class TutorialManager : MonoBehaviour
                 {
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.NanoChipReward, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.MenuNanoChip, out item))
                     {
-                        item.status = 1;
+                        item.status = InProgress;
                     }
                     return;
                 }
@@ -498,27 +498,27 @@ public partial class TutorialManager : MonoBehaviour
                 {
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.MenuNanoChip, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.NanoChipIntro, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.NanoChipEquipIntro, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.NanoChipEquip, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.NanoChipImprove, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.NanoChipConfirm, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     return;
                 }
@@ -526,27 +526,27 @@ public partial class TutorialManager : MonoBehaviour
                 {
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.MenuNanoChip, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.NanoChipIntro, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.NanoChipEquipIntro, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.NanoChipEquip, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.NanoChipImprove, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.NanoChipConfirm, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     return;
                 }
@@ -556,23 +556,23 @@ public partial class TutorialManager : MonoBehaviour
                 {
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.CharactersIntro, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.CharactersSkills1, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.CharactersEvolve1, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.CharactersEvolve2, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     if (_tutorialProgress.progress.TryGetValue(TutorialManager.MainSteps.Characters, out item))
                     {
-                        item.status = 2;
+                        item.status = Completed;
                     }
                     return;
                 }

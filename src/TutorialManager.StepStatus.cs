@@ -22,10 +22,10 @@ public partial class TutorialManager : MonoBehaviour
             case MainSteps.FreeCards:
                 {
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.FreeCards, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.FreeCardsConfirm, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
                     // Recursing here also runs the FreeCardsConfirm case, which continues the
                     // chain into the later sections.
                     ResetSteps(MainSteps.FreeCardsConfirm);
@@ -35,7 +35,7 @@ public partial class TutorialManager : MonoBehaviour
             case MainSteps.FreeCardsConfirm:
                 {
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.MenuSecondCreation, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     ResetSteps(MainSteps.SecondCreationConfirm);
                 }
@@ -43,16 +43,16 @@ public partial class TutorialManager : MonoBehaviour
             case MainSteps.SecondCreationConfirm:
                 {
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.SecondCreation, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.SecondCreationToken, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.SecondCreationConfirm, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.MenuMap, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     ResetSteps(MainSteps.BasicHero);
                 }
@@ -60,22 +60,22 @@ public partial class TutorialManager : MonoBehaviour
             case MainSteps.BasicHero:
                 {
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.Map, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.Mission, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.RewardsHeroSelection, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.HeroSelection, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.BasicHero, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.MenuFusion, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     ResetSteps(MainSteps.FusionConfirm);
                 }
@@ -83,25 +83,25 @@ public partial class TutorialManager : MonoBehaviour
             case MainSteps.FusionConfirm:
                 {
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.FusionIntro, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.FusionMainHero, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.FusionMainHeroInfo, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.FusionMaterial, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.Fusion, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.FusionConfirm, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.MenuBackToBattle, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     ResetSteps(MainSteps.BackToBattleConfirm);
                 }
@@ -109,22 +109,22 @@ public partial class TutorialManager : MonoBehaviour
             case MainSteps.BackToBattleConfirm:
                 {
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.MapBackToBattle, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.HeroSelectionBackToBattle, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.BackToBattleConfirm, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.BackToBattleConfirm, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.FusionSkillMapToFuse, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.MenuFusionSkill, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     ResetSteps(MainSteps.FusionSkillConfirm);
                 }
@@ -132,13 +132,13 @@ public partial class TutorialManager : MonoBehaviour
             case MainSteps.FusionSkillConfirm:
                 {
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.FusionSkillIntro, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.FusionSkillConfirm, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.MenuThirdCreation, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     ResetSteps(MainSteps.ThirdCreationConfirm);
                 }
@@ -146,13 +146,13 @@ public partial class TutorialManager : MonoBehaviour
             case MainSteps.ThirdCreationConfirm:
                 {
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.ThirdCreationIntro, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.ThirdCreationConfirm, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.MenuThirdMission, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     ResetSteps(MainSteps.ThirdMissionConfirm);
                 }
@@ -160,13 +160,13 @@ public partial class TutorialManager : MonoBehaviour
             case MainSteps.ThirdMissionConfirm:
                 {
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.MapThirdMission, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.HeroSelectionThirdMission, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.ThirdMissionConfirm, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
                 }
                 break;
             // The cases from here on do not recurse, so they reset only their own section. Each
@@ -175,43 +175,43 @@ public partial class TutorialManager : MonoBehaviour
             case MainSteps.QuestConfirm:
                 {
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.QuestItem, out config))
-                        config.status = 1;
+                        config.status = InProgress;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.QuestConfirm, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
                 }
                 break;
             case MainSteps.InboxItemConfirm:
                 {
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.InboxItem, out config))
-                        config.status = 1;
+                        config.status = InProgress;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.InboxItemConfirm, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
                 }
                 break;
             case MainSteps.ArenaNameConfirm:
                 {
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.ArenaName, out config))
-                        config.status = 1;
+                        config.status = InProgress;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.ArenaNameConfirm, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.ArenaDefenders, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.ArenaDefendersConfirm, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.ArenaSafe, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.ArenaSafeConfirm, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.ArenaBattle, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
                 }
                 break;
             // Arena cases overlap. Each later confirm keeps the earlier arena steps and clears
@@ -219,66 +219,66 @@ public partial class TutorialManager : MonoBehaviour
             case MainSteps.ArenaDefendersConfirm:
                 {
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.ArenaNameConfirm, out config))
-                        config.status = 1;
+                        config.status = InProgress;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.ArenaDefenders, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.ArenaDefendersConfirm, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.ArenaSafe, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.ArenaSafeConfirm, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.ArenaBattle, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
                 }
                 break;
             case MainSteps.ArenaSafeConfirm:
                 {
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.ArenaDefendersConfirm, out config))
-                        config.status = 1;
+                        config.status = InProgress;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.ArenaSafe, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.ArenaSafeConfirm, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.ArenaBattle, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
                 }
                 break;
             // This case only puts Artefacts back in progress and clears nothing.
             case MainSteps.Artefacts:
                 {
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.Artefacts, out config))
-                        config.status = 1;
+                        config.status = InProgress;
 
                 }
                 break;
             case MainSteps.EvolveMenu:
                 {
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.EvolveMenu, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.EvolveInbox, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.EvolveMenuToHeroes, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.EvolveCharacters, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.EvolveHeroAction, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.EvolveHeroConfirm, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
                 }
                 break;
             // Unlike EvolveMenu, this keeps EvolveMenu and EvolveInbox as they are and restarts
@@ -287,49 +287,49 @@ public partial class TutorialManager : MonoBehaviour
                 {
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.EvolveMenuToHeroes, out config))
-                        config.status = 1;
+                        config.status = InProgress;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.EvolveCharacters, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.EvolveHeroAction, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.EvolveHeroConfirm, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
                 }
                 break;
             case MainSteps.Characters:
                 {
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.CharactersIntro, out config))
-                        config.status = 1;
+                        config.status = InProgress;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.CharactersSkills1, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.CharactersEvolve1, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.CharactersEvolve2, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.Characters, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
                 }
                 break;
             case MainSteps.EvolveHeroConfirm:
                 {
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.EvolveMenuToHeroes, out config))
-                        config.status = 1;
+                        config.status = InProgress;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.EvolveCharacters, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.EvolveHeroAction, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
 
                     if (_tutorialProgress.progress.TryGetValue(MainSteps.EvolveHeroConfirm, out config))
-                        config.status = 0;
+                        config.status = NotStarted;
                 }
                 break;
         }
@@ -367,7 +367,7 @@ public partial class TutorialManager : MonoBehaviour
             isDirty = true;
         }
 
-        UpdateStepStatus(status, 1);
+        UpdateStepStatus(status, InProgress);
 
         // With updateLocalStatus false, tutorialStep keeps the old step, so the next SetStatus
         // call with completeStep completes the old step again rather than this one.
@@ -396,7 +396,7 @@ public partial class TutorialManager : MonoBehaviour
         {
             if (config != null)
             {
-                if (config.status == 0)
+                if (config.status == NotStarted)
                 {
                     return true;
                 }
@@ -416,7 +416,7 @@ public partial class TutorialManager : MonoBehaviour
         {
             if (config != null)
             {
-                if (config.status == 1)
+                if (config.status == InProgress)
                 {
                     return true;
                 }
@@ -439,7 +439,7 @@ public partial class TutorialManager : MonoBehaviour
         {
             if (config != null)
             {
-                if (config.status == 2)
+                if (config.status == Completed)
                     return true;
             }
         }
@@ -453,7 +453,7 @@ public partial class TutorialManager : MonoBehaviour
     /// </summary>
     public void TryCompleteStep(MainSteps tutorialStep, bool persisData = false, bool inactivateTutorial = false)
     {
-        UpdateStepStatus(tutorialStep, 2);
+        UpdateStepStatus(tutorialStep, Completed);
 
         if (persisData)
             SaveProgress(true);
@@ -508,6 +508,6 @@ public partial class TutorialManager : MonoBehaviour
             }
         }
 
-        return 0;
+        return NotStarted;
     }
 }
