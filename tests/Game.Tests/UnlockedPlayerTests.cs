@@ -4,9 +4,10 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Follow-ups of jobs 3, 5, 10, 20, 21 and 29: the menu hub's every screen and back, Characters to Fuse and the Gym
-	// and back, the locked hero in a fuse (the program in its own process, on the shipped replies).
-	public class FollowUpTests
+	// Jobs 3, 5, 10, 20, 21 and 29 for a player with the gym, alliance and arena open: the menu hub's every screen
+	// and back, Characters to Fuse and the Gym and back, the locked hero in a fuse (the program in its own process,
+	// on the shipped replies).
+	public class UnlockedPlayerTests
 	{
 		// The shipped replies, with the save game at level 12 (gym and alliance open), 60,000 gold and chapter 1
 		// played (arena open).
