@@ -476,7 +476,7 @@ namespace Core
 			if(meInstance.IsDead() || meInstance.stats.HP < 1)
 			{
 				if(App.verbose)
-					Debug.Log("<b>BugFix #2: No attack if dead<b>\nActorInstance:"+meInstance.name);
+					Debug.Log("<b>No attack if dead<b>\nActorInstance:"+meInstance.name);
 				meInstance.onEndTurn();
 				return false;
 			}
