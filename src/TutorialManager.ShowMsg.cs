@@ -75,8 +75,8 @@ public partial class TutorialManager : MonoBehaviour
                     // Each pointer step makes a new arrow and particle instance and stores it in a
                     // shared field. Any earlier instance is left to hideTutorial or to the step's
                     // own Destroy calls.
-                    globalSelectionArrow = ((GameObject)GameObject.Instantiate(_prefab)).GetComponent<SelectionArrow>();
-                    tutorialParticles = (GameObject)GameObject.Instantiate(_prefabParticles);
+                    globalSelectionArrow = GameObject.Instantiate(_prefab).GetComponent<SelectionArrow>();
+                    tutorialParticles = GameObject.Instantiate(_prefabParticles);
                     // The particles' local position is set before SetParent with
                     // worldPositionStays false, so the offset is kept relative to the new parent.
                     tutorialParticles.transform.localPosition = new Vector3(0, 0, 0);
@@ -93,8 +93,8 @@ public partial class TutorialManager : MonoBehaviour
                 case MainSteps.Inbox:
                     //Find submenu and animate
                     GameObject inboxMenu = GameObject.Find(inboxButton);
-                    globalSelectionArrow = ((GameObject)GameObject.Instantiate(_prefab)).GetComponent<SelectionArrow>();
-                    tutorialParticles = (GameObject)GameObject.Instantiate(_prefabParticles);
+                    globalSelectionArrow = GameObject.Instantiate(_prefab).GetComponent<SelectionArrow>();
+                    tutorialParticles = GameObject.Instantiate(_prefabParticles);
                     tutorialParticles.transform.localPosition = new Vector3(0, 15, 0);
                     tutorialParticles.transform.SetParent(inboxMenu.transform, false);
                     globalSelectionArrow.transform.localPosition = new Vector3(0, 50, 0);
@@ -139,8 +139,8 @@ public partial class TutorialManager : MonoBehaviour
                     TryCompleteStep(MainSteps.FreeCardsConfirm, false);
                     //Find submenu and animate
                     GameObject submenuCreation1 = GameObject.Find(creationButton);
-                    globalSelectionArrow = ((GameObject)GameObject.Instantiate(_prefab)).GetComponent<SelectionArrow>();
-                    tutorialParticles = (GameObject)GameObject.Instantiate(_prefabParticles);
+                    globalSelectionArrow = GameObject.Instantiate(_prefab).GetComponent<SelectionArrow>();
+                    tutorialParticles = GameObject.Instantiate(_prefabParticles);
                     tutorialParticles.transform.localPosition = new Vector3(0, 0, 0);
                     tutorialParticles.transform.SetParent(submenuCreation1.transform, false);
                     globalSelectionArrow.transform.localPosition = new Vector3(0, 80, 0);
@@ -160,8 +160,8 @@ public partial class TutorialManager : MonoBehaviour
                     // built yet. Then only the focus runs and no arrow or particles are made.
                     if (tbasicCreation)
                     {
-                        globalSelectionArrow = ((GameObject)GameObject.Instantiate(_prefab)).GetComponent<SelectionArrow>();
-                        tutorialParticles = (GameObject)GameObject.Instantiate(_prefabParticles);
+                        globalSelectionArrow = GameObject.Instantiate(_prefab).GetComponent<SelectionArrow>();
+                        tutorialParticles = GameObject.Instantiate(_prefabParticles);
                         tutorialParticles.transform.SetParent(tbasicCreation.transform, false);
                         // The offset is passed to reParent here, 40 up, instead of being set on
                         // the transform beforehand.
@@ -171,8 +171,8 @@ public partial class TutorialManager : MonoBehaviour
                     break;
                 case MainSteps.SecondCreationToken:
 
-                    globalSelectionArrow = ((GameObject)GameObject.Instantiate(_prefab)).GetComponent<SelectionArrow>();
-                    tutorialParticles = (GameObject)GameObject.Instantiate(_prefabParticles);
+                    globalSelectionArrow = GameObject.Instantiate(_prefab).GetComponent<SelectionArrow>();
+                    tutorialParticles = GameObject.Instantiate(_prefabParticles);
                     // A negative Y scale flips the arrow so it points up from below the target.
                     // This matches the -40 offset passed to lateReparent.
                     globalSelectionArrow.transform.localScale = new Vector3(1.3f, -1.3f, 1.3f);
@@ -184,8 +184,8 @@ public partial class TutorialManager : MonoBehaviour
                     break;
                 case MainSteps.SecondCreationConfirm:
                     Analytics.send_FTUELandMark(Analytics.ftueLandMark.secondHeroFinished);
-                    globalSelectionArrow = ((GameObject)GameObject.Instantiate(_prefab)).GetComponent<SelectionArrow>();
-                    tutorialParticles = (GameObject)GameObject.Instantiate(_prefabParticles);
+                    globalSelectionArrow = GameObject.Instantiate(_prefab).GetComponent<SelectionArrow>();
+                    tutorialParticles = GameObject.Instantiate(_prefabParticles);
                     globalSelectionArrow.transform.localPosition = new Vector3(0, 40, 0);
                     globalSelectionArrow.transform.localScale = new Vector3(1.3f, 1.3f, 1.3f);
                     StartCoroutine(lateReparent("OkButton", SelectionArrow.AxisMovement.Vertical));
@@ -197,8 +197,8 @@ public partial class TutorialManager : MonoBehaviour
                     // call would then throw.
                     GameObject bHeroGO = GameObject.Find("OkButton");
     
-                    globalSelectionArrow = ((GameObject)GameObject.Instantiate(_prefab)).GetComponent<SelectionArrow>();
-                    tutorialParticles = (GameObject)GameObject.Instantiate(_prefabParticles);
+                    globalSelectionArrow = GameObject.Instantiate(_prefab).GetComponent<SelectionArrow>();
+                    tutorialParticles = GameObject.Instantiate(_prefabParticles);
                     tutorialParticles.transform.SetParent(bHeroGO.transform, false);
                     globalSelectionArrow.transform.localPosition = new Vector3(0, 50, 0);
                     globalSelectionArrow.reParent(bHeroGO, SelectionArrow.AxisMovement.Vertical);
@@ -209,8 +209,8 @@ public partial class TutorialManager : MonoBehaviour
                 case MainSteps.MenuMap:
                     Analytics.send_FTUELandMark(Analytics.ftueLandMark.firstMissionStart);
                     GameObject battleButtonGO = GameObject.Find(battleButton);
-                    globalSelectionArrow = ((GameObject)GameObject.Instantiate(_prefab)).GetComponent<SelectionArrow>();
-                    tutorialParticles = (GameObject)GameObject.Instantiate(_prefabParticles);
+                    globalSelectionArrow = GameObject.Instantiate(_prefab).GetComponent<SelectionArrow>();
+                    tutorialParticles = GameObject.Instantiate(_prefabParticles);
                     tutorialParticles.transform.SetParent(battleButtonGO.transform, false);
                     globalSelectionArrow.transform.localPosition = new Vector3(0, 80, 0);
                     globalSelectionArrow.reParent(battleButtonGO, SelectionArrow.AxisMovement.Vertical);
@@ -218,8 +218,8 @@ public partial class TutorialManager : MonoBehaviour
                     break;
                 case MainSteps.Map:
                     GameObject chapter = GameObject.Find(chapterName);
-                    globalSelectionArrow = ((GameObject)GameObject.Instantiate(_prefab)).GetComponent<SelectionArrow>();
-                    tutorialParticlesMap = (GameObject)GameObject.Instantiate(_prefabParticlesMap);
+                    globalSelectionArrow = GameObject.Instantiate(_prefab).GetComponent<SelectionArrow>();
+                    tutorialParticlesMap = GameObject.Instantiate(_prefabParticlesMap);
                     // The map marker is placed at (70,-40) and the arrow at (68,180) at scale 2,
                     // to point at the chapter icon rather than the middle of its container.
                     tutorialParticlesMap.transform.localPosition = new Vector3(70, -40, 0);
@@ -241,8 +241,8 @@ public partial class TutorialManager : MonoBehaviour
 
                     break;
                 case MainSteps.Mission:
-                    tutorialParticlesMap = (GameObject)GameObject.Instantiate(_prefabParticlesMap);
-                    globalSelectionArrow = ((GameObject)GameObject.Instantiate(_prefab)).GetComponent<SelectionArrow>();
+                    tutorialParticlesMap = GameObject.Instantiate(_prefabParticlesMap);
+                    globalSelectionArrow = GameObject.Instantiate(_prefab).GetComponent<SelectionArrow>();
 
                     globalSelectionArrow.transform.localScale = new Vector3(1.3f, 1.3f, 1.3f);
                     // The arrow moves horizontally for the mission node. Parenting waits for the
@@ -258,8 +258,8 @@ public partial class TutorialManager : MonoBehaviour
                     // order decides which hero the player is led to pick.
                     HeroSelectionManager hsManager = GameObject.Find(heroSelectionManager).GetComponent<HeroSelectionManager>();
 
-                    globalSelectionArrow = ((GameObject)GameObject.Instantiate(_prefab)).GetComponent<SelectionArrow>();
-                    tutorialParticlesMap = (GameObject)GameObject.Instantiate(_prefabParticlesMap);
+                    globalSelectionArrow = GameObject.Instantiate(_prefab).GetComponent<SelectionArrow>();
+                    tutorialParticlesMap = GameObject.Instantiate(_prefabParticlesMap);
                     // GetChild(0) throws if the hero list is still empty when this step is shown.
                     GameObject hsParentGO =  hsManager.heroContent.GetChild(0).gameObject;
                     tutorialParticlesMap.transform.SetParent(hsParentGO.transform, false);
@@ -276,8 +276,8 @@ public partial class TutorialManager : MonoBehaviour
                     break;
                 case MainSteps.MapToFuse:
                     GameObject backButtonMapGO = GameObject.Find(backButtonMap);
-                    globalSelectionArrow = ((GameObject)GameObject.Instantiate(_prefab)).GetComponent<SelectionArrow>();
-                    tutorialParticlesMap = (GameObject)GameObject.Instantiate(_prefabParticlesMap);
+                    globalSelectionArrow = GameObject.Instantiate(_prefab).GetComponent<SelectionArrow>();
+                    tutorialParticlesMap = GameObject.Instantiate(_prefabParticlesMap);
                     tutorialParticlesMap.transform.SetParent(backButtonMapGO.transform, false);
                     globalSelectionArrow.transform.localPosition = new Vector3(0, -20, 0);
                     globalSelectionArrow.reParent(backButtonMapGO, SelectionArrow.AxisMovement.Vertical);
@@ -297,8 +297,8 @@ public partial class TutorialManager : MonoBehaviour
                     break;
                 case MainSteps.MenuFusion:
 
-                    globalSelectionArrow = ((GameObject)GameObject.Instantiate(_prefab)).GetComponent<SelectionArrow>();
-                    tutorialParticles = (GameObject)GameObject.Instantiate(_prefabParticles);
+                    globalSelectionArrow = GameObject.Instantiate(_prefab).GetComponent<SelectionArrow>();
+                    tutorialParticles = GameObject.Instantiate(_prefabParticles);
                     globalSelectionArrow.transform.localPosition = new Vector3(0, 80, 0);
                     globalSelectionArrow.transform.localScale = new Vector3(1.3f, 1.3f, 1.3f);
                     StartCoroutine(lateReparent(fusionButton, SelectionArrow.AxisMovement.Vertical));
@@ -342,8 +342,8 @@ public partial class TutorialManager : MonoBehaviour
                         return false;
                     }
                     
-                    globalSelectionArrow = ((GameObject)GameObject.Instantiate(_prefab)).GetComponent<SelectionArrow>();
-                    tutorialParticles = (GameObject)GameObject.Instantiate(_prefabParticles);
+                    globalSelectionArrow = GameObject.Instantiate(_prefab).GetComponent<SelectionArrow>();
+                    tutorialParticles = GameObject.Instantiate(_prefabParticles);
                     tutorialParticles.transform.SetParent(heroGO.transform, false);
                     globalSelectionArrow.transform.localPosition = new Vector3(0, 50, 0);
                     globalSelectionArrow.reParent(heroGO, SelectionArrow.AxisMovement.Vertical);
@@ -376,8 +376,8 @@ public partial class TutorialManager : MonoBehaviour
                 case MainSteps.FusionMaterial:
                     
                     GameObject fusionHeroGO = GameObject.Find(fusionHeroMaterial);
-                    globalSelectionArrow = ((GameObject)GameObject.Instantiate(_prefab)).GetComponent<SelectionArrow>();
-                    tutorialParticles = (GameObject)GameObject.Instantiate(_prefabParticles);
+                    globalSelectionArrow = GameObject.Instantiate(_prefab).GetComponent<SelectionArrow>();
+                    tutorialParticles = GameObject.Instantiate(_prefabParticles);
                     tutorialParticles.transform.SetParent(fusionHeroGO.transform, false);
                     globalSelectionArrow.transform.localPosition = new Vector3(0, 50, 0);
                     globalSelectionArrow.reParent(fusionHeroGO, SelectionArrow.AxisMovement.Vertical);
@@ -390,8 +390,8 @@ public partial class TutorialManager : MonoBehaviour
                 case MainSteps.Fusion:
                 
                     GameObject powerUpGO = GameObject.Find(powerUpButton);
-                    globalSelectionArrow = ((GameObject)GameObject.Instantiate(_prefab)).GetComponent<SelectionArrow>();
-                    tutorialParticles = (GameObject)GameObject.Instantiate(_prefabParticles);
+                    globalSelectionArrow = GameObject.Instantiate(_prefab).GetComponent<SelectionArrow>();
+                    tutorialParticles = GameObject.Instantiate(_prefabParticles);
                 
                     tutorialParticles.transform.SetParent(powerUpGO.transform, false);
                     globalSelectionArrow.transform.localPosition = new Vector3(0, 40, 0);
@@ -399,8 +399,8 @@ public partial class TutorialManager : MonoBehaviour
                     globalSelectionArrow.transform.localScale = new Vector3(1.3f, 1.3f, 1.3f);
                     break;
                 case MainSteps.FusionConfirm:
-                    globalSelectionArrow = ((GameObject)GameObject.Instantiate(_prefab)).GetComponent<SelectionArrow>();
-                    tutorialParticles = (GameObject)GameObject.Instantiate(_prefabParticles);
+                    globalSelectionArrow = GameObject.Instantiate(_prefab).GetComponent<SelectionArrow>();
+                    tutorialParticles = GameObject.Instantiate(_prefabParticles);
                     
                     globalSelectionArrow.transform.localScale = new Vector3(1.3f, 1.3f, 1.3f);
                     StartCoroutine(lateReparent(fusionOkButton, SelectionArrow.AxisMovement.Vertical, 0, 30));
@@ -409,8 +409,8 @@ public partial class TutorialManager : MonoBehaviour
                 case MainSteps.MenuBackToBattle:
                     Analytics.send_FTUELandMark(Analytics.ftueLandMark.firstFusionEnd);
                     GameObject battleButtonGOb = GameObject.Find(battleButton);
-                    globalSelectionArrow = ((GameObject)GameObject.Instantiate(_prefab)).GetComponent<SelectionArrow>();
-                    tutorialParticles = (GameObject)GameObject.Instantiate(_prefabParticles);
+                    globalSelectionArrow = GameObject.Instantiate(_prefab).GetComponent<SelectionArrow>();
+                    tutorialParticles = GameObject.Instantiate(_prefabParticles);
                     tutorialParticles.transform.SetParent(battleButtonGOb.transform, false);
                     globalSelectionArrow.transform.localPosition = new Vector3(0, 80, 0);
                     globalSelectionArrow.reParent(battleButtonGOb, SelectionArrow.AxisMovement.Vertical);
@@ -420,8 +420,8 @@ public partial class TutorialManager : MonoBehaviour
                 case MainSteps.MapBackToBattle:
 
                     GameObject chapterBB = GameObject.Find(chapterName);
-                    globalSelectionArrow = ((GameObject)GameObject.Instantiate(_prefab)).GetComponent<SelectionArrow>();
-                    tutorialParticlesMap = (GameObject)GameObject.Instantiate(_prefabParticlesMap);
+                    globalSelectionArrow = GameObject.Instantiate(_prefab).GetComponent<SelectionArrow>();
+                    tutorialParticlesMap = GameObject.Instantiate(_prefabParticlesMap);
                     tutorialParticlesMap.transform.localPosition = new Vector3(70, -40, 0);
                     tutorialParticlesMap.transform.SetParent(chapterBB.transform, false);
                     globalSelectionArrow.transform.localPosition = new Vector3(68, 180, 0);
@@ -452,8 +452,8 @@ public partial class TutorialManager : MonoBehaviour
                         // here.
                         try
                         {
-                            globalSelectionArrow = ((GameObject)GameObject.Instantiate(_prefab)).GetComponent<SelectionArrow>();
-                            tutorialParticlesMap = (GameObject)GameObject.Instantiate(_prefabParticlesMap);
+                            globalSelectionArrow = GameObject.Instantiate(_prefab).GetComponent<SelectionArrow>();
+                            tutorialParticlesMap = GameObject.Instantiate(_prefabParticlesMap);
                             // This arrow keeps the prefab's scale, unlike most steps, which set
                             // 1.3.
                             globalSelectionArrow.transform.localPosition = new Vector3(0, 80, 0);
@@ -472,8 +472,8 @@ public partial class TutorialManager : MonoBehaviour
                 case MainSteps.BackToBattleConfirm:
 
                     GameObject okButton = GameObject.Find("OkButton");
-                    globalSelectionArrow = ((GameObject)GameObject.Instantiate(_prefab)).GetComponent<SelectionArrow>();
-                    tutorialParticles = (GameObject)GameObject.Instantiate(_prefabParticles);
+                    globalSelectionArrow = GameObject.Instantiate(_prefab).GetComponent<SelectionArrow>();
+                    tutorialParticles = GameObject.Instantiate(_prefabParticles);
 
                     tutorialParticles.transform.SetParent(okButton.transform, false);
                     globalSelectionArrow.transform.localPosition = new Vector3(0, 50, 0);
@@ -483,8 +483,8 @@ public partial class TutorialManager : MonoBehaviour
                     break;
                 case MainSteps.FusionSkillMapToFuse:
                     GameObject backButtonMapGOF = GameObject.Find(backButtonMap);
-                    globalSelectionArrow = ((GameObject)GameObject.Instantiate(_prefab)).GetComponent<SelectionArrow>();
-                    tutorialParticlesMap = (GameObject)GameObject.Instantiate(_prefabParticlesMap);
+                    globalSelectionArrow = GameObject.Instantiate(_prefab).GetComponent<SelectionArrow>();
+                    tutorialParticlesMap = GameObject.Instantiate(_prefabParticlesMap);
                     tutorialParticlesMap.transform.SetParent(backButtonMapGOF.transform, false);
                     globalSelectionArrow.transform.localPosition = new Vector3(0, -20, 0);
                     globalSelectionArrow.reParent(backButtonMapGOF, SelectionArrow.AxisMovement.Vertical);
@@ -503,8 +503,8 @@ public partial class TutorialManager : MonoBehaviour
 
                 case MainSteps.MenuFusionSkill:
                     //MenuFusion repetition
-                    globalSelectionArrow = ((GameObject)GameObject.Instantiate(_prefab)).GetComponent<SelectionArrow>();
-                    tutorialParticles = (GameObject)GameObject.Instantiate(_prefabParticles);
+                    globalSelectionArrow = GameObject.Instantiate(_prefab).GetComponent<SelectionArrow>();
+                    tutorialParticles = GameObject.Instantiate(_prefabParticles);
                     globalSelectionArrow.transform.localPosition = new Vector3(0, 80, 0);
                     globalSelectionArrow.transform.localScale = new Vector3(1.3f, 1.3f, 1.3f);
                     StartCoroutine(lateReparent(fusionButton, SelectionArrow.AxisMovement.Vertical));
@@ -514,8 +514,8 @@ public partial class TutorialManager : MonoBehaviour
 
                 case MainSteps.FusionSkillIntro:
 
-                    globalSelectionArrow = ((GameObject)GameObject.Instantiate(_prefab)).GetComponent<SelectionArrow>();
-                    tutorialParticles = (GameObject)GameObject.Instantiate(_prefabParticles);
+                    globalSelectionArrow = GameObject.Instantiate(_prefab).GetComponent<SelectionArrow>();
+                    tutorialParticles = GameObject.Instantiate(_prefabParticles);
                     globalSelectionArrow.transform.localPosition = new Vector3(0, 50, 0);
                     globalSelectionArrow.transform.localScale = new Vector3(1.3f, 1.3f, 1.3f);
                     StartCoroutine(lateReparent("bowman.dark", SelectionArrow.AxisMovement.Vertical));
@@ -524,8 +524,8 @@ public partial class TutorialManager : MonoBehaviour
                     break;
 
                 case MainSteps.FusionSkillConfirm:
-                    globalSelectionArrow = ((GameObject)GameObject.Instantiate(_prefab)).GetComponent<SelectionArrow>();
-                    tutorialParticles = (GameObject)GameObject.Instantiate(_prefabParticles);
+                    globalSelectionArrow = GameObject.Instantiate(_prefab).GetComponent<SelectionArrow>();
+                    tutorialParticles = GameObject.Instantiate(_prefabParticles);
 
                     globalSelectionArrow.transform.localScale = new Vector3(1.3f, 1.3f, 1.3f);
                     StartCoroutine(lateReparent(fusionOkButton, SelectionArrow.AxisMovement.Vertical, 0, 30));
@@ -534,8 +534,8 @@ public partial class TutorialManager : MonoBehaviour
                 case MainSteps.MenuThirdCreation:
                     Analytics.send_FTUELandMark(Analytics.ftueLandMark.thirdHeroStart);
                     GameObject submenuCreationTC = GameObject.Find(creationButton);
-                    globalSelectionArrow = ((GameObject)GameObject.Instantiate(_prefab)).GetComponent<SelectionArrow>();
-                    tutorialParticles = (GameObject)GameObject.Instantiate(_prefabParticles);
+                    globalSelectionArrow = GameObject.Instantiate(_prefab).GetComponent<SelectionArrow>();
+                    tutorialParticles = GameObject.Instantiate(_prefabParticles);
                     tutorialParticles.transform.localPosition = new Vector3(0, 0, 0);
                     tutorialParticles.transform.SetParent(submenuCreationTC.transform, false);
                     globalSelectionArrow.transform.localPosition = new Vector3(0, 80, 0);
@@ -553,8 +553,8 @@ public partial class TutorialManager : MonoBehaviour
                     break;
                 case MainSteps.ThirdCreationConfirm:
 
-                    globalSelectionArrow = ((GameObject)GameObject.Instantiate(_prefab)).GetComponent<SelectionArrow>();
-                    tutorialParticles = (GameObject)GameObject.Instantiate(_prefabParticles);
+                    globalSelectionArrow = GameObject.Instantiate(_prefab).GetComponent<SelectionArrow>();
+                    tutorialParticles = GameObject.Instantiate(_prefabParticles);
                     globalSelectionArrow.transform.localPosition = new Vector3(0, 40, 0);
                     globalSelectionArrow.transform.localScale = new Vector3(1.3f, 1.3f, 1.3f);
                     StartCoroutine(lateReparent("OkButton", SelectionArrow.AxisMovement.Vertical));
@@ -563,8 +563,8 @@ public partial class TutorialManager : MonoBehaviour
                 case MainSteps.MenuThirdMission:
                     Analytics.send_FTUELandMark(Analytics.ftueLandMark.thirdHeroEnd);
                     GameObject battleButtonGOMT = GameObject.Find(battleButton);
-                    globalSelectionArrow = ((GameObject)GameObject.Instantiate(_prefab)).GetComponent<SelectionArrow>();
-                    tutorialParticles = (GameObject)GameObject.Instantiate(_prefabParticles);
+                    globalSelectionArrow = GameObject.Instantiate(_prefab).GetComponent<SelectionArrow>();
+                    tutorialParticles = GameObject.Instantiate(_prefabParticles);
                     tutorialParticles.transform.SetParent(battleButtonGOMT.transform, false);
                     globalSelectionArrow.transform.localPosition = new Vector3(0, 80, 0);
                     globalSelectionArrow.reParent(battleButtonGOMT, SelectionArrow.AxisMovement.Vertical);
@@ -573,8 +573,8 @@ public partial class TutorialManager : MonoBehaviour
                     break;
                 case MainSteps.MapThirdMission:
                     GameObject chapterTM = GameObject.Find(chapterName);
-                    globalSelectionArrow = ((GameObject)GameObject.Instantiate(_prefab)).GetComponent<SelectionArrow>();
-                    tutorialParticlesMap = (GameObject)GameObject.Instantiate(_prefabParticlesMap);
+                    globalSelectionArrow = GameObject.Instantiate(_prefab).GetComponent<SelectionArrow>();
+                    tutorialParticlesMap = GameObject.Instantiate(_prefabParticlesMap);
                     tutorialParticlesMap.transform.localPosition = new Vector3(70, -40, 0);
                     tutorialParticlesMap.transform.SetParent(chapterTM.transform, false);
                     globalSelectionArrow.transform.localPosition = new Vector3(68, 180, 0);
@@ -593,8 +593,8 @@ public partial class TutorialManager : MonoBehaviour
                 case MainSteps.HeroSelectionThirdMission:
                     HeroSelectionManager hsManager1 = GameObject.Find(heroSelectionManager).GetComponent<HeroSelectionManager>();
 
-                    globalSelectionArrow = ((GameObject)GameObject.Instantiate(_prefab)).GetComponent<SelectionArrow>();
-                    tutorialParticlesMap = (GameObject)GameObject.Instantiate(_prefabParticlesMap);
+                    globalSelectionArrow = GameObject.Instantiate(_prefab).GetComponent<SelectionArrow>();
+                    tutorialParticlesMap = GameObject.Instantiate(_prefabParticlesMap);
                     GameObject hsParentGO1 = hsManager1.heroContent.GetChild(0).gameObject;
                     tutorialParticlesMap.transform.SetParent(hsParentGO1.transform, false);
                     globalSelectionArrow.transform.localPosition = new Vector3(0, 50, 0);
@@ -647,8 +647,8 @@ public partial class TutorialManager : MonoBehaviour
                     break;
                 case MainSteps.MenuShop:
                     GameObject shopGO = GameObject.Find(shopButton);
-                    globalSelectionArrow = ((GameObject)GameObject.Instantiate(_prefab)).GetComponent<SelectionArrow>();
-                    tutorialParticles = (GameObject)GameObject.Instantiate(_prefabParticles);
+                    globalSelectionArrow = GameObject.Instantiate(_prefab).GetComponent<SelectionArrow>();
+                    tutorialParticles = GameObject.Instantiate(_prefabParticles);
                     tutorialParticles.transform.localPosition = new Vector3(0, 15, 0);
                     tutorialParticles.transform.SetParent(shopGO.transform, false);
                     globalSelectionArrow.transform.localPosition = new Vector3(0, 80, 0);
@@ -657,8 +657,8 @@ public partial class TutorialManager : MonoBehaviour
                     break;
                 case MainSteps.CharactersIntro:
                     GameObject charactersGO = GameObject.Find(skillsButton);
-                    globalSelectionArrow = ((GameObject)GameObject.Instantiate(_prefab)).GetComponent<SelectionArrow>();
-                    tutorialParticlesCharacters = (GameObject)GameObject.Instantiate(_prefabParticlesCharacters);
+                    globalSelectionArrow = GameObject.Instantiate(_prefab).GetComponent<SelectionArrow>();
+                    tutorialParticlesCharacters = GameObject.Instantiate(_prefabParticlesCharacters);
                     tutorialParticlesCharacters.transform.SetParent(charactersGO.transform, false);
                     globalSelectionArrow.reParent(charactersGO, SelectionArrow.AxisMovement.Horizontal, -50, 0);
                     globalSelectionArrow.transform.localScale = new Vector3(1.3f, 1.3f, 1.3f);
@@ -669,8 +669,8 @@ public partial class TutorialManager : MonoBehaviour
                     Destroy(globalSelectionArrow.gameObject);
                     Destroy(tutorialParticlesCharacters.gameObject);
 
-                    globalSelectionArrow = ((GameObject)GameObject.Instantiate(_prefab)).GetComponent<SelectionArrow>();
-                    tutorialParticlesCharacters = (GameObject)GameObject.Instantiate(_prefabParticlesCharacters);
+                    globalSelectionArrow = GameObject.Instantiate(_prefab).GetComponent<SelectionArrow>();
+                    tutorialParticlesCharacters = GameObject.Instantiate(_prefabParticlesCharacters);
                     globalSelectionArrow.transform.localScale = new Vector3(1.3f, 1.3f, 1.3f);
                     // A new arrow pointing horizontally at the evolve button is placed 50 units to
                     // the left, with a vertical offset of 2.
@@ -685,8 +685,8 @@ public partial class TutorialManager : MonoBehaviour
                 case MainSteps.MenuChapterUnlocked:
                     GameObject missionButtonGO = GameObject.Find(battleButton);
 
-                    globalSelectionArrow = ((GameObject)GameObject.Instantiate(_prefab)).GetComponent<SelectionArrow>();
-                    tutorialParticles = (GameObject)GameObject.Instantiate(_prefabParticles);
+                    globalSelectionArrow = GameObject.Instantiate(_prefab).GetComponent<SelectionArrow>();
+                    tutorialParticles = GameObject.Instantiate(_prefabParticles);
                     tutorialParticles.transform.SetParent(missionButtonGO.transform, false);
                     globalSelectionArrow.transform.localPosition = new Vector3(0, 80, 0);
                     globalSelectionArrow.reParent(missionButtonGO, SelectionArrow.AxisMovement.Vertical);
@@ -695,8 +695,8 @@ public partial class TutorialManager : MonoBehaviour
 
                 case MainSteps.FriendsUnlocked:
                     GameObject npcGO = GameObject.Find(friendNPC);
-                    globalSelectionArrow = ((GameObject)GameObject.Instantiate(_prefab)).GetComponent<SelectionArrow>();
-                    tutorialParticlesMap = (GameObject)GameObject.Instantiate(_prefabParticlesMap);
+                    globalSelectionArrow = GameObject.Instantiate(_prefab).GetComponent<SelectionArrow>();
+                    tutorialParticlesMap = GameObject.Instantiate(_prefabParticlesMap);
                     tutorialParticlesMap.transform.SetParent(npcGO.transform, false);
                     globalSelectionArrow.transform.localPosition = new Vector3(0, 50, 0);
                     globalSelectionArrow.reParent(npcGO, SelectionArrow.AxisMovement.Vertical);
@@ -725,8 +725,8 @@ public partial class TutorialManager : MonoBehaviour
                     break;
 
                 case MainSteps.ArenaNameConfirm:
-                    globalSelectionArrow = ((GameObject)GameObject.Instantiate(_prefab)).GetComponent<SelectionArrow>();
-                    tutorialParticles = (GameObject)GameObject.Instantiate(_prefabParticles);
+                    globalSelectionArrow = GameObject.Instantiate(_prefab).GetComponent<SelectionArrow>();
+                    tutorialParticles = GameObject.Instantiate(_prefabParticles);
                     tutorialParticles.transform.localPosition = new Vector3(0, 15, 0);
                     globalSelectionArrow.transform.localPosition = new Vector3(0, 80, 0);
                     globalSelectionArrow.transform.localScale = new Vector3(1.3f, 1.3f, 1.3f);
@@ -734,8 +734,8 @@ public partial class TutorialManager : MonoBehaviour
                     break;
 
                 case MainSteps.ArenaDefendersConfirm:
-                    globalSelectionArrow = ((GameObject)GameObject.Instantiate(_prefab)).GetComponent<SelectionArrow>();
-                    tutorialParticles = (GameObject)GameObject.Instantiate(_prefabParticles);
+                    globalSelectionArrow = GameObject.Instantiate(_prefab).GetComponent<SelectionArrow>();
+                    tutorialParticles = GameObject.Instantiate(_prefabParticles);
                     tutorialParticles.transform.localPosition = new Vector3(0, 15, 0);
                     globalSelectionArrow.transform.localPosition = new Vector3(0, 80, 0);
                     globalSelectionArrow.transform.localScale = new Vector3(1.3f, 1.3f, 1.3f);
@@ -744,8 +744,8 @@ public partial class TutorialManager : MonoBehaviour
                 
                 case MainSteps.ArenaSafe:
 
-                    globalSelectionArrow = ((GameObject)GameObject.Instantiate(_prefab)).GetComponent<SelectionArrow>();
-                    tutorialParticles = (GameObject)GameObject.Instantiate(_prefabParticles);
+                    globalSelectionArrow = GameObject.Instantiate(_prefab).GetComponent<SelectionArrow>();
+                    tutorialParticles = GameObject.Instantiate(_prefabParticles);
                     tutorialParticles.transform.localPosition = new Vector3(0, 0, 0);
                     globalSelectionArrow.transform.localPosition = new Vector3(0, 40, 0);
                     globalSelectionArrow.transform.localScale = new Vector3(1.3f, 1.3f, 1.3f);
@@ -754,8 +754,8 @@ public partial class TutorialManager : MonoBehaviour
 
                 case MainSteps.ArenaSafeConfirm:
                     GameObject backButtonGO = GameObject.Find(backButton);
-                    globalSelectionArrow = ((GameObject)GameObject.Instantiate(_prefab)).GetComponent<SelectionArrow>();
-                    tutorialParticles = (GameObject)GameObject.Instantiate(_prefabParticles);
+                    globalSelectionArrow = GameObject.Instantiate(_prefab).GetComponent<SelectionArrow>();
+                    tutorialParticles = GameObject.Instantiate(_prefabParticles);
                     tutorialParticles.transform.localPosition = new Vector3(0, 0, 0);
                     tutorialParticles.transform.SetParent(backButtonGO.transform, false);
                     globalSelectionArrow.transform.localPosition = new Vector3(0, -50, 0);
@@ -778,8 +778,8 @@ public partial class TutorialManager : MonoBehaviour
                     break;
                 case MainSteps.EvolveMenu:
                     GameObject inboxButtonGO = GameObject.Find(inboxButton);
-                    globalSelectionArrow = ((GameObject)GameObject.Instantiate(_prefab)).GetComponent<SelectionArrow>();
-                    tutorialParticles = (GameObject)GameObject.Instantiate(_prefabParticles);
+                    globalSelectionArrow = GameObject.Instantiate(_prefab).GetComponent<SelectionArrow>();
+                    tutorialParticles = GameObject.Instantiate(_prefabParticles);
                     tutorialParticles.transform.localPosition = new Vector3(0, 0, 0);
                     tutorialParticles.transform.SetParent(inboxButtonGO.transform, false);
                     globalSelectionArrow.transform.localPosition = new Vector3(0, 50, 0);
@@ -793,15 +793,15 @@ public partial class TutorialManager : MonoBehaviour
                     // scroll object throws.
                     inboxScrollGO.GetComponent<ScrollRect>().vertical = false;
 
-                    globalSelectionArrow = ((GameObject)GameObject.Instantiate(_prefab)).GetComponent<SelectionArrow>();
-                    tutorialParticles = (GameObject)GameObject.Instantiate(_prefabParticles);
+                    globalSelectionArrow = GameObject.Instantiate(_prefab).GetComponent<SelectionArrow>();
+                    tutorialParticles = GameObject.Instantiate(_prefabParticles);
                     StartCoroutine(lateReparent(collect, SelectionArrow.AxisMovement.Horizontal, -100, 0));
 
                     break;
                 case MainSteps.EvolveMenuToHeroes:
                     GameObject heroesButtonGO = GameObject.Find(heroesButton);
-                    globalSelectionArrow = ((GameObject)GameObject.Instantiate(_prefab)).GetComponent<SelectionArrow>();
-                    tutorialParticles = (GameObject)GameObject.Instantiate(_prefabParticles);
+                    globalSelectionArrow = GameObject.Instantiate(_prefab).GetComponent<SelectionArrow>();
+                    tutorialParticles = GameObject.Instantiate(_prefabParticles);
                     tutorialParticles.transform.SetParent(heroesButtonGO.transform, false);
                     globalSelectionArrow.transform.localPosition = new Vector3(0, 80, 0);
                     globalSelectionArrow.reParent(heroesButtonGO, SelectionArrow.AxisMovement.Vertical);
@@ -811,8 +811,8 @@ public partial class TutorialManager : MonoBehaviour
                     StartCoroutine(iEvolveCharacterFocus(tutorialGO));
                     break;
                 case MainSteps.EvolveHeroAction:
-                    globalSelectionArrow = ((GameObject)GameObject.Instantiate(_prefab)).GetComponent<SelectionArrow>();
-                    tutorialParticles = (GameObject)GameObject.Instantiate(_prefabParticles);
+                    globalSelectionArrow = GameObject.Instantiate(_prefab).GetComponent<SelectionArrow>();
+                    tutorialParticles = GameObject.Instantiate(_prefabParticles);
                     tutorialParticles.transform.localPosition = new Vector3(0, 0, 0);
                     globalSelectionArrow.transform.localPosition = new Vector3(0, 50, 0);
                     globalSelectionArrow.transform.localScale = new Vector3(1.3f, 1.3f, 1.3f);
@@ -823,14 +823,14 @@ public partial class TutorialManager : MonoBehaviour
                     break;
                 case MainSteps.QuestTask:
                     GameObject questTaskGO = GameObject.Find(questTask);
-                    tutorialParticles = (GameObject)GameObject.Instantiate(_prefabParticles);
+                    tutorialParticles = GameObject.Instantiate(_prefabParticles);
                     tutorialParticles.transform.localPosition = new Vector3(0, 0, 0);
                     tutorialParticles.transform.SetParent(questTaskGO.transform, false);
                     break;
                 case MainSteps.NanoChipReward:
                     GameObject okMenu = GameObject.Find("OkButton");
-                    globalSelectionArrow = ((GameObject)GameObject.Instantiate(_prefab)).GetComponent<SelectionArrow>();
-                    tutorialParticles = (GameObject)GameObject.Instantiate(_prefabParticles);
+                    globalSelectionArrow = GameObject.Instantiate(_prefab).GetComponent<SelectionArrow>();
+                    tutorialParticles = GameObject.Instantiate(_prefabParticles);
 
                     tutorialParticles.transform.SetParent(okMenu.transform, false);
                     globalSelectionArrow.transform.localPosition = new Vector3(0, 50, 0);
@@ -878,8 +878,8 @@ public partial class TutorialManager : MonoBehaviour
                 case MainSteps.MenuNanoChip:
                     GameObject heroesBtn = GameObject.Find(heroesButton);
 
-                    globalSelectionArrow = ((GameObject)GameObject.Instantiate(_prefab)).GetComponent<SelectionArrow>();
-                    tutorialParticles = (GameObject)GameObject.Instantiate(_prefabParticles);
+                    globalSelectionArrow = GameObject.Instantiate(_prefab).GetComponent<SelectionArrow>();
+                    tutorialParticles = GameObject.Instantiate(_prefabParticles);
                     tutorialParticles.transform.SetParent(heroesBtn.transform, false);
                     globalSelectionArrow.transform.localPosition = new Vector3(0, 80, 0);
                     globalSelectionArrow.reParent(heroesBtn, SelectionArrow.AxisMovement.Vertical);
@@ -888,15 +888,15 @@ public partial class TutorialManager : MonoBehaviour
                 case MainSteps.NanoChipIntro:
                     GameObject nanoBtn = GameObject.Find(nanoButton);
 
-                    globalSelectionArrow = ((GameObject)GameObject.Instantiate(_prefab)).GetComponent<SelectionArrow>();
-                    tutorialParticlesCharacters = (GameObject)GameObject.Instantiate(_prefabParticlesCharacters);
+                    globalSelectionArrow = GameObject.Instantiate(_prefab).GetComponent<SelectionArrow>();
+                    tutorialParticlesCharacters = GameObject.Instantiate(_prefabParticlesCharacters);
                     tutorialParticlesCharacters.transform.SetParent(nanoBtn.transform, false);
                     globalSelectionArrow.reParent(nanoBtn, SelectionArrow.AxisMovement.Horizontal, -50, 0);
                     globalSelectionArrow.transform.localScale = new Vector3(1.3f, 1.3f, 1.3f);
                     break;
                 case MainSteps.NanoChipEquipIntro:
-                    globalSelectionArrow = ((GameObject)GameObject.Instantiate(_prefab)).GetComponent<SelectionArrow>();
-                    tutorialParticlesCharacters = (GameObject)GameObject.Instantiate(_prefabParticlesCharacters);
+                    globalSelectionArrow = GameObject.Instantiate(_prefab).GetComponent<SelectionArrow>();
+                    tutorialParticlesCharacters = GameObject.Instantiate(_prefabParticlesCharacters);
                     globalSelectionArrow.transform.localPosition = new Vector3(0, 50, 0);
                     globalSelectionArrow.transform.localScale = new Vector3(1.3f, 1.3f, 1.3f);
                     StartCoroutine(lateReparentCharacters(nanochipToEquip, SelectionArrow.AxisMovement.Vertical, 0, 0));
@@ -911,8 +911,8 @@ public partial class TutorialManager : MonoBehaviour
                     {
                         if(item && item.runeInfo != null && item.runeInfo.p == 5)
                         {
-                            globalSelectionArrow = ((GameObject)GameObject.Instantiate(_prefab)).GetComponent<SelectionArrow>();
-                            tutorialParticlesMap = (GameObject)GameObject.Instantiate(_prefabParticlesMap);
+                            globalSelectionArrow = GameObject.Instantiate(_prefab).GetComponent<SelectionArrow>();
+                            tutorialParticlesMap = GameObject.Instantiate(_prefabParticlesMap);
                             tutorialParticlesMap.transform.SetParent(item.transform, false);
                             globalSelectionArrow.transform.localPosition = new Vector3(0, 50, 0);
                             globalSelectionArrow.reParent(item.gameObject, SelectionArrow.AxisMovement.Vertical);
@@ -923,8 +923,8 @@ public partial class TutorialManager : MonoBehaviour
                     break;
                 case MainSteps.NanoChipImprove:
                     GameObject upgradeRuneChip = GameObject.Find(upgradeRune);
-                    globalSelectionArrow = ((GameObject)GameObject.Instantiate(_prefab)).GetComponent<SelectionArrow>();
-                    tutorialParticlesMap = (GameObject)GameObject.Instantiate(_prefabParticlesMap);
+                    globalSelectionArrow = GameObject.Instantiate(_prefab).GetComponent<SelectionArrow>();
+                    tutorialParticlesMap = GameObject.Instantiate(_prefabParticlesMap);
                     tutorialParticlesMap.transform.SetParent(upgradeRuneChip.transform, false);
                     globalSelectionArrow.transform.localPosition = new Vector3(0, 50, 0);
                     // The arrow and particles are parented to the upgrade element, which must be
@@ -934,8 +934,8 @@ public partial class TutorialManager : MonoBehaviour
                     break;
                     case MainSteps.NanoChipImproveAction:
                     GameObject upgradeButtonRuneChip = GameObject.Find(upgradeButton);
-                    globalSelectionArrow = ((GameObject)GameObject.Instantiate(_prefab)).GetComponent<SelectionArrow>();
-                    tutorialParticlesMap = (GameObject)GameObject.Instantiate(_prefabParticlesMap);
+                    globalSelectionArrow = GameObject.Instantiate(_prefab).GetComponent<SelectionArrow>();
+                    tutorialParticlesMap = GameObject.Instantiate(_prefabParticlesMap);
                     tutorialParticlesMap.transform.SetParent(upgradeButtonRuneChip.transform, false);
                     globalSelectionArrow.transform.localPosition = new Vector3(0, 50, 0);
                     globalSelectionArrow.reParent(upgradeButtonRuneChip.gameObject, SelectionArrow.AxisMovement.Vertical);
@@ -956,7 +956,7 @@ public partial class TutorialManager : MonoBehaviour
                     // event is sent either way.
                     if(missionComplete != null)
                     {
-                        tutorialParticlesMap = (GameObject)GameObject.Instantiate(_prefabParticlesMap);
+                        tutorialParticlesMap = GameObject.Instantiate(_prefabParticlesMap);
                         tutorialParticlesMap.transform.SetParent(missionComplete.transform, false);
                     }
 
