@@ -548,7 +548,8 @@ public partial class TutorialManager : MonoBehaviour
 
     private static global::TutorialManager.Definition.StepConfig CopyStepConfig(global::TutorialManager.Definition.StepConfig source)
     {
-        return Util.JSON_Deserialize<global::TutorialManager.Definition.StepConfig>(Util.JSON_Serialize<global::TutorialManager.Definition.StepConfig>(source));
+        // allowedScenes is shared, as the merge above shares it; only status is written on progress.
+        return new global::TutorialManager.Definition.StepConfig { status = source.status, allowedScenes = source.allowedScenes };
     }
 
     void ResetCurrentProgress()
