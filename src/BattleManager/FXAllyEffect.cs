@@ -45,6 +45,10 @@ namespace BattleManager {
         public override GameObject Spawn(SpawnMode mode, ActorInstance _parent, ActorInstance _target)
         {
             GameObject m = base.Spawn(mode, _parent, _target);
+            if (m == null)
+            {
+                return null;
+            }
             FXAllyEffect p = m.GetComponent<FXAllyEffect>();
             p.StartCoroutine(p.iProcess(_target, _parent, this));
             return m;

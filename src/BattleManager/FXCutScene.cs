@@ -52,6 +52,10 @@ namespace BattleManager
         public override GameObject Spawn(SpawnMode mode, ActorInstance _parent, ActorInstance _target)
         {
             var itemNode = base.Spawn(mode, _parent, _target);
+            if (itemNode == null)
+            {
+                return null;
+            }
             var fxCutScene = itemNode.GetComponent<FXCutScene>();
             fxCutScene.StartCoroutine(fxCutScene.iProcess(_target, _parent, this));
             return itemNode;

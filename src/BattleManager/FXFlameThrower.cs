@@ -105,6 +105,10 @@ namespace BattleManager
             }
 
             var itemNode = base.Spawn(mode, _parent, _target);
+            if (itemNode == null)
+            {
+                return null;
+            }
             var fxFlameThrower = itemNode.GetComponent<FXFlameThrower>();
             fxFlameThrower.StartCoroutine(fxFlameThrower.iProcess(_target, _parent, this));
             return itemNode;

@@ -68,6 +68,10 @@ namespace BattleManager
             if( attachedToParent)
             {
                 itemNode = base.Spawn(SpawnMode.ParentLinked, _parent, _target);
+                if (itemNode == null)
+                {
+                    return null;
+                }
 
                 // Attached nodes are re-centered only with fixCenterForAttachBullets as well, so
                 // older setups keep their uncentered position.
@@ -86,6 +90,10 @@ namespace BattleManager
             } else
             {
                 itemNode = base.Spawn(SpawnMode.ParentPosition, _parent, _target);
+                if (itemNode == null)
+                {
+                    return null;
+                }
                 if ( centered )
                 {
                     BattleManager battleManager = BattleManager.getSceneInstance();

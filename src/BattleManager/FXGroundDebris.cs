@@ -56,6 +56,10 @@ namespace BattleManager {
                 Debug.LogWarningFormat("<b>Spawn FXGroundDebris {0}</b>\nEstá marcado como proyectil, pero no hay objetivo", name);
                 return null;
             }
+            if (m == null)
+            {
+                return null;
+            }
             FXGroundDebris p = m.GetComponent<FXGroundDebris>();
             p.StartCoroutine(p.iSpawnProyectiles(_target, _parent, this));
             return m;

@@ -68,6 +68,9 @@ namespace BattleManager {
                 return null;
             }
             var result = base.Spawn(mode, _parent, _target);
+            if (result == null) {
+                return null;
+            }
             var self = result.GetComponent<FXLaser>();
             // The coroutine runs on the spawned copy, so its own fields and arcs are the ones
             // driven, not the prefab's.

@@ -66,6 +66,9 @@ namespace BattleManager {
                 return null;
             }
 
+            if (result == null) {
+                return null;
+            }
             var self = result.GetComponent<FXMultiProjectile>();
             self.StartCoroutine(self.iSpawnProyectiles(_target, _parent, this));
             return result;

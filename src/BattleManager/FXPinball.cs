@@ -42,6 +42,9 @@ namespace BattleManager {
 				return null;
 			}
 
+			if(obj == null) {
+				return null;
+			}
 			FXPinball fxNodeRef = obj.GetComponent<FXPinball>();
 			fxNodeRef.StartCoroutine(fxNodeRef.iSpawnProyectiles(_target, _parent, this));
 

@@ -83,6 +83,10 @@ namespace BattleManager
                 return null;
             }
 
+            if (obj == null)
+            {
+                return null;
+            }
             FXProjectile fxNodeRef = obj.GetComponent<FXProjectile>();
             fxNodeRef.StartCoroutine(fxNodeRef.iProcess(_target, _parent, this ));
 
@@ -210,7 +214,10 @@ namespace BattleManager
                 if (impactIsDoneByFX)
                 {
                     GameObject e2 = impactFX.Spawn(SpawnMode.ParentPosition, _parent, _target );
-                    FlipFix(_parent, e2);
+                    if (e2 != null)
+                    {
+                        FlipFix(_parent, e2);
+                    }
 
                     // we destroy this projectile, FXNode of impaactFX all done the work.
                     Destroy(this.gameObject);

@@ -59,6 +59,10 @@ namespace BattleManager
             // Unlike the other nodes, the ray checks for a missing target before calling the base
             // spawn.
             GameObject fx = base.Spawn(mode, _parent, _target);
+            if (fx == null)
+            {
+                return null;
+            }
             FXRay fxNodeRef = fx.GetComponent<FXRay>();
             fxNodeRef.StartCoroutine(fxNodeRef.iProcess(_target, _parent, this));
 

@@ -58,6 +58,10 @@ namespace BattleManager
                 fx = base.Spawn(SpawnMode.ParentPosition, _parent, _target);
             }
 
+            if (fx == null)
+            {
+                return null;
+            }
             FXWatcherCreate fxNodeRef = fx.GetComponent<FXWatcherCreate>();
             fxNodeRef.StartCoroutine(fxNodeRef.iProcess(_target, _parent, this));
 
