@@ -65,7 +65,7 @@ public class ChestRewardManager : MonoBehaviour {
 		bool hasGoto = false;
 		UnlockData unlocks = App.getGameConfigData ().unlocks;
 		// History keys split on '_': a second part starting with "1" picks hard, "2" picks hell,
-		// anything else keeps the current difficulty; only keys with no '_' reset to normal.
+		// anything else (the easy row's "history_0") and a key with no '_' pick normal.
 		if (info.key.StartsWith ("history")) {
 			string[] s = info.key.Split ('_');
 			if (s.Length > 1) {
@@ -85,6 +85,9 @@ public class ChestRewardManager : MonoBehaviour {
 						return;
 					}
 					App.getSaveGame ().setDifficulty (StageClass.MissionData.defaultDifficulty.hell);
+				}
+				else {
+					App.getSaveGame ().setDifficulty (StageClass.MissionData.defaultDifficulty.normal);
 				}
 			} else {
 				App.getSaveGame ().setDifficulty (StageClass.MissionData.defaultDifficulty.normal);

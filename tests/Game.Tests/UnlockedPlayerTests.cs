@@ -108,12 +108,15 @@ namespace Game.Tests
 		}
 
 		// With a clan made, its chests list their rewards by level, the chest info lists where points come from and goes
-		// there, and the alliance ranking lists the top alliances; an inbox chest shows its rewards one at a time.
+		// there (the normal campaign's row on the normal map, from a save at intense), and the alliance ranking lists the
+		// top alliances; an inbox chest shows its rewards one at a time.
 		[Fact]
 		public void AllianceChestsAndRankingAndAnInboxChestShowTheirRewards()
 		{
 			using (var run = Unlocked())
 			{
+				run.Reply("login", File.ReadAllText(Path.Combine(run.RepliesDir, "login.json")).Replace("\"difficulty\": 0", "\"difficulty\": 1"));
+				run.Reply("ClanManager-CreateClan", GameRun.ShippedReply("ClanManager-CreateClan").Replace("\"clanPoints\": {", "\"clanPoints\": {\"history_0\": [5, 10], "));
 				run.Reply("claimInbox-in3", GameRun.ShippedReply("claimInbox-in3").Replace("\"quantity\": 15}", "\"quantity\": 15}, {\"key\": \"hero\", \"sub\": \"bowman_dark\", \"quantity\": 1}"));
 				string output = run.RunHost("MenuManager.allianceClick\nwait 1\nAllianceManager.CreateAlliance\n"
 					+ "UnityEngine.UI.InputField[nameInput].set_text Owls\nAllianceCreateManager.CheckName Owls\nwait 1\n"
@@ -123,7 +126,9 @@ namespace Game.Tests
 					+ "AllianceManager.OpenChestRewards\nwait 1\nscreen\nAllianceManager.OpenChestInfo\nwait 1\nscreen\n"
 					+ "ChestRewardManager.GoTo Arena\nwait 2\nscreen\nArenaManager.Back\nwait 2\n"
 					+ "MenuManager.inboxClick\nInboxManager.OnClickItem Arena\nwait 1.5\nscreen\nTooltipReward.Close\nwait 1\nscreen\n"
-					+ "TooltipReward.Close\nwait 1.5\nscreen\n");
+					+ "TooltipReward.Close\nwait 1.5\nscreen\n"
+					+ "MenuManager.allianceClick\nwait 1\nAllianceManager.OpenChestInfo\nwait 1\nChestRewardManager.GoTo normal\nwait 2\n"
+					+ "MapManager.onClick history-0\nwait 1\nscreen\n");
 				string[] shown = output.Split("[Host] waited ");
 
 				Assert.Contains("chestRewardsGO/content/template(Clone)/chestLvlText: Level 2", shown[5]);
@@ -136,6 +141,7 @@ namespace Game.Tests
 				Assert.Contains("TMP-CanvasToolTipReward/header: Gems  x15", shown[10]);
 				Assert.Contains("TMP-CanvasToolTipReward/heroWindow/heroName: Bowman", shown[11]);
 				Assert.Contains("TMP-CanvasToolTipReward/heroWindow/hp: 635", shown[11]);
+				Assert.Contains("MissionPanel/instances/history-0-0/MissionText: First steps", shown[15]);
 				GameRun.NoErrors(output);
 			}
 		}
