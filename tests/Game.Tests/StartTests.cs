@@ -1,4 +1,6 @@
 using System.Linq;
+using Core;
+using Core.Class.Chapters;
 using GameSparks.Core;
 using UnityEngine;
 using Xunit;
@@ -62,6 +64,24 @@ namespace Game.Tests
 				Assert.DoesNotContain("[Error]", output);
 				Assert.DoesNotContain("[Exception]", output);
 			}
+		}
+
+		// The campaign of a login's reply (App.loadCampaign, as the start loads it) derives its harder tiers: an enemy
+		// missing from the hero list leaves the rest loaded, the impossible tier's balance grows with the chapter once a
+		// mission (not once an enemy), and the rocks group's missions are found.
+		[Fact]
+		public void TheCampaignLoadsItsHarderTiersAndEveryGroup()
+		{
+			App.loadConfig(null);
+			App.loadHeroes(null);
+			string chapter = "{\"missions\": [{\"rewards\": [], \"enemies\": [{\"key\": \"thor.blue\", \"level\": 1, \"tier\": 1, \"boss\": true}, "
+				+ "{\"key\": \"bowman.dark\", \"level\": 1, \"tier\": 1}, {\"key\": \"nobody.red\", \"level\": 1, \"tier\": 1}]}]}";
+
+			App.loadCampaign("{\"history\": [" + chapter + ", " + chapter + "], \"rocks\": [" + chapter + "]}");
+
+			ChapterMission impossible = App.getChapterList().getMissionInfo("history_2-1-0", out _, out _);
+			Assert.Equal(1.1f, impossible.GetBalance().minions, 3);
+			Assert.True(App.getChapterList().checkExistMission("rocks-0-0"));
 		}
 
 		// The account the device logs in with.

@@ -162,10 +162,13 @@ namespace Core.Class.Chapters
 
                                 //history_2
                                 MissionEnemy enemies_2 = _data.history_2[i].missions[j].enemies[k];
-                                // Impossible tier sets every enemy to level 40 and adds two tiers.
-                                // Unlike Intense, there is no null check on the hero lookup here.
+                                // Impossible tier sets every enemy to level 40 and adds two tiers; as in
+                                // Intense, an enemy missing from the hero list keeps its tier.
                                 enemies_2.level = 40;
-                                enemies_2.tier = (enemies_2.tier == 0 ? App.getHeroList()[enemies_2.key].tier : enemies_2.tier) + 2;
+                                if (App.getHeroList()[enemies_2.key] != null)
+                                {
+                                    enemies_2.tier = (enemies_2.tier == 0 ? App.getHeroList()[enemies_2.key].tier : enemies_2.tier) + 2;
+                                }
 
                                 
                                 // Slot 0 is the boss slot (see GenerateEnemies), so it is always
@@ -190,17 +193,16 @@ namespace Core.Class.Chapters
                             
 
                                 //AÑADE HELLBALANCE
-                                if (hellBalance != null)
+                                if (hellBalance != null && k == 0)
                                 {
                                     // The factors grow linearly with the chapter index. For
                                     // example, with base 1.0 and scale 0.1, chapter 5 gets 1.5.
                                     float minionsFactor = hellBalance.baseMinions + (i * hellBalance.minionsScale);                                        
                                     float bossFactor = hellBalance.baseBoss + (i * hellBalance.bossScale);
 
-                                        // This runs once per enemy, not once per mission, so an
-                                        // existing balance is multiplied by the factor as many
-                                        // times as the mission has enemies. Only a freshly created
-                                        // balance gets the factor just once.
+                                        // This runs once per mission (at its first enemy): an
+                                        // existing balance is multiplied by the factor, a missing
+                                        // one is created with it.
                                         if (_data.history_2[i].missions[j].balance != null)
                                         {
                                             _data.history_2[i].missions[j].balance.minions*= minionsFactor;
@@ -313,8 +315,7 @@ namespace Core.Class.Chapters
 
         /// <summary>
         /// Keys look like "history_2-3-4". A missing or unparsable chapter or mission number counts
-        /// as 0. An unknown group such as "rocks" returns null, even though its chapters are
-        /// loaded.
+        /// as 0. An unknown group returns null.
         /// </summary>
         public ChapterMission getMissionInfo(string missionKey, out string chapterTitle, out string mapKey)
         {
@@ -388,6 +389,17 @@ namespace Core.Class.Chapters
                         mission = Util.TryGetValue(chapter.missions, missionId);
                     }
                     // cthulhu missions reuse the cosmus map.
+                    mapKey = "cosmus";
+                    break;
+
+                case "rocks":
+                    chapters = _data.rocks;
+                    chapter = Util.TryGetValue(chapters, chapterId);
+                    if (chapter != null && chapter.missions != null)
+                    {
+                        mission = Util.TryGetValue(chapter.missions, missionId);
+                    }
+                    // rocks missions, like cthulhu's, are special missions on the cosmus map.
                     mapKey = "cosmus";
                     break;
 
